@@ -1,0 +1,11 @@
+namespace Aspire.Common.Components
+{
+    public enum BadgePositions
+    {
+        TopLeft,
+        TopRight,
+        BottomLeft,
+        BottomRight,
+        NotSet
+    }
+}

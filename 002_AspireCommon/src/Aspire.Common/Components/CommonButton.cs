@@ -1,0 +1,11 @@
+namespace Aspire.Common.Components
+{
+    public enum CommonButtonType
+    {
+        Elevated,
+        Filled,
+        Outlined,
+        Text,
+        Unset
+    }
+}

@@ -1,0 +1,12 @@
+namespace Aspire.Common.Components
+{
+    public enum FABType
+    {
+        Small,
+        Regular,
+        Large,
+        MiniExtended,
+        Extended,
+        Unset
+    }
+}

@@ -1,0 +1,7 @@
+namespace Aspire.Common.Components
+{
+    public interface IStatusReadyPage
+    {
+        public Grid PageLayout { get; }
+    }
+}

@@ -1,0 +1,8 @@
+namespace Aspire.Common.Components
+{
+    public enum InputStyle
+    {
+        Default,
+        CaldanexModern
+    }
+}

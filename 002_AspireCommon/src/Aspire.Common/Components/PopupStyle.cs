@@ -1,0 +1,9 @@
+namespace Aspire.Common.Components
+{
+	public enum PopupStyle
+	{
+		Center,
+		BottomSheet,
+		Unknown
+	}
+}

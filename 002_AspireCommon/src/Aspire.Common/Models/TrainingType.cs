@@ -1,0 +1,11 @@
+namespace Aspire.Common.Models
+{
+    public enum TrainingType
+    {
+        Event,
+        LearningPlan,
+        Course,
+        Catalog,
+        Unknown
+    }
+}

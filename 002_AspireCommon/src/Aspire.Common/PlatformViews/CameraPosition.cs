@@ -1,0 +1,8 @@
+namespace Aspire.Common.PlatformViews
+{
+    public enum CameraPosition
+    {
+        FrontFacing,
+        RearFacing
+    }
+}

@@ -1,0 +1,9 @@
+namespace Aspire.Common.PlatformViews
+{
+    public enum FDCameraPosition
+    {
+        Unset = 0,
+        Front,
+        Rear
+    }
+}

@@ -1,0 +1,7 @@
+namespace Aspire.Common.Services
+{
+    public interface IBaseModel
+    {
+        public int DecRosterID { get; set; }
+    }
+}

@@ -1,0 +1,9 @@
+namespace Aspire.Common.ViewModels
+{
+    public enum MRCaptureType
+    {
+        Photo,
+        Video,
+        Unknown
+    }
+}

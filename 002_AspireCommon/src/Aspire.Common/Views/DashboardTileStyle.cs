@@ -1,0 +1,9 @@
+namespace Aspire.Common.Views
+{
+    public enum DashboardTileStyle
+    {
+        Horizontal,
+        Vertical,
+        Carousel
+    }
+}

@@ -1,0 +1,9 @@
+namespace Aspire.Common.Views
+{
+    public enum EventDetailsType
+    {
+        Register,
+        Viewing,
+        Unknown
+    }
+}

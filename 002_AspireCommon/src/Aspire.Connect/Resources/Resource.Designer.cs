@@ -1,0 +1,5 @@
+namespace Aspire.Common;
+
+public class Resource : _Microsoft.Android.Resource.Designer.Resource
+{
+}

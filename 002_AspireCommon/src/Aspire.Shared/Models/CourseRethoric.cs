@@ -1,0 +1,6 @@
+namespace Aspire.Common.Models;
+
+public class SurveyIDReturn
+{
+    public int SurveyID { get; set; }
+}

@@ -1,0 +1,9 @@
+using Aspire.Common.Attributes;
+
+namespace Aspire.Common.Models;
+
+public class Filter
+{
+    public bool IsSelected { get; set; }
+    public string Name { get; set; } = string.Empty;
+}

@@ -1,0 +1,12 @@
+using Microsoft.Maui.Controls;
+
+namespace Aspire.Resources.Styles
+{
+    public partial class Styles : ResourceDictionary
+    {
+        public Styles()
+        {
+            InitializeComponent();
+        }
+    }
+}

@@ -1,0 +1,8 @@
+namespace Caldanex.Maui.Controls
+{
+    public enum SearchOpenDirections
+    {
+        FromLeft,
+        FromRight
+    }
+}

@@ -1,0 +1,207 @@
+using Aspire.Common.Components;
+using Aspire.Common.Services;
+using Aspire.Common.Services.Remote;
+using Aspire.Common.Utilities;
+using Microsoft.Maui.ApplicationModel;
+using Microsoft.Maui.Controls;
+using Microsoft.Maui.Graphics;
+using System;
+using static Microsoft.Maui.Controls.VisualElement;
+
+namespace Aspire.Common.Pages
+{
+    public class NETAdminViewingPage : BasePage
+    {
+        public NETAdminViewingPage(IStatusIndicatorManager statusIndicator, IAnnouncementService announceService, IDomainService domainService, ITrainingService trainingService, 
+            string title, string pageURL, Action openFlyout, bool isModal, bool shouldDoSpecialHideOfNav = true) : 
+            base(statusIndicator, announceService, showNavBar: shouldDoSpecialHideOfNav)
+        {
+            HideNavBar(true, true);
+
+            var viewingView = new NETAdminViewingView(statusIndicator, domainService, trainingService, title, pageURL, openFlyout, isModal, false);
+            Page.Content = viewingView;
+        } 
+    }
+
+    public partial class NETAdminViewingView : ContentView, IStatusReadyPage
+    {
+        private readonly IStatusIndicatorManager _StatusIndicator;
+        private readonly IDomainService _DomainService;
+        private readonly ITrainingService _TrainingService;
+        private readonly LanguageService LangService = LanguageService.Instance!;
+
+        // Layout and global controls
+        private readonly Border _SimpleNav, _BackButtonContainer;
+        private readonly IconImage _BackImage;
+        private readonly Label _PageTitle;
+        public readonly Plugin.HybridWebView WebView;
+        private string _PageURL;
+
+        // Bottom nav
+        private readonly Grid _BottomNavOptions;
+        private readonly IconImage _BackButton, _GoForwardButton, _HomeButton;
+
+        // Extra utility
+        private Debouncer _NavigatedDebouncer;
+
+        public Grid PageLayout { get; set; }
+
+        ~NETAdminViewingView()
+        {
+            WebView.Navigating -= Navigating;
+            WebView.Navigated -= Navigated;
+            WebView.JSInvokedCSharp -= RunCSharp;
+        }
+
+        private async void LoadDashboard()
+        {
+            WebView.Opacity = 0;
+            _StatusIndicator.ShowLoadingWithStatus(new WeakReference<IStatusReadyPage>(this), LangService["Loading"]);
+
+            var dashboardURL = await _DomainService.GetWebViewRedirect("dashboard", "0");
+            WebView.Source = dashboardURL;
+        }
+
+        private void Navigating(object sender, Plugin.HybridWebNavigationEventArgs e)
+        {
+            _StatusIndicator.ShowLoadingWithStatus(new WeakReference<IStatusReadyPage>(this), LangService["Loading"]);
+            WebView.Opacity = 0;
+
+            if (string.IsNullOrEmpty(e.Url))
+            {
+                return;
+            }
+
+            // Force no nav when content2 is present
+            if (e.Url.Contains("content2"))
+            {
+                return;
+            }
+
+            if (!e.Url.Contains("isMobile=1"))
+            {
+                WebView.CancelNavigation();
+                if (e.Url.Contains("?"))
+                {
+                    WebView.Source = e.Url + "&isMobile=1";
+                }
+                else
+                {
+                    WebView.Source = e.Url + "?isMobile=1";
+                }
+            }
+        }
+
+        private void Navigated(object sender, Plugin.HybridWebNavigationEventArgs e)
+        {
+            if (string.IsNullOrEmpty(e.Url))
+            {
+                WebView.Opacity = 1;
+                _StatusIndicator.Dismiss();
+                return;
+            }
+
+            // Because this is a web view, doing a lot of work in response to the redraws is harmful.
+            // Putting it on a debounce instead of letting it spam refreshes will stop initial start jitter.
+            _NavigatedDebouncer.Debounce(() =>
+            {
+                // Top bar buttons
+                if (WebView.CanGoForward)
+                {
+                    _GoForwardButton.IconColor = ColorUtils.AppColor("TextColor");
+                }
+                else
+                {
+                    _GoForwardButton.IconColor = Color.FromRgb(174, 174, 178);
+                }
+
+                if (WebView.CanGoBackward && WebView.Source.ToString() != _PageURL)
+                {
+                    _BackButton.IconColor = ColorUtils.AppColor("TextColor");
+                }
+                else
+                {
+                    _BackButton.IconColor = Color.FromRgb(174, 174, 178);
+                }
+
+                if (e.Url.Contains("/Dashboard"))
+                {
+                    if (_PageURL.Contains("?"))
+                    {
+                        _PageURL += "&isMobile=1";
+                    }
+                    else
+                    {
+                        _PageURL += "?isMobile=1";
+                    }
+                    WebView.Source = _PageURL;
+                }
+                else
+                {
+                    _StatusIndicator.Dismiss();
+                    WebView.Opacity = 1;
+                    WebView.EvaluteJavascript("document.getElementById(\"BlankThemeBody_headersection\").style.display = 'none';", (string _) => { });
+                    WebView.EvaluteJavascript("document.getElementById('header').style.display = 'none'", (string _) => { });
+                    WebView.EvaluteJavascript($@"
+(function loadAdminPage() {{
+    try {{
+        var styleStr = '#amabTryItOutBannedDiv {{ display:none !important; }} .modal-dialog {{ width: 100% !important; max-width: 100% !important; margin: 0 !important; }}';
+
+        var head = document.getElementsByTagName('head')[0];
+
+        var style = document.createElement('style');
+        style.setAttribute('type', 'text/css');
+        style.innerHTML = styleStr;
+        head.appendChild(style);
+        
+        if (Object.hasOwn(window, 'addedMsgListener')) {{
+            return 'success';
+        }}
+        
+        window.addEventListener('message', (event) => {{
+            if (!event.data) return;
+
+            if (event.data.origin == 'event-action') {{
+                if (event.data.triggered.includes('print-')) {{
+                    invokeCSharpAction(event.data.triggered);
+                }}
+            }} else if (event.data.origin == 'copy-link') {{
+                if (event.data.triggered.includes('data:')) {{
+                    invokeCSharpAction(event.data.triggered);
+                }}
+            }}
+        }});
+        window.addedMsgListener = 1;
+
+        return 'success';
+    }} catch (e) {{
+        return `failure-${{e}}`;
+    }}
+}})()", (string _) => { });
+                }
+            });
+        }
+
+        private void RunCSharp(object sender, Plugin.JSInvokeCSharpEventArgs e)
+        {
+            if (string.IsNullOrEmpty(e.Data))
+            {
+                return;
+            }
+
+            MainThread.BeginInvokeOnMainThread(() =>
+            {
+                if (e.Data!.StartsWith("print-") && int.TryParse(e.Data.Replace("print-", ""), out var tID))
+                {
+                    UIUtils.PrintAttendeeList(_StatusIndicator, this, _TrainingService, tID!);
+                }
+                else if (e.Data.StartsWith("data:image/png"))
+                {
+                    var base64 = e.Data.Replace("data:image/png;base64,", "");
+                    var extension = "png";
+                    UIUtils.FileSave(_StatusIndicator, this, "download", extension, base64);
+                }
+            });
+        }
+    }
+}
