@@ -1,0 +1,3 @@
+// Stand-in for the Aspire portal server (see README).
+var app = WebApplication.CreateBuilder(args).Build();
+app.Run();
