@@ -1,0 +1,72 @@
+// Stand-in for Microsoft.Maui.Controls gesture recognizers: Tapped/Command, Swiped, PanUpdated, raised by the
+// Send* methods that the person's input (Host or test) calls.
+using System.Windows.Input;
+
+namespace Microsoft.Maui.Controls;
+
+public interface IGestureRecognizer { }
+
+public abstract class GestureRecognizer : Element, IGestureRecognizer { }
+
+public class TappedEventArgs : EventArgs
+{
+	public TappedEventArgs(object parameter) => Parameter = parameter;
+	public object Parameter { get; }
+}
+
+public class TapGestureRecognizer : GestureRecognizer
+{
+	public static readonly BindableProperty CommandProperty = BindableProperty.Create(nameof(Command), typeof(ICommand), typeof(TapGestureRecognizer));
+	public static readonly BindableProperty CommandParameterProperty = BindableProperty.Create(nameof(CommandParameter), typeof(object), typeof(TapGestureRecognizer));
+	public static readonly BindableProperty NumberOfTapsRequiredProperty = BindableProperty.Create(nameof(NumberOfTapsRequired), typeof(int), typeof(TapGestureRecognizer), 1);
+
+	public ICommand Command { get => (ICommand)GetValue(CommandProperty); set => SetValue(CommandProperty, value); }
+	public object CommandParameter { get => GetValue(CommandParameterProperty); set => SetValue(CommandParameterProperty, value); }
+	public int NumberOfTapsRequired { get => (int)GetValue(NumberOfTapsRequiredProperty); set => SetValue(NumberOfTapsRequiredProperty, value); }
+	public event EventHandler<TappedEventArgs> Tapped;
+
+	public void SendTapped(View sender)
+	{
+		if (Command?.CanExecute(CommandParameter) == true) Command.Execute(CommandParameter);
+		Tapped?.Invoke(sender, new TappedEventArgs(CommandParameter));
+	}
+}
+
+public class SwipedEventArgs : EventArgs
+{
+	public SwipedEventArgs(object parameter, SwipeDirection direction) { Parameter = parameter; Direction = direction; }
+	public object Parameter { get; }
+	public SwipeDirection Direction { get; }
+}
+
+public class SwipeGestureRecognizer : GestureRecognizer
+{
+	public SwipeDirection Direction { get; set; }
+	public ICommand Command { get; set; }
+	public object CommandParameter { get; set; }
+	public uint Threshold { get; set; } = 100;
+	public event EventHandler<SwipedEventArgs> Swiped;
+
+	public void SendSwiped(View sender, SwipeDirection direction)
+	{
+		if ((Direction & direction) == 0) return;
+		if (Command?.CanExecute(CommandParameter) == true) Command.Execute(CommandParameter);
+		Swiped?.Invoke(sender, new SwipedEventArgs(CommandParameter, direction));
+	}
+}
+
+public class PanUpdatedEventArgs : EventArgs
+{
+	public PanUpdatedEventArgs(GestureStatus type, int gestureId, double totalx = 0, double totaly = 0) { StatusType = type; GestureId = gestureId; TotalX = totalx; TotalY = totaly; }
+	public GestureStatus StatusType { get; }
+	public int GestureId { get; }
+	public double TotalX { get; }
+	public double TotalY { get; }
+}
+
+public class PanGestureRecognizer : GestureRecognizer
+{
+	public int TouchPoints { get; set; } = 1;
+	public event EventHandler<PanUpdatedEventArgs> PanUpdated;
+	public void SendPan(View sender, GestureStatus status, double totalX, double totalY) => PanUpdated?.Invoke(sender, new PanUpdatedEventArgs(status, 1, totalX, totalY));
+}

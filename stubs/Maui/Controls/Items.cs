@@ -1,0 +1,314 @@
+// Stand-in for Microsoft.Maui.Controls' item views (ItemsView, CollectionView, CarouselView, ListView,
+// IndicatorView) and BindableLayout: one item view per item of ItemsSource, made from ItemTemplate or a
+// DataTemplateSelector with the item as its BindingContext, remade as an INotifyCollectionChanged source changes;
+// selection raises SelectionChanged and runs SelectionChangedCommand.
+using System.Collections;
+using System.Collections.Specialized;
+using System.Windows.Input;
+
+namespace Microsoft.Maui.Controls;
+
+/// <summary>Keeps a list of item views in step with an items source.</summary>
+internal sealed class ItemViews
+{
+	readonly Element _owner;
+	readonly Func<DataTemplate> _template;
+	readonly Func<object> _emptyView;
+	INotifyCollectionChanged _watched;
+	internal readonly List<(object item, View view)> Made = new();
+
+	internal ItemViews(Element owner, Func<DataTemplate> template, Func<object> emptyView = null)
+	{
+		_owner = owner;
+		_template = template;
+		_emptyView = emptyView;
+	}
+
+	internal Action<View> Added = _ => { };
+	internal Action<View> Removed = _ => { };
+
+	internal void Source(IEnumerable source)
+	{
+		if (_watched != null) _watched.CollectionChanged -= SourceChanged;
+		_watched = source as INotifyCollectionChanged;
+		if (_watched != null) _watched.CollectionChanged += SourceChanged;
+		Remake(source);
+	}
+
+	IEnumerable _source;
+
+	void SourceChanged(object sender, NotifyCollectionChangedEventArgs e)
+		=> Microsoft.Maui.ApplicationModel.MainThread.BeginInvokeOnMainThread(() => Remake(_source));
+
+	internal void Remake() => Remake(_source);
+
+	void Remake(IEnumerable source)
+	{
+		_source = source;
+		var items = source?.Cast<object>().ToList() ?? [];
+		var old = Made.ToList();
+		Made.Clear();
+		foreach (var item in items)
+		{
+			int reuse = old.FindIndex(pair => ReferenceEquals(pair.item, item) || (item is ValueType && Equals(pair.item, item)));
+			if (reuse >= 0) { Made.Add(old[reuse]); old.RemoveAt(reuse); continue; }
+			Made.Add((item, MakeView(item)));
+		}
+		foreach (var (_, view) in old) if (view != null) Removed(view);
+		foreach (var (_, view) in Made) if (view != null && view.Parent != _owner) Added(view);
+	}
+
+	View MakeView(object item)
+	{
+		var template = _template();
+		object content = template == null ? new Label { Text = item?.ToString() } : template.CreateContent(item, _owner);
+		if (content is ViewCell cell) content = cell.View;
+		if (content is not View view) return null;
+		view.BindingContext = item;
+		return view;
+	}
+}
+
+public class ViewCell : Element
+{
+	public View View { get; set; }
+}
+
+public abstract class ItemsLayout : BindableObject
+{
+	protected ItemsLayout(ItemsLayoutOrientation orientation) => Orientation = orientation;
+	public ItemsLayoutOrientation Orientation { get; }
+}
+
+public class LinearItemsLayout : ItemsLayout, IItemsLayout
+{
+	public LinearItemsLayout(ItemsLayoutOrientation orientation) : base(orientation) { }
+	public static readonly LinearItemsLayout Vertical = new(ItemsLayoutOrientation.Vertical);
+	public static readonly LinearItemsLayout Horizontal = new(ItemsLayoutOrientation.Horizontal);
+	public double ItemSpacing { get; set; }
+	public SnapPointsType SnapPointsType { get; set; }
+	public SnapPointsAlignment SnapPointsAlignment { get; set; }
+}
+
+public class GridItemsLayout : ItemsLayout, IItemsLayout
+{
+	public GridItemsLayout(ItemsLayoutOrientation orientation) : base(orientation) { }
+	public GridItemsLayout(int span, ItemsLayoutOrientation orientation) : base(orientation) => Span = span;
+	public int Span { get; set; } = 1;
+	public double VerticalItemSpacing { get; set; }
+	public double HorizontalItemSpacing { get; set; }
+}
+
+public enum SnapPointsType { None, Mandatory, MandatorySingle }
+public enum SnapPointsAlignment { Start, Center, End }
+
+public class SelectionChangedEventArgs : EventArgs
+{
+	public SelectionChangedEventArgs(IReadOnlyList<object> previousSelection, IReadOnlyList<object> currentSelection)
+	{ PreviousSelection = previousSelection; CurrentSelection = currentSelection; }
+	public IReadOnlyList<object> PreviousSelection { get; }
+	public IReadOnlyList<object> CurrentSelection { get; }
+}
+
+public abstract class ItemsView : View
+{
+	public static readonly BindableProperty ItemsSourceProperty = BindableProperty.Create(nameof(ItemsSource), typeof(IEnumerable), typeof(ItemsView),
+		propertyChanged: (bindable, oldValue, newValue) => ((ItemsView)bindable).Items.Source((IEnumerable)newValue));
+	public static readonly BindableProperty ItemTemplateProperty = BindableProperty.Create(nameof(ItemTemplate), typeof(DataTemplate), typeof(ItemsView),
+		propertyChanged: (bindable, oldValue, newValue) => ((ItemsView)bindable).Items.Source(((ItemsView)bindable).ItemsSource));
+	public static readonly BindableProperty EmptyViewProperty = BindableProperty.Create(nameof(EmptyView), typeof(object), typeof(ItemsView));
+	public static readonly BindableProperty RemainingItemsThresholdProperty = BindableProperty.Create(nameof(RemainingItemsThreshold), typeof(int), typeof(ItemsView), -1);
+	public static readonly BindableProperty VerticalScrollBarVisibilityProperty = BindableProperty.Create(nameof(VerticalScrollBarVisibility), typeof(ScrollBarVisibility), typeof(ItemsView));
+	public static readonly BindableProperty HorizontalScrollBarVisibilityProperty = BindableProperty.Create(nameof(HorizontalScrollBarVisibility), typeof(ScrollBarVisibility), typeof(ItemsView));
+
+	internal readonly ItemViews Items;
+
+	protected ItemsView()
+	{
+		Items = new ItemViews(this, () => ItemTemplate);
+		Items.Added = view => Adopt(view);
+		Items.Removed = view => Release(view);
+	}
+
+	public IEnumerable ItemsSource { get => (IEnumerable)GetValue(ItemsSourceProperty); set => SetValue(ItemsSourceProperty, value); }
+	public DataTemplate ItemTemplate { get => (DataTemplate)GetValue(ItemTemplateProperty); set => SetValue(ItemTemplateProperty, value); }
+	public object EmptyView { get => GetValue(EmptyViewProperty); set => SetValue(EmptyViewProperty, value); }
+	public int RemainingItemsThreshold { get => (int)GetValue(RemainingItemsThresholdProperty); set => SetValue(RemainingItemsThresholdProperty, value); }
+	public ScrollBarVisibility VerticalScrollBarVisibility { get => (ScrollBarVisibility)GetValue(VerticalScrollBarVisibilityProperty); set => SetValue(VerticalScrollBarVisibilityProperty, value); }
+	public ScrollBarVisibility HorizontalScrollBarVisibility { get => (ScrollBarVisibility)GetValue(HorizontalScrollBarVisibilityProperty); set => SetValue(HorizontalScrollBarVisibilityProperty, value); }
+	public ICommand RemainingItemsThresholdReachedCommand { get; set; }
+
+	public event EventHandler RemainingItemsThresholdReached;
+	public event EventHandler<ItemsViewScrolledEventArgs> Scrolled;
+
+	/// <summary>The item views made for the items, in order.</summary>
+	public IReadOnlyList<View> ItemViews => Items.Made.Select(m => m.view).ToList();
+
+	internal override IEnumerable<Element> LogicalChildren => base.LogicalChildren.Concat(Items.Made.Select(m => m.view).Where(v => v != null));
+
+	public void ScrollTo(int index, int groupIndex = -1, ScrollToPosition position = ScrollToPosition.MakeVisible, bool animate = true) { }
+	public void ScrollTo(object item, object group = null, ScrollToPosition position = ScrollToPosition.MakeVisible, bool animate = true) { }
+}
+
+public class ItemsViewScrolledEventArgs : EventArgs
+{
+	public double VerticalOffset { get; init; }
+	public int LastVisibleItemIndex { get; init; }
+}
+
+public class StructuredItemsView : ItemsView
+{
+	public static readonly BindableProperty ItemsLayoutProperty = BindableProperty.Create(nameof(ItemsLayout), typeof(IItemsLayout), typeof(StructuredItemsView),
+		defaultValueCreator: _ => LinearItemsLayout.Vertical);
+	public static readonly BindableProperty HeaderProperty = BindableProperty.Create(nameof(Header), typeof(object), typeof(StructuredItemsView),
+		propertyChanged: (bindable, oldValue, newValue) => ((Element)bindable).Swap(oldValue as Element, newValue as Element));
+	public static readonly BindableProperty FooterProperty = BindableProperty.Create(nameof(Footer), typeof(object), typeof(StructuredItemsView),
+		propertyChanged: (bindable, oldValue, newValue) => ((Element)bindable).Swap(oldValue as Element, newValue as Element));
+	public static readonly BindableProperty ItemSizingStrategyProperty = BindableProperty.Create(nameof(ItemSizingStrategy), typeof(ItemSizingStrategy), typeof(StructuredItemsView));
+
+	public IItemsLayout ItemsLayout { get => (IItemsLayout)GetValue(ItemsLayoutProperty); set => SetValue(ItemsLayoutProperty, value); }
+	public object Header { get => GetValue(HeaderProperty); set => SetValue(HeaderProperty, value); }
+	public object Footer { get => GetValue(FooterProperty); set => SetValue(FooterProperty, value); }
+	public ItemSizingStrategy ItemSizingStrategy { get => (ItemSizingStrategy)GetValue(ItemSizingStrategyProperty); set => SetValue(ItemSizingStrategyProperty, value); }
+
+	internal override IEnumerable<Element> LogicalChildren
+		=> new[] { Header as Element }.Concat(base.LogicalChildren).Append(Footer as Element).Where(e => e != null);
+}
+
+public interface IItemsLayout { }
+
+
+public class SelectableItemsView : StructuredItemsView
+{
+	public static readonly BindableProperty SelectionModeProperty = BindableProperty.Create(nameof(SelectionMode), typeof(SelectionMode), typeof(SelectableItemsView));
+	public static readonly BindableProperty SelectedItemProperty = BindableProperty.Create(nameof(SelectedItem), typeof(object), typeof(SelectableItemsView), null, BindingMode.TwoWay,
+		propertyChanged: (bindable, oldValue, newValue) => ((SelectableItemsView)bindable).SelectionWasChanged(oldValue, newValue));
+	public static readonly BindableProperty SelectionChangedCommandProperty = BindableProperty.Create(nameof(SelectionChangedCommand), typeof(ICommand), typeof(SelectableItemsView));
+	public static readonly BindableProperty SelectionChangedCommandParameterProperty = BindableProperty.Create(nameof(SelectionChangedCommandParameter), typeof(object), typeof(SelectableItemsView));
+
+	public SelectionMode SelectionMode { get => (SelectionMode)GetValue(SelectionModeProperty); set => SetValue(SelectionModeProperty, value); }
+	public object SelectedItem { get => GetValue(SelectedItemProperty); set => SetValue(SelectedItemProperty, value); }
+	public ICommand SelectionChangedCommand { get => (ICommand)GetValue(SelectionChangedCommandProperty); set => SetValue(SelectionChangedCommandProperty, value); }
+	public object SelectionChangedCommandParameter { get => GetValue(SelectionChangedCommandParameterProperty); set => SetValue(SelectionChangedCommandParameterProperty, value); }
+	public IList<object> SelectedItems { get; set; } = new List<object>();
+
+	public event EventHandler<SelectionChangedEventArgs> SelectionChanged;
+
+	void SelectionWasChanged(object oldValue, object newValue)
+	{
+		var previous = oldValue == null ? new List<object>() : new List<object> { oldValue };
+		var current = newValue == null ? new List<object>() : new List<object> { newValue };
+		SelectionChanged?.Invoke(this, new SelectionChangedEventArgs(previous, current));
+		var parameter = SelectionChangedCommandParameter;
+		if (SelectionChangedCommand?.CanExecute(parameter) == true) SelectionChangedCommand.Execute(parameter);
+	}
+}
+
+public class GroupableItemsView : SelectableItemsView
+{
+	public bool IsGrouped { get; set; }
+}
+
+public class CollectionView : GroupableItemsView { }
+
+public class CarouselView : ItemsView
+{
+	public static readonly BindableProperty PositionProperty = BindableProperty.Create(nameof(Position), typeof(int), typeof(CarouselView), 0, BindingMode.TwoWay,
+		propertyChanged: (bindable, oldValue, newValue) => ((CarouselView)bindable).PositionChanged?.Invoke(bindable, new PositionChangedEventArgs((int)oldValue, (int)newValue)));
+	public static readonly BindableProperty CurrentItemProperty = BindableProperty.Create(nameof(CurrentItem), typeof(object), typeof(CarouselView), null, BindingMode.TwoWay);
+	public static readonly BindableProperty IsSwipeEnabledProperty = BindableProperty.Create(nameof(IsSwipeEnabled), typeof(bool), typeof(CarouselView), true);
+	public static readonly BindableProperty LoopProperty = BindableProperty.Create(nameof(Loop), typeof(bool), typeof(CarouselView), true);
+
+	public int Position { get => (int)GetValue(PositionProperty); set => SetValue(PositionProperty, value); }
+	public object CurrentItem { get => GetValue(CurrentItemProperty); set => SetValue(CurrentItemProperty, value); }
+	public bool IsSwipeEnabled { get => (bool)GetValue(IsSwipeEnabledProperty); set => SetValue(IsSwipeEnabledProperty, value); }
+	public bool Loop { get => (bool)GetValue(LoopProperty); set => SetValue(LoopProperty, value); }
+	public IndicatorView IndicatorView { get; set; }
+	public LinearItemsLayout ItemsLayout { get; set; } = LinearItemsLayout.Horizontal;
+	public Thickness PeekAreaInsets { get; set; }
+	public event EventHandler<PositionChangedEventArgs> PositionChanged;
+}
+
+public class PositionChangedEventArgs : EventArgs
+{
+	public PositionChangedEventArgs(int previousPosition, int currentPosition) { PreviousPosition = previousPosition; CurrentPosition = currentPosition; }
+	public int PreviousPosition { get; }
+	public int CurrentPosition { get; }
+}
+
+public class IndicatorView : View
+{
+	public static readonly BindableProperty PositionProperty = BindableProperty.Create(nameof(Position), typeof(int), typeof(IndicatorView), 0, BindingMode.TwoWay);
+	public static readonly BindableProperty CountProperty = BindableProperty.Create(nameof(Count), typeof(int), typeof(IndicatorView));
+	public int Position { get => (int)GetValue(PositionProperty); set => SetValue(PositionProperty, value); }
+	public int Count { get => (int)GetValue(CountProperty); set => SetValue(CountProperty, value); }
+	public Microsoft.Maui.Graphics.Color IndicatorColor { get; set; }
+	public Microsoft.Maui.Graphics.Color SelectedIndicatorColor { get; set; }
+	public double IndicatorSize { get; set; } = 6;
+}
+
+public class ItemTappedEventArgs : EventArgs
+{
+	public ItemTappedEventArgs(object group, object item, int itemIndex) { Group = group; Item = item; ItemIndex = itemIndex; }
+	public object Group { get; }
+	public object Item { get; }
+	public int ItemIndex { get; }
+}
+
+public class SelectedItemChangedEventArgs : EventArgs
+{
+	public SelectedItemChangedEventArgs(object selectedItem, int selectedItemIndex) { SelectedItem = selectedItem; SelectedItemIndex = selectedItemIndex; }
+	public object SelectedItem { get; }
+	public int SelectedItemIndex { get; }
+}
+
+public class ListView : ItemsView
+{
+	public static readonly BindableProperty SelectedItemProperty = BindableProperty.Create(nameof(SelectedItem), typeof(object), typeof(ListView), null, BindingMode.OneWayToSource,
+		propertyChanged: (bindable, oldValue, newValue) => ((ListView)bindable).ItemSelected?.Invoke(bindable, new SelectedItemChangedEventArgs(newValue, -1)));
+	public object SelectedItem { get => GetValue(SelectedItemProperty); set => SetValue(SelectedItemProperty, value); }
+	public bool HasUnevenRows { get; set; }
+	public int RowHeight { get; set; } = -1;
+	public bool IsPullToRefreshEnabled { get; set; }
+	public bool IsRefreshing { get; set; }
+	public event EventHandler<SelectedItemChangedEventArgs> ItemSelected;
+	public event EventHandler<ItemTappedEventArgs> ItemTapped;
+
+	public void SendItemTapped(object item)
+	{
+		SelectedItem = item;
+		ItemTapped?.Invoke(this, new ItemTappedEventArgs(null, item, ItemsSource?.Cast<object>().ToList().IndexOf(item) ?? -1));
+	}
+}
+
+/// <summary>Attached ItemsSource/ItemTemplate for any layout: its children become one view per item.</summary>
+public static class BindableLayout
+{
+	public static readonly BindableProperty ItemsSourceProperty = BindableProperty.CreateAttached("ItemsSource", typeof(IEnumerable), typeof(BindableLayout),
+		propertyChanged: (bindable, oldValue, newValue) => For(bindable).Source((IEnumerable)newValue));
+	public static readonly BindableProperty ItemTemplateProperty = BindableProperty.CreateAttached("ItemTemplate", typeof(DataTemplate), typeof(BindableLayout),
+		propertyChanged: (bindable, oldValue, newValue) => For(bindable).Remake());
+	public static readonly BindableProperty ItemTemplateSelectorProperty = BindableProperty.CreateAttached("ItemTemplateSelector", typeof(DataTemplateSelector), typeof(BindableLayout),
+		propertyChanged: (bindable, oldValue, newValue) => For(bindable).Remake());
+	static readonly BindableProperty ItemViewsProperty = BindableProperty.CreateAttached("ItemViews", typeof(ItemViews), typeof(BindableLayout));
+
+	static ItemViews For(BindableObject bindable)
+	{
+		if (bindable.GetValue(ItemViewsProperty) is ItemViews existing) return existing;
+		var layout = (Layout)bindable;
+		var views = new ItemViews(layout, () => GetItemTemplateSelector(layout) ?? GetItemTemplate(layout))
+		{
+			Added = view => layout.Children.Add(view),
+			Removed = view => layout.Children.Remove(view),
+		};
+		bindable.SetValue(ItemViewsProperty, views);
+		return views;
+	}
+
+	public static void SetItemsSource(BindableObject b, IEnumerable value) => b.SetValue(ItemsSourceProperty, value);
+	public static IEnumerable GetItemsSource(BindableObject b) => (IEnumerable)b.GetValue(ItemsSourceProperty);
+	public static void SetItemTemplate(BindableObject b, DataTemplate value) => b.SetValue(ItemTemplateProperty, value);
+	public static DataTemplate GetItemTemplate(BindableObject b) => (DataTemplate)b.GetValue(ItemTemplateProperty);
+	public static void SetItemTemplateSelector(BindableObject b, DataTemplateSelector value) => b.SetValue(ItemTemplateSelectorProperty, value);
+	public static DataTemplateSelector GetItemTemplateSelector(BindableObject b) => (DataTemplateSelector)b.GetValue(ItemTemplateSelectorProperty);
+}

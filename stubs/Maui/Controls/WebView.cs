@@ -1,0 +1,89 @@
+// Stand-in for Microsoft.Maui.Controls.WebView and its sources: setting Source "loads" it (Navigating, then
+// Navigated with success unless a Navigating handler cancelled); nothing is fetched or drawn.
+namespace Microsoft.Maui.Controls;
+
+public abstract class WebViewSource : BindableObject { }
+
+public class UrlWebViewSource : WebViewSource
+{
+	public string Url { get; set; }
+	public override string ToString() => Url;
+}
+
+public class HtmlWebViewSource : WebViewSource
+{
+	public string Html { get; set; }
+	public string BaseUrl { get; set; }
+	public override string ToString() => BaseUrl ?? "(html)";
+}
+
+public enum WebNavigationEvent { Back = 1, Forward, NewPage, Refresh }
+public enum WebNavigationResult { Success = 1, Cancel, Timeout, Failure }
+
+public class WebNavigationEventArgs : EventArgs
+{
+	protected WebNavigationEventArgs(WebNavigationEvent navigationEvent, WebViewSource source, string url) { NavigationEvent = navigationEvent; Source = source; Url = url; }
+	public WebNavigationEvent NavigationEvent { get; }
+	public WebViewSource Source { get; }
+	public string Url { get; }
+}
+
+public class WebNavigatingEventArgs : WebNavigationEventArgs
+{
+	public WebNavigatingEventArgs(WebNavigationEvent navigationEvent, WebViewSource source, string url) : base(navigationEvent, source, url) { }
+	public bool Cancel { get; set; }
+}
+
+public class WebNavigatedEventArgs : WebNavigationEventArgs
+{
+	public WebNavigatedEventArgs(WebNavigationEvent navigationEvent, WebViewSource source, string url, WebNavigationResult result) : base(navigationEvent, source, url) => Result = result;
+	public WebNavigationResult Result { get; }
+}
+
+public class WebView : View
+{
+	public static readonly BindableProperty SourceProperty = BindableProperty.Create(nameof(Source), typeof(WebViewSource), typeof(WebView),
+		propertyChanged: (bindable, oldValue, newValue) => ((WebView)bindable).Load((WebViewSource)newValue));
+
+	readonly List<string> _history = new();
+
+	public WebViewSource Source { get => (WebViewSource)GetValue(SourceProperty); set => SetValue(SourceProperty, value); }
+	public bool CanGoBack => _history.Count > 1;
+	public event EventHandler<WebNavigatingEventArgs> Navigating;
+	public event EventHandler<WebNavigatedEventArgs> Navigated;
+
+	void Load(WebViewSource source)
+	{
+		if (source == null) return;
+		SendNavigation(source.ToString(), WebNavigationEvent.NewPage);
+	}
+
+	/// <summary>The page goes to url (the person followed a link, or Source was set).</summary>
+	public bool SendNavigation(string url, WebNavigationEvent navigationEvent = WebNavigationEvent.NewPage)
+	{
+		var source = Source;
+		var navigating = new WebNavigatingEventArgs(navigationEvent, source, url);
+		Navigating?.Invoke(this, navigating);
+		if (navigating.Cancel)
+		{
+			Navigated?.Invoke(this, new WebNavigatedEventArgs(navigationEvent, source, url, WebNavigationResult.Cancel));
+			return false;
+		}
+		_history.Add(url);
+		Navigated?.Invoke(this, new WebNavigatedEventArgs(navigationEvent, source, url, WebNavigationResult.Success));
+		return true;
+	}
+
+	public void GoBack()
+	{
+		if (!CanGoBack) return;
+		_history.RemoveAt(_history.Count - 1);
+		var url = _history[^1];
+		_history.RemoveAt(_history.Count - 1);
+		SendNavigation(url, WebNavigationEvent.Back);
+	}
+
+	public void Reload() { if (_history.Count > 0) { var url = _history[^1]; _history.RemoveAt(_history.Count - 1); SendNavigation(url, WebNavigationEvent.Refresh); } }
+
+	public Task<string> EvaluateJavaScriptAsync(string script) => Task.FromResult<string>(null);
+}
