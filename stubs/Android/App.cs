@@ -225,6 +225,7 @@ namespace Android.App
         protected internal virtual void OnPostResume() { }
         protected internal virtual void OnDestroy() => IsDestroyed = true;
         public virtual void OnWindowFocusChanged(bool hasFocus) { }
+        public virtual void OnBackPressed() => Finish();
         public void AddContentView(Android.Views.View view, Android.Views.ViewGroup.LayoutParams? layoutParams) => ContentViews.Add(view);
         public void Finish() => ActivityThread.Destroy(this);
     }
@@ -272,6 +273,9 @@ namespace Android.App
             activity.OnWindowFocusChanged(true);
             return activity;
         }
+
+        /// <summary>The phone's back button, for the activity on top.</summary>
+        public static void Back() => activities.LastOrDefault()?.OnBackPressed();
 
         /// <summary>Ends an activity (back out of it, or Finish).</summary>
         public static void Destroy(Activity activity)
