@@ -24,7 +24,7 @@ public interface INavigation
 	void RemovePage(Page page);
 }
 
-public class Page : VisualElement
+public partial class Page : VisualElement
 {
 	public static readonly BindableProperty TitleProperty = BindableProperty.Create(nameof(Title), typeof(string), typeof(Page));
 	public static readonly BindableProperty PaddingProperty = BindableProperty.Create(nameof(Padding), typeof(Thickness), typeof(Page));
