@@ -1,5 +1,3 @@
-using CommunityToolkit.Maui.Markup;
-using Microsoft.Maui.Controls.Shapes;
 
 namespace Aspire.Common.Models
 {

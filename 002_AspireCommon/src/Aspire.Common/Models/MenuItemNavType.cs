@@ -1,5 +1,3 @@
-using CommunityToolkit.Maui.Markup;
-using Microsoft.Maui.Controls.Shapes;
 
 namespace Aspire.Common.Models
 {
@@ -12,6 +10,9 @@ namespace Aspire.Common.Models
         InPlaceAngular,
         AngularAdminHeader,
         InPlaceNETPage,
+        AngularAdminItem,
+        Url,
+        None,
         Unset = -1
     }
 }

@@ -1,4 +1,3 @@
-using Aspire.Common.Attributes;
 
 namespace Aspire.Common.Models;
 

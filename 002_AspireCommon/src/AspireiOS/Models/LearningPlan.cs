@@ -1,7 +1,5 @@
-using Microsoft.Maui.Controls;
 using System.Text.Json;
 using System.Text.Json.Serialization;
-using Aspire.Common.INavigation;
 
 namespace Aspire.Common.Models;
 #nullable enable

@@ -4,7 +4,7 @@ using SQLite;
 
 namespace Aspire.Common.Models;
 
-public class VideoCoachingSettings : ObservableObject, IBaseModel
+public partial class VideoCoachingSettings : ObservableObject, IBaseModel
 {
     [ObservableProperty] [property: AutoIncrement, PrimaryKey] public int id;
     [ObservableProperty] public int decRosterID;

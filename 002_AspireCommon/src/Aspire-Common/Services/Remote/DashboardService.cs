@@ -1,5 +1,4 @@
 using Aspire.Common.Models;
-using Aspire.Common.Services.Local;
 
 namespace Aspire.Common.Services.Remote;
 

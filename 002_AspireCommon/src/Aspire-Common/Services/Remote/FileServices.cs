@@ -120,7 +120,7 @@ public class FileServices : IFileServices
     /// <summary>
     /// Gets the json web token that acts as a server token for uploading to the mediarecord api.
     /// </summary>
-    public async Task<string> GetRedisToken(string type, int genID)
+    public async Task<string> GetRedisToken(string type, int genID = -1)
     {
         var str = $"{{\"type\":\"{type}\",\"genericId\":{genID}}}";
         var values = new Dictionary<string, string>

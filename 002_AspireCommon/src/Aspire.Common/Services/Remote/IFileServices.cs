@@ -10,6 +10,6 @@ namespace Aspire.Common.Services.Remote
     {
         Task<MediaRecordResponse> UploadMediaRecordingAngular(string redisToken, string filePath, string method, int genericId = 0, string fileName = "", string fileNameWithExtension = "", string deleteVirtualPath = "", int genericType = 0);
         Task<MediaRecordData> GetRedisDataFor(string token);
-        Task<string> GetRedisToken(string type, int genID);
+        Task<string> GetRedisToken(string type, int genID = -1);
     }
 }

@@ -1,5 +1,4 @@
 using Aspire.Common.Models;
-using Aspire.Common.Services.General;
 using Aspire.Common.Utilities;
 using Microsoft.Maui.Storage;
 using System.Text.Json;

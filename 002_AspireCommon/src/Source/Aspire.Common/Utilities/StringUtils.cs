@@ -14,9 +14,9 @@ using Microsoft.Maui.Storage;
 
 namespace Aspire.Common.Utilities
 {
-    public class StringUtils
+    public static class StringUtils
     {
-        public static string GetLastURLPathFrom(string url)
+        public static string GetLastURLPathFrom(this string url)
         {
             return (url?.Split('/').LastOrDefault() ?? "").Split('?').First();
         }

@@ -5,6 +5,9 @@ namespace Aspire.Common.Services
 {
     public class TalrarelMessage
     {
+        public TalrarelMessage()
+        {
+        }
         public TalrarelMessage(string controlId, string messageType, object messageData)
         {
             ControlId = controlId;
@@ -25,15 +28,20 @@ namespace Aspire.Common.Services
     {
         public static void Register(object recipient, MessageHandler<object, TalrarelAppMessage> handler)
         {
-            WeakReferenceMessenger.Default.Register(recipient, (sender, appMessage) =>
+            WeakReferenceMessenger.Default.Register<TalrarelAppMessage>(recipient, (sender, appMessage) =>
             {
                 handler(sender, appMessage);
             });
         }
 
-        public static TalrarelAppMessage Send(string controlId, string messageType, object messageData) 
+        public static void Register<TMessage>(object recipient, MessageHandler<object, TMessage> handler) where TMessage : class
         {
-            return WeakReferenceMessenger.Default.Send(value: new TalrarelAppMessage(controlId, messageType, messageData));
+            WeakReferenceMessenger.Default.Register(recipient, handler);
+        }
+
+        public static TalrarelAppMessage Send(string controlId, string messageType, object messageData = null) 
+        {
+            return WeakReferenceMessenger.Default.Send(new TalrarelAppMessage(controlId, messageType, messageData));
         }
 
         public static void Unregister(object recipient)

@@ -24,12 +24,13 @@ namespace Aspire.Common.Services
             if(string.IsNullOrEmpty(SessionService.DBKey))
             {
                 SessionService.DBKey = System.Convert.ToBase64String(System.Text.Encoding.UTF8.GetBytes($"{Guid.NewGuid()}")); ;
+                File.Delete(DBPath); // a file left under a cleared key cannot be opened with the new one
             }
 
             SQLiteConnectionString _options = new SQLiteConnectionString(
                 DBPath, 
                 true, 
-                $"_##{System.Convert.FromBase64String(SessionService.DBKey)}##_",
+                $"_##{System.Text.Encoding.UTF8.GetString(System.Convert.FromBase64String(SessionService.DBKey))}##_",
                 null,
                 (c) => { c.Execute("PRAGMA cipher_compatibility = 3"); },
                 null

@@ -670,7 +670,7 @@ namespace Aspire.Common.Services
             try
             {
                 var postDict = new Dictionary<string, string> { { "uname", $"{username.Trim()}###{pkCourseID}" }, { "password", password } };
-                var returnData = await MobileRequest.GetRequest<LoginPMUserResponse>(path: $"api/mobile/login", additionalParams: postDict, requiresToken: false);
+                var returnData = await MobileRequest.GetRequest<LoginPMUserResponse>(endpoint: $"api/mobile/login", parameters: postDict, useAuth: false);
                 if (returnData != null && returnData.data != null)
                 {
                     dictReturn.Add("product_accessToken", returnData?.data?.token ?? "");

@@ -10,7 +10,7 @@ namespace Aspire.Common.Services.Remote
         public async Task<List<Announcement>> GetAnnouncementForModal(int popupOnly = 0, int pkAnnounceID = 0)
         {
             var additionalParams = new Dictionary<string, string>() { { "PopUpOnly", $"{popupOnly}" }, { "AnnounceID", $"{pkAnnounceID}" } };
-            List<Announcement> arrData = await MobileRequest.GetRequest<List<Announcement>>(path: "api/Announce/GetAnnouncementForModal", additionalParams: additionalParams);
+            List<Announcement> arrData = await MobileRequest.GetRequest<List<Announcement>>(endpoint: "api/Announce/GetAnnouncementForModal", parameters: additionalParams);
 
             if(arrData == null)
             {
@@ -22,7 +22,7 @@ namespace Aspire.Common.Services.Remote
         public async Task<bool> MarkAnnouncementAsRead(int pkAnnouceID, int type=0)
         {
             var additionalParams = new Dictionary<string, string>() { { "type", $"{type}" }, { "lastID", $"{pkAnnouceID}" } };
-            var data = await MobileRequest.GetRequest<bool>(path: "api/Announce/MarkAnnouncementAsRead", additionalParams: additionalParams);
+            var data = await MobileRequest.GetRequest<bool>(endpoint: "api/Announce/MarkAnnouncementAsRead", parameters: additionalParams);
 
             return data;
         }
