@@ -1,4 +1,5 @@
 // What a MAUI app project makes implicit, and the app's own namespaces its files use without a using.
+// What MAUI's SDK makes implicit in an app project (see ../shared/DESIGN.md, "Layout").
 global using System;
 global using System.Collections.Generic;
 global using System.IO;
@@ -16,3 +17,8 @@ global using Microsoft.Maui.Graphics;
 global using Microsoft.Maui.Storage;
 global using Aspire.Common;
 global using LoginSuccessMessage = Aspire.Common.Services.EmptyMessage;
+global using Microsoft.Maui.Controls;
+global using Microsoft.Maui.Controls.Hosting;
+global using Microsoft.Maui.Hosting;
+global using Microsoft.Maui.Graphics;
+global using Microsoft.Maui.Dispatching;
