@@ -6,6 +6,10 @@ using Aspire.Common.Utilities;
 using Aspire.Platforms.Android.Controls;
 using Microsoft.Maui.Controls;
 using Microsoft.Maui.Devices;
+using Aspire.Common.PlatformViews;
+using Aspire.Common.PlatformViews.Handlers;
+using Aspire.PlatformViews;
+using SkiaSharp.Views.Maui.Controls.Hosting;
 #if ANDROID34_0_OR_GREATER
 using AndroidX.Activity;
 #endif
@@ -17,6 +21,10 @@ public static class AppBuilderExtensions
 
     public static MauiAppBuilder ConfigureAspireMaui<T>(this MauiAppBuilder builder) where T : Application
     {
+        builder.UseMauiCommunityToolkit()
+            .UseSkiaSharp()
+            .UseMauiNativeCamera()
+            .UseQRScanner();
 
         builder.ConfigureFonts(fonts =>
         {
@@ -38,6 +46,7 @@ public static class AppBuilderExtensions
         builder.ConfigureMauiHandlers(handlers =>
         {
             handlers.AddHandler<WebView, AndroidWebViewHandler>();
+            handlers.AddHandler<FaceDetectionCameraView, FaceDetectionCameraViewHandler>();
 
             Microsoft.Maui.Handlers.EntryHandler.Mapper.AppendToMapping("NoUnderline", (handler, view) =>
             {

@@ -6,6 +6,8 @@ using Microsoft.Maui.ApplicationModel;
 using Microsoft.Maui.Controls;
 using Microsoft.Maui.Graphics;
 using System;
+using CommunityToolkit.Maui.Markup;
+using static CommunityToolkit.Maui.Markup.GridRowsColumns;
 using static Microsoft.Maui.Controls.VisualElement;
 
 namespace Aspire.Common.Pages
@@ -45,6 +47,96 @@ namespace Aspire.Common.Pages
         private Debouncer _NavigatedDebouncer;
 
         public Grid PageLayout { get; set; }
+
+        public NETAdminViewingView(IStatusIndicatorManager statusIndicator, IDomainService domainService, ITrainingService trainingService,
+            string title, string pageURL, Action openFlyout, bool isFlyoutEnabled = false, bool isClosable = true)
+        {
+            _StatusIndicator = statusIndicator;
+            _DomainService = domainService;
+            _TrainingService = trainingService;
+            _PageURL = pageURL;
+            _NavigatedDebouncer = new Debouncer(0.5);
+
+            _BackImage = new IconImage
+            {
+                Icon = openFlyout != null ? IconSet.fas_Bars : IconSet.fas_Chevron_Left,
+                IconSize = 25,
+                IconColor = ColorUtils.AppColor("TextColor")
+            };
+            _BackButtonContainer = new Border
+            {
+                Stroke = Colors.Transparent,
+                BackgroundColor = Colors.Transparent,
+                WidthRequest = 30,
+                HeightRequest = 30,
+                IsVisible = isFlyoutEnabled || isClosable,
+                Content = _BackImage
+            };
+            _BackButtonContainer.TapGesture(async () =>
+            {
+                if (openFlyout != null)
+                {
+                    openFlyout();
+                    return;
+                }
+                await Navigation.PopAsync();
+            });
+
+            _PageTitle = new Label
+            {
+                Text = title,
+                FontSize = 16,
+                FontAttributes = FontAttributes.Bold,
+                TextColor = ColorUtils.AppColor("TextColor")
+            };
+
+            _SimpleNav = new Border
+            {
+                Padding = 8,
+                StrokeThickness = 0,
+                BackgroundColor = ColorUtils.AppColor("CardColor"),
+                Content = new Grid
+                {
+                    ColumnDefinitions = Columns.Define(30, Star, 30),
+                    Children = { _BackButtonContainer.Column(0), _PageTitle.Column(1).Center() }
+                }
+            };
+
+            WebView = new Plugin.HybridWebView();
+            WebView.Navigating += Navigating;
+            WebView.Navigated += Navigated;
+            WebView.JSInvokedCSharp += RunCSharp;
+
+            _BackButton = new IconImage { Icon = IconSet.fas_Chevron_Left, IconSize = 25, IconColor = Color.FromRgb(174, 174, 178) };
+            _BackButton.TapGesture(() =>
+            {
+                if (WebView.CanGoBackward && WebView.Source.ToString() != _PageURL) WebView.GoBack();
+            });
+            _GoForwardButton = new IconImage { Icon = IconSet.fas_Chevron_Right, IconSize = 25, IconColor = Color.FromRgb(174, 174, 178) };
+            _GoForwardButton.TapGesture(() =>
+            {
+                if (WebView.CanGoForward) WebView.GoForward();
+            });
+            _HomeButton = new IconImage { Icon = IconSet.fas_House, IconSize = 25, IconColor = ColorUtils.AppColor("TextColor") };
+            _HomeButton.TapGesture(() => WebView.Source = _PageURL);
+
+            _BottomNavOptions = new Grid
+            {
+                Padding = 12,
+                ColumnDefinitions = Columns.Define(Star, Star, Star),
+                BackgroundColor = ColorUtils.AppColor("CardColor"),
+                Children = { _BackButton.Column(0), _HomeButton.Column(1), _GoForwardButton.Column(2) }
+            };
+
+            PageLayout = new Grid
+            {
+                RowDefinitions = Rows.Define(Auto, Star, Auto),
+                Children = { _SimpleNav.Row(0), WebView.Row(1), _BottomNavOptions.Row(2) }
+            };
+            Content = PageLayout;
+
+            LoadDashboard();
+        }
 
         ~NETAdminViewingView()
         {

@@ -20,7 +20,7 @@ public static class MauiProgram
 	{
 		var builder = MauiApp.CreateBuilder(useDefaults: true);
 		builder.UseMauiApp<App>()
-				.UseAspireCommon();
+				.ConfigureAspireMaui<App>();
 		return builder.Build();
 	}
 }

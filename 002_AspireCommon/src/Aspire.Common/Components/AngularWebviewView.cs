@@ -361,7 +361,7 @@ public class AngularWebviewView : ContentView, IStatusReadyPage
                 _Parent.PageLayout.Children.Remove(_lpTakeVideoAlert);
                 _OpeningWindow = true;
                 Navigation.PushModalAsync(
-                    PageFactory.MediaCapture($"/mr/learningplanvideoresponse{id}", type: false));
+                    PageFactory.MediaCapture($"/mr/learningplanvideoresponse{id}", isDeeplinkQuery: false));
             });
         _lpTakeVideoAlert.WidthRequest = (DeviceDisplay.Current.MainDisplayInfo.Width /
                                           DeviceDisplay.Current.MainDisplayInfo.Density) * .95;

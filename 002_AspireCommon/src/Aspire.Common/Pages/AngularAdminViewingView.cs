@@ -7,6 +7,7 @@ using Aspire.Common.Utilities;
 using Microsoft.Maui.Devices;
 using Aspire.Plugin.Services;
 using static Aspire.Common.Services.Remote.MobileRequest;
+using static CommunityToolkit.Maui.Markup.GridRowsColumns;
 
 namespace Aspire.Common.Pages
 {
@@ -28,6 +29,73 @@ namespace Aspire.Common.Pages
         readonly AngularWebviewView _AngView;
         bool _showingRotate = false;
         bool _alreadyDoingAction = false;
+
+        public AngularAdminViewingView(IStatusIndicatorManager statusIndicator, ITrainingService trainingService, IStatusReadyPage parent, string endpoint, string title,
+            Action? openFlyout = null, bool canAutoPlayVideo = true, bool isFromModal = false, bool isOnDashboardInPlace = false)
+        {
+            _statusIndicator = statusIndicator;
+            _TrainingService = trainingService;
+            _CleanUpDebounce = new Debouncer(0.5);
+
+            _BackImage = new IconImage
+            {
+                Icon = openFlyout != null ? IconSet.fas_Bars : IconSet.fas_Chevron_Left,
+                IconSize = 25,
+                IconColor = ColorUtils.AppColor("TextColor")
+            };
+            _BackButtonContainer = new Border
+            {
+                Stroke = Colors.Transparent,
+                BackgroundColor = Colors.Transparent,
+                WidthRequest = 30,
+                HeightRequest = 30,
+                Content = _BackImage
+            };
+            _BackButtonContainer.TapGesture(async () =>
+            {
+                await _BackButtonContainer.ScaleTo(0.95, 70);
+                await _BackButtonContainer.ScaleTo(1, 70);
+
+                if (openFlyout != null)
+                    openFlyout();
+                else if (isFromModal)
+                    await Navigation.PopModalAsync();
+                else
+                    await Navigation.PopAsync();
+            });
+
+            _PageTitle = new Label
+            {
+                Text = title,
+                FontSize = 16,
+                FontAttributes = FontAttributes.Bold,
+                TextColor = ColorUtils.AppColor("TextColor")
+            };
+
+            _SimpleNav = new Border
+            {
+                Padding = 8,
+                StrokeThickness = 0,
+                BackgroundColor = ColorUtils.AppColor("CardColor"),
+                Content = new Grid
+                {
+                    ColumnDefinitions = Columns.Define(30, Star, 30),
+                    Children = { _BackButtonContainer.Column(0), _PageTitle.Column(1).Center() }
+                }
+            };
+
+            _AngView = new AngularWebviewView(statusIndicator, trainingService, parent, canAutoPlayVideo, isFromModal, isOnDashboardInPlace, endpoint);
+            _AngView.WebView.Navigated += Navigated;
+            _AngView.WebView.JSInvokedCSharp += RunCSharpFromJS;
+            DeviceDisplay.Current.MainDisplayInfoChanged += DisplayChanged;
+
+            PageLayout = new Grid
+            {
+                RowDefinitions = Rows.Define(Auto, Star),
+                Children = { _SimpleNav.Row(0), _AngView.Row(1) }
+            };
+            Content = PageLayout;
+        }
 
         private void DisplayChanged(object? sender, DisplayInfoChangedEventArgs e)
         {

@@ -9,6 +9,8 @@ using Aspire.Common.ViewModels;
 
 using CommunityToolkit.Maui.Markup;
 using CommunityToolkit.Mvvm.Messaging;
+using Microsoft.Maui.Controls.Shapes;
+using static CommunityToolkit.Maui.Markup.GridRowsColumns;
 using SkiaSharp.Extended.UI.Controls;
 using Aspire.Plugin.Models;
 using Aspire.Plugin.Services;
@@ -54,16 +56,108 @@ public class HandshakePage : ContentPage, IStatusReadyPage
     bool _ShouldSlideUpClientUrlEntry = false;
     bool _SupercedeLogoChange = false;
 
-    public HandshakePage()
+    public HandshakePage(IKeyboardService kbService, IDomainService domainService, IDashboardService dashService, HandshakeViewModel viewModel)
     {
         // Styling
         BackgroundColor = Colors.Black;
 
         // Data
-        _ViewModel = new HandshakeViewModel();
-        _DomainService = ServiceResolver.GetService<IDomainService>();
-        _DashService = ServiceResolver.GetService<IDashboardService>();
-        _KBService = DependencyService.Get<IKeyboardService>();
+        _ViewModel = viewModel;
+        _DomainService = domainService;
+        _DashService = dashService;
+        _KBService = kbService;
+
+        // Layout
+        _Instructions = new Label
+        {
+            Text = LanguageService.Instance["Enter your company's Aspire address"],
+            FontSize = 16,
+            HorizontalTextAlignment = TextAlignment.Center
+        };
+        _Instructions.SetDynamicResource(Label.TextColorProperty, "TextColor");
+
+        _ClientUrlEntry = new StyledEntry
+        {
+            Placeholder = LanguageService.Instance["Company address"],
+            Keyboard = Keyboard.Url,
+            IsTextPredictionEnabled = false,
+            IsSpellCheckEnabled = false
+        };
+        _ClientUrlEntry.TextChanged += ClientUrlChanged;
+        _ClientUrlEntry.TextHardReset += ClientUrlHardReset;
+
+        _EntryLayout = new Grid
+        {
+            ColumnDefinitions = Columns.Define(Star, 50),
+            Children = { _ClientUrlEntry.Column(0).ColumnSpan(2) }
+        };
+
+        _Submit = new CommonButton { ButtonType = CommonButtonType.Filled, Text = LanguageService.Instance["Submit"].ToString() };
+        _Submit.Clicked += SubmitClicked;
+
+        _QR = new CommonButton { ButtonType = CommonButtonType.Outlined, Icon = IconSet.fas_Camera, Text = LanguageService.Instance["Scan QR Code"] };
+        _QR.Clicked += ScanQRCode;
+
+        _Help = new CommonButton { ButtonType = CommonButtonType.Outlined, Icon = IconSet.fas_Question };
+        _Help.Clicked += HelpButtonClicked;
+
+        _Scanner = PageFactory.Scanner();
+        _Scanner.Instructions = LanguageService.Instance["Scan your company's QR code"];
+        _Scanner.ScannedCode += ScannedCode;
+
+        _UserInteractionLayout = new VerticalStackLayout
+        {
+            Spacing = 16,
+            Children =
+            {
+                _Instructions,
+                _EntryLayout,
+                _Submit,
+                new HorizontalStackLayout { Spacing = 16, Children = { _QR, _Help } }.CenterHorizontal()
+            }
+        };
+
+        _UserInteractionSection = new Border
+        {
+            Padding = new Thickness(24, 24, 24, 40),
+            StrokeShape = new RoundRectangle { CornerRadius = new CornerRadius(24, 24, 0, 0) },
+            Content = _UserInteractionLayout
+        };
+        _UserInteractionSection.SetDynamicResource(BackgroundColorProperty, "PageColor");
+
+        _LoadingContainer = new Border
+        {
+            StrokeThickness = 0,
+            BackgroundColor = Colors.Transparent,
+            Margin = new Thickness(0, 0, 0, 24)
+        };
+
+        var acceptCopy = new CommonButton { ButtonType = CommonButtonType.Filled, Text = LanguageService.Instance["Use copied link"] };
+        acceptCopy.Clicked += (s, e) => Clipboard_AcceptCopyFromClipBoard();
+        var declineCopy = new CommonButton { ButtonType = CommonButtonType.Text, Text = LanguageService.Instance["Enter manually"] };
+        declineCopy.Clicked += (s, e) => Clipboard_DeclineCopyFromClipBoard();
+        var copyQuestion = new Label
+        {
+            Text = LanguageService.Instance["Use the company link you copied?"],
+            FontSize = 16,
+            HorizontalTextAlignment = TextAlignment.Center
+        };
+        copyQuestion.SetDynamicResource(Label.TextColorProperty, "TextColor");
+        var copyCard = new Border
+        {
+            Padding = 24,
+            StrokeShape = new RoundRectangle { CornerRadius = 16 },
+            Content = new VerticalStackLayout { Spacing = 16, Children = { copyQuestion, acceptCopy, declineCopy } }
+        };
+        copyCard.SetDynamicResource(BackgroundColorProperty, "PageColor");
+        _AcceptCopyFromClipBoard = copyCard;
+
+        PageLayout = new Grid
+        {
+            RowDefinitions = Rows.Define(Star, Auto),
+            Children = { _UserInteractionSection.Row(1) }
+        };
+        Content = PageLayout;
     }
 
     ~HandshakePage()

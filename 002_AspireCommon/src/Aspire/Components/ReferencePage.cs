@@ -16,7 +16,7 @@ namespace Aspire.Common.Pages
 {
     public class ReferencePage : AngularWebviewPage
     {
-        public ReferencePage(IStatusIndicatorManager indicatorManager, ITrainingService trainingService, IAnnouncementService announcementService, int referenceId) : base(indicatorManager, trainingService, announcementService, hasNavBar: false, canExportPage: true, canWidenWebview: false, showEmailButton: false)
+        public ReferencePage(IStatusIndicatorManager indicatorManager, ITrainingService trainingService, IAnnouncementService announcementService, int referenceId) : base(indicatorManager, trainingService, announcementService, shouldDoSpecialHideOfNav: false)
         {
             PageTitle.Text = LangService[LanguageServiceTags.Reference].ToString();
             NavBar.IsBackEnabled = true;

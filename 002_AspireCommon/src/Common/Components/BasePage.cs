@@ -7,6 +7,7 @@ using CommunityToolkit.Maui.Behaviors;
 using CommunityToolkit.Maui.Core;
 using CommunityToolkit.Maui.Markup;
 using CommunityToolkit.Mvvm.Messaging;
+using static CommunityToolkit.Maui.Markup.GridRowsColumns;
 
 namespace Aspire.Common.Components;
 
@@ -20,8 +21,8 @@ public class BasePage : ContentPage, IStatusReadyPage {
     public static readonly BindableProperty StatusStyleProperty =
         BindableProperty.Create(nameof(StatusStyle), typeof(StatusBarStyle), typeof(BasePage), StatusBarStyle.Default, BindingMode.OneWay);
 
-    private readonly IAnnouncementService _annouceService = PageFactory.GetAnnouncementService();
-    private readonly IStatusIndicatorManager _statusIndicator = PageFactory.GetStatusIndicatorManager();
+    private readonly IAnnouncementService _annouceService;
+    private readonly IStatusIndicatorManager _statusIndicator;
 
     public Color StatusBarColor { get => (Color)GetValue(StatusBarColorProperty); set => SetValue(StatusBarColorProperty, value); }
     public StatusBarStyle StatusStyle { get => (StatusBarStyle)GetValue(StatusStyleProperty); set => SetValue(StatusStyleProperty, value); }
@@ -45,7 +46,31 @@ public class BasePage : ContentPage, IStatusReadyPage {
 
     private readonly Grid _titleView;
 
+    public BasePage(IStatusIndicatorManager statusIndicator, IAnnouncementService announcementService, bool showNavBar = true, bool termsApplicable = true)
+    {
+        _statusIndicator = statusIndicator;
+        _annouceService = announcementService;
+        TermsApplicablePage = termsApplicable;
 
+        NavBar = new NavBar();
+        Page = new ContentView();
+        PageTitle = new Label { FontSize = 16, FontAttributes = FontAttributes.Bold };
+        PageTitle.SetDynamicResource(Label.TextColorProperty, "TextColor");
+        _titleView = new Grid();
+        SetupNavBar();
+
+        PageLayout = new Grid
+        {
+            RowDefinitions = Rows.Define(Auto, Star),
+            Children = { NavBar.Row(0), Page.Row(1) }
+        };
+        Content = PageLayout;
+
+        if (!showNavBar)
+        {
+            HideNavBar(true, false);
+        }
+    }
 
     protected override void OnAppearing() {
         base.OnAppearing();

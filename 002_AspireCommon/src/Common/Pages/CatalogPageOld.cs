@@ -14,6 +14,6 @@ public class CatalogPageOld : BasePage
         StatusStyle = SessionService.IsDarkModeOn ? StatusBarStyle.LightContent : StatusBarStyle.DarkContent;
 
         HideNavBar();
-        Page.Content = PageFactory.CatalogView(hideNavBar: true, paramsExtras: extraParams);
+        Page.Content = PageFactory.CatalogView(isBackEnabled: true, extraParams: extraParams);
     }
 }

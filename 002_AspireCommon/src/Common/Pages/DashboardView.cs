@@ -23,6 +23,31 @@ public class DashboardView : RefreshView, IStatusReadyPage
     
     private LanguageService LangService => LanguageService.Instance;
     
+    public DashboardView(DashboardViewModel dashVM)
+    {
+        _DashVM = dashVM;
+
+        _ContentLayout = new VerticalStackLayout
+        {
+            Spacing = 16,
+            Padding = new Thickness(0, 0, 0, 24)
+        };
+
+        _ContentScroll = new ScrollView
+        {
+            Content = _ContentLayout
+        };
+
+        PageLayout = new Grid
+        {
+            Children = { _ContentScroll }
+        };
+
+        Content = PageLayout;
+        Command = new Command(OnRefresh);
+        IsRefreshing = true;
+    }
+
     ~DashboardView()
     {
         AppMessagingService.Unregister(this);

@@ -41,7 +41,7 @@ namespace Aspire.Common.Utilities
             return new LearningPlanPage(new StatusIndicatorManager(), new AnnouncementService(), viewModel);
         }
 
-        public static SigningPage ESignPage(int esignId, string rosterId)
+        public static SigningPage ESignPage(int esignId, string rosterId = "")
         {
                 var extraParams = new Dictionary<string, object>
                 {
@@ -87,12 +87,12 @@ namespace Aspire.Common.Utilities
 
         #region Catalog
 
-        public static CatalogPageOld Catalog(string extraParams)
+        public static CatalogPageOld Catalog(string extraParams = "")
         {
             return new CatalogPageOld(new StatusIndicatorManager(), new AnnouncementService(), extraParams);
         }
 
-        public static CatalogViewOld CatalogView(bool isBackEnabled, string extraParams, Action backAction)
+        public static CatalogViewOld CatalogView(bool isBackEnabled, string extraParams = "", Action backAction = null!)
         {
             return new CatalogViewOld(new StatusIndicatorManager(), new DomainService(), new TrainingService(), extraParams, isBackEnabled, backAction);
         }
@@ -106,7 +106,7 @@ namespace Aspire.Common.Utilities
             return new PendingTasksPage(new StatusIndicatorManager(), new AnnouncementService());
         }
 
-        public static PendingTasksView PendingTasksView(bool backEnabled, Action backAction)
+        public static PendingTasksView PendingTasksView(bool backEnabled = true, Action backAction = null!)
         {
             return new PendingTasksView(new PendingTasksViewModel(new PendingTasksService()), backEnabled, backAction);
         }
@@ -115,7 +115,7 @@ namespace Aspire.Common.Utilities
 
         #region ResourceViewer
 
-        public static ResourceViewerPage ResourceViewer(int resourceId, int targetId)
+        public static ResourceViewerPage ResourceViewer(int resourceId, int targetId = 0)
         {
             return new ResourceViewerPage(new StatusIndicatorManager(), new TrainingService(), new AnnouncementService(), resourceId, targetId);
         }
@@ -295,7 +295,7 @@ namespace Aspire.Common.Utilities
 
         public static AnnouncementPage Announcement(int pkAnnouceId = 0, bool isFromModal = false)
         {
-            return new AnnouncementPage(new StatusIndicatorManager(), new TrainingService(), new AnnouncementService(), pkAnnouceId, false, isClosable: true, willDisplayAsModal: isFromModal);
+            return new AnnouncementPage(new StatusIndicatorManager(), new TrainingService(), new AnnouncementService(), pkAnnouceId, false, isFromModal: isFromModal);
         }
 
         public static AnnouncementListPopupPage Announcements(List<RemoteNotification> announcements)
@@ -309,7 +309,7 @@ namespace Aspire.Common.Utilities
 
         public static TermsAndConditionsPage TermsPage()
         {
-            return new TermsAndConditionsPage(new StatusIndicatorManager(), new AnnouncementService(), isRevokeEnabled: true);
+            return new TermsAndConditionsPage(new StatusIndicatorManager(), new AnnouncementService(), shouldDoSpecialHideOfNav: true);
         }
 
         #endregion Terms
@@ -327,7 +327,7 @@ namespace Aspire.Common.Utilities
 
         public static ForgotPasswordPage ForgotPassword()
         {
-            return new ForgotPasswordPage(new StatusIndicatorManager(), new AnnouncementService(), new SignupService(), isClosable:true);
+            return new ForgotPasswordPage(new StatusIndicatorManager(), new AnnouncementService(), new SignupService(), shouldDoSpecialHideOfNav: true);
         }
 
         #endregion ForgotPassword
@@ -343,16 +343,16 @@ namespace Aspire.Common.Utilities
 
         #region WebPages
 
-        public static AngularAdminViewingPage AdminPage(string title, string endpoint, bool isModal)
+        public static AngularAdminViewingPage AdminPage(string title, string endpoint, bool isModal = false)
         {
             return new AngularAdminViewingPage(new StatusIndicatorManager(), new TrainingService(), new AnnouncementService(), endpoint, title, 
-                isFlyoutEnabled:false, isClosable:true, isModal);
+                isModal);
         }
 
         public static AngularAdminViewingView AdminView(IStatusReadyPage parent, string title, string endpoint, Action? openFlyout = null, bool isFromModal = false, bool isOnDashboardInPlace = true)
         {
             return new AngularAdminViewingView(new StatusIndicatorManager(), new TrainingService(), parent, endpoint, title, 
-                openFlyout, isClosable: true, isFromModal, isOnDashboardInPlace);
+                openFlyout, true, isFromModal, isOnDashboardInPlace);
         }
 
         public static NETAdminViewingPage NetAdminPage(string title, string pageUrl, bool isModal)
@@ -382,7 +382,7 @@ namespace Aspire.Common.Utilities
 
         public static AngularPDFViewerPage PDFViewerPage(string pdfURL)
         {
-            return new AngularPDFViewerPage(new StatusIndicatorManager(), new AnnouncementService(), pdfURL, isClosable: true);
+            return new AngularPDFViewerPage(new StatusIndicatorManager(), new AnnouncementService(), pdfURL, shouldDoSpecialHideOfNav: true);
         }
 
         #endregion PDFViewer
@@ -393,7 +393,7 @@ namespace Aspire.Common.Utilities
         {
             return new VideoCoachingPage(willDisplayAsModal, new StatusIndicatorManager(), new AnnouncementService(),
                 new VideoCoachingSettingsViewModel(), new VideoCoachingViewModel(new VideoCoachingService(), new FileServices()),
-                isClosable: true);
+                shouldDoSpecialHideOfNav: true);
         }
 
         public static VideoCoachingPastRecordingsPopupPage VideoCoachingPastRecordings()

@@ -1,4 +1,5 @@
 using Aspire.Common.Models;
+using Aspire.Common.Utilities;
 
 namespace Aspire.Common.Services.Remote;
 
@@ -6,9 +7,22 @@ public class CourseDetailService : ICourseDetailService
 {
     public async Task<CourseDetail> GetDetailsForCourseWithId(int id)
     {
-        await Task.Delay(500);
+        var parameters = new Dictionary<string, string>()
+        {
+            { "id", $"{id}" },
+        };
+
+        var courses = await MobileRequest.GetRequest<List<Course>>(APIEndpoint.GetCourseDetails, parameters, true);
 
         var courseDetail = new CourseDetail();
+
+        if (courses != null && courses.Count > 0)
+        {
+            var course = courses.First();
+            courseDetail.Id = course.pkMiniCourseID;
+            courseDetail.Title = course.strMiniCourseName;
+            courseDetail.BannerImageUrl = string.IsNullOrEmpty(course.strImageURL) ? string.Empty : StringUtils.ValidateImageUrlString(course.strImageURL);
+        }
 
         return courseDetail;
     }

@@ -29,14 +29,14 @@ public class LoginPage : BasePage
         Padding = new Thickness(40, 0, 40, 0)
     };
 
-    private readonly StyledEntry _usernameEntry = new(cornerRadius: -1)
+    private readonly StyledEntry _usernameEntry = new(heightRequest: -1)
     {
         Keyboard = Keyboard.Email,
         IsTextPredictionEnabled = false,
         IsSpellCheckEnabled = false,
     };
 
-    private readonly StyledEntry _passwordEntry = new(cornerRadius: -1)
+    private readonly StyledEntry _passwordEntry = new(heightRequest: -1)
     {
         IsPassword = true,
         IsTextPredictionEnabled = false,

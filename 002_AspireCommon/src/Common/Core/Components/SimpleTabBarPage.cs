@@ -13,6 +13,7 @@ using CommunityToolkit.Maui.Behaviors;
 using CommunityToolkit.Maui.Core;
 using CommunityToolkit.Maui.Markup;
 using CommunityToolkit.Mvvm.Messaging;
+using static CommunityToolkit.Maui.Markup.GridRowsColumns;
 using Microsoft.Maui;
 using Microsoft.Maui.ApplicationModel;
 using Microsoft.Maui.Controls;
@@ -48,6 +49,83 @@ public class SimpleTabBarPage : ContentPage, IStatusReadyPage {
     public ObservableCollection<MenuItemModel> MenuItems { get; set; }
 
     public bool TermsApplicablePage { get; set; }
+
+    public SimpleTabBarPage(IStatusIndicatorManager statusIndicator, IDomainService domainService, IAnnouncementService announcementService) {
+        _statusIndicator = statusIndicator;
+        _DomainService = domainService;
+        _annouceService = announcementService;
+        TermsApplicablePage = true;
+        MenuItems = new ObservableCollection<MenuItemModel>();
+        _statusBarBehavior = UIUtils.DetermineStatusBarBehavior();
+
+        Page = new ContentView();
+
+        _TabBar = new SimpleTabBar();
+        _TabBar.RequestedTab += NavFromTabBar;
+
+        _Flyout = new SimpleFlyout();
+        _Flyout.RequestedFlyoutItem += NavFromFlyout;
+
+        _BrandImage = new Image { HeightRequest = 60, Aspect = Aspect.AspectFit };
+        _BrandImageBG = new Border {
+            Padding = 12,
+            StrokeThickness = 0,
+            StrokeShape = new RoundRectangle { CornerRadius = Common.Utilities.RUtils.GetInt("BrandImageCornerRadius") },
+            Content = _BrandImage
+        };
+
+        _SettingsIcon = new IconImage { Icon = IconSet.fas_Gear, IconSize = 25, Opacity = 0, IsEnabled = false };
+        _SettingsIcon.SetDynamicResource(IconImage.IconColorProperty, "TextColor");
+        _SettingsIcon.TapGesture(OpenSettings);
+
+        _VersionLabel = new Label { FontSize = 12 };
+        _VersionLabel.SetDynamicResource(Label.TextColorProperty, "TextColor");
+
+        _Logout = new FAB {
+            ButtonType = FABType.Extended,
+            Icon = IconSet.fas_Right_From_Bracket,
+            Text = LanguageService.Instance["SignOut"].ToString(),
+            Opacity = 0,
+            IsEnabled = false
+        };
+
+        _FlyoutContainer = new Grid {
+            Padding = new Thickness(16, 48, 16, 24),
+            RowSpacing = 16,
+            RowDefinitions = Rows.Define(Auto, Star, Auto, Auto),
+            ColumnDefinitions = Columns.Define(Star, Auto),
+            Children = {
+                _BrandImageBG.Row(0).Column(0),
+                _SettingsIcon.Row(0).Column(1).CenterVertical(),
+                _Flyout.Row(1).ColumnSpan(2),
+                _VersionLabel.Row(2).ColumnSpan(2),
+                _Logout.Row(3).ColumnSpan(2).Start()
+            }
+        };
+        _FlyoutContainer.SetDynamicResource(BackgroundColorProperty, "SlideOutColor");
+
+        _MainContentLayout = new Grid {
+            RowDefinitions = Rows.Define(Star, Auto),
+            Children = { Page.Row(0).RowSpan(2) }
+        };
+        _MainContentBorder = new Border {
+            StrokeThickness = 0,
+            Stroke = Microsoft.Maui.Graphics.Colors.Transparent,
+            Content = _MainContentLayout
+        };
+        _MainContentBorder.SetDynamicResource(BackgroundColorProperty, "PageColor");
+
+        _HideFlyoutView = new BoxView { Color = Microsoft.Maui.Graphics.Colors.Transparent };
+        _HideFlyoutView.TapGesture(CloseFlyout);
+
+        _MoreMenuSoloButton = new FAB { ButtonType = FABType.Regular, Icon = IconSet.fas_Bars, Margin = 16 };
+        _MoreMenuSoloButton.Clicked += OpenFlyout;
+
+        PageLayout = new Grid {
+            Children = { _FlyoutContainer, _MainContentBorder }
+        };
+        Content = PageLayout;
+    }
 
     protected override void OnAppearing() {
         base.OnAppearing();

@@ -44,12 +44,12 @@ public class CoursePage : BasePage
         StatusIndicatorManager = statusIndicatorManager;
 
         _CourseBrowserPopup = CourseBrowserPopup.Present(
-            CloseButtonTapped: () =>
+            cancel: () =>
             {
                 _isRecordingVideo = false;
                 PageLayout.Children.Remove(_CourseBrowserPopup);
             },
-            OpenButtonTapped: async () =>
+            viewContent: async () =>
             {
                 try
                 {
@@ -301,7 +301,7 @@ public class CoursePage : BasePage
                 _isRecordingVideo = true;
                 MainThread.BeginInvokeOnMainThread(() =>
                 {
-                    Navigation.PushModalAsync(PageFactory.MediaCapture($"/mr/{token}", isVideoRequested: true, allowSettings: false));
+                    Navigation.PushModalAsync(PageFactory.MediaCapture($"/mr/{token}", isDeeplinkQuery: true));
                 });
             });
         });
@@ -324,9 +324,9 @@ public class CoursePage : BasePage
 
                 bool fileUploaded = await ViewModel.UploadFile(fileResult, token);
                 if (fileUploaded)
-                    StatusIndicatorManager.ShowCompletedWithStatus(new WeakReference<IStatusReadyPage>(this));
+                    StatusIndicatorManager.ShowCompletedWithStatus(new WeakReference<IStatusReadyPage>(this), LangService["FileUploadedSuccessfully"]);
                 else
-                    StatusIndicatorManager.ShowErrorWithStatus(new WeakReference<IStatusReadyPage>(this));
+                    StatusIndicatorManager.ShowErrorWithStatus(new WeakReference<IStatusReadyPage>(this), LangService["Error"]);
 
                 // wait a second before dismissing the Status
                 await Task.Delay(1000);
@@ -379,7 +379,7 @@ public class CoursePage : BasePage
         _rotationFeedbackDebouncer.Debounce(() =>
         {
             int interval = 500;
-            StatusIndicatorManager.ShowRotateWithStatus(new WeakReference<IStatusReadyPage>(this));
+            StatusIndicatorManager.ShowRotateWithStatus(new WeakReference<IStatusReadyPage>(this), LangService["RotateForBestExp"]);
             Task.Run(async () =>
             {
                 await Task.Delay(interval);
@@ -406,7 +406,7 @@ public class CoursePage : BasePage
     {
         base.OnAppearing();
 
-        HideNavBar(hideMenuButtonAndGradient: true);
+        HideNavBar(pageContentFills: true);
         _isRecordingVideo = false;
     }
 

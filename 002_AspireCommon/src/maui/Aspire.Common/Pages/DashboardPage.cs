@@ -10,7 +10,7 @@ public class DashboardPage : BasePage
     readonly DashboardView _dashboard;
     public DashboardPage(IStatusIndicatorManager statusIndicator, IAnnouncementService annoucementService) : base(statusIndicator, annoucementService, true) 
     {
-        HideNavBar(hideMenuButtonAndGradient: true);
+        HideNavBar(pageContentFills: true);
         _dashboard = PageFactory.DashboardView(() => Navigation.PushAsync(Profile()));
         Page.Content = _dashboard;
     }

@@ -203,7 +203,7 @@ public class VideoCoachingPage : BasePage
             }
         }.Bottom().FillHorizontal());
 
-        _Instructions = new(onMaybeLater: new(async () =>
+        _Instructions = new(maybeLater: new(async () =>
         {
             _MaybeLater = true;
             await _Instructions.Navigation.PopModalAsync();
@@ -220,7 +220,7 @@ public class VideoCoachingPage : BasePage
                 });
             }
             
-        }), onAllowAccess: new(async () =>
+        }), beginCoaching: new(async () =>
         {
             PermissionStatus cameraStatus = await Permissions.RequestAsync<Permissions.Camera>();
             PermissionStatus micStatus = await Permissions.RequestAsync<Permissions.Microphone>();

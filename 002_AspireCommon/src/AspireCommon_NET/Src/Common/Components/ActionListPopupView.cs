@@ -16,6 +16,39 @@ public class ActionListPopupView : Popup
 
 	public ObservableCollection<PopupAction> ActionsList { get; set; }
 
+	public ActionListPopupView(string title, List<PopupAction> actions)
+	{
+		ActionsList = new ObservableCollection<PopupAction>(actions);
+
+		_Title = new Label()
+		{
+			Text = title,
+			FontSize = 18,
+			FontFamily = "MuliBold"
+		};
+
+		_Actions = new VerticalStackLayout()
+		{
+			Spacing = 16
+		};
+		BindableLayout.SetItemTemplate(_Actions, new DataTemplate(actionItemGrid));
+		BindableLayout.SetItemsSource(_Actions, ActionsList);
+
+		_ContentContainer = new Border()
+		{
+			Padding = 20,
+			StrokeThickness = 0,
+			Content = new VerticalStackLayout()
+			{
+				Spacing = 20,
+				Children = { _Title, _Actions }
+			}
+		};
+		_ContentContainer.SetDynamicResource(BackgroundColorProperty, "PopupColor");
+
+		Content = _ContentContainer;
+	}
+
 	private object actionItemGrid()
 	{
 		Grid view = new Grid()

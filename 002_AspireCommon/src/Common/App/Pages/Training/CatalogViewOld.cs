@@ -11,6 +11,8 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
 using System.Web;
+using CommunityToolkit.Maui.Markup;
+using static CommunityToolkit.Maui.Markup.GridRowsColumns;
 
 
 namespace Aspire.Common.Pages;
@@ -43,6 +45,80 @@ public class CatalogViewOld : ContentView, Components.IStatusReadyPage
     private Border? _lpTakeVideoAlert;
 
     private string _extraParams;
+
+    public CatalogViewOld(Components.IStatusIndicatorManager statusIndicator, IDomainService domainService, ITrainingService trainingService, string extraParams, bool isBackEnabled, Action backAction)
+    {
+        LangService = Services.LanguageService.Instance;
+        _statusIndicator = statusIndicator;
+        _domainService = domainService;
+        _trainingService = trainingService;
+        _extraParams = extraParams;
+
+        var backImage = new Components.IconImage { Icon = IconSet.fas_Chevron_Left, IconSize = 25, IconColor = ColorUtils.AppColor("TextColor") };
+        _BackButtonContainer = new Border
+        {
+            Stroke = Colors.Transparent,
+            BackgroundColor = Colors.Transparent,
+            WidthRequest = 30,
+            HeightRequest = 30,
+            IsVisible = isBackEnabled,
+            Content = backImage
+        };
+        _BackButtonContainer.TapGesture(async () =>
+        {
+            if (backAction != null)
+            {
+                backAction();
+                return;
+            }
+            await Navigation.PopAsync();
+        });
+
+        PageTitle = new Label
+        {
+            Text = LangService["Catalog"],
+            FontSize = 16,
+            FontAttributes = FontAttributes.Bold,
+            TextColor = ColorUtils.AppColor("TextColor")
+        };
+
+        _FiltersIcon = new Components.IconImage { Icon = IconSet.fas_Filter, IconSize = 25, IconColor = ColorUtils.AppColor("TextColor") };
+        _FiltersIcon.TapGesture(ToggleFilters);
+
+        _SimpleNav = new Border
+        {
+            Padding = 8,
+            StrokeThickness = 0,
+            BackgroundColor = ColorUtils.AppColor("CardColor"),
+            Content = new Grid
+            {
+                ColumnDefinitions = Columns.Define(30, Star, 30),
+                Children = { _BackButtonContainer.Column(0), PageTitle.Column(1).Center(), _FiltersIcon.Column(2) }
+            }
+        };
+
+        _webView = new Plugin.HybridWebView();
+        _webView.Navigating += Navigating;
+        _webView.Navigated += Navigated;
+        _webView.JSInvokedCSharp += RunCSharpFromJS;
+        _webView.TryingToOpenNewWindow += TryingToOpenNewWindow;
+        _webView.PopupWebViewWasShown += PopupShown;
+        _webView.PopupWebViewWasDismissed += PopupDismissed;
+
+        _webViewHolder = new Grid { Children = { _webView } };
+
+        PageLayout = new Grid
+        {
+            RowDefinitions = Rows.Define(Auto, Star),
+            Children = { _SimpleNav.Row(0), _webViewHolder.Row(1) }
+        };
+        Content = PageLayout;
+
+        Loaded += HasLoaded;
+        Unloaded += HasUnloaded;
+
+        Fetch();
+    }
 
     ~CatalogViewOld()
     {
