@@ -124,7 +124,7 @@ public class ResourceViewerPage : AngularWebviewPage
 
         _ContentLayout.Children.Add(_SimpleNav.Top());
         _ContentLayout.Children.Add(_CloseExtraModal);
-        Content = _ContentLayout;
+        Page.Content = _ContentLayout;
 
 		_CloseExtraModal.Margin = new Thickness(0, 110, 0, 0);
 		WebView.Margin = new Thickness(0, 105, 0, 0);

@@ -77,7 +77,7 @@ public class SettingsPage : BasePage
             }
         });
 
-        Content = _ContentLayout;
+        Page.Content = _ContentLayout;
 
 		_BiometricsButton.Clicked += ToggleBiometrics;
 		_ThemeChoice.ItemChosen += ThemeChosen;

@@ -133,6 +133,7 @@ namespace Aspire.Common.Platforms.Android
         {
             FirebaseMessaging.Instance.GetToken().AddOnSuccessListener(new OnTokenListener((token) => {
                 SessionService.CurrentNotificationToken = token;
+                AppMessagingService.Send("AspireMainActivity", "notif-token-perms-updated", token);
             }));
         }
         

@@ -87,7 +87,7 @@ public class RegisterPage : BasePage
         _ContentLayout.Add(_EntryContainer.Row(0));
         _ContentLayout.Add(_registerButton.Row(1));
         _Scroll.Content = _ContentLayout;
-        Content = _Scroll;
+        Page.Content = _Scroll;
     }
     protected override void OnAppearing()
     {

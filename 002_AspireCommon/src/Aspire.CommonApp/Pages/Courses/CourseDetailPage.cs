@@ -172,7 +172,7 @@ public class CourseDetailPage : BasePage
 
         _ContentScroll.Content = _ContentLayout;
 
-        Content = _ContentScroll;
+        Page.Content = _ContentScroll;
 
         _Back.Clicked += GoBack;
         _ToggleOptions.Clicked += ToggleOptions;

@@ -211,7 +211,7 @@ public class LoginPage : BasePage
 
         // Use the Grid as the content of the page
         _ContentScroll.Content = _contentGrid;
-        Content = _ContentScroll;
+        Page.Content = _ContentScroll;
 
         _BioLoginErrorAlert = UIUtils.Alert(LangService["BiometricError"].ToString(), LangService["BiometricErrorMessage"].ToString(),
                                         onOK: () => PageLayout.Children.Remove(_BioLoginErrorAlert),
