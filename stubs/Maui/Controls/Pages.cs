@@ -285,6 +285,12 @@ internal sealed class PageNavigation : INavigation
 	}
 }
 
+/// <summary>Stand-in plumbing (not a MAUI type): a modal page that lies over the page below without taking it off the
+/// screen, as the toolkit's popups do; the page below gets no Disappearing while it is shown.</summary>
+public interface IOverlayPage
+{
+}
+
 public interface IWindow
 {
 	void Created();
@@ -345,16 +351,16 @@ public class Window : NavigableElement, IWindow
 		Screen.Refresh();
 	}
 
-	/// <summary>The pages on the screen now: the top modal (or the window's page) and the current pages inside it.</summary>
+	/// <summary>The pages on the screen now: the top modal (or the window's page) and the current pages inside it;
+	/// overlays (the toolkit's popups) leave the page below them on the screen, and come after it.</summary>
 	internal List<Page> ShownPages()
 	{
 		var pages = new List<Page>();
-		var page = Modals.Count > 0 ? Modals[^1] : Page;
-		while (page != null)
-		{
-			pages.Add(page);
-			page = page is NavigationPage navigation ? navigation.CurrentPage : null;
-		}
+		var below = Modals.Count - 1;
+		while (below >= 0 && Modals[below] is IOverlayPage) below--;
+		foreach (var shown in Modals.Skip(below + 1).Prepend(below >= 0 ? Modals[below] : Page))
+			for (var page = shown; page != null; page = page is NavigationPage navigation ? navigation.CurrentPage : null)
+				pages.Add(page);
 		return pages;
 	}
 
