@@ -1,3 +1,4 @@
+using CommunityToolkit.Maui.Extensions;
 namespace Aspire.Common.Views;
 
 using System;

@@ -1,3 +1,4 @@
+using CommunityToolkit.Maui.Markup;
 using Aspire.Common.Components;
 using Aspire.Common.Services.Remote;
 

@@ -1,3 +1,4 @@
+using static CommunityToolkit.Maui.Markup.GridRowsColumns;
 using CommunityToolkit.Maui.Markup;
 using Aspire.Common.Components;
 using Aspire.Common.Models;

@@ -1,3 +1,4 @@
+using static CommunityToolkit.Maui.Markup.GridRowsColumns;
 using Aspire.Common.Utilities;
 using CommunityToolkit.Maui.Markup;
 

@@ -328,12 +328,14 @@ public class RadioButton : View
 	public static readonly BindableProperty ValueProperty = BindableProperty.Create(nameof(Value), typeof(object), typeof(RadioButton));
 	public static readonly BindableProperty GroupNameProperty = BindableProperty.Create(nameof(GroupName), typeof(string), typeof(RadioButton));
 	public static readonly BindableProperty TextColorProperty = TextProperties.TextColor<RadioButton>();
+	public static readonly BindableProperty ControlTemplateProperty = BindableProperty.Create(nameof(ControlTemplate), typeof(ControlTemplate), typeof(RadioButton));
 
 	public bool IsChecked { get => (bool)GetValue(IsCheckedProperty); set => SetValue(IsCheckedProperty, value); }
 	public object Content { get => GetValue(ContentProperty); set => SetValue(ContentProperty, value); }
 	public object Value { get => GetValue(ValueProperty); set => SetValue(ValueProperty, value); }
 	public string GroupName { get => (string)GetValue(GroupNameProperty); set => SetValue(GroupNameProperty, value); }
 	public Color TextColor { get => (Color)GetValue(TextColorProperty); set => SetValue(TextColorProperty, value); }
+	public ControlTemplate ControlTemplate { get => (ControlTemplate)GetValue(ControlTemplateProperty); set => SetValue(ControlTemplateProperty, value); }
 	public event EventHandler<CheckedChangedEventArgs> CheckedChanged;
 
 	/// <summary>Checking one radio button unchecks the others of its group under the same parent.</summary>

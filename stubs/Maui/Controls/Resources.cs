@@ -165,3 +165,13 @@ public abstract class DataTemplateSelector : DataTemplate
 
 	protected abstract DataTemplate OnSelectTemplate(object item, BindableObject container);
 }
+
+/// <summary>A template for a control's look; kept as set (nothing is drawn).</summary>
+public class ControlTemplate : DataTemplate
+{
+	public ControlTemplate() { }
+	public ControlTemplate(Func<object> createTemplate) : base(createTemplate) { }
+}
+
+/// <summary>Where a control template shows the control's content.</summary>
+public class ContentPresenter : View { }

@@ -29,6 +29,8 @@ public static class XamlLoader
 {
 	const string MauiNamespace = "http://schemas.microsoft.com/dotnet/2021/maui";
 	const string XamlNamespace = "http://schemas.microsoft.com/winfx/2009/xaml";
+	const string ToolkitNamespace = "http://schemas.microsoft.com/dotnet/2022/maui/toolkit";
+	static readonly string[] ToolkitClrNamespaces = ["CommunityToolkit.Maui.Views", "CommunityToolkit.Maui.Behaviors", "CommunityToolkit.Maui.Converters"];
 	static readonly string[] MauiClrNamespaces = ["Microsoft.Maui.Controls", "Microsoft.Maui.Controls.Shapes", "Microsoft.Maui.Graphics", "Microsoft.Maui"];
 	static readonly ConditionalWeakTable<object, Dictionary<string, object>> NameScopes = new();
 
@@ -121,7 +123,8 @@ public static class XamlLoader
 		void SetPropertyElement(object target, XElement child)
 		{
 			var parts = child.Name.LocalName.Split('.');
-			if (FindAttached(child.Name.NamespaceName, parts[0], parts[1], child) is { } attached)
+			var owner = ResolveType(XName.Get(parts[0], child.Name.NamespaceName), throwIfMissing: false);
+			if (owner != null && !owner.IsInstanceOfType(target) && BindableFor(owner, parts[1]) is { } attached)
 			{
 				((BindableObject)target).SetValue(attached, Create(child.Elements().First()));
 				return;
@@ -370,6 +373,7 @@ public static class XamlLoader
 			IEnumerable<string> candidates;
 			string assemblyName = null;
 			if (ns == MauiNamespace || ns == "") candidates = MauiClrNamespaces.Select(n => $"{n}.{name.LocalName}");
+			else if (ns == ToolkitNamespace) candidates = ToolkitClrNamespaces.Select(n => $"{n}.{name.LocalName}");
 			else if (ns.StartsWith("clr-namespace:"))
 			{
 				var parts = ns["clr-namespace:".Length..].Split(';');

@@ -1,3 +1,5 @@
+using static CommunityToolkit.Maui.Markup.GridRowsColumns;
+using CommunityToolkit.Maui.Markup;
 using System;
 using Aspire.Common.Components;
 using Aspire.Common.Services.Remote;

@@ -1,3 +1,5 @@
+using Microsoft.Maui.Controls.Shapes;
+using static CommunityToolkit.Maui.Markup.GridRowsColumns;
 using Aspire.Common.Components;
 using Aspire.Common.Resources;
 using Aspire.Common.Services;

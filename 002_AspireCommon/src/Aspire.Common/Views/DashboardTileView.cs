@@ -1,3 +1,5 @@
+using Microsoft.Maui.Controls.Shapes;
+using static CommunityToolkit.Maui.Markup.GridRowsColumns;
 using System.Runtime.CompilerServices;
 using Aspire.Common.Components;
 using Aspire.Common.Models;

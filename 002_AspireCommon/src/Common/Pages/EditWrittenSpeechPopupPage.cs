@@ -1,3 +1,4 @@
+using static CommunityToolkit.Maui.Markup.GridRowsColumns;
 using Aspire.Common.Components;
 using Aspire.Common.Models;
 using Aspire.Common.Services;
