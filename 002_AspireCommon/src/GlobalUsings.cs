@@ -20,5 +20,4 @@ global using LoginSuccessMessage = Aspire.Common.Services.EmptyMessage;
 global using Microsoft.Maui.Controls;
 global using Microsoft.Maui.Controls.Hosting;
 global using Microsoft.Maui.Hosting;
-global using Microsoft.Maui.Graphics;
 global using Microsoft.Maui.Dispatching;

@@ -3,6 +3,7 @@ using System.Security.Claims;
 using System.Text.Json;
 using Aspire.Common.Models;
 using Aspire.Common.Services;
+using Aspire.Common.Services.Device;
 using Aspire.Common.Utilities;
 using Aspire.Plugin.Utilities;
 using Xunit;
@@ -127,5 +128,29 @@ public class CoreTests : IDisposable
         Assert.Contains("MobileRequest.GET: https://demo.yardiaspire.com/api/x, ERROR MSG: refused", logs);
         Assert.Contains("{\"role\":\"superadmin\"}", logs);
         Assert.Contains(Path.Combine(_dataFolder, "logs", "aspire.log"), shared);
+    }
+
+    static string AnnouncementPush(int announcementId, string title, string immediate = "0") => JsonSerializer.Serialize(new RemoteNotification
+    {
+        Title = "New", Body = "You have announcements", Type = "3", TypeID = "0",
+        JSONStringExtraData = JsonSerializer.Serialize(new List<RemoteNotification>
+        {
+            new() { Type = "3", TypeID = announcementId.ToString(), JSONStringExtraData = JsonSerializer.Serialize(new AnnouncementPackage { title = title, immediate = immediate }) },
+        }),
+    });
+
+    [Fact]
+    public void AnAnnouncementPushIsShownOnceUnlessImmediate()
+    {
+        NotificationHistoryService.History = new();
+
+        var first = NotificationHistoryService.CheckAnnouncements(AnnouncementPush(31, "Office closed Friday"));
+        Assert.Equal(("Announcement", "Office closed Friday"), (first?.Title, first?.Body));
+
+        NotificationHistoryService.History = new();
+        NotificationHistoryService.LoadHistory();
+        Assert.Null(NotificationHistoryService.CheckAnnouncements(AnnouncementPush(31, "Office closed Friday")));
+        Assert.NotNull(NotificationHistoryService.CheckAnnouncements(AnnouncementPush(32, "New policy")));
+        Assert.NotNull(NotificationHistoryService.CheckAnnouncements(AnnouncementPush(31, "Office closed Friday", immediate: "1")));
     }
 }

@@ -1,8 +1,6 @@
 using Aspire.Common.Components;
-using Aspire.Common.Interfaces.ViewModels;
 using Aspire.Common.Models;
 using Aspire.Common.Services;
-using Aspire.Common.Services.API;
 using Aspire.Common.Services.Remote;
 using Aspire.Common.Utilities;
 using System;

@@ -1,5 +1,4 @@
 using Aspire.Common.Resources.Localization;
-using CommunityToolkit.Maui.Markup;
 using System.ComponentModel;
 using System.Globalization;
 

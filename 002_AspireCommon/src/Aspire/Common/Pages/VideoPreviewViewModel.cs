@@ -23,7 +23,7 @@ namespace Aspire.Common.Pages
       string virtualPath = Step.currentProgress.Replace("Completed-", "");
       string token = await _FileServices.GetRedisToken("mediarecorddelete", Step.pkStepID);
 
-      ServiceResponse response = await _FileServices.UploadMediaRecordingAngular(token, "", "mediarecorddelete", Step.pkStepID, "", "", virtualPath, 3);
+      MediaRecordResponse response = await _FileServices.UploadMediaRecordingAngular(token, "", "mediarecorddelete", Step.pkStepID, "", "", virtualPath, 3);
 
       return response.Status == "success";
     }
