@@ -293,8 +293,9 @@ namespace Android.App
             return (Service)Activator.CreateInstance(type)!;
         }
 
+        // The app's classes: those of the loaded assemblies built against Android.
         static IEnumerable<Type> Components() => AppDomain.CurrentDomain.GetAssemblies()
-            .Where(assembly => !assembly.IsDynamic)
+            .Where(assembly => !assembly.IsDynamic && assembly.GetReferencedAssemblies().Any(name => name.Name == typeof(Activity).Assembly.GetName().Name))
             .SelectMany(assembly => { try { return assembly.GetTypes(); } catch (ReflectionTypeLoadException e) { return e.Types.OfType<Type>(); } })
             .Where(t => !t.IsAbstract);
     }
