@@ -19,7 +19,7 @@ namespace Aspire.Common.ViewModels
             _ProfileService = profileService;
         }
 
-        public async Task<(string, string, bool)> UniqueCheck(string email, string username)
+        public async Task<(string Title, string Message, bool Success)> UniqueCheck(string email, string username)
         {
             //Email and Username Check
             var uniquenessCheck = await _SignupService.CheckUniquenessOf(email, username);
@@ -45,7 +45,7 @@ namespace Aspire.Common.ViewModels
         /// Finall registration
         /// </summary>
         /// <returns>Title, Message, Register Info</returns>
-        public async Task<(string, string, SignupResult?)> RegisterActual(
+        public async Task<(string Title, string message, SignupResult? Result)> RegisterActual(
             string username, string firstname, string lastname, string email)
         {
             //Go to Sign Up Service
@@ -70,7 +70,7 @@ namespace Aspire.Common.ViewModels
             }
         }
 
-        public async Task<(string, string, bool)> SendWelcomeLetter(int newRosterID, string nonHashPassword)
+        public async Task<(string Title, string Message, bool Success)> SendWelcomeLetter(int newRosterID, string nonHashPassword)
         {
             var welcomeRes = await _SignupService.SendWelcomeLetter(newRosterID, nonHashPassword);
             if (!welcomeRes)

@@ -7,7 +7,6 @@ using Aspire.Common.Services;
 using Aspire.Common.Services.Remote;
 using Aspire.Common.Utilities;
 using Aspire.Common.Views;
-using Aspire.Plugin.Interfaces;
 using Aspire.Plugin.Utilities;
 using Microsoft.Maui.Controls;
 using CommunityToolkit.Mvvm.Input;
@@ -15,15 +14,8 @@ using CommunityToolkit.Mvvm.ComponentModel;
 using Microsoft.Maui.ApplicationModel;
 using SQLite;
 using static Aspire.Common.Utilities.StringUtils;
-using static Aspire.Common.Utilities.FileSystemUtils;
 
 namespace Aspire.Common.ViewModels;
-
-public enum MRCaptureType
-{
-    Photo,
-    Video
-}
 
 public class VideoPhotoCaptureViewModel : BaseViewModel, IQueryAttributable
 {
