@@ -4,6 +4,7 @@ using System.Text.Json;
 using Aspire.Common.Models;
 using Aspire.Common.Services;
 using Aspire.Common.Services.Device;
+using Aspire.Common.Services.Remote;
 using Aspire.Common.Utilities;
 using Aspire.Plugin.Utilities;
 using Xunit;
@@ -14,10 +15,11 @@ namespace Aspire.Tests;
 public class CoreTests : IDisposable
 {
     readonly string _dataFolder = Directory.CreateTempSubdirectory("aspire-core-").FullName;
+    readonly string? _formerDataFolder = Environment.GetEnvironmentVariable("ASPIRE_DATA_DIR");
 
     public CoreTests() => Environment.SetEnvironmentVariable("ASPIRE_DATA_DIR", _dataFolder);
 
-    public void Dispose() => Environment.SetEnvironmentVariable("ASPIRE_DATA_DIR", null);
+    public void Dispose() => Environment.SetEnvironmentVariable("ASPIRE_DATA_DIR", _formerDataFolder);
 
     static string Token(int rosterId, DateTime expires) => new JwtSecurityTokenHandler().WriteToken(new JwtSecurityToken(
         claims: [new Claim("http://schemas.xmlsoap.org/ws/2005/05/identity/claims/sid", rosterId.ToString())],
@@ -37,6 +39,22 @@ public class CoreTests : IDisposable
 
         await SessionService.SaveAuth(Token(4711, DateTime.UtcNow.AddMinutes(-5)), "refresh-2");
         Assert.True(await SessionService.IsAuthTokenExpired());
+    }
+
+    [Fact]
+    public async Task SigningInWithAPasswordGivesASessionThatReadsTheProfile()
+    {
+        await ServerFixture.Start();
+        SessionService.CurrentClientDomain = ServerFixture.Host;
+
+        Assert.DoesNotContain("product_accessToken", await SessionService.DoManualLogin("jsmith", "wrong", 1001));
+        var tokens = await SessionService.DoManualLogin("jsmith", "Welcome1!", 1001);
+        await SessionService.SaveAuth(tokens["product_accessToken"], tokens["product_refreshToken"]);
+
+        Assert.Equal(24001, SessionService.RosterID);
+        Assert.False(await SessionService.IsAuthTokenExpired());
+        var user = await new ProfileService().GetUser();
+        Assert.Equal(("Jane", "jsmith"), (user.FirstName, user.UserName));
     }
 
     [Fact]
