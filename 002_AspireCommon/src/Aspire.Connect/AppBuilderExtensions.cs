@@ -22,6 +22,7 @@ public static class AppBuilderExtensions
     public static MauiAppBuilder ConfigureAspireMaui<T>(this MauiAppBuilder builder) where T : Application
     {
         builder.UseMauiCommunityToolkit()
+            .UseMauiCommunityToolkitMediaElement()
             .UseSkiaSharp()
             .UseMauiNativeCamera()
             .UseQRScanner();

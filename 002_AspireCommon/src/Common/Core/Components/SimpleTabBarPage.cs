@@ -464,6 +464,3 @@ public class SimpleTabBarPage : ContentPage, IStatusReadyPage {
     }
 }
 
-public readonly record struct ReceivedMessage {
-    public TalrarelMessage Message { get; init; }
-}
