@@ -29,14 +29,14 @@ public class LoginPage : BasePage
         Padding = new Thickness(40, 0, 40, 0)
     };
 
-    private readonly StyledEntry _usernameEntry = new(cornerRadius: -1)
+    private readonly StyledEntry _usernameEntry = new(heightRequest: -1)
     {
         Keyboard = Keyboard.Email,
         IsTextPredictionEnabled = false,
         IsSpellCheckEnabled = false,
     };
 
-    private readonly StyledEntry _passwordEntry = new(cornerRadius: -1)
+    private readonly StyledEntry _passwordEntry = new(heightRequest: -1)
     {
         IsPassword = true,
         IsTextPredictionEnabled = false,
@@ -211,7 +211,7 @@ public class LoginPage : BasePage
 
         // Use the Grid as the content of the page
         _ContentScroll.Content = _contentGrid;
-        Content = _ContentScroll;
+        Page.Content = _ContentScroll;
 
         _BioLoginErrorAlert = UIUtils.Alert(LangService["BiometricError"].ToString(), LangService["BiometricErrorMessage"].ToString(),
                                         onOK: () => PageLayout.Children.Remove(_BioLoginErrorAlert),
