@@ -1,2 +1,296 @@
-// Stand-in for the phone (see README): started by a later issue.
-System.Console.WriteLine("Aspire host stand-in");
+// Stand-in for the phone (see README): starts the app the way Android does, shows its screen as text on the
+// terminal and passes on the person's taps and typing. One UI thread: a loop over a queue, with a
+// SynchronizationContext over it installed as MainThread.UiContext; the terminal is read on another thread.
+//   dotnet run --project stubs/Host [-- deep-link-URL]
+using System.Collections;
+using System.Collections.Concurrent;
+using System.Reflection;
+using System.Text.Json;
+using Android.App;
+using Android.Content;
+using Firebase.Messaging;
+using Microsoft.Maui;
+using Microsoft.Maui.ApplicationModel;
+using Microsoft.Maui.Controls;
+using Application = Microsoft.Maui.Controls.Application;
+
+return new Aspire.Host.Phone(Console.In, Console.Out).Run(args.FirstOrDefault());
+
+namespace Aspire.Host
+{
+	/// <summary>The one UI thread: work posted from anywhere runs in order on the thread that runs the loop.</summary>
+	public sealed class UiThread : SynchronizationContext
+	{
+		readonly BlockingCollection<(SendOrPostCallback work, object? state)> _queue = new();
+
+		public int Pending => _queue.Count;
+
+		public override void Post(SendOrPostCallback work, object? state) => _queue.Add((work, state));
+
+		public override void Send(SendOrPostCallback work, object? state)
+		{
+			if (Current == this) { work(state); return; }
+			using var done = new ManualResetEventSlim();
+			Post(s => { try { work(s); } finally { done.Set(); } }, state);
+			done.Wait();
+		}
+
+		public override SynchronizationContext CreateCopy() => this;
+
+		public void Stop() => _queue.CompleteAdding();
+
+		/// <summary>Runs the posted work until Stop; after each piece, idle is called when nothing more waits.</summary>
+		public void Loop(Action<Exception> failed, Action idle)
+		{
+			SetSynchronizationContext(this);
+			foreach (var (work, state) in _queue.GetConsumingEnumerable())
+			{
+				try { work(state); }
+				catch (Exception e) { failed(e); }
+				if (_queue.Count == 0) idle();
+			}
+		}
+	}
+
+	/// <summary>The phone: the app's process started as Android starts it, its screen as text, and the person's input.</summary>
+	public sealed class Phone(TextReader input, TextWriter output)
+	{
+		readonly UiThread _ui = new();
+		readonly Queue<(string question, string[] choices, TaskCompletionSource<string?> answer)> _questions = new();
+		List<Action<string?>> _targets = new();
+		string _shown = "";
+		Activity? _activity;
+
+		public int Run(string? link)
+		{
+			MainThread.UiContext = _ui;
+			Android.OS.Looper.MainContext = () => _ui;
+			Screen.Ask = Ask;
+			Screen.Tell = text => _ui.Post(_ => output.WriteLine("» " + text), null);
+			Screen.Changed += () => _ui.Post(_ => { }, null);
+			NotificationManager.Posted += _ => _ui.Post(_ => { }, null);
+			_ui.Post(_ => Start(link), null);
+			new Thread(ReadInput) { IsBackground = true, Name = "terminal" }.Start();
+			_ui.Loop(e => output.WriteLine("! " + e.GetBaseException().Message), Draw);
+			return 0;
+		}
+
+		/// <summary>As Android does: the process's Application (MAUI builds the app in OnCreate), then the launcher activity with its intent.</summary>
+		void Start(string? link)
+		{
+			var application = System.Reflection.Assembly.Load("Aspire.Mobile");
+			ActivityThread.StartApplication(application);
+			_activity = ActivityThread.StartActivity(link == null ? new Intent(Intent.ActionMain) : new Intent(Intent.ActionView, Android.Net.Uri.Parse(link)));
+		}
+
+		void ReadInput()
+		{
+			string? line;
+			while ((line = input.ReadLine()) != null)
+			{
+				var text = line.Trim();
+				_ui.Post(_ => Handle(text), null);
+			}
+			_ui.Post(_ => Handle("quit"), null);
+		}
+
+		void Handle(string line)
+		{
+			if (_questions.Count > 0) { Answer(line); return; }
+			var parts = line.Split(' ', 3, StringSplitOptions.RemoveEmptyEntries);
+			var command = parts.Length > 0 ? parts[0] : "";
+			var argument = line.Length > command.Length ? line[command.Length..].Trim() : "";
+			switch (command)
+			{
+				case "": _shown = ""; break;
+				case "tap" or "type" when parts.Length > 1 && int.TryParse(parts[1], out var number) && number >= 1 && number <= _targets.Count:
+					_targets[number - 1](command == "type" ? (parts.Length > 2 ? parts[2] : "") : null);
+					break;
+				case "back":
+					if (Application.Current?.Windows.FirstOrDefault() is IWindow window && !window.BackButtonClicked())
+						output.WriteLine("(nothing to go back to)");
+					break;
+				case "push":
+					var data = JsonSerializer.Deserialize<Dictionary<string, JsonElement>>(argument)!
+						.ToDictionary(pair => pair.Key, pair => pair.Value.ValueKind == JsonValueKind.String ? pair.Value.GetString()! : pair.Value.GetRawText());
+					FirebaseMessaging.Instance.Deliver(data);
+					break;
+				case "link":
+					ActivityThread.StartActivity(new Intent(Intent.ActionView, Android.Net.Uri.Parse(argument)));
+					break;
+				case "quit":
+					Stop();
+					break;
+				default:
+					output.WriteLine("? tap N | type N text | back | push JSON | link URL | quit");
+					break;
+			}
+		}
+
+		/// <summary>The app goes away as Android ends it: the window stops, the activity is destroyed.</summary>
+		void Stop()
+		{
+			if (Application.Current?.Windows.FirstOrDefault() is IWindow window) { window.Stopped(); window.Destroying(); }
+			if (_activity != null) ActivityThread.Destroy(_activity);
+			_ui.Stop();
+		}
+
+		// ---- questions (alerts, action sheets, prompts, fingerprint, speech) ----
+
+		Task<string?> Ask(string question, string? initial, string[] choices)
+		{
+			var answer = new TaskCompletionSource<string?>(TaskCreationOptions.RunContinuationsAsynchronously);
+			_ui.Post(_ =>
+			{
+				_questions.Enqueue((question, choices, answer));
+				if (_questions.Count == 1) ShowQuestion();
+			}, null);
+			return answer.Task;
+		}
+
+		void ShowQuestion()
+		{
+			var (question, choices, _) = _questions.Peek();
+			output.WriteLine("? " + question);
+			for (int i = 0; i < choices.Length; i++) output.WriteLine($"  {i + 1}) {choices[i]}");
+			output.WriteLine(choices.Length > 0 ? "(answer with a number)" : "(type the answer; an empty line cancels)");
+		}
+
+		void Answer(string line)
+		{
+			var (_, choices, answer) = _questions.Dequeue();
+			answer.SetResult(choices.Length == 0 ? (line.Length == 0 ? null : line)
+				: int.TryParse(line, out var n) && n >= 1 && n <= choices.Length ? choices[n - 1]
+				: choices.FirstOrDefault(c => string.Equals(c, line, StringComparison.OrdinalIgnoreCase)));
+			if (_questions.Count > 0) ShowQuestion();
+			_shown = "";
+		}
+
+		// ---- the screen as text ----
+
+		void Draw()
+		{
+			if (_questions.Count > 0) return;
+			var lines = new List<string>();
+			var targets = new List<Action<string?>>();
+			var window = Application.Current?.Windows.FirstOrDefault();
+			var modals = window?.Page?.Navigation.ModalStack ?? [];
+			if (modals.Count > 0) lines.Add($"({Innermost(window!.Page)?.Title} below)");
+			if (Innermost(modals.Count > 0 ? modals[^1] : window?.Page) is { } page)
+			{
+				lines.Add($"== {page.Title ?? page.GetType().Name} ==");
+				foreach (var item in page.ToolbarItems) Number(lines, targets, $"({item.Text})", _ => item.Activate());
+				Draw(page, lines, targets, "");
+			}
+			foreach (var posted in new NotificationManager().GetActiveNotifications())
+				Number(lines, targets, $"(notification) {posted.Notification.Extras.GetString(Notification.ExtraTitle)}: {posted.Notification.Extras.GetString(Notification.ExtraText)}",
+					_ => NotificationManager.Tap(posted));
+			var text = string.Join(Environment.NewLine, lines);
+			_targets = targets;
+			if (text == _shown) return;
+			_shown = text;
+			output.WriteLine();
+			output.WriteLine(text);
+			output.WriteLine("> ");
+			output.Flush();
+		}
+
+		static Page? Innermost(Page? page) => page is NavigationPage navigation ? Innermost(navigation.CurrentPage) : page;
+
+		static void Number(List<string> lines, List<Action<string?>> targets, string text, Action<string?> act)
+		{
+			targets.Add(act);
+			lines.Add($"[{targets.Count}] {text}");
+		}
+
+		void Draw(Element element, List<string> lines, List<Action<string?>> targets, string indent)
+		{
+			if (element is VisualElement { IsVisible: false }) return;
+			var tap = (element as View)?.GestureRecognizers.OfType<TapGestureRecognizer>().FirstOrDefault();
+			Action<string?>? tapped = tap == null ? null : _ => tap.SendTapped((View)element);
+			if (element.Parent is ListView list) tapped = _ => list.SendItemTapped(element.BindingContext);
+			else if (element.Parent is SelectableItemsView { SelectionMode: not SelectionMode.None } items) tapped = _ => items.SelectedItem = element.BindingContext;
+			string? line = element switch
+			{
+				Label label => label.Text ?? string.Concat(label.FormattedText?.Spans.Select(span => span.Text) ?? []),
+				Button button => $"({button.Text})",
+				ImageButton button => $"({Source(button.Source)})",
+				Entry entry when entry.IsPassword => $"[{(string.IsNullOrEmpty(entry.Text) ? entry.Placeholder + "_" : new string('*', entry.Text.Length))}]",
+				InputView field => $"[{(string.IsNullOrEmpty(field.Text) ? field.Placeholder + "_" : field.Text)}]",
+				Switch toggle => $"switch {(toggle.IsToggled ? "on" : "off")}",
+				CheckBox box => box.IsChecked ? "[x]" : "[ ]",
+				Picker picker => $"{picker.Title}: {Display(picker, picker.SelectedItem) ?? "(choose)"}",
+				Image image => $"<image {Source(image.Source)}>",
+				WebView web => $"<web {(web.Source as UrlWebViewSource)?.Url ?? "(page)"}>",
+				ActivityIndicator { IsRunning: true } => "(busy…)",
+				_ => null,
+			};
+			Action<string?>? act = element switch
+			{
+				Button button => (Action<string?>)(_ => button.SendClicked()),
+				ImageButton button => _ => button.SendClicked(),
+				InputView field => text => { if (text != null) { field.Text = text; (field as Entry)?.SendCompleted(); } else field.Focus(); },
+				Switch toggle => _ => toggle.IsToggled = !toggle.IsToggled,
+				CheckBox box => _ => box.IsChecked = !box.IsChecked,
+				Picker picker => _ => Pick(picker),
+				_ => null,
+			} ?? tapped;
+			var children = Children(element).ToList();
+			if (act == null)
+			{
+				if (!string.IsNullOrEmpty(line)) lines.Add(indent + line);
+			}
+			else if (line != null || children.Count == 0)
+				Number(lines, targets, line ?? "(tap)", act);
+			else if (!children.Any(HasInput))
+			{
+				Number(lines, targets, string.Join(" · ", Texts(element).Where(text => text.Length > 0)), act);
+				return;
+			}
+			else
+			{
+				Number(lines, targets, "(tap)", act);
+				indent += "  ";
+			}
+			foreach (var child in children) Draw(child, lines, targets, indent);
+		}
+
+		async void Pick(Picker picker)
+		{
+			var items = (picker.ItemsSource ?? (IList)picker.Items).Cast<object>().ToList();
+			var choice = await Screen.Ask(picker.Title ?? "Choose", null, items.Select(item => Display(picker, item) ?? "").ToArray());
+			if (choice != null) picker.SelectedIndex = items.FindIndex(item => Display(picker, item) == choice);
+		}
+
+		static string? Display(Picker picker, object? item)
+		{
+			if (item == null) return null;
+			var path = (picker.ItemDisplayBinding as Binding)?.Path;
+			return path == null || path == "." ? item.ToString() : item.GetType().GetProperty(path)?.GetValue(item)?.ToString();
+		}
+
+		static string Source(ImageSource? source) => source switch
+		{
+			FileImageSource file => file.File,
+			UriImageSource uri => uri.Uri?.ToString() ?? "",
+			FontImageSource font => font.Glyph,
+			null => "",
+			_ => source.GetType().Name,
+		};
+
+		static IEnumerable<Element> Children(Element element) => element.LogicalChildren.Where(child => child is not Page);
+
+		static bool HasInput(Element element) => element is VisualElement { IsVisible: false } ? false
+			: element is Button or ImageButton or InputView or Switch or CheckBox or Picker
+			|| (element as View)?.GestureRecognizers.OfType<TapGestureRecognizer>().Any() == true
+			|| Children(element).Any(HasInput);
+
+		static IEnumerable<string> Texts(Element element) => element is VisualElement { IsVisible: false } ? []
+			: element switch
+			{
+				Label label => [label.Text ?? string.Concat(label.FormattedText?.Spans.Select(span => span.Text) ?? [])],
+				Image image => [$"<image {Source(image.Source)}>"],
+				_ => Children(element).SelectMany(Texts),
+			};
+	}
+}
