@@ -8,6 +8,7 @@ public interface IAppInfo
 {
     string VersionString { get; }
     string BuildString { get; }
+    string PackageName { get; }
 }
 
 public static class AppInfo
@@ -21,5 +22,7 @@ public static class AppInfo
         public string VersionString => $"{Version.Major}.{Version.Minor}.{Math.Max(Version.Build, 0)}";
 
         public string BuildString => Math.Max(Version.Revision, 0).ToString();
+
+        public string PackageName => (Assembly.GetEntryAssembly() ?? typeof(AppInfo).Assembly).GetName().Name ?? string.Empty;
     }
 }

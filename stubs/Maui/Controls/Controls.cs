@@ -426,6 +426,15 @@ public class ActivityIndicator : View
 	public Color Color { get => (Color)GetValue(ColorProperty); set => SetValue(ColorProperty, value); }
 }
 
+public class ProgressBar : View
+{
+	public static readonly BindableProperty ProgressProperty = BindableProperty.Create(nameof(Progress), typeof(double), typeof(ProgressBar), 0d,
+		coerceValue: (bindable, value) => Math.Clamp((double)value, 0d, 1d));
+	public static readonly BindableProperty ProgressColorProperty = BindableProperty.Create(nameof(ProgressColor), typeof(Color), typeof(ProgressBar));
+	public double Progress { get => (double)GetValue(ProgressProperty); set => SetValue(ProgressProperty, value); }
+	public Color ProgressColor { get => (Color)GetValue(ProgressColorProperty); set => SetValue(ProgressColorProperty, value); }
+}
+
 public class Image : View
 {
 	public static readonly BindableProperty SourceProperty = BindableProperty.Create(nameof(Source), typeof(ImageSource), typeof(Image));

@@ -1,0 +1,17 @@
+namespace Aspire.Common.Utilities;
+
+public static class ColorUtils
+{
+    /// <summary>The colour the app's resources hold under the key (Colors.xaml, themed by UIUtils); transparent when there is none.</summary>
+    public static Color AppColor(this string resourceKey)
+    {
+        if (Application.Current?.Resources.TryGetValue(resourceKey, out var value) == true)
+        {
+            if (value is Color color)
+                return color;
+            if (value is SolidColorBrush brush)
+                return brush.Color;
+        }
+        return Colors.Transparent;
+    }
+}
