@@ -107,14 +107,18 @@ namespace Microsoft.Maui.Controls
 		public static void SetRowSpan(BindableObject bindable, int value) => bindable.SetValue(RowSpanProperty, value);
 		public static void SetColumnSpan(BindableObject bindable, int value) => bindable.SetValue(ColumnSpanProperty, value);
 
-		public void Add(IView view, int column = 0, int row = 0)
-		{
-			if (view is BindableObject bindable) { SetColumn(bindable, column); SetRow(bindable, row); }
-			Children.Add(view);
-		}
-
 		public void AddRowDefinition(RowDefinition definition) => RowDefinitions.Add(definition);
 		public void AddColumnDefinition(ColumnDefinition definition) => ColumnDefinitions.Add(definition);
+	}
+
+	/// <summary>Adding a child at a column and row (an extension, so a plain Add keeps the child's own row and column).</summary>
+	public static class GridExtensions
+	{
+		public static void Add(this Grid grid, IView view, int column = 0, int row = 0)
+		{
+			if (view is BindableObject bindable) { Grid.SetColumn(bindable, column); Grid.SetRow(bindable, row); }
+			grid.Children.Add(view);
+		}
 	}
 
 	public class AbsoluteLayout : Layout
