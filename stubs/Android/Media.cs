@@ -177,7 +177,7 @@ namespace Android.Media
 
         void Complete()
         {
-            if (playing == null || CurrentPosition < Duration) return;
+            if (playing == null) return;
             Halt();
             positionAtStart = Duration;
             Completion?.Invoke(this, EventArgs.Empty);
