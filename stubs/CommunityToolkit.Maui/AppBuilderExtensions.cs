@@ -5,6 +5,4 @@ namespace CommunityToolkit.Maui;
 public static class AppBuilderExtensions
 {
 	public static MauiAppBuilder UseMauiCommunityToolkit(this MauiAppBuilder builder) => builder;
-
-	public static MauiAppBuilder UseMauiCommunityToolkitMediaElement(this MauiAppBuilder builder) => builder;
 }

@@ -13,14 +13,14 @@ public abstract class MediaSource
 	internal abstract Task<byte[]> ReadAsync();
 }
 
-public sealed class FileMediaSource(string path) : MediaSource
+internal sealed class FileMediaSource(string path) : MediaSource
 {
 	internal override Task<byte[]> ReadAsync() => File.ReadAllBytesAsync(path);
 
 	public override string ToString() => path;
 }
 
-public sealed class UriMediaSource(Uri uri) : MediaSource
+internal sealed class UriMediaSource(Uri uri) : MediaSource
 {
 	static readonly HttpClient Client = new();
 
