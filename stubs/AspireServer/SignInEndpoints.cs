@@ -66,7 +66,8 @@ public static class SignInEndpoints
         app.MapGet("api/mobile/GetCaldanexOneURL", (HttpContext context) => portal.ForCompany(context, company =>
             Portal.Json(new { yardioneurl = $"https://{context.Request.Host}/sso/caldanexone?Domain={Uri.EscapeDataString(context.Request.Query["Domain"].ToString())}" })));
 
-        app.MapGet("api/mobile/versionCheck", (HttpContext context) => portal.ForUser(context, (company, user) =>
+        // Sent at start whenever a company is stored, signed in or not: the minimum version is the company's.
+        app.MapGet("api/mobile/versionCheck", (HttpContext context) => portal.ForCompany(context, company =>
             Portal.Json(new
             {
                 check = true,

@@ -78,6 +78,24 @@ public class ServerTests
     }
 
     [Fact]
+    public async Task AnExpiredSessionIsRefusedThenRenewedOnceWithItsRefreshToken()
+    {
+        var portal = await SignIn("", "");
+        var refreshToken = portal.Tokens.IssueRefresh(24001);
+        await SessionService.SaveAuth(portal.Tokens.Issue(24001, 1001, "jsmith", DateTimeOffset.UtcNow.AddMinutes(-1)), refreshToken);
+        Assert.True(await SessionService.IsAuthTokenExpired());
+        Assert.Equal("", (await new ProfileService().GetUser()).UserName);
+
+        await MobileRequest.GetNewAccessToken();
+
+        Assert.False(await SessionService.IsAuthTokenExpired());
+        Assert.Equal("jsmith", (await new ProfileService().GetUser()).UserName);
+        await SessionService.SaveAuth(await SessionService.GetCurrentAccessToken(), refreshToken);
+        await MobileRequest.GetNewAccessToken();
+        Assert.Equal("", await SessionService.GetCurrentRefreshToken());
+    }
+
+    [Fact]
     public async Task PendingTasksComeFromTheUsersAssignments()
     {
         await SignIn("jsmith", "Welcome1!");
