@@ -1,8 +1,10 @@
 // The app's remote jobs, driven through its own services (MobileRequest with its strict HTTPS
 // check) against the portal server stand-in that ServerFixture starts. Where the view model that
 // calls a service is not in the build yet, the test calls the service as that view model does.
+using Aspire.Common.Models;
 using Aspire.Common.Services;
 using Aspire.Common.Services.Remote;
+using Aspire.Common.ViewModels;
 using AspireServer;
 using Microsoft.Maui.ApplicationModel;
 using Xunit;
@@ -41,20 +43,23 @@ public class ServerTests
         }
     }
 
+    static async Task<DomainInfo?> CheckCompany(string typed)
+    {
+        var answer = new TaskCompletionSource<DomainInfo?>();
+        new HandshakeViewModel(new DomainService()).ValidateClientURL(typed, () => { }, info => answer.SetResult(info));
+        return await answer.Task.WaitAsync(TimeSpan.FromSeconds(30));
+    }
+
     [Fact]
     public async Task TheCompanyTypedOnTheHandshakePageIsFoundOnItsPortal()
     {
         await ServerFixture.Start();
-        var domains = new DomainService();
 
-        // HandshakeViewModel keeps what comes before the first dot and adds .yardiaspire.com
-        SessionService.CurrentClientDomain = "demo.yardiaspire.com";
-        var found = await domains.GetDomainInfo();
-        SessionService.CurrentClientDomain = "nosuchcompany.yardiaspire.com";
-        var unknown = await domains.GetDomainInfo();
+        var found = await CheckCompany("Demo.portal.example");
 
-        Assert.Equal((1001, "Demo Company", 1), (found.pkCourseID, found.strCourseName, found.intStatus));
-        Assert.Equal(-1, unknown.pkCourseID);
+        Assert.Equal(ServerFixture.Host, SessionService.CurrentClientDomain, ignoreCase: true);
+        Assert.Equal((1001, "Demo Company", 1), (found!.pkCourseID, found.strCourseName, found.intStatus));
+        Assert.Equal(-1, (await CheckCompany("nosuchcompany"))!.pkCourseID);
     }
 
     [Fact]
@@ -99,12 +104,12 @@ public class ServerTests
     public async Task PendingTasksComeFromTheUsersAssignments()
     {
         await SignIn("jsmith", "Welcome1!");
-        var service = new PendingTasksService();
+        var tasks = new PendingTasksViewModel(new PendingTasksService());
 
-        var tasks = await service.GetPendingTasks();
+        await tasks.GetPendingTasks();
 
-        Assert.Equal(new[] { "", "lp-201", "c-101", "e-tag-7", "doc-55", "s-61", "e-302", "", "c-rec-103" }, tasks.Select(task => task.app_action));
-        Assert.Equal(7, await service.GetCountOfPendingTasks());
+        Assert.Equal(new[] { "", "lp-201", "c-101", "e-tag-7", "doc-55", "s-61", "e-302", "", "c-rec-103" }, tasks.PendingTasks.Select(task => task.app_action));
+        Assert.Equal(7, await new PendingTasksService().GetCountOfPendingTasks());
     }
 
     [Fact]
@@ -159,6 +164,20 @@ public class ServerTests
         SessionService.SaveUserPreferences(again);
         Assert.Equal(("Français", true), (again.CurrentLanguage, again.IsDarkModeOn));
         Assert.Equal("fr-FR", SessionService.CurrentCulture);
+    }
+
+    [Fact]
+    public async Task AnAnnouncementMarkedReadIsNotShownAgain()
+    {
+        await SignIn("admin", "Admin123!");
+        var announcements = new AnnouncementService();
+        Assert.Equal(new[] { 2, 1 }, (await announcements.GetAnnouncementForModal(1, 0)).Select(item => item.pkAnnounceID));
+
+        // AnnouncementPage marks id 0 read when it closes: the ones just shown
+        Assert.True(await announcements.MarkAnnouncementAsRead(0));
+
+        Assert.Empty(await announcements.GetAnnouncementForModal(1, 0));
+        Assert.Equal("New courses", (await announcements.GetAnnouncementForModal(0, 3)).Single().strTitle);
     }
 
     [Fact]
