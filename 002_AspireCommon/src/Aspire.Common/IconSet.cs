@@ -71,4 +71,5 @@ public enum IconSet
     [Description("\uf508")] fas_User_Tie,
     [Description("\uf03d")] fas_Video,
     [Description("\uf00d")] fas_Xmark,
+    [Description("\uf015")] fas_House,
 }
