@@ -223,6 +223,8 @@ namespace Android.App
         protected internal virtual void OnNewIntent(Intent? intent) { }
         protected internal virtual void OnResume() { }
         protected internal virtual void OnPostResume() { }
+        protected internal virtual void OnPause() { }
+        protected internal virtual void OnStop() { }
         protected internal virtual void OnDestroy() => IsDestroyed = true;
         public virtual void OnWindowFocusChanged(bool hasFocus) { }
         public virtual void OnBackPressed() => Finish();
@@ -259,6 +261,7 @@ namespace Android.App
             var running = activities.LastOrDefault(a => a.GetType() == type);
             if (running != null && (launchMode != LaunchMode.Multiple || intent.Flags.HasFlag(ActivityFlags.SingleTop)))
             {
+                running.OnPause();
                 running.OnNewIntent(intent);
                 running.OnResume();
                 running.OnPostResume();
@@ -282,6 +285,8 @@ namespace Android.App
         {
             if (!activities.Remove(activity)) return;
             activity.OnWindowFocusChanged(false);
+            activity.OnPause();
+            activity.OnStop();
             activity.OnDestroy();
         }
 

@@ -59,7 +59,6 @@ namespace Aspire.Host
 		readonly Queue<(string question, string[] choices, TaskCompletionSource<string?> answer)> _questions = new();
 		List<Action<string?>> _targets = new();
 		string _shown = "";
-		Activity? _activity;
 
 		public int Run(string? link)
 		{
@@ -80,7 +79,7 @@ namespace Aspire.Host
 		{
 			var application = System.Reflection.Assembly.Load("Aspire.Mobile");
 			ActivityThread.StartApplication(application);
-			_activity = ActivityThread.StartActivity(link == null ? new Intent(Intent.ActionMain) : new Intent(Intent.ActionView, Android.Net.Uri.Parse(link)));
+			ActivityThread.StartActivity(link == null ? new Intent(Intent.ActionMain) : new Intent(Intent.ActionView, Android.Net.Uri.Parse(link)));
 		}
 
 		void ReadInput()
@@ -107,8 +106,8 @@ namespace Aspire.Host
 					_targets[number - 1](command == "type" ? (parts.Length > 2 ? parts[2] : "") : null);
 					break;
 				case "back":
-					if (Application.Current?.Windows.FirstOrDefault() is IWindow window && !window.BackButtonClicked())
-						output.WriteLine("(nothing to go back to)");
+					ActivityThread.Back();
+					if (ActivityThread.Activities.Count == 0) { output.WriteLine("(the app closed)"); Stop(); }
 					break;
 				case "push":
 					var data = JsonSerializer.Deserialize<Dictionary<string, JsonElement>>(argument)!
@@ -127,11 +126,10 @@ namespace Aspire.Host
 			}
 		}
 
-		/// <summary>The app goes away as Android ends it: the window stops, the activity is destroyed.</summary>
+		/// <summary>The app goes away as Android ends it: its activities pause, stop and are destroyed.</summary>
 		void Stop()
 		{
-			if (Application.Current?.Windows.FirstOrDefault() is IWindow window) { window.Stopped(); window.Destroying(); }
-			if (_activity != null) ActivityThread.Destroy(_activity);
+			while (ActivityThread.Activities.Count > 0) ActivityThread.Destroy(ActivityThread.Activities[^1]);
 			_ui.Stop();
 		}
 
@@ -151,17 +149,20 @@ namespace Aspire.Host
 		void ShowQuestion()
 		{
 			var (question, choices, _) = _questions.Peek();
+			Show();
 			output.WriteLine("? " + question);
 			for (int i = 0; i < choices.Length; i++) output.WriteLine($"  {i + 1}) {choices[i]}");
-			output.WriteLine(choices.Length > 0 ? "(answer with a number)" : "(type the answer; an empty line cancels)");
+			output.WriteLine(choices.Length > 0 ? "(answer with a number; an empty line cancels)" : "(type the answer; an empty line cancels)");
 		}
 
 		void Answer(string line)
 		{
-			var (_, choices, answer) = _questions.Dequeue();
-			answer.SetResult(choices.Length == 0 ? (line.Length == 0 ? null : line)
-				: int.TryParse(line, out var n) && n >= 1 && n <= choices.Length ? choices[n - 1]
-				: choices.FirstOrDefault(c => string.Equals(c, line, StringComparison.OrdinalIgnoreCase)));
+			var (_, choices, answer) = _questions.Peek();
+			var chosen = int.TryParse(line, out var n) && n >= 1 && n <= choices.Length ? choices[n - 1]
+				: choices.FirstOrDefault(choice => string.Equals(choice, line, StringComparison.OrdinalIgnoreCase));
+			if (choices.Length > 0 && chosen == null && line.Length > 0) { ShowQuestion(); return; }
+			_questions.Dequeue();
+			answer.SetResult(choices.Length == 0 ? (line.Length == 0 ? null : line) : chosen);
 			if (_questions.Count > 0) ShowQuestion();
 			_shown = "";
 		}
@@ -170,7 +171,11 @@ namespace Aspire.Host
 
 		void Draw()
 		{
-			if (_questions.Count > 0) return;
+			if (_questions.Count == 0) Show();
+		}
+
+		void Show()
+		{
 			var lines = new List<string>();
 			var targets = new List<Action<string?>>();
 			var window = Application.Current?.Windows.FirstOrDefault();
@@ -229,7 +234,7 @@ namespace Aspire.Host
 			{
 				Button button => (Action<string?>)(_ => button.SendClicked()),
 				ImageButton button => _ => button.SendClicked(),
-				InputView field => text => { if (text != null) { field.Text = text; (field as Entry)?.SendCompleted(); } else field.Focus(); },
+				InputView field => text => { field.Focus(); if (text != null) { field.Text = text; field.Unfocus(); } },
 				Switch toggle => _ => toggle.IsToggled = !toggle.IsToggled,
 				CheckBox box => _ => box.IsChecked = !box.IsChecked,
 				Picker picker => _ => Pick(picker),

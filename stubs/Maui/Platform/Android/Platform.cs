@@ -91,6 +91,18 @@ namespace Microsoft.Maui
 			window?.Activated();
 		}
 
+		protected override void OnPause()
+		{
+			base.OnPause();
+			window?.Deactivated();
+		}
+
+		protected override void OnStop()
+		{
+			base.OnStop();
+			window?.Stopped();
+		}
+
 		protected override void OnDestroy()
 		{
 			window?.Destroying();
