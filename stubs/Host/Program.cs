@@ -63,7 +63,6 @@ namespace Aspire.Host
 		public int Run(string? link)
 		{
 			MainThread.UiContext = _ui;
-			Android.OS.Looper.MainContext = () => _ui;
 			Screen.Ask = Ask;
 			Screen.Tell = text => _ui.Post(_ => output.WriteLine("» " + text), null);
 			Screen.Changed += () => _ui.Post(_ => { }, null);
