@@ -22,7 +22,6 @@ public static class AppBuilderExtensions
     public static MauiAppBuilder ConfigureAspireMaui<T>(this MauiAppBuilder builder) where T : Application
     {
         builder.UseMauiCommunityToolkit()
-            .UseMauiCommunityToolkitMediaElement()
             .UseSkiaSharp()
             .UseMauiNativeCamera()
             .UseQRScanner();

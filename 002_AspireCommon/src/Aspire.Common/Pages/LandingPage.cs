@@ -7,7 +7,6 @@ using Aspire.Common.Utilities;
 using Aspire.Plugin.Models;
 using Aspire.Plugin.Services;
 using Microsoft.Extensions.Logging;
-using Microsoft.Maui.Accessibility;
 using Microsoft.Maui.Graphics.Text;
 using Microsoft.Maui.Layouts;
 using SkiaSharp;

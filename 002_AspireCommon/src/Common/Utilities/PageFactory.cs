@@ -1,4 +1,10 @@
-using Aspire.Common.Extensions;
+using Aspire.Common.Components;
+using Aspire.Common.Models;
+using Aspire.Common.Pages;
+using Aspire.Common.Services.Device;
+using Aspire.Common.Services.Remote;
+using Aspire.Common.ViewModels;
+using Aspire.Common.Views;
 using Aspire.Platforms.Android.Controls;
 using Microsoft.Maui.Graphics.Text;
 

@@ -1,3 +1,8 @@
+using Aspire.Common.Models;
+using Aspire.Common.Pages;
+using Aspire.Common.ViewModels;
+using Aspire.Common.Views;
+
 namespace Aspire.Common.Utilities
 {
     public static class Presenter

@@ -1,5 +1,4 @@
 using Aspire.Common.Models;
-using Aspire.Common.Models.WSModels;
 using Aspire.Common.Services.Remote;
 using Aspire.Common.Utilities;
 using Microsoft.Maui.ApplicationModel.Communication;
