@@ -5,7 +5,7 @@ using Android;
 using Android.OS;
 using Android.Speech;
 using Microsoft.Maui.ApplicationModel;
-using static Aspire.Common.Services.General.LanguageService;
+using static Aspire.Common.Services.LanguageService;
 using Android.Runtime;
 using Java.Util;
 using Android.Content;
