@@ -12,7 +12,7 @@ public interface IView : IElement { }
 public interface ITextInput { }
 public interface IVisualElementController { }
 
-public abstract class Element : BindableObject, IElement
+public abstract partial class Element : BindableObject, IElement
 {
 	public static readonly BindableProperty AutomationIdProperty = BindableProperty.Create(nameof(AutomationId), typeof(string), typeof(Element));
 	public static readonly BindableProperty ClassIdProperty = BindableProperty.Create(nameof(ClassId), typeof(string), typeof(Element));
@@ -69,7 +69,8 @@ public abstract class Element : BindableObject, IElement
 		SetInheritedBindingContext(_parent?.BindingContext);
 		ParentChanged?.Invoke(this, EventArgs.Empty);
 		ResourcesChanged();
-		if (_parent != null && Window != null) Attach();
+		if (_parent != null && Window is { IsCreated: true }) Attach();
+		else if (IsAttached) Detach();
 	}
 
 	protected virtual void OnChildAdded(Element child) => ChildAdded?.Invoke(this, new ElementEventArgs(child));
@@ -107,16 +108,36 @@ public abstract class Element : BindableObject, IElement
 		}
 	}
 
-	/// <summary>Gives this element and its children their handlers (the element came onto a window).</summary>
+	/// <summary>True while the element is on a shown window.</summary>
+	internal bool IsAttached { get; private set; }
+
+	/// <summary>Gives this element and its children their handlers and Loaded (the element came onto a window).</summary>
 	internal void Attach()
 	{
-		if (Handler == null && this is IView && Application.Current?.Services is { } services)
+		if (!IsAttached)
 		{
-			var handler = HandlerRegistry.CreateHandler(this, services);
-			if (handler != null) Handler = handler;
+			IsAttached = true;
+			if (Handler == null && this is IView && Application.Current?.Services is { } services)
+			{
+				var handler = HandlerRegistry.CreateHandler(this, services);
+				if (handler != null) Handler = handler;
+			}
+			OnAttached();
 		}
 		foreach (var child in LogicalChildren.ToList()) child?.Attach();
 	}
+
+	/// <summary>The element and its children left the window: Unloaded.</summary>
+	internal void Detach()
+	{
+		foreach (var child in LogicalChildren.ToList()) child?.Detach();
+		if (!IsAttached) return;
+		IsAttached = false;
+		OnDetached();
+	}
+
+	private protected virtual void OnAttached() { }
+	private protected virtual void OnDetached() { }
 
 	internal virtual void ResourcesChanged()
 	{
@@ -267,7 +288,7 @@ public class VisualElement : NavigableElement, IView
 	public double X { get; }
 	public double Y { get; }
 	public Rect Bounds => new(X, Y, Width, Height);
-	public bool IsLoaded => Window != null;
+	public bool IsLoaded => IsAttached;
 
 	public ResourceDictionary Resources
 	{
@@ -298,11 +319,8 @@ public class VisualElement : NavigableElement, IView
 		Unfocused?.Invoke(this, new FocusEventArgs(this, false));
 	}
 
-	protected override void OnParentSet()
-	{
-		base.OnParentSet();
-		if (Window != null) Loaded?.Invoke(this, EventArgs.Empty);
-	}
+	private protected override void OnAttached() => Loaded?.Invoke(this, EventArgs.Empty);
+	private protected override void OnDetached() => Unloaded?.Invoke(this, EventArgs.Empty);
 
 	internal override void ResourcesChanged()
 	{
@@ -340,14 +358,12 @@ public class VisualElement : NavigableElement, IView
 
 	public virtual SizeRequest Measure(double widthConstraint, double heightConstraint, MeasureFlags flags = MeasureFlags.None)
 		=> new(MeasureOverride(widthConstraint, heightConstraint));
-
-	internal void RaiseUnloaded() => Unloaded?.Invoke(this, EventArgs.Empty);
 }
 
 /// <summary>An element that can reach Navigation.</summary>
 public class NavigableElement : Element
 {
-	public INavigation Navigation => this is Page page ? page.PageNavigation : (FindPage()?.Navigation);
+	public INavigation Navigation => this is Page page ? page.PageNavigation : this is Window window ? window.Page?.Navigation : FindPage()?.Navigation;
 
 	Page FindPage()
 	{
