@@ -3,7 +3,7 @@ namespace Aspire.Common.Utilities;
 public static class ColorUtils
 {
     /// <summary>The colour the app's resources hold under the key (Colors.xaml, themed by UIUtils); transparent when there is none.</summary>
-    public static Color AppColor(this string resourceKey)
+    public static Color AppColor(string resourceKey)
     {
         if (Application.Current?.Resources.TryGetValue(resourceKey, out var value) == true)
         {
@@ -14,4 +14,10 @@ public static class ColorUtils
         }
         return Colors.Transparent;
     }
+}
+
+public static class ColorUtilsExtensions
+{
+    /// <summary>"Key".AppColor(): ColorUtils.AppColor (both forms are called; a using static does not bring in extensions).</summary>
+    public static Color AppColor(this string resourceKey) => ColorUtils.AppColor(resourceKey);
 }
