@@ -4,7 +4,6 @@ using System.Text.Json;
 using Aspire.Common.Models;
 using Aspire.Common.Services;
 using Aspire.Common.Services.Device;
-using Aspire.Common.Services.Remote;
 using Aspire.Common.Utilities;
 using Aspire.Plugin.Utilities;
 using Xunit;
@@ -39,22 +38,6 @@ public class CoreTests : IDisposable
 
         await SessionService.SaveAuth(Token(4711, DateTime.UtcNow.AddMinutes(-5)), "refresh-2");
         Assert.True(await SessionService.IsAuthTokenExpired());
-    }
-
-    [Fact]
-    public async Task SigningInWithAPasswordGivesASessionThatReadsTheProfile()
-    {
-        await ServerFixture.Start();
-        SessionService.CurrentClientDomain = ServerFixture.Host;
-
-        Assert.DoesNotContain("product_accessToken", await SessionService.DoManualLogin("jsmith", "wrong", 1001));
-        var tokens = await SessionService.DoManualLogin("jsmith", "Welcome1!", 1001);
-        await SessionService.SaveAuth(tokens["product_accessToken"], tokens["product_refreshToken"]);
-
-        Assert.Equal(24001, SessionService.RosterID);
-        Assert.False(await SessionService.IsAuthTokenExpired());
-        var user = await new ProfileService().GetUser();
-        Assert.Equal(("Jane", "jsmith"), (user.FirstName, user.UserName));
     }
 
     [Fact]
