@@ -5,6 +5,10 @@ using Aspire.Common.Models;
 using Aspire.Common.Services;
 using Aspire.Common.Services.Device;
 using Aspire.Common.Utilities;
+using Aspire.Common.ViewModels;
+using Aspire.Common.Services.Remote;
+using System.Net.WebSockets;
+using System.Text;
 using Aspire.Plugin.Utilities;
 using Xunit;
 
@@ -154,4 +158,54 @@ public class CoreTests : IDisposable
         Assert.NotNull(NotificationHistoryService.CheckAnnouncements(AnnouncementPush(32, "New policy")));
         Assert.NotNull(NotificationHistoryService.CheckAnnouncements(AnnouncementPush(31, "Office closed Friday", immediate: "1")));
     }
+
+    static async Task<string> Receive(ClientWebSocket socket)
+    {
+        var buffer = new byte[16 * 1024];
+        while (true)
+        {
+            var result = await socket.ReceiveAsync(buffer, new CancellationTokenSource(TimeSpan.FromSeconds(30)).Token);
+            var text = Encoding.UTF8.GetString(buffer, 0, result.Count);
+            if (text != "9" && text != "10")
+                return text;
+        }
+    }
+
+    static Task Send(ClientWebSocket socket, object message) =>
+        socket.SendAsync(Encoding.UTF8.GetBytes(JsonSerializer.Serialize(message)), WebSocketMessageType.Text, true, CancellationToken.None);
+
+    [Fact]
+    public async Task APhotoTakenForADesktopPageReachesTheDesktopThroughTheMediaRecordSocket()
+    {
+        await ServerFixture.Start();
+        Microsoft.Maui.ApplicationModel.MainThread.UiContext = null;
+        SessionService.CurrentClientDomain = ServerFixture.Host;
+        SessionService.IsLoggedIn = false;
+        var desktop = new ClientWebSocket();
+        await desktop.ConnectAsync(new Uri($"wss://{ServerFixture.Host}/WebServices/wssGenericMediaRecordMessenger.ashx?token=profilepicture-1"), CancellationToken.None);
+        await Send(desktop, new { sender = "init", type = "desktop" });
+
+        var capture = new VideoPhotoCaptureViewModel(new FileServices(), new() { ["kDeepLinkQuery"] = "/mr/profilepicture-1" });
+        var connected = new TaskCompletionSource();
+        var dismissed = new TaskCompletionSource<bool>();
+        capture.WebSocketConnected = () => connected.TrySetResult();
+        capture.DismissPage = uploaded => dismissed.TrySetResult(uploaded);
+        capture.StartWebSocket();
+        await connected.Task.WaitAsync(TimeSpan.FromSeconds(30));
+
+        var photo = Path.Combine(_dataFolder, "photo.jpeg");
+        File.WriteAllBytes(photo, [0xFF, 0xD8, 0xFF, 0xE0, 1, 2, 3, 0xFF, 0xD9]);
+        var uploaded = new TaskCompletionSource();
+        capture.Upload(photo, () => uploaded.TrySetResult());
+        await uploaded.Task.WaitAsync(TimeSpan.FromSeconds(30));
+
+        var result = JsonNode(await Receive(desktop));
+        Assert.Equal(("mobile", "success"), (result["sender"]?.ToString(), result["results"]?["Status"]?.ToString()));
+
+        await Send(desktop, new { sender = "desktop", type = "CloseWss" });
+        Assert.True(await dismissed.Task.WaitAsync(TimeSpan.FromSeconds(30)));
+        Assert.Equal("{\"sender\":\"mobile\",\"type\":\"CloseWss\"}", await Receive(desktop));
+    }
+
+    static System.Text.Json.Nodes.JsonNode JsonNode(string text) => System.Text.Json.Nodes.JsonNode.Parse(text)!;
 }
