@@ -1,7 +1,11 @@
 // The app's remote jobs, driven through its own services (MobileRequest with its strict HTTPS
 // check) against the portal server stand-in that ServerFixture starts. Where the view model that
 // calls a service is not in the build yet, the test calls the service as that view model does.
+using System.Net.WebSockets;
+using System.Text;
+using System.Text.Json.Nodes;
 using Aspire.Common.Models;
+using Aspire.Common.Services.Device;
 using Aspire.Common.Services;
 using Aspire.Common.Services.Remote;
 using Aspire.Common.ViewModels;
@@ -178,6 +182,83 @@ public class ServerTests
 
         Assert.Empty(await announcements.GetAnnouncementForModal(1, 0));
         Assert.Equal("New courses", (await announcements.GetAnnouncementForModal(0, 3)).Single().strTitle);
+    }
+
+    [Fact]
+    public async Task AnAudioRecordingAskedForByADesktopPageIsUploadedAndItsResultRelayedToThatPage()
+    {
+        // the /mr/ link opened without signing in: the desktop page and the phone share the link's token
+        var portal = await SignIn("", "");
+        SessionService.IsLoggedIn = false;
+        using var desktop = new ClientWebSocket();
+        await desktop.ConnectAsync(new Uri($"wss://{ServerFixture.Host}/WebServices/wssGenericMediaRecordMessenger.ashx?token=courseaudio-1"), default);
+        await Send(desktop, """{"sender":"init","type":"desktop"}""");
+        var connected = new TaskCompletionSource();
+        var dismissed = new TaskCompletionSource<bool>();
+        var recording = new AudioRecordingViewModel(new RecordedWav(), new Player(), new FileServices(), new VideoCoachingService())
+        {
+            WebSocketConnected = () => connected.TrySetResult(),
+            DismissPage = uploaded => dismissed.TrySetResult(uploaded),
+        };
+
+        recording.ApplyQueryAttributes(new Dictionary<string, object> { ["kDeepLinkQuery"] = "/mr/courseaudio-1" });
+        await connected.Task.WaitAsync(TimeSpan.FromSeconds(30));
+        Assert.Equal("10", await Receive(desktop));
+        recording.StartRecording();
+        recording.StopRecording(_ => { });
+        await recording.Upload();
+
+        var results = JsonNode.Parse(await Receive(desktop))!["results"]!;
+        Assert.Equal("success", results["Status"]!.ToString());
+        Assert.Contains("1.0 seconds of speech", results["Transcription"]!.ToString());
+        lock (portal.Store)
+        {
+            Assert.True(File.Exists(Path.Combine(portal.Store.UploadFolder, "24001", Path.GetFileName(results["AdditionalData"]!.ToString()))));
+        }
+        await Send(desktop, """{"sender":"desktop","type":"CloseWss"}""");
+        Assert.True(await dismissed.Task.WaitAsync(TimeSpan.FromSeconds(30)));
+    }
+
+    static Task Send(ClientWebSocket socket, string text) => socket.SendAsync(Encoding.UTF8.GetBytes(text), WebSocketMessageType.Text, true, default);
+
+    static async Task<string> Receive(ClientWebSocket socket)
+    {
+        var buffer = new byte[4096];
+        var result = await socket.ReceiveAsync(buffer, new CancellationTokenSource(TimeSpan.FromSeconds(30)).Token);
+        return Encoding.UTF8.GetString(buffer, 0, result.Count);
+    }
+
+    /// <summary>The microphone: one second of a 440 Hz tone, 16 kHz mono PCM16, as the recorder would leave it.</summary>
+    sealed class RecordedWav : IRecordAudio
+    {
+        public double CurrentDecibelReading() => 0;
+
+        public void StartRecord(string fileName = "") { }
+
+        public string StopRecord()
+        {
+            var path = Path.Combine(Directory.CreateTempSubdirectory("aspire-audio-").FullName, "AppRecord.wav");
+            using var writer = new BinaryWriter(File.Create(path));
+            writer.Write("RIFF"u8); writer.Write(36 + 32000); writer.Write("WAVEfmt "u8); writer.Write(16); writer.Write((short)1); writer.Write((short)1);
+            writer.Write(16000); writer.Write(32000); writer.Write((short)2); writer.Write((short)16); writer.Write("data"u8); writer.Write(32000);
+            for (var sample = 0; sample < 16000; sample++)
+            {
+                writer.Write((short)(8000 * Math.Sin(2 * Math.PI * 440 * sample / 16000)));
+            }
+            return path;
+        }
+    }
+
+    sealed class Player : IAudioPlayer
+    {
+        public void InitFromPath(string path, Action completion) => completion();
+        public void Play() { }
+        public void Pause() { }
+        public void Stop() { }
+        public int CurrentPlaytimeInMilliSeconds() => 0;
+        public int TotalPlayTimeInMilliSeconds() => 1000;
+        public bool IsFinished() => true;
+        public void SeekToMillis(int msec) { }
     }
 
     [Fact]
