@@ -5,6 +5,7 @@ using System.Net.WebSockets;
 using System.Text;
 using System.Text.Json.Nodes;
 using Aspire.Common.Models;
+using Aspire.Common.Pages;
 using Aspire.Common.Services.Device;
 using Aspire.Common.Services;
 using Aspire.Common.Services.Remote;
@@ -32,7 +33,7 @@ public class ServerTests
         await SessionService.SaveAuth("", "");
         if (userName != "")
         {
-            var tokens = await SessionService.DoManualLogin(userName, password, SessionService.PKCourseID);
+            var tokens = await new LoginViewModel(new DashboardService()).Login(userName, password);
             Assert.True(tokens.ContainsKey("product_accessToken"), $"{userName} could not sign in");
             await SessionService.SaveAuth(tokens["product_accessToken"], tokens["product_refreshToken"]);
         }
@@ -81,9 +82,53 @@ public class ServerTests
     {
         await SignIn("", "");
 
-        var tokens = await SessionService.DoManualLogin("jsmith", "welcome1!", SessionService.PKCourseID);
+        var tokens = await new LoginViewModel(new DashboardService()).Login("jsmith", "welcome1!");
 
         Assert.False(tokens.ContainsKey("product_accessToken"));
+    }
+
+    [Fact]
+    public async Task TheTrainingListsShowTheUsersCoursesPlansAndEvents()
+    {
+        await SignIn("jsmith", "Welcome1!");
+
+        async Task<TrainingSearchViewModel> InProgress(TrainingType type)
+        {
+            var list = new TrainingSearchViewModel(new TrainingService(), new Dictionary<string, object> { ["kTrainingType"] = type });
+            await list.GetMeta();
+            await list.FetchTraining();
+            return list;
+        }
+
+        var courses = await InProgress(TrainingType.Course);
+        Assert.Equal(new[] { "Fair Housing Basics", "Resident Communication" }, courses.Training.Select(item => item.Title));
+        Assert.Equal(1, courses.PastDueCount);
+        var plans = await InProgress(TrainingType.LearningPlan);
+        Assert.Equal(new[] { "New Hire Onboarding", "Budgeting Path" }, plans.Training.Select(item => item.Title));
+        Assert.Equal(1, plans.PastDueCount);
+        var events = await InProgress(TrainingType.Event);
+        Assert.Equal(new[] { "Leasing Workshop" }, events.Training.Select(item => item.Title));
+    }
+
+    [Fact]
+    public async Task AnEventPickedByItsTagIsRegisteredThenUnregistered()
+    {
+        var portal = await SignIn("jsmith", "Welcome1!");
+        var picker = new PickEventViewModel(new TrainingService(), 7);
+        await picker.GetEvents();
+        var picked = await picker.GetEventDetailsForEventID(picker.Events.First().EventID);
+
+        Assert.True(await picker.RegisterForEvent(picked));
+        Assert.False(await picker.RegisterForEvent(picked));
+
+        var eventPage = new EventViewModel(new TrainingService(), new Dictionary<string, object?>()) { EventID = (int)picked.Id };
+        await eventPage.FetchEventDetails();
+        Assert.True(eventPage.EventDetails.RosterEventId > 0);
+        Assert.True(await eventPage.UnregisterFromEvent(eventPage.EventDetails));
+        lock (portal.Store)
+        {
+            Assert.Null(Progress.Attendee(DataStore.Find(portal.Store.Events, "pkeventID", (int)picked.Id), 24001));
+        }
     }
 
     [Fact]
@@ -148,7 +193,7 @@ public class ServerTests
         var response = await signup.ForgotPassword(SessionService.PKCourseID, "bob.newman@example.com");
 
         Assert.Equal(ForgotPasswordResult.UpdatedPasswordEmailSent, response.Result);
-        Assert.False((await SessionService.DoManualLogin("bnewman", "Temp1234", SessionService.PKCourseID)).ContainsKey("product_accessToken"));
+        Assert.False((await new LoginViewModel(new DashboardService()).Login("bnewman", "Temp1234")).ContainsKey("product_accessToken"));
         await SignIn("bnewman", MailedPassword(portal, "bob.newman@example.com", "New password: "));
         Assert.Equal(ForgotPasswordResult.AccountNotFound, (await signup.ForgotPassword(SessionService.PKCourseID, "nobody@example.com")).Result);
     }
