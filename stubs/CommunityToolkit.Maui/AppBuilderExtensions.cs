@@ -5,4 +5,6 @@ namespace CommunityToolkit.Maui;
 public static class AppBuilderExtensions
 {
 	public static MauiAppBuilder UseMauiCommunityToolkit(this MauiAppBuilder builder) => builder;
+
+	public static MauiAppBuilder UseMauiCommunityToolkitMediaElement(this MauiAppBuilder builder) => builder;
 }

@@ -3,11 +3,12 @@ namespace CommunityToolkit.Maui.Markup;
 
 public static class GesturesExtensions
 {
-	public static TView TapGesture<TView>(this TView view, Action onTapped, int numberOfTapsRequired = 1) where TView : View
+	public static TGestureElement TapGesture<TGestureElement>(this TGestureElement element, Action onTapped)
+		where TGestureElement : BindableObject, IGestureRecognizers
 	{
-		var tap = new TapGestureRecognizer { NumberOfTapsRequired = numberOfTapsRequired };
+		var tap = new TapGestureRecognizer();
 		tap.Tapped += (sender, e) => onTapped();
-		view.GestureRecognizers.Add(tap);
-		return view;
+		element.GestureRecognizers.Add(tap);
+		return element;
 	}
 }

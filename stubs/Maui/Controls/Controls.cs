@@ -93,7 +93,7 @@ public class FormattedString : Element
 	public override string ToString() => string.Concat(_spans.Select(s => s.Text));
 }
 
-public class Span : Element
+public class Span : Element, IGestureRecognizers
 {
 	public static readonly BindableProperty TextProperty = TextProperties.Text<Span>();
 	public static readonly BindableProperty TextColorProperty = TextProperties.TextColor<Span>();

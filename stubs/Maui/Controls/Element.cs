@@ -373,7 +373,7 @@ public class FocusEventArgs : EventArgs
 	public bool IsFocused { get; }
 }
 
-public class View : VisualElement, IView
+public class View : VisualElement, IView, IGestureRecognizers
 {
 	public static readonly BindableProperty MarginProperty = BindableProperty.Create(nameof(Margin), typeof(Thickness), typeof(View));
 	public static readonly BindableProperty HorizontalOptionsProperty = BindableProperty.Create(nameof(HorizontalOptions), typeof(LayoutOptions), typeof(View), LayoutOptions.Fill);

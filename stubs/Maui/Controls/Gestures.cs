@@ -6,6 +6,12 @@ namespace Microsoft.Maui.Controls;
 
 public interface IGestureRecognizer { }
 
+/// <summary>What carries gesture recognizers: views and spans.</summary>
+public interface IGestureRecognizers
+{
+	IList<IGestureRecognizer> GestureRecognizers { get; }
+}
+
 public abstract class GestureRecognizer : Element, IGestureRecognizer { }
 
 public class TappedEventArgs : EventArgs
