@@ -1,7 +1,7 @@
 // Stand-in for the Xamarin.AndroidX.Camera bindings (AndroidX.Camera.Core, .Lifecycle, .View, .Video) and
 // Guava's ListenableFuture (Google.Common.Util.Concurrent): the camera's frames come from the image file that
 // the setting ASPIRE_CAMERA_IMAGE names (none: no frames), a few times a second while the camera is bound to
-// a live activity; a video recording is an MPEG-4 file of that image for the recording's length.
+// a live activity; a photo is that image as JPEG, a video recording an MPEG-4 file of it for the recording's length.
 using System.Diagnostics;
 using Android.App;
 using Android.Content;
@@ -94,6 +94,30 @@ namespace AndroidX.Camera.Core
         {
             public Builder SetBackpressureStrategy(int strategy) => this;
             public ImageAnalysis Build() => new();
+        }
+    }
+
+    public sealed class ImageCaptureException(string message) : Java.Lang.Exception(message) { }
+
+    public static class ImageCapture
+    {
+        public interface IOnImageSavedCallback
+        {
+            void OnImageSaved(OutputFileResults outputFileResults);
+            void OnError(ImageCaptureException exception);
+        }
+
+        public sealed class OutputFileResults : Java.Lang.Object { }
+
+        public sealed class OutputFileOptions : Java.Lang.Object
+        {
+            internal readonly Java.IO.File File;
+            OutputFileOptions(Java.IO.File file) => File = file;
+
+            public class Builder(Java.IO.File file)
+            {
+                public OutputFileOptions Build() => new(file);
+            }
         }
     }
 
@@ -236,11 +260,12 @@ namespace AndroidX.Camera.View
 
     public abstract class CameraController : Java.Lang.Object
     {
+        public const int ImageCapture = 1;
         public const int ImageAnalysis = 2;
         public const int VideoCapture = 4;
     }
 
-    /// <summary>Binds analysis and video capture to a lifecycle owner.</summary>
+    /// <summary>Binds analysis, photo and video capture to a lifecycle owner.</summary>
     public sealed class LifecycleCameraController(Context context) : CameraController
     {
         readonly AndroidX.Camera.Core.ImageAnalysis analysis = new();
@@ -259,6 +284,20 @@ namespace AndroidX.Camera.View
         }
 
         public void SetImageAnalysisAnalyzer(IExecutor executor, AndroidX.Camera.Core.ImageAnalysis.IAnalyzer analyzer) => analysis.SetAnalyzer(executor, analyzer);
+
+        /// <summary>A photo is the camera's image, saved as JPEG.</summary>
+        public void TakePicture(AndroidX.Camera.Core.ImageCapture.OutputFileOptions outputFileOptions, IExecutor executor, AndroidX.Camera.Core.ImageCapture.IOnImageSavedCallback imageSavedCallback)
+        {
+            using var frame = (useCases & ImageCapture) != 0 && camera != null ? CameraDevice.Frame() : null;
+            if (frame == null)
+            {
+                executor.Execute(new Runnable(() => imageSavedCallback.OnError(new ImageCaptureException("no image captured"))));
+                return;
+            }
+            using (var file = File.Create(outputFileOptions.File.AbsolutePath))
+                frame.Encode(file, SKEncodedImageFormat.Jpeg, 90);
+            executor.Execute(new Runnable(() => imageSavedCallback.OnImageSaved(new AndroidX.Camera.Core.ImageCapture.OutputFileResults())));
+        }
 
         public Recording StartRecording(FileOutputOptions outputOptions, AndroidX.Camera.View.Video.AudioConfig audioConfig, IExecutor executor, AndroidX.Core.Util.IConsumer listener)
         {
