@@ -2,7 +2,10 @@
 // Navigated with success unless a Navigating handler cancelled); nothing is fetched or drawn.
 namespace Microsoft.Maui.Controls;
 
-public abstract class WebViewSource : BindableObject { }
+public abstract class WebViewSource : BindableObject
+{
+	public static implicit operator WebViewSource(string url) => new UrlWebViewSource { Url = url };
+}
 
 public class UrlWebViewSource : WebViewSource
 {
@@ -46,9 +49,11 @@ public class WebView : View
 		propertyChanged: (bindable, oldValue, newValue) => ((WebView)bindable).Load((WebViewSource)newValue));
 
 	readonly List<string> _history = new();
+	readonly List<string> _forward = new();
 
 	public WebViewSource Source { get => (WebViewSource)GetValue(SourceProperty); set => SetValue(SourceProperty, value); }
 	public bool CanGoBack => _history.Count > 1;
+	public bool CanGoForward => _forward.Count > 0;
 	public event EventHandler<WebNavigatingEventArgs> Navigating;
 	public event EventHandler<WebNavigatedEventArgs> Navigated;
 
@@ -69,6 +74,7 @@ public class WebView : View
 			Navigated?.Invoke(this, new WebNavigatedEventArgs(navigationEvent, source, url, WebNavigationResult.Cancel));
 			return false;
 		}
+		if (navigationEvent == WebNavigationEvent.NewPage) _forward.Clear();
 		_history.Add(url);
 		Navigated?.Invoke(this, new WebNavigatedEventArgs(navigationEvent, source, url, WebNavigationResult.Success));
 		return true;
@@ -77,10 +83,19 @@ public class WebView : View
 	public void GoBack()
 	{
 		if (!CanGoBack) return;
+		_forward.Add(_history[^1]);
 		_history.RemoveAt(_history.Count - 1);
 		var url = _history[^1];
 		_history.RemoveAt(_history.Count - 1);
 		SendNavigation(url, WebNavigationEvent.Back);
+	}
+
+	public void GoForward()
+	{
+		if (!CanGoForward) return;
+		var url = _forward[^1];
+		_forward.RemoveAt(_forward.Count - 1);
+		SendNavigation(url, WebNavigationEvent.Forward);
 	}
 
 	public void Reload() { if (_history.Count > 0) { var url = _history[^1]; _history.RemoveAt(_history.Count - 1); SendNavigation(url, WebNavigationEvent.Refresh); } }
