@@ -1,5 +1,4 @@
 using Aspire.Common.Components;
-using Aspire.Common.Models.Views;
 using Aspire.Common.Services;
 using Aspire.Common.Services.Remote;
 using Aspire.Common.ViewModels;

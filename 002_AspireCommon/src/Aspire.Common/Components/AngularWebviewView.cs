@@ -1,9 +1,5 @@
 using System.Web;
-using Aspire.Common.Interfaces;
 using Aspire.Common.Models;
-using Aspire.Common.OfflineStorage;
-using Aspire.Common.OfflineStorage.DocumentData;
-using Aspire.Common.OfflineStorage.DocumentData.Extensions.DocumentConverter;
 using Aspire.Common.Services;
 using Aspire.Common.Services.Remote;
 using Aspire.Common.Utilities;

@@ -1,4 +1,3 @@
-using Aspire.Common.Indexing.Models;
 using Aspire.Common.Utilities;
 using CommunityToolkit.Maui.Markup;
 using System.Runtime.CompilerServices;

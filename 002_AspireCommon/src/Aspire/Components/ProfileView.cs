@@ -7,8 +7,6 @@ using Microsoft.Maui.Graphics;
 using Microsoft.Maui.Storage;
 using Aspire.Common.Components;
 using Aspire.Common.Utilities;
-using Aspire.Common.Data;
-using Aspire.Common.Utilities.Extensions;
 using Aspire.Common.ViewModels;
 using Aspire.Common.Views;
 using static CommunityToolkit.Maui.Markup.GridRowsColumns;

@@ -1,5 +1,4 @@
 using Aspire.Common.Services.Remote;
-using Aspire.Common.Services.ServerMessageData;
 using Aspire.Common.Components;
 using Aspire.Common.Utilities;
 using CommunityToolkit.Maui.Markup;

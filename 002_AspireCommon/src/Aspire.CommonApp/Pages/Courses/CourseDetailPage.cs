@@ -1,7 +1,6 @@
 using CommunityToolkit.Maui.Markup;
 using CommunityToolkit.Maui.Views;
 using Aspire.Common.Components;
-using Aspire.Common.Components.Forms;
 using Aspire.Common.Models;
 using Aspire.Common.Services;
 using Aspire.Common.Services.Remote;

@@ -1,6 +1,5 @@
 using Aspire.Common.Components;
 using Aspire.Common.Services;
-using Aspire.Common.Services.Jobs;
 using Aspire.Common.Services.Remote;
 using Aspire.Common.Utilities;
 using Aspire.Common.ViewModels;
