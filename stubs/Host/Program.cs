@@ -25,7 +25,11 @@ namespace Aspire.Host
 
 		public int Pending => _queue.Count;
 
-		public override void Post(SendOrPostCallback work, object? state) => _queue.Add((work, state));
+		public override void Post(SendOrPostCallback work, object? state)
+		{
+			try { _queue.Add((work, state)); }
+			catch (InvalidOperationException) { } // the app has ended
+		}
 
 		public override void Send(SendOrPostCallback work, object? state)
 		{
@@ -69,16 +73,25 @@ namespace Aspire.Host
 			NotificationManager.Posted += _ => _ui.Post(_ => { }, null);
 			_ui.Post(_ => Start(link), null);
 			new Thread(ReadInput) { IsBackground = true, Name = "terminal" }.Start();
-			_ui.Loop(e => output.WriteLine("! " + e.GetBaseException().Message), Draw);
+			_ui.Loop(Failed, Draw);
 			return 0;
 		}
+
+		void Failed(Exception e) => output.WriteLine($"! {e.GetBaseException().GetType().Name}: {e.GetBaseException().Message}");
 
 		/// <summary>As Android does: the process's Application (MAUI builds the app in OnCreate), then the launcher activity with its intent.</summary>
 		void Start(string? link)
 		{
 			var application = System.Reflection.Assembly.Load("Aspire.Mobile");
 			ActivityThread.StartApplication(application);
-			ActivityThread.StartActivity(link == null ? new Intent(Intent.ActionMain) : new Intent(Intent.ActionView, Android.Net.Uri.Parse(link)));
+			if (link == null || !Open(link)) ActivityThread.StartActivity(new Intent(Intent.ActionMain));
+		}
+
+		/// <summary>A deep link goes to the activity whose intent filter takes it; with none, Android would open the browser.</summary>
+		bool Open(string link)
+		{
+			try { ActivityThread.StartActivity(new Intent(Intent.ActionView, Android.Net.Uri.Parse(link))); return true; }
+			catch (InvalidOperationException) { output.WriteLine($"» no activity takes {link}: the browser would open it"); return false; }
 		}
 
 		void ReadInput()
@@ -111,10 +124,10 @@ namespace Aspire.Host
 				case "push":
 					var data = JsonSerializer.Deserialize<Dictionary<string, JsonElement>>(argument)!
 						.ToDictionary(pair => pair.Key, pair => pair.Value.ValueKind == JsonValueKind.String ? pair.Value.GetString()! : pair.Value.GetRawText());
-					FirebaseMessaging.Instance.Deliver(data);
+					Task.Run(() => FirebaseMessaging.Instance.Deliver(data)).ContinueWith(task => _ui.Post(_ => Failed(task.Exception!), null), TaskContinuationOptions.OnlyOnFaulted);
 					break;
 				case "link":
-					ActivityThread.StartActivity(new Intent(Intent.ActionView, Android.Net.Uri.Parse(argument)));
+					Open(argument);
 					break;
 				case "quit":
 					Stop();
@@ -182,7 +195,7 @@ namespace Aspire.Host
 			if (modals.Count > 0) lines.Add($"({Innermost(window!.Page)?.Title} below)");
 			if (Innermost(modals.Count > 0 ? modals[^1] : window?.Page) is { } page)
 			{
-				lines.Add($"== {page.Title ?? page.GetType().Name} ==");
+				lines.Add($"== {(string.IsNullOrEmpty(page.Title) ? page.GetType().Name : page.Title)} ==");
 				foreach (var item in page.ToolbarItems) Number(lines, targets, $"({item.Text})", _ => item.Activate());
 				Draw(page, lines, targets, "");
 			}
@@ -210,19 +223,21 @@ namespace Aspire.Host
 		void Draw(Element element, List<string> lines, List<Action<string?>> targets, string indent)
 		{
 			if (element is VisualElement { IsVisible: false }) return;
-			var tap = (element as View)?.GestureRecognizers.OfType<TapGestureRecognizer>().FirstOrDefault();
-			Action<string?>? tapped = tap == null ? null : _ => tap.SendTapped((View)element);
+			var tap = Tap(element);
+			Action<string?>? tapped = tap == null ? null : _ => tap.SendTapped(element as View ?? element.Parent?.Parent as View);
 			if (element.Parent is ListView list) tapped = _ => list.SendItemTapped(element.BindingContext);
 			else if (element.Parent is SelectableItemsView { SelectionMode: not SelectionMode.None } items) tapped = _ => items.SelectedItem = element.BindingContext;
 			string? line = element switch
 			{
 				Label label => label.Text ?? string.Concat(label.FormattedText?.Spans.Select(span => span.Text) ?? []),
+				Span span when tap != null => span.Text,
 				Button button => $"({button.Text})",
 				ImageButton button => $"({Source(button.Source)})",
 				Entry entry when entry.IsPassword => $"[{(string.IsNullOrEmpty(entry.Text) ? entry.Placeholder + "_" : new string('*', entry.Text.Length))}]",
 				InputView field => $"[{(string.IsNullOrEmpty(field.Text) ? field.Placeholder + "_" : field.Text)}]",
 				Switch toggle => $"switch {(toggle.IsToggled ? "on" : "off")}",
 				CheckBox box => box.IsChecked ? "[x]" : "[ ]",
+				RadioButton radio => $"({(radio.IsChecked ? "o" : " ")}) {radio.Content}",
 				Picker picker => $"{picker.Title}: {Display(picker, picker.SelectedItem) ?? "(choose)"}",
 				Image image => $"<image {Source(image.Source)}>",
 				WebView web => $"<web {(web.Source as UrlWebViewSource)?.Url ?? "(page)"}>",
@@ -236,6 +251,7 @@ namespace Aspire.Host
 				InputView field => text => { field.Focus(); if (text != null) { field.Text = text; field.Unfocus(); } },
 				Switch toggle => _ => toggle.IsToggled = !toggle.IsToggled,
 				CheckBox box => _ => box.IsChecked = !box.IsChecked,
+				RadioButton radio => _ => radio.IsChecked = true,
 				Picker picker => _ => Pick(picker),
 				_ => null,
 			} ?? tapped;
@@ -282,11 +298,13 @@ namespace Aspire.Host
 			_ => source.GetType().Name,
 		};
 
+		static TapGestureRecognizer? Tap(Element element) => ((element as View)?.GestureRecognizers ?? (element as Span)?.GestureRecognizers)?.OfType<TapGestureRecognizer>().FirstOrDefault();
+
 		static IEnumerable<Element> Children(Element element) => element.LogicalChildren.Where(child => child is not Page);
 
 		static bool HasInput(Element element) => element is VisualElement { IsVisible: false } ? false
-			: element is Button or ImageButton or InputView or Switch or CheckBox or Picker
-			|| (element as View)?.GestureRecognizers.OfType<TapGestureRecognizer>().Any() == true
+			: element is Button or ImageButton or InputView or Switch or CheckBox or RadioButton or Picker
+			|| Tap(element) != null
 			|| Children(element).Any(HasInput);
 
 		static IEnumerable<string> Texts(Element element) => element is VisualElement { IsVisible: false } ? []
