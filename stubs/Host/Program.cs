@@ -25,7 +25,11 @@ namespace Aspire.Host
 
 		public int Pending => _queue.Count;
 
-		public override void Post(SendOrPostCallback work, object? state) => _queue.Add((work, state));
+		public override void Post(SendOrPostCallback work, object? state)
+		{
+			try { _queue.Add((work, state)); }
+			catch (InvalidOperationException) { } // the app has ended
+		}
 
 		public override void Send(SendOrPostCallback work, object? state)
 		{
@@ -59,28 +63,35 @@ namespace Aspire.Host
 		readonly Queue<(string question, string[] choices, TaskCompletionSource<string?> answer)> _questions = new();
 		List<Action<string?>> _targets = new();
 		string _shown = "";
-		Activity? _activity;
 
 		public int Run(string? link)
 		{
 			MainThread.UiContext = _ui;
-			Android.OS.Looper.MainContext = () => _ui;
 			Screen.Ask = Ask;
 			Screen.Tell = text => _ui.Post(_ => output.WriteLine("» " + text), null);
 			Screen.Changed += () => _ui.Post(_ => { }, null);
 			NotificationManager.Posted += _ => _ui.Post(_ => { }, null);
 			_ui.Post(_ => Start(link), null);
 			new Thread(ReadInput) { IsBackground = true, Name = "terminal" }.Start();
-			_ui.Loop(e => output.WriteLine("! " + e.GetBaseException().Message), Draw);
+			_ui.Loop(Failed, Draw);
 			return 0;
 		}
+
+		void Failed(Exception e) => output.WriteLine($"! {e.GetBaseException().GetType().Name}: {e.GetBaseException().Message}");
 
 		/// <summary>As Android does: the process's Application (MAUI builds the app in OnCreate), then the launcher activity with its intent.</summary>
 		void Start(string? link)
 		{
 			var application = System.Reflection.Assembly.Load("Aspire.Mobile");
 			ActivityThread.StartApplication(application);
-			_activity = ActivityThread.StartActivity(link == null ? new Intent(Intent.ActionMain) : new Intent(Intent.ActionView, Android.Net.Uri.Parse(link)));
+			if (link == null || !Open(link)) ActivityThread.StartActivity(new Intent(Intent.ActionMain));
+		}
+
+		/// <summary>A deep link goes to the activity whose intent filter takes it; with none, Android would open the browser.</summary>
+		bool Open(string link)
+		{
+			try { ActivityThread.StartActivity(new Intent(Intent.ActionView, Android.Net.Uri.Parse(link))); return true; }
+			catch (InvalidOperationException) { output.WriteLine($"» no activity takes {link}: the browser would open it"); return false; }
 		}
 
 		void ReadInput()
@@ -107,16 +118,16 @@ namespace Aspire.Host
 					_targets[number - 1](command == "type" ? (parts.Length > 2 ? parts[2] : "") : null);
 					break;
 				case "back":
-					if (Application.Current?.Windows.FirstOrDefault() is IWindow window && !window.BackButtonClicked())
-						output.WriteLine("(nothing to go back to)");
+					ActivityThread.Back();
+					if (ActivityThread.Activities.Count == 0) { output.WriteLine("(the app closed)"); Stop(); }
 					break;
 				case "push":
 					var data = JsonSerializer.Deserialize<Dictionary<string, JsonElement>>(argument)!
 						.ToDictionary(pair => pair.Key, pair => pair.Value.ValueKind == JsonValueKind.String ? pair.Value.GetString()! : pair.Value.GetRawText());
-					FirebaseMessaging.Instance.Deliver(data);
+					Task.Run(() => FirebaseMessaging.Instance.Deliver(data)).ContinueWith(task => _ui.Post(_ => Failed(task.Exception!), null), TaskContinuationOptions.OnlyOnFaulted);
 					break;
 				case "link":
-					ActivityThread.StartActivity(new Intent(Intent.ActionView, Android.Net.Uri.Parse(argument)));
+					Open(argument);
 					break;
 				case "quit":
 					Stop();
@@ -127,11 +138,10 @@ namespace Aspire.Host
 			}
 		}
 
-		/// <summary>The app goes away as Android ends it: the window stops, the activity is destroyed.</summary>
+		/// <summary>The app goes away as Android ends it: its activities pause, stop and are destroyed.</summary>
 		void Stop()
 		{
-			if (Application.Current?.Windows.FirstOrDefault() is IWindow window) { window.Stopped(); window.Destroying(); }
-			if (_activity != null) ActivityThread.Destroy(_activity);
+			while (ActivityThread.Activities.Count > 0) ActivityThread.Destroy(ActivityThread.Activities[^1]);
 			_ui.Stop();
 		}
 
@@ -151,17 +161,20 @@ namespace Aspire.Host
 		void ShowQuestion()
 		{
 			var (question, choices, _) = _questions.Peek();
+			Show();
 			output.WriteLine("? " + question);
 			for (int i = 0; i < choices.Length; i++) output.WriteLine($"  {i + 1}) {choices[i]}");
-			output.WriteLine(choices.Length > 0 ? "(answer with a number)" : "(type the answer; an empty line cancels)");
+			output.WriteLine(choices.Length > 0 ? "(answer with a number; an empty line cancels)" : "(type the answer; an empty line cancels)");
 		}
 
 		void Answer(string line)
 		{
-			var (_, choices, answer) = _questions.Dequeue();
-			answer.SetResult(choices.Length == 0 ? (line.Length == 0 ? null : line)
-				: int.TryParse(line, out var n) && n >= 1 && n <= choices.Length ? choices[n - 1]
-				: choices.FirstOrDefault(c => string.Equals(c, line, StringComparison.OrdinalIgnoreCase)));
+			var (_, choices, answer) = _questions.Peek();
+			var chosen = int.TryParse(line, out var n) && n >= 1 && n <= choices.Length ? choices[n - 1]
+				: choices.FirstOrDefault(choice => string.Equals(choice, line, StringComparison.OrdinalIgnoreCase));
+			if (choices.Length > 0 && chosen == null && line.Length > 0) { ShowQuestion(); return; }
+			_questions.Dequeue();
+			answer.SetResult(choices.Length == 0 ? (line.Length == 0 ? null : line) : chosen);
 			if (_questions.Count > 0) ShowQuestion();
 			_shown = "";
 		}
@@ -170,7 +183,11 @@ namespace Aspire.Host
 
 		void Draw()
 		{
-			if (_questions.Count > 0) return;
+			if (_questions.Count == 0) Show();
+		}
+
+		void Show()
+		{
 			var lines = new List<string>();
 			var targets = new List<Action<string?>>();
 			var window = Application.Current?.Windows.FirstOrDefault();
@@ -178,7 +195,7 @@ namespace Aspire.Host
 			if (modals.Count > 0) lines.Add($"({Innermost(window!.Page)?.Title} below)");
 			if (Innermost(modals.Count > 0 ? modals[^1] : window?.Page) is { } page)
 			{
-				lines.Add($"== {page.Title ?? page.GetType().Name} ==");
+				lines.Add($"== {(string.IsNullOrEmpty(page.Title) ? page.GetType().Name : page.Title)} ==");
 				foreach (var item in page.ToolbarItems) Number(lines, targets, $"({item.Text})", _ => item.Activate());
 				Draw(page, lines, targets, "");
 			}
@@ -206,19 +223,21 @@ namespace Aspire.Host
 		void Draw(Element element, List<string> lines, List<Action<string?>> targets, string indent)
 		{
 			if (element is VisualElement { IsVisible: false }) return;
-			var tap = (element as View)?.GestureRecognizers.OfType<TapGestureRecognizer>().FirstOrDefault();
-			Action<string?>? tapped = tap == null ? null : _ => tap.SendTapped((View)element);
+			var tap = Tap(element);
+			Action<string?>? tapped = tap == null ? null : _ => tap.SendTapped(element as View ?? element.Parent?.Parent as View);
 			if (element.Parent is ListView list) tapped = _ => list.SendItemTapped(element.BindingContext);
 			else if (element.Parent is SelectableItemsView { SelectionMode: not SelectionMode.None } items) tapped = _ => items.SelectedItem = element.BindingContext;
 			string? line = element switch
 			{
 				Label label => label.Text ?? string.Concat(label.FormattedText?.Spans.Select(span => span.Text) ?? []),
+				Span span when tap != null => span.Text,
 				Button button => $"({button.Text})",
 				ImageButton button => $"({Source(button.Source)})",
 				Entry entry when entry.IsPassword => $"[{(string.IsNullOrEmpty(entry.Text) ? entry.Placeholder + "_" : new string('*', entry.Text.Length))}]",
 				InputView field => $"[{(string.IsNullOrEmpty(field.Text) ? field.Placeholder + "_" : field.Text)}]",
 				Switch toggle => $"switch {(toggle.IsToggled ? "on" : "off")}",
 				CheckBox box => box.IsChecked ? "[x]" : "[ ]",
+				RadioButton radio => $"({(radio.IsChecked ? "o" : " ")}) {radio.Content}",
 				Picker picker => $"{picker.Title}: {Display(picker, picker.SelectedItem) ?? "(choose)"}",
 				Image image => $"<image {Source(image.Source)}>",
 				WebView web => $"<web {(web.Source as UrlWebViewSource)?.Url ?? "(page)"}>",
@@ -229,9 +248,10 @@ namespace Aspire.Host
 			{
 				Button button => (Action<string?>)(_ => button.SendClicked()),
 				ImageButton button => _ => button.SendClicked(),
-				InputView field => text => { if (text != null) { field.Text = text; (field as Entry)?.SendCompleted(); } else field.Focus(); },
+				InputView field => text => { field.Focus(); if (text != null) { field.Text = text; field.Unfocus(); } },
 				Switch toggle => _ => toggle.IsToggled = !toggle.IsToggled,
 				CheckBox box => _ => box.IsChecked = !box.IsChecked,
+				RadioButton radio => _ => radio.IsChecked = true,
 				Picker picker => _ => Pick(picker),
 				_ => null,
 			} ?? tapped;
@@ -278,11 +298,13 @@ namespace Aspire.Host
 			_ => source.GetType().Name,
 		};
 
+		static TapGestureRecognizer? Tap(Element element) => ((element as View)?.GestureRecognizers ?? (element as Span)?.GestureRecognizers)?.OfType<TapGestureRecognizer>().FirstOrDefault();
+
 		static IEnumerable<Element> Children(Element element) => element.LogicalChildren.Where(child => child is not Page);
 
 		static bool HasInput(Element element) => element is VisualElement { IsVisible: false } ? false
-			: element is Button or ImageButton or InputView or Switch or CheckBox or Picker
-			|| (element as View)?.GestureRecognizers.OfType<TapGestureRecognizer>().Any() == true
+			: element is Button or ImageButton or InputView or Switch or CheckBox or RadioButton or Picker
+			|| Tap(element) != null
 			|| Children(element).Any(HasInput);
 
 		static IEnumerable<string> Texts(Element element) => element is VisualElement { IsVisible: false } ? []
