@@ -14,10 +14,11 @@ namespace Aspire.Tests;
 public class CoreTests : IDisposable
 {
     readonly string _dataFolder = Directory.CreateTempSubdirectory("aspire-core-").FullName;
+    readonly string? _formerDataFolder = Environment.GetEnvironmentVariable("ASPIRE_DATA_DIR");
 
     public CoreTests() => Environment.SetEnvironmentVariable("ASPIRE_DATA_DIR", _dataFolder);
 
-    public void Dispose() => Environment.SetEnvironmentVariable("ASPIRE_DATA_DIR", null);
+    public void Dispose() => Environment.SetEnvironmentVariable("ASPIRE_DATA_DIR", _formerDataFolder);
 
     static string Token(int rosterId, DateTime expires) => new JwtSecurityTokenHandler().WriteToken(new JwtSecurityToken(
         claims: [new Claim("http://schemas.xmlsoap.org/ws/2005/05/identity/claims/sid", rosterId.ToString())],
