@@ -201,18 +201,23 @@ public class ServerTests
     [Fact]
     public async Task SavedPreferencesComeBackNextTime()
     {
-        // as SettingsViewModel does: the language's Id and the dark mode flag, then the preferences read again
         await SignIn("jsmith", "Welcome1!");
-        var profiles = new ProfileService();
-        var preferences = await profiles.GetUserPreferences();
-        Assert.Equal(new[] { "English", "Español", "Français" }, preferences.Cultures);
+        var settings = new SettingsViewModel(new ProfileService());
+        await settings.GetPreferences();
+        Assert.Equal(new[] { "English", "Español", "Français" }, settings.Preferences.Cultures);
 
-        Assert.True(await profiles.SaveUserPreferences(preferences.AvailableCultures.First(culture => culture.Description == "Français").Id, 1));
+        // SettingsPage: a language chosen, dark mode turned on
+        settings.Preferences.CurrentLanguage = "Français";
+        SessionService.IsDarkModeOn = true;
+        await settings.SavePreferences();
 
-        var again = await profiles.GetUserPreferences();
-        SessionService.SaveUserPreferences(again);
-        Assert.Equal(("Français", true), (again.CurrentLanguage, again.IsDarkModeOn));
+        SessionService.IsDarkModeOn = false;
+        var again = new SettingsViewModel(new ProfileService());
+        await again.GetPreferences();
+        Assert.Equal(("Français", true), (again.Preferences.CurrentLanguage, SessionService.IsDarkModeOn));
         Assert.Equal("fr-FR", SessionService.CurrentCulture);
+        SessionService.CurrentCulture = "en-US";
+        SessionService.IsDarkModeOn = false;
     }
 
     [Fact]
