@@ -315,14 +315,36 @@ public class ServerTests
     public async Task TheProfileIsSavedAndReadBack()
     {
         await SignIn("jsmith", "Welcome1!");
-        var profiles = new ProfileService();
-        var user = await profiles.GetUser();
-        user.City = "Goleta";
-        user.PhoneNumber = "805-555-0142";
+        var profile = await ProfileShown();
+        var edit = ((List<FABModel>)profile.PageContent.Single(content => content.ContentType == ProfileContentType.Actions).ContentModel!)[1];
+        var city = Entry(profile, "City");
 
-        Assert.True(await profiles.SaveUser(user));
+        // the pen, the city typed over, the check mark
+        edit.ClickedActual(edit, EventArgs.Empty);
+        city.TextHasChanged!(city.Text, "Goleta");
+        edit.ClickedActual(edit, EventArgs.Empty);
 
-        var saved = await profiles.GetUser();
-        Assert.Equal(("Goleta", "805-555-0142", "jsmith"), (saved.City, saved.PhoneNumber, saved.UserName));
+        for (var wait = 0; wait < 100 && (await new ProfileService().GetUser()).City != "Goleta"; wait++)
+        {
+            await Task.Delay(100);
+        }
+        var shownAgain = await ProfileShown();
+        Assert.Equal(("Goleta", "jsmith"), (Entry(shownAgain, "City").Text, Entry(shownAgain, "Username").Text));
     }
+
+    static async Task<ProfileViewModel> ProfileShown()
+    {
+        var profile = new ProfileViewModel(new ProfileService(), new PendingTasksService());
+        profile.SetupContent();
+        for (var wait = 0; wait < 100 && profile.PageContent.Count(content => content.ContentType == ProfileContentType.Entry) < 12; wait++)
+        {
+            await Task.Delay(100);
+        }
+        return profile;
+    }
+
+    static AnnotatedLabelModel Entry(ProfileViewModel profile, string placeholder) => profile.PageContent
+        .Where(content => content.ContentType == ProfileContentType.Entry)
+        .Select(content => (AnnotatedLabelModel)content.ContentModel!)
+        .Single(entry => entry.Placeholder == LanguageService.Instance[placeholder]);
 }
