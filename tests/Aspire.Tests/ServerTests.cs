@@ -4,6 +4,7 @@
 using System.Net.WebSockets;
 using System.Text;
 using System.Text.Json.Nodes;
+using Aspire.Common.Components;
 using Aspire.Common.Models;
 using Aspire.Common.Pages;
 using Aspire.Common.Services.Device;
@@ -164,24 +165,26 @@ public class ServerTests
     [Fact]
     public async Task ANewUserSignsUpAndSignsInWithTheMailedPassword()
     {
-        // as RegisterViewModel does: custom fields, uniqueness, the new roster, its fields, the welcome letter
         var portal = await SignIn("", "");
-        var signup = new SignupService();
-        var fields = await signup.GetCustomUserFields(SessionService.PKCourseID, 4, 0);
-        Assert.Equal(new[] { 1, 2, 3, 4, 5, 6, 8 }, fields.Select(field => field.intType));
-        fields[0].strContents = "E-1234";
+        var register = new RegisterViewModel(new SignupService(), new ProfileService());
+        await register.GetCustomFields();
+        Assert.Equal(new[] { 1, 2, 3, 4, 5, 6, 8 }, register.CustomUserFields.Select(field => field.intType));
+        register.CustomUserFields[0].MAUIControl = new StyledEntry { Text = "E-1234" };
+        register.PopulateStrContentsOfCustomFields();
 
-        Assert.True((await signup.CheckUniquenessOf("jane.smith@example.com", "newperson")).EmailRosterID > 0);
-        var unique = await signup.CheckUniquenessOf("new.person@example.com", "newperson");
-        Assert.Equal((0m, 0m, "example.com;demo.example"), (unique.EmailRosterID, unique.UserNameRosterID, unique.UniqueResult.strAllowDomains));
-        var created = await signup.AddNewRoster("New", "Person", "newperson", "new.person@example.com");
-        Assert.True(created.RosterID > 0);
-        Assert.Equal(new[] { "Employee number" }, await signup.UpdateCustomFields(new() { RosterID = created.RosterID, FieldsBeingUpdated = fields.Take(1).ToList() }));
-        Assert.True(await signup.SendWelcomeLetter(created.RosterID, created.nhp));
+        Assert.False((await register.UniqueCheck("jane.smith@example.com", "newperson")).Item3);
+        Assert.False((await register.UniqueCheck("new.person@other.example", "newperson")).Item3);
+        Assert.True((await register.UniqueCheck("new.person@example.com", "newperson")).Item3);
+        var (title, _, retry) = await register.RegisterActual("newperson", "New", "Person", "new.person@example.com");
 
+        Assert.Equal((LanguageService.Instance["Success"], null), (title, retry));
+        lock (portal.Store)
+        {
+            Assert.Equal("E-1234", DataStore.Str(portal.Store.UserByName(portal.Store.CompanyForHost(ServerFixture.Host)!, "newperson")!["customFields"], "1"));
+        }
         await SignIn("newperson", MailedPassword(portal, "new.person@example.com", "Password: "));
         Assert.Equal("newperson", (await new ProfileService().GetUser()).UserName);
-        Assert.True((await signup.AddNewRoster("Again", "Person", "newperson", "other@example.com")).isExists);
+        Assert.False((await register.UniqueCheck("someone@example.com", "NewPerson")).Item3);
     }
 
     [Fact]
