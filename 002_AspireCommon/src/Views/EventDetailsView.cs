@@ -10,13 +10,6 @@ using static CommunityToolkit.Maui.Markup.GridRowsColumns;
 
 namespace Aspire.Common.Views
 {
-    public enum EventDetailsType
-    {
-        Registering,
-        Viewing,
-        Unknown
-    }
-
     public class EventDetailsView : ContentView
     {
         public EventDetails EventDetails
@@ -313,7 +306,7 @@ namespace Aspire.Common.Views
 
             switch (EventDetailsType)
             {
-                case EventDetailsType.Registering:
+                case EventDetailsType.Register:
                     _ActionsLayout.Children.Add(MainActionButton);
                     break;
 

@@ -16,6 +16,7 @@ namespace Microsoft.Maui.Controls
 		public Thickness Padding { get => (Thickness)GetValue(PaddingProperty); set => SetValue(PaddingProperty, value); }
 		public bool IsClippedToBounds { get => (bool)GetValue(IsClippedToBoundsProperty); set => SetValue(IsClippedToBoundsProperty, value); }
 		public bool CascadeInputTransparent { get => (bool)GetValue(CascadeInputTransparentProperty); set => SetValue(CascadeInputTransparentProperty, value); }
+		public bool IgnoreSafeArea { get; set; }
 
 		public IList<IView> Children => _children ??= new ElementCollection<IView>(this);
 

@@ -19,13 +19,13 @@ public class CourseBrowserPopup : ContentView
 
     public CourseBrowserPopup(Action cancel, Action viewContent)
     {
-        _ContentLayout = new()
+        _ContentLayout = new Microsoft.Maui.Controls.Grid()
         {
             RowDefinitions = Rows.Define(Auto, Star, Auto),
             RowSpacing = 16
         }.Fill();
 
-        _BG = new()
+        _BG = new Microsoft.Maui.Controls.Border()
         {
             Stroke = Microsoft.Maui.Graphics.Colors.Transparent,
             StrokeThickness = 0,

@@ -219,7 +219,7 @@ public class DashboardTileView : ContentView
 
         if (model.PastDueCount > 0)
         {
-            SKLottieView lValue = new()
+            SKLottieView lValue = new SKLottieView()
             {
                 Source = new SKFileLottieImageSource { File = "warning_animated.json" },
                 RepeatCount = -1,
@@ -232,7 +232,7 @@ public class DashboardTileView : ContentView
 
             _PastDueLayout.Children.Add(lValue);
 
-            Microsoft.Maui.Controls.Label count = new()
+            Microsoft.Maui.Controls.Label count = new Microsoft.Maui.Controls.Label()
             {
                 Text = $"{model.PastDueCount}",
                 VerticalOptions = LayoutOptions.Center,

@@ -4,9 +4,5 @@ namespace Aspire.Resources.Styles
 {
     public partial class Styles : ResourceDictionary
     {
-        public Styles()
-        {
-            InitializeComponent();
-        }
     }
 }

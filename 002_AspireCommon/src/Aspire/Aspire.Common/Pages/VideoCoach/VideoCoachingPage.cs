@@ -743,7 +743,7 @@ public class VideoCoachingPage : BasePage
             TimesGazeMovedAway = _TimesGazedMovedAway,
             TimesSpokeTooLoud = _TimesSpokeTooLoud,
             TimesSpokeTooLow = _TimesSpokeTooLow,
-            WordPerMinute = _SecondsTranscribed > 0 ? (wordsTotal / (double)_SecondsTranscribed) * 60 : 0,
+            WordPerMinute = _SecondsTranscribed > 0 ? (int)((wordsTotal / (double)_SecondsTranscribed) * 60) : 0,
             IncludedWordCount = includedWords,
             ExcludedWordCount = excludedWords,
             ExpectedWPM = _SettingsVM.Settings.ExpectedWMP,
