@@ -1,7 +1,6 @@
 using static CommunityToolkit.Maui.Markup.GridRowsColumns;
 using Aspire.Common.Components;
 using Aspire.Common.Services;
-using Aspire.Common.Services.Jobs;
 using Aspire.Common.Services.Remote;
 using Aspire.Common.Utilities;
 using Aspire.Common.ViewModels;
