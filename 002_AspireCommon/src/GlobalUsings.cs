@@ -28,3 +28,4 @@ global using Aspire.Common.Services.Device;
 global using Aspire.Common.Services.Remote;
 global using Aspire.Common.ViewModels;
 global using Aspire.Common.Views;
+global using Microsoft.Extensions.DependencyInjection;

@@ -177,6 +177,24 @@ namespace Aspire.Common.Resources.Localization {
         }
         
         /// <summary>
+        ///   Looks up a localized string similar to Allow Biometrics.
+        /// </summary>
+        internal static string BiometricAllow {
+            get {
+                return ResourceManager.GetString("BiometricAllow", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Allow Strong Biometrics.
+        /// </summary>
+        internal static string BiometricAllowStrong {
+            get {
+                return ResourceManager.GetString("BiometricAllowStrong", resourceCulture);
+            }
+        }
+        
+        /// <summary>
         ///   Looks up a localized string similar to Assignment was successfully submitted.
         /// </summary>
         internal static string AssignmentSubmitted {
