@@ -5,6 +5,7 @@ namespace Microsoft.Maui.Controls;
 public abstract class WebViewSource : BindableObject
 {
 	public static implicit operator WebViewSource(string url) => new UrlWebViewSource { Url = url };
+	public static implicit operator WebViewSource(Uri url) => new UrlWebViewSource { Url = url?.AbsoluteUri };
 }
 
 public class UrlWebViewSource : WebViewSource
@@ -49,7 +50,7 @@ public class WebView : View
 		propertyChanged: (bindable, oldValue, newValue) => ((WebView)bindable).Load((WebViewSource)newValue));
 
 	readonly List<string> _history = new();
-	readonly List<string> _forward = new();
+	readonly Stack<string> _forward = new();
 
 	public WebViewSource Source { get => (WebViewSource)GetValue(SourceProperty); set => SetValue(SourceProperty, value); }
 	public bool CanGoBack => _history.Count > 1;
@@ -74,8 +75,8 @@ public class WebView : View
 			Navigated?.Invoke(this, new WebNavigatedEventArgs(navigationEvent, source, url, WebNavigationResult.Cancel));
 			return false;
 		}
-		if (navigationEvent == WebNavigationEvent.NewPage) _forward.Clear();
 		_history.Add(url);
+		if (navigationEvent == WebNavigationEvent.NewPage) _forward.Clear();
 		Navigated?.Invoke(this, new WebNavigatedEventArgs(navigationEvent, source, url, WebNavigationResult.Success));
 		return true;
 	}
@@ -83,7 +84,7 @@ public class WebView : View
 	public void GoBack()
 	{
 		if (!CanGoBack) return;
-		_forward.Add(_history[^1]);
+		_forward.Push(_history[^1]);
 		_history.RemoveAt(_history.Count - 1);
 		var url = _history[^1];
 		_history.RemoveAt(_history.Count - 1);
@@ -92,10 +93,7 @@ public class WebView : View
 
 	public void GoForward()
 	{
-		if (!CanGoForward) return;
-		var url = _forward[^1];
-		_forward.RemoveAt(_forward.Count - 1);
-		SendNavigation(url, WebNavigationEvent.Forward);
+		if (CanGoForward) SendNavigation(_forward.Pop(), WebNavigationEvent.Forward);
 	}
 
 	public void Reload() { if (_history.Count > 0) { var url = _history[^1]; _history.RemoveAt(_history.Count - 1); SendNavigation(url, WebNavigationEvent.Refresh); } }
