@@ -27,7 +27,15 @@ namespace Microsoft.Maui.Controls
 
 		public ResourceDictionary Resources
 		{
-			get => _resources ??= new ResourceDictionary();
+			get
+			{
+				if (_resources == null)
+				{
+					_resources = new ResourceDictionary();
+					_resources.ValuesChanged += () => { foreach (var window in _windows) window.ResourcesChanged(); };
+				}
+				return _resources;
+			}
 			set { _resources = value; foreach (var window in _windows) window.ResourcesChanged(); }
 		}
 

@@ -13,10 +13,13 @@ public class ResourceDictionary : IDictionary<string, object>
 
 	public Uri Source { get; set; }
 
+	/// <summary>Raised when a value is set, so that dynamic resources are applied again.</summary>
+	internal event Action ValuesChanged;
+
 	public object this[string key]
 	{
 		get => TryGetValue(key, out var value) ? value : throw new KeyNotFoundException($"The resource '{key}' is not present in the dictionary.");
-		set => _own[key] = value;
+		set { _own[key] = value; ValuesChanged?.Invoke(); }
 	}
 
 	public void Add(string key, object value) => _own[key] = value;
