@@ -24,13 +24,17 @@ public class CertificateAuthority
         Directory.CreateDirectory(folder);
         CertificatePath = Path.Combine(folder, "aspire-server-ca.crt");
         var keyPath = Path.Combine(folder, "aspire-server-ca.key");
-        if (File.Exists(CertificatePath) && File.Exists(keyPath))
+        try
         {
             Certificate = X509Certificate2.CreateFromPemFile(CertificatePath, keyPath);
             if (Certificate.NotAfter > DateTime.Now.AddDays(1))
             {
                 return;
             }
+        }
+        catch (Exception exception) when (exception is IOException or CryptographicException)
+        {
+            // none yet, or one half-written by another server starting at the same time: make a new one
         }
         using var key = RSA.Create(2048);
         var request = new CertificateRequest("CN=Aspire server stand-in CA", key, HashAlgorithmName.SHA256, RSASignaturePadding.Pkcs1);
