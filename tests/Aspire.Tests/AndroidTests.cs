@@ -34,12 +34,12 @@ public sealed class AndroidTests : IDisposable
         Directory.Delete(folder, true);
     }
 
-    static Dictionary<string, string> AnnouncementPush(string announcementId, string title) => new()
+    static Dictionary<string, string> AnnouncementPush(string announcementId, string title, string immediate = "0") => new()
     {
         ["Type"] = "3",
         ["JSONStringExtraData"] = System.Text.Json.JsonSerializer.Serialize(new[]
         {
-            new { Type = "3", TypeID = announcementId, JSONStringExtraData = System.Text.Json.JsonSerializer.Serialize(new { title, immediate = "0" }) },
+            new { Type = "3", TypeID = announcementId, JSONStringExtraData = System.Text.Json.JsonSerializer.Serialize(new { title, immediate }) },
         }),
     };
 
@@ -68,7 +68,25 @@ public sealed class AndroidTests : IDisposable
     }
 
     [Fact]
-    public void DeepLinkOpensMainActivityAndReachesTheApp()
+    public void ImmediateAnnouncementIsShownAgain()
+    {
+        var shown = new List<StatusBarNotification>();
+        Action<StatusBarNotification> show = shown.Add;
+        NotificationManager.Posted += show;
+        try
+        {
+            FirebaseMessaging.Instance.Deliver(AnnouncementPush("52", "Office closed", immediate: "1"));
+            FirebaseMessaging.Instance.Deliver(AnnouncementPush("52", "Office closed", immediate: "1"));
+
+            Assert.Equal(2, shown.Count);
+        }
+        finally { NotificationManager.Posted -= show; }
+    }
+
+    [Theory]
+    [InlineData("https://demo.learnportal.example/l-42", "https://demo.learnportal.example/l-42")]
+    [InlineData("aspire://demo.yardiaspire.com/Course/17", "demo.yardiaspire.com/Course/17")]
+    public void DeepLinkOpensMainActivityAndReachesTheApp(string url, string received)
     {
         var recipient = new object();
         string? link = null;
@@ -76,10 +94,10 @@ public sealed class AndroidTests : IDisposable
         try
         {
             _ = MainActivity.NOTIFICATION_EXTRAKEY;
-            ActivityThread.StartActivity(new Intent(Intent.ActionView, Android.Net.Uri.Parse("https://demo.learnportal.example/l-42")));
+            ActivityThread.StartActivity(new Intent(Intent.ActionView, Android.Net.Uri.Parse(url)));
 
             Assert.IsType<MainActivity>(Assert.Single(ActivityThread.Activities));
-            Assert.Equal("https://demo.learnportal.example/l-42", link);
+            Assert.Equal(received, link);
         }
         finally { WeakReferenceMessenger.Default.UnregisterAll(recipient); }
     }
