@@ -2,6 +2,7 @@
 // the server, the landing page's tab bar reaches its menu routing, and BasePage lays out its nav bar.
 using Aspire.Common.Components;
 using Aspire.Common.Models;
+using Aspire.Common.Pages;
 using Aspire.Common.Services;
 using Aspire.Common.Utilities;
 using Microsoft.Maui.Controls;
@@ -12,18 +13,20 @@ namespace Aspire.Tests;
 public class PageTests
 {
     [Fact]
-    public async Task HandshakeEntryAndSubmitValidateTheCompanyWithTheServer()
+    public async Task HandshakeEntryAndSubmitFindTheCompanyAndGoOnToSignIn()
     {
         await ServerFixture.Start();
         SessionService.CurrentClientDomain = "";
         var page = PageFactory.Handshake();
+        var navigation = new NavigationPage(page);
         var entry = Find<StyledEntry>(page).Single();
         var submit = Find<CommonButton>(page).Single(button => button.Text == LanguageService.Instance["Submit"]);
 
         entry.Text = ServerFixture.Company;
         Click(submit);
 
-        await Until(() => submit.Text == LanguageService.Instance["Next"]);
+        await Until(() => navigation.CurrentPage is LoginPage);
+        Assert.Equal(LanguageService.Instance["Next"], submit.Text);
         Assert.Equal(ServerFixture.Host, SessionService.CurrentClientDomain);
         Assert.True(SessionService.PKCourseID > 0);
     }
