@@ -20,8 +20,21 @@ namespace Plugin.Fingerprint
 		const string Yes = "yes", No = "no";
 		const string Accept = "accept finger", Reject = "reject finger", Cancel = "cancel";
 
-		public async Task<bool> IsAvailableAsync(bool allowAlternativeAuthentication = false)
-			=> await Screen.Ask("Fingerprint reader: is one set up on this phone?", null, [Yes, No]) == Yes;
+		Task<bool> _available;
+		Func<string, string, string[], Task<string>> _askedOf;
+
+		/// <summary>Whether the phone has a reader set up: asked once of the person at the screen, then known.</summary>
+		public Task<bool> IsAvailableAsync(bool allowAlternativeAuthentication = false)
+		{
+			if (_available == null || _askedOf != Screen.Ask)
+			{
+				_askedOf = Screen.Ask;
+				_available = AskAvailable();
+			}
+			return _available;
+		}
+
+		static async Task<bool> AskAvailable() => await Screen.Ask("Fingerprint reader: is one set up on this phone?", null, [Yes, No]) == Yes;
 
 		public async Task<FingerprintAuthenticationResult> AuthenticateAsync(AuthenticationRequestConfiguration authRequestConfig, CancellationToken cancellationToken = default)
 		{
