@@ -1,5 +1,5 @@
 // Stand-in for Microsoft.Maui.Controls' controls (Label with FormattedString, Button, ImageButton, Entry, Editor,
-// SearchBar, Switch, CheckBox, RadioButton, Picker, Slider, Image and image sources, ActivityIndicator, WebView,
+// Switch, CheckBox, RadioButton, Picker, Slider, Image and image sources, ActivityIndicator, WebView,
 // GraphicsView, RefreshView) and Command: properties kept as bindable values, events and commands raised by the
 // Send* methods that the person's input (Host or test) calls. Nothing is drawn.
 using System.Collections;
@@ -196,7 +196,7 @@ public class TextChangedEventArgs : EventArgs
 	public string NewTextValue { get; }
 }
 
-/// <summary>What Entry, Editor and SearchBar share: text typed by the person, TextChanged, keyboard and placeholder.</summary>
+/// <summary>What Entry and Editor share: text typed by the person, TextChanged, keyboard and placeholder.</summary>
 public abstract class InputView : View, ITextInput
 {
 	public static readonly BindableProperty TextProperty = BindableProperty.Create(nameof(Text), typeof(string), typeof(InputView), null, BindingMode.TwoWay,
@@ -267,21 +267,6 @@ public class Editor : InputView
 	public EditorAutoSizeOption AutoSize { get => (EditorAutoSizeOption)GetValue(AutoSizeProperty); set => SetValue(AutoSizeProperty, value); }
 	public event EventHandler Completed;
 	public void SendCompleted() => Completed?.Invoke(this, EventArgs.Empty);
-}
-
-public class SearchBar : InputView
-{
-	public static readonly BindableProperty SearchCommandProperty = BindableProperty.Create(nameof(SearchCommand), typeof(ICommand), typeof(SearchBar));
-	public static readonly BindableProperty CancelButtonColorProperty = BindableProperty.Create(nameof(CancelButtonColor), typeof(Color), typeof(SearchBar));
-	public ICommand SearchCommand { get => (ICommand)GetValue(SearchCommandProperty); set => SetValue(SearchCommandProperty, value); }
-	public Color CancelButtonColor { get => (Color)GetValue(CancelButtonColorProperty); set => SetValue(CancelButtonColorProperty, value); }
-	public event EventHandler SearchButtonPressed;
-
-	public void OnSearchButtonPressed()
-	{
-		SearchButtonPressed?.Invoke(this, EventArgs.Empty);
-		if (SearchCommand?.CanExecute(Text) == true) SearchCommand.Execute(Text);
-	}
 }
 
 public class ToggledEventArgs : EventArgs

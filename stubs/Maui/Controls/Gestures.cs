@@ -1,4 +1,4 @@
-// Stand-in for Microsoft.Maui.Controls gesture recognizers: Tapped/Command, Swiped, PanUpdated, raised by the
+// Stand-in for Microsoft.Maui.Controls gesture recognizers: Tapped/Command, PanUpdated, raised by the
 // Send* methods that the person's input (Host or test) calls.
 using System.Windows.Input;
 
@@ -35,29 +35,6 @@ public class TapGestureRecognizer : GestureRecognizer
 	{
 		if (Command?.CanExecute(CommandParameter) == true) Command.Execute(CommandParameter);
 		Tapped?.Invoke(sender, new TappedEventArgs(CommandParameter));
-	}
-}
-
-public class SwipedEventArgs : EventArgs
-{
-	public SwipedEventArgs(object parameter, SwipeDirection direction) { Parameter = parameter; Direction = direction; }
-	public object Parameter { get; }
-	public SwipeDirection Direction { get; }
-}
-
-public class SwipeGestureRecognizer : GestureRecognizer
-{
-	public SwipeDirection Direction { get; set; }
-	public ICommand Command { get; set; }
-	public object CommandParameter { get; set; }
-	public uint Threshold { get; set; } = 100;
-	public event EventHandler<SwipedEventArgs> Swiped;
-
-	public void SendSwiped(View sender, SwipeDirection direction)
-	{
-		if ((Direction & direction) == 0) return;
-		if (Command?.CanExecute(CommandParameter) == true) Command.Execute(CommandParameter);
-		Swiped?.Invoke(sender, new SwipedEventArgs(CommandParameter, direction));
 	}
 }
 

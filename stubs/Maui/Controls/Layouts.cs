@@ -1,5 +1,5 @@
 // Stand-in for Microsoft.Maui.Controls layouts and single-content views (Layout, Grid with attached rows,
-// columns and spans, the stack layouts, FlexLayout, AbsoluteLayout, ContentView, ScrollView, Border, Frame,
+// columns and spans, the stack layouts, FlexLayout, ContentView, ScrollView, Border, Frame,
 // BoxView): they hold their children in the element tree; nothing is measured or arranged.
 using Microsoft.Maui.Graphics;
 
@@ -41,12 +41,6 @@ namespace Microsoft.Maui.Controls
 	{
 		public static readonly BindableProperty SpacingProperty = BindableProperty.Create(nameof(Spacing), typeof(double), typeof(StackBase));
 		public double Spacing { get => (double)GetValue(SpacingProperty); set => SetValue(SpacingProperty, value); }
-	}
-
-	public class StackLayout : StackBase
-	{
-		public static readonly BindableProperty OrientationProperty = BindableProperty.Create(nameof(Orientation), typeof(StackOrientation), typeof(StackLayout));
-		public StackOrientation Orientation { get => (StackOrientation)GetValue(OrientationProperty); set => SetValue(OrientationProperty, value); }
 	}
 
 	public class VerticalStackLayout : StackBase { }
@@ -120,16 +114,6 @@ namespace Microsoft.Maui.Controls
 			if (view is BindableObject bindable) { Grid.SetColumn(bindable, column); Grid.SetRow(bindable, row); }
 			grid.Children.Add(view);
 		}
-	}
-
-	public class AbsoluteLayout : Layout
-	{
-		public static readonly BindableProperty LayoutBoundsProperty = BindableProperty.CreateAttached("LayoutBounds", typeof(Rect), typeof(AbsoluteLayout), new Rect(0, 0, -1, -1));
-		public static readonly BindableProperty LayoutFlagsProperty = BindableProperty.CreateAttached("LayoutFlags", typeof(Microsoft.Maui.Layouts.AbsoluteLayoutFlags), typeof(AbsoluteLayout));
-		public static void SetLayoutBounds(BindableObject bindable, Rect bounds) => bindable.SetValue(LayoutBoundsProperty, bounds);
-		public static void SetLayoutFlags(BindableObject bindable, Microsoft.Maui.Layouts.AbsoluteLayoutFlags flags) => bindable.SetValue(LayoutFlagsProperty, flags);
-		public static Rect GetLayoutBounds(BindableObject bindable) => (Rect)bindable.GetValue(LayoutBoundsProperty);
-		public static Microsoft.Maui.Layouts.AbsoluteLayoutFlags GetLayoutFlags(BindableObject bindable) => (Microsoft.Maui.Layouts.AbsoluteLayoutFlags)bindable.GetValue(LayoutFlagsProperty);
 	}
 
 	public class FlexLayout : Layout
@@ -256,7 +240,6 @@ namespace Microsoft.Maui.Controls
 
 namespace Microsoft.Maui.Layouts
 {
-	[Flags] public enum AbsoluteLayoutFlags { None = 0, XProportional = 1, YProportional = 2, WidthProportional = 4, HeightProportional = 8, PositionProportional = 3, SizeProportional = 12, All = -1 }
 	public enum FlexDirection { Row, RowReverse, Column, ColumnReverse }
 	public enum FlexWrap { NoWrap, Wrap, Reverse }
 	public enum FlexJustify { Start = 1, Center, End, SpaceBetween, SpaceAround, SpaceEvenly }

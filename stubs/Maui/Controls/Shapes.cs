@@ -31,8 +31,3 @@ public class EllipseGeometry : Geometry
 	public double RadiusX { get; set; }
 	public double RadiusY { get; set; }
 }
-
-public class RectangleGeometry : Geometry
-{
-	public Rect Rect { get; set; }
-}

@@ -116,14 +116,12 @@ namespace Microsoft.Maui.Controls
 {
 	public enum FontAttributes { None = 0, Bold = 1, Italic = 2 }
 	public enum ScrollOrientation { Vertical, Horizontal, Both, Neither }
-	public enum StackOrientation { Vertical, Horizontal }
 	public enum SelectionMode { None, Single, Multiple }
 	public enum ItemsLayoutOrientation { Vertical, Horizontal }
 	public enum ItemSizingStrategy { MeasureAllItems, MeasureFirstItem }
 	public enum EditorAutoSizeOption { Disabled, TextChanges }
 	public enum TextDecorations { None = 0, Underline = 1, Strikethrough = 2 }
 	public enum ScrollToPosition { MakeVisible, Start, Center, End }
-	public enum SwipeDirection { Right = 1, Left = 2, Up = 4, Down = 8 }
 	public enum GestureStatus { Started, Running, Completed, Canceled }
 	public enum LayoutAlignment { Start, Center, End, Fill }
 
@@ -179,12 +177,6 @@ namespace Microsoft.Maui.Controls
 		public LinearGradientBrush(IList<GradientStop> gradientStops, Point startPoint, Point endPoint) { GradientStops = gradientStops; StartPoint = startPoint; EndPoint = endPoint; }
 		public Point StartPoint { get; set; }
 		public Point EndPoint { get; set; } = new(1, 1);
-	}
-
-	public class RadialGradientBrush : GradientBrush
-	{
-		public Point Center { get; set; } = new(0.5, 0.5);
-		public double Radius { get; set; } = 0.5;
 	}
 
 	public class Shadow : Element
