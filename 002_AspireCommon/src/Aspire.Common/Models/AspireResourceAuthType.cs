@@ -4,6 +4,7 @@ namespace Aspire.Common.Models
     public enum AspireResourceAuthType
     {
         DoesNotRequireAuth = 0 ,
-        RequiresAuth
+        RequiresAuth,
+        ExplicitNoPass
     }
 }

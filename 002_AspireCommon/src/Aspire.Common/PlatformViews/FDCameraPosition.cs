@@ -4,6 +4,7 @@ namespace Aspire.Common.PlatformViews
     {
         Unset = 0,
         Front,
-        Rear
+        Rear,
+        Off
     }
 }

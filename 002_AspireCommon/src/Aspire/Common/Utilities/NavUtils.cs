@@ -45,7 +45,7 @@ namespace Aspire.Common.Utilities
 
         public static async Task<bool> TriggerCaldanexOneLogin()
         {
-            SessionService.LogOut(logoutMessage: false);
+            SessionService.LogOut(clearClient: false);
 
             bool tokensEqualsNotNil = false;
 
