@@ -214,9 +214,17 @@ internal static class ValueConversion
 		var underlying = Nullable.GetUnderlyingType(type) ?? type;
 		if (underlying.IsInstanceOfType(value)) return value;
 		if (underlying == typeof(string)) return System.Convert.ToString(value, CultureInfo.CurrentCulture);
+		if (value is string text)
+		{
+			try
+			{
+				var converted = Microsoft.Maui.Controls.Xaml.XamlValues.FromString(text, underlying);
+				if (underlying.IsInstanceOfType(converted)) return converted;
+			}
+			catch (Exception) { }
+		}
 		try
 		{
-			if (value is string text) return Microsoft.Maui.Controls.Xaml.XamlValues.FromString(text, underlying);
 			if (underlying.IsEnum) return Enum.ToObject(underlying, value);
 			if (value is IConvertible && typeof(IConvertible).IsAssignableFrom(underlying))
 				return System.Convert.ChangeType(value, underlying, CultureInfo.InvariantCulture);
