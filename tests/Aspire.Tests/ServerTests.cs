@@ -1,6 +1,6 @@
-// The app's remote jobs, driven through its own services (MobileRequest with its strict HTTPS
-// check) against the portal server stand-in that ServerFixture starts. Where the view model that
-// calls a service is not in the build yet, the test calls the service as that view model does.
+// The app's remote jobs, driven through its own view models and services (MobileRequest with its
+// strict HTTPS check) against the portal server stand-in that ServerFixture starts. Where a page
+// calls the service itself (forgot password, announcements), the test calls it as that page does.
 using System.Net.WebSockets;
 using System.Text;
 using System.Text.Json.Nodes;
