@@ -2,7 +2,6 @@
 // AngularAuth.ashx redirect (ENDPOINTS.md 49), the company logo, uploaded files, and every other
 // page, which answers with a plain HTML page naming its route.
 using System.Net;
-using System.Text.Json.Nodes;
 using static AspireServer.DataStore;
 
 namespace AspireServer;
