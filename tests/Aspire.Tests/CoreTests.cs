@@ -44,6 +44,18 @@ public class CoreTests : IDisposable
         Assert.True(await SessionService.IsAuthTokenExpired());
     }
 
+    [Theory]
+    [InlineData("Asia/Tokyo")]
+    [InlineData("America/Los_Angeles")]
+    public void AnEventCountsAsDoneOnceItHasEndedInItsOwnTimeZone(string timeZone)
+    {
+        var zoneNow = TimeZoneInfo.ConvertTime(DateTime.UtcNow, TimeZoneInfo.FindSystemTimeZoneById(timeZone));
+        TrainingItem EndingAt(DateTime end) => new(new Event { pkeventID = 5, strEventName = "Kickoff", dtmEnd = end.ToString("yyyy-MM-ddTHH:mm:ss"), strTZID = timeZone, bitAttended = 1 });
+
+        Assert.Equal(1, EndingAt(zoneNow.AddMinutes(-30)).CompletionProgress);
+        Assert.Equal(0, EndingAt(zoneNow.AddMinutes(30)).CompletionProgress);
+    }
+
     [Fact]
     public async Task DatabaseStoresAWrittenSpeechForTheSignedInRosterOnly()
     {
