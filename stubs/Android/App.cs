@@ -33,9 +33,8 @@ namespace Android.OS
     public interface IBinder { }
 
     /// <summary>The main thread's message loop. MainContext (stand-in plumbing) gives the UI thread's context; none: work runs where it is posted.</summary>
-    public sealed class Looper
+    public static class Looper
     {
-        public static Looper MainLooper { get; } = new();
         public static Func<SynchronizationContext?> MainContext = () => null;
 
         internal static void PostToMain(Action action)
@@ -64,7 +63,7 @@ namespace Android.Net
 namespace Android.Content
 {
     [Flags]
-    public enum ActivityFlags { ClearTop = 0x4000000, SingleTop = 0x20000000, NewTask = 0x10000000 }
+    public enum ActivityFlags { ClearTop = 0x4000000, SingleTop = 0x20000000 }
 
     public class Context : Java.Lang.Object
     {
@@ -134,7 +133,7 @@ namespace Android.Content
 namespace Android.Content.PM
 {
     public enum LaunchMode { Multiple, SingleTop, SingleTask, SingleInstance }
-    public enum ScreenOrientation { Unspecified = -1, Landscape = 0, Portrait = 1 }
+    public enum ScreenOrientation { Portrait = 1 }
 
     [Flags]
     public enum ConfigChanges { Orientation = 0x80, ScreenLayout = 0x100, UiMode = 0x200, ScreenSize = 0x400, SmallestScreenSize = 0x800, Density = 0x1000 }
@@ -319,7 +318,7 @@ namespace Android.App
     [Flags]
     public enum NotificationFlags { AutoCancel = 0x10 }
 
-    public enum NotificationImportance { Default = 3, High = 4 }
+    public enum NotificationImportance { Default = 3 }
 
     public class Notification : Java.Lang.Object
     {

@@ -8,21 +8,19 @@ using Android.OS;
 
 namespace Android.Media
 {
-    public enum AudioSource { Default = 0, Mic = 1 }
-    public enum ChannelIn { Mono = 16, Stereo = 12 }
+    public enum AudioSource { Mic = 1 }
+    public enum ChannelIn { Mono = 16 }
     public enum Encoding { Pcm16bit = 2 }
-    public enum OutputFormat { Default = 0, Mpeg4 = 2 }
-    public enum AudioEncoder { Default = 0, Aac = 3 }
+    public enum OutputFormat { Mpeg4 = 2 }
+    public enum AudioEncoder { Aac = 3 }
     public enum Stream { Music = 3 }
-    public enum AudioContentType { Speech = 1, Music = 2 }
+    public enum AudioContentType { Music = 2 }
 
     /// <summary>A camera frame.</summary>
     public class Image : Java.Lang.Object
     {
         internal readonly SkiaSharp.SKBitmap Pixels;
         internal Image(SkiaSharp.SKBitmap pixels) => Pixels = pixels;
-        public int Width => Pixels.Width;
-        public int Height => Pixels.Height;
     }
 
     /// <summary>The microphone as PCM: silence, delivered in real time.</summary>

@@ -161,8 +161,6 @@ namespace Android.Webkit
     public class WebView(Android.Content.Context? context) : Android.Views.View(context)
     {
         public WebSettings Settings { get; } = new();
-        public string? Url { get; private set; }
-        public void LoadUrl(string url) => Url = url;
     }
 
     public class WebSettings : Java.Lang.Object
