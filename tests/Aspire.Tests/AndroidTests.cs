@@ -20,6 +20,7 @@ namespace Aspire.Tests;
 public sealed class AndroidTests : IDisposable
 {
     readonly string folder = Directory.CreateTempSubdirectory("aspire-android-").FullName;
+    readonly string? dataFolder = Environment.GetEnvironmentVariable("ASPIRE_DATA_DIR");
 
     public AndroidTests()
     {
@@ -31,6 +32,7 @@ public sealed class AndroidTests : IDisposable
     {
         foreach (var activity in ActivityThread.Activities.ToList()) ActivityThread.Destroy(activity);
         Environment.SetEnvironmentVariable("ASPIRE_CAMERA_IMAGE", null);
+        Environment.SetEnvironmentVariable("ASPIRE_DATA_DIR", dataFolder);
         Directory.Delete(folder, true);
     }
 
