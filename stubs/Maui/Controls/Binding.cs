@@ -216,7 +216,7 @@ internal static class ValueConversion
 		if (underlying == typeof(string)) return System.Convert.ToString(value, CultureInfo.CurrentCulture);
 		try
 		{
-			if (value is string text) return Microsoft.Maui.Controls.Xaml.XamlValues.FromString(text, underlying);
+			if (value is string text && underlying.GetMethod("op_Implicit", [typeof(string)]) == null) return Microsoft.Maui.Controls.Xaml.XamlValues.FromString(text, underlying);
 			if (underlying.IsEnum) return Enum.ToObject(underlying, value);
 			if (value is IConvertible && typeof(IConvertible).IsAssignableFrom(underlying))
 				return System.Convert.ChangeType(value, underlying, CultureInfo.InvariantCulture);
