@@ -232,14 +232,14 @@ namespace Aspire.Host
 				Label label => label.Text ?? string.Concat(label.FormattedText?.Spans.Select(span => span.Text) ?? []),
 				Span span when tap != null => span.Text,
 				Button button => $"({button.Text})",
-				ImageButton button => $"({Source(button.Source)})",
+				ImageButton button => $"({Source(button)})",
 				Entry entry when entry.IsPassword => $"[{(string.IsNullOrEmpty(entry.Text) ? entry.Placeholder + "_" : new string('*', entry.Text.Length))}]",
 				InputView field => $"[{(string.IsNullOrEmpty(field.Text) ? field.Placeholder + "_" : field.Text)}]",
 				Switch toggle => $"switch {(toggle.IsToggled ? "on" : "off")}",
 				CheckBox box => box.IsChecked ? "[x]" : "[ ]",
 				RadioButton radio => $"({(radio.IsChecked ? "o" : " ")}) {radio.Content}",
 				Picker picker => $"{picker.Title}: {Display(picker, picker.SelectedItem) ?? "(choose)"}",
-				Image image => $"<image {Source(image.Source)}>",
+				Image image => $"<image {Source(image)}>",
 				WebView web => $"<web {(web.Source as UrlWebViewSource)?.Url ?? "(page)"}>",
 				ActivityIndicator { IsRunning: true } => "(busy…)",
 				_ => null,
@@ -289,18 +289,20 @@ namespace Aspire.Host
 			return path == null || path == "." ? item.ToString() : item.GetType().GetProperty(path)?.GetValue(item)?.ToString();
 		}
 
-		static string Source(ImageSource? source) => source switch
+		/// <summary>An image by its source; an icon font's glyph, which a terminal cannot draw, by the icon the view names.</summary>
+		static string Source(View view) => view.GetValue(view is Image ? Image.SourceProperty : ImageButton.SourceProperty) switch
 		{
 			FileImageSource file => file.File,
 			UriImageSource uri => uri.Uri?.ToString() ?? "",
-			FontImageSource font => font.Glyph,
+			FontImageSource font => view.GetType().GetProperty("Icon")?.GetValue(view)?.ToString()
+				?? string.Concat(font.Glyph?.Select(c => char.IsControl(c) || c is >= '\uE000' and <= '\uF8FF' ? $"U+{(int)c:X4}" : c.ToString()) ?? []),
 			null => "",
-			_ => source.GetType().Name,
+			var source => source.GetType().Name,
 		};
 
 		static TapGestureRecognizer? Tap(Element element) => ((element as View)?.GestureRecognizers ?? (element as Span)?.GestureRecognizers)?.OfType<TapGestureRecognizer>().FirstOrDefault();
 
-		static IEnumerable<Element> Children(Element element) => element.LogicalChildren.Where(child => child is not Page);
+		static IEnumerable<Element> Children(Element element) => ((IVisualTreeElement)element).GetVisualChildren().OfType<Element>().Where(child => child is not Page);
 
 		static bool HasInput(Element element) => element is VisualElement { IsVisible: false } ? false
 			: element is Button or ImageButton or InputView or Switch or CheckBox or RadioButton or Picker
@@ -311,7 +313,7 @@ namespace Aspire.Host
 			: element switch
 			{
 				Label label => [label.Text ?? string.Concat(label.FormattedText?.Spans.Select(span => span.Text) ?? [])],
-				Image image => [$"<image {Source(image.Source)}>"],
+				Image image => [$"<image {Source(image)}>"],
 				_ => Children(element).SelectMany(Texts),
 			};
 	}

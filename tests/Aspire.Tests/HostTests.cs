@@ -1,0 +1,139 @@
+// The app on the phone stand-in (stubs/Host), driven the way a person drives it: the Host is started as the
+// README says, pointed at the server stand-in, and its screen is read and its numbered elements typed into
+// and tapped.
+using System.Diagnostics;
+using System.Text.RegularExpressions;
+using Aspire.Common;
+using AspireServer;
+using Xunit;
+
+namespace Aspire.Tests;
+
+public class HostTests
+{
+    [Fact]
+    public async Task A_person_types_the_company_signs_in_and_sees_the_landing_tabs()
+    {
+        var portal = await ServerFixture.Start();
+        var company = portal.Store.CompanyForHost(ServerFixture.Host)!;
+        // the tab bar shows each bottom-nav menu item by its icon
+        var tabs = DataStore.Objects(company["menus"]).Where(menu => DataStore.Bool(menu, "InBottomNav"))
+            .Select(menu => $"<image {(IconSet)DataStore.Int(menu, "Icon")}>").ToList();
+        Assert.NotEmpty(tabs);
+        var details = portal.Store.UserByName(company, "jsmith")!["details"];
+        var name = $"{DataStore.Str(details, "FirstName")} {DataStore.Str(details, "LastName")}";
+        await using var phone = Phone.Start(portal.ProxyUrl);
+
+        await phone.Type("Company address", ServerFixture.Company);
+        await phone.Tap("Submit");
+        await phone.Type("Username", "jsmith");
+        await phone.Type("Password", "Welcome1!");
+        await phone.Tap("Log In");
+        await phone.Answer("Fingerprint reader", "no");
+
+        // the landing page: its tabs, and the user's dashboard
+        var screen = await phone.Shows([.. tabs, name]);
+        Assert.StartsWith("== LandingPage ==", screen);
+    }
+
+    /// <summary>The Host in its own process, as a person starts it; its screen read from what it prints.</summary>
+    sealed class Phone : IAsyncDisposable
+    {
+        readonly Process _process;
+        readonly List<string> _lines = new();
+        readonly List<string> _screens = new();
+
+        Phone(Process process)
+        {
+            _process = process;
+            _process.OutputDataReceived += (_, e) =>
+            {
+                if (e.Data == null) return;
+                lock (_lines)
+                {
+                    if (e.Data == "> ") _screens.Add(string.Join("\n", _lines.AsEnumerable().Reverse().TakeWhile(line => line != "").Reverse()));
+                    _lines.Add(e.Data);
+                    Monitor.PulseAll(_lines);
+                }
+            };
+            _process.BeginOutputReadLine();
+        }
+
+        public static Phone Start(string proxyUrl)
+        {
+            var dotnet = Path.GetFileNameWithoutExtension(Environment.ProcessPath) == "dotnet" ? Environment.ProcessPath! : "dotnet";
+            var start = new ProcessStartInfo(dotnet, [Path.Combine(AppContext.BaseDirectory, "Host.dll")])
+            {
+                RedirectStandardInput = true,
+                RedirectStandardOutput = true,
+                UseShellExecute = false,
+            };
+            start.Environment["HTTPS_PROXY"] = proxyUrl;
+            start.Environment["ASPIRE_DATA_DIR"] = Path.Combine(Path.GetTempPath(), "aspire-host-test-" + Guid.NewGuid().ToString("N"));
+            return new Phone(Process.Start(start)!);
+        }
+
+        /// <summary>Waits until a screen drawn since the last input shows every text, and gives that screen.</summary>
+        public Task<string> Shows(params string[] texts) => Until(() => _screens.LastOrDefault(screen => texts.All(text => screen.Contains(text, StringComparison.OrdinalIgnoreCase))),
+            $"a screen with {string.Join(", ", texts)}");
+
+        /// <summary>Waits for a question holding the text, and answers it.</summary>
+        public async Task Answer(string question, string answer)
+        {
+            await Until(() => _lines.LastOrDefault(line => line.StartsWith("? ") && line.Contains(question)), $"the question {question}");
+            Send(answer);
+        }
+
+        Task<string> Until(Func<string?> found, string what) => Task.Run(() =>
+        {
+            var until = DateTime.UtcNow.AddSeconds(60);
+            lock (_lines)
+            {
+                string? result;
+                while ((result = found()) == null)
+                {
+                    if (DateTime.UtcNow > until || _process.HasExited)
+                        throw new Xunit.Sdk.XunitException($"Never came: {what}:\n{string.Join("\n", _lines.TakeLast(80))}");
+                    Monitor.Wait(_lines, 500);
+                }
+                return result;
+            }
+        });
+
+        /// <summary>The number the screen gives the element whose line holds the text.</summary>
+        async Task<int> Number(string text)
+        {
+            var lines = (await Shows(text)).Split('\n');
+            return NumberOf(lines.First(line => line.StartsWith('[') && line.Contains(text, StringComparison.OrdinalIgnoreCase)));
+        }
+
+        static int NumberOf(string line) => int.Parse(Regex.Match(line, @"^\[(\d+)\]").Groups[1].Value);
+
+        /// <summary>Types into the field that the label names: a field beside the label (the app's entries float their label over the field).</summary>
+        public async Task Type(string label, string text)
+        {
+            var lines = (await Shows(label)).Split('\n');
+            var at = Array.FindIndex(lines, line => line.Contains(label, StringComparison.OrdinalIgnoreCase));
+            var field = new[] { at, at - 1, at + 1 }.Where(i => i >= 0 && i < lines.Length).Select(i => lines[i]).First(line => Regex.IsMatch(line, @"^\[\d+\] \["));
+            Send($"type {NumberOf(field)} {text}");
+        }
+
+        public async Task Tap(string element) => Send($"tap {await Number(element)}");
+
+        void Send(string line)
+        {
+            lock (_lines) _screens.Clear();
+            _process.StandardInput.WriteLine(line);
+            _process.StandardInput.Flush();
+        }
+
+        public async ValueTask DisposeAsync()
+        {
+            if (!_process.HasExited) Send("quit");
+            using var wait = new CancellationTokenSource(TimeSpan.FromSeconds(10));
+            try { await _process.WaitForExitAsync(wait.Token); }
+            catch (OperationCanceledException) { _process.Kill(true); }
+            _process.Dispose();
+        }
+    }
+}
