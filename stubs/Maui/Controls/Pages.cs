@@ -332,6 +332,9 @@ public class Window : NavigableElement, IWindow
 		Showing(() =>
 		{
 			this.Swap(oldPage, newPage);
+			// A new page for the window takes the place of everything shown, modal pages included.
+			foreach (var modal in Modals) Release(modal);
+			Modals.Clear();
 		});
 	}
 
