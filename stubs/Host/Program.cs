@@ -4,7 +4,6 @@
 //   dotnet run --project stubs/Host [-- deep-link-URL]
 using System.Collections;
 using System.Collections.Concurrent;
-using System.Reflection;
 using System.Text.Json;
 using Android.App;
 using Android.Content;
@@ -60,7 +59,7 @@ namespace Aspire.Host
 	public sealed class Phone(TextReader input, TextWriter output)
 	{
 		readonly UiThread _ui = new();
-		readonly Queue<(string question, string[] choices, TaskCompletionSource<string?> answer)> _questions = new();
+		readonly Queue<(string question, string? initial, string[] choices, TaskCompletionSource<string?> answer)> _questions = new();
 		List<Action<string?>> _targets = new();
 		string _shown = "";
 
@@ -82,8 +81,7 @@ namespace Aspire.Host
 		/// <summary>As Android does: the process's Application (MAUI builds the app in OnCreate), then the launcher activity with its intent.</summary>
 		void Start(string? link)
 		{
-			var application = System.Reflection.Assembly.Load("Aspire.Mobile");
-			ActivityThread.StartApplication(application);
+			ActivityThread.StartApplication(typeof(Aspire.MainApplication).Assembly);
 			if (link == null || !Open(link)) ActivityThread.StartActivity(new Intent(Intent.ActionMain));
 		}
 
@@ -152,7 +150,7 @@ namespace Aspire.Host
 			var answer = new TaskCompletionSource<string?>(TaskCreationOptions.RunContinuationsAsynchronously);
 			_ui.Post(_ =>
 			{
-				_questions.Enqueue((question, choices, answer));
+				_questions.Enqueue((question, initial, choices, answer));
 				if (_questions.Count == 1) ShowQuestion();
 			}, null);
 			return answer.Task;
@@ -160,16 +158,16 @@ namespace Aspire.Host
 
 		void ShowQuestion()
 		{
-			var (question, choices, _) = _questions.Peek();
+			var (question, initial, choices, _) = _questions.Peek();
 			Show();
-			output.WriteLine("? " + question);
+			output.WriteLine("? " + question + (string.IsNullOrEmpty(initial) ? "" : $" (now: {initial})"));
 			for (int i = 0; i < choices.Length; i++) output.WriteLine($"  {i + 1}) {choices[i]}");
 			output.WriteLine(choices.Length > 0 ? "(answer with a number; an empty line cancels)" : "(type the answer; an empty line cancels)");
 		}
 
 		void Answer(string line)
 		{
-			var (_, choices, answer) = _questions.Peek();
+			var (_, _, choices, answer) = _questions.Peek();
 			var chosen = int.TryParse(line, out var n) && n >= 1 && n <= choices.Length ? choices[n - 1]
 				: choices.FirstOrDefault(choice => string.Equals(choice, line, StringComparison.OrdinalIgnoreCase));
 			if (choices.Length > 0 && chosen == null && line.Length > 0) { ShowQuestion(); return; }
