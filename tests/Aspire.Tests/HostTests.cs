@@ -40,12 +40,14 @@ public class HostTests
     sealed class Phone : IAsyncDisposable
     {
         readonly Process _process;
+        readonly string _data;
         readonly List<string> _lines = new();
         readonly List<string> _screens = new();
 
-        Phone(Process process)
+        Phone(Process process, string data)
         {
             _process = process;
+            _data = data;
             _process.OutputDataReceived += (_, e) =>
             {
                 if (e.Data == null) return;
@@ -69,8 +71,9 @@ public class HostTests
                 UseShellExecute = false,
             };
             start.Environment["HTTPS_PROXY"] = proxyUrl;
-            start.Environment["ASPIRE_DATA_DIR"] = Path.Combine(Path.GetTempPath(), "aspire-host-test-" + Guid.NewGuid().ToString("N"));
-            return new Phone(Process.Start(start)!);
+            var data = Path.Combine(Path.GetTempPath(), "aspire-host-test-" + Guid.NewGuid().ToString("N"));
+            start.Environment["ASPIRE_DATA_DIR"] = data;
+            return new Phone(Process.Start(start)!, data);
         }
 
         /// <summary>Waits until a screen drawn since the last input shows every text, and gives that screen.</summary>
@@ -134,6 +137,7 @@ public class HostTests
             try { await _process.WaitForExitAsync(wait.Token); }
             catch (OperationCanceledException) { _process.Kill(true); }
             _process.Dispose();
+            if (Directory.Exists(_data)) Directory.Delete(_data, true);
         }
     }
 }
