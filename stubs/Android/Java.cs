@@ -1,5 +1,5 @@
-// Stand-in for the Java side of Mono.Android (Java.Lang, Java.IO, Java.Util, Java.Util.Concurrent) and
-// Android.Runtime: the Java objects, threads and executors the Android files use, as plain .NET.
+// Stand-in for the Java side of Mono.Android (Java.Lang, Java.IO, Java.Util, Java.Util.Concurrent, Java.Interop's
+// Export) and Android.Runtime: the Java objects, threads and executors the Android files use, as plain .NET.
 using System.Collections;
 
 namespace Java.Lang
@@ -110,5 +110,15 @@ namespace Android.Runtime
         public int Count => items.Count;
         public object? this[int index] => items[index];
         public IEnumerator GetEnumerator() => items.GetEnumerator();
+    }
+}
+
+namespace Java.Interop
+{
+    /// <summary>Names the Java method a .NET method is exported as (the name a page's script calls).</summary>
+    [AttributeUsage(AttributeTargets.Method)]
+    public sealed class ExportAttribute(string name) : Attribute
+    {
+        public string Name => name;
     }
 }

@@ -158,9 +158,92 @@ namespace Android.Widget
 
 namespace Android.Webkit
 {
+    /// <summary>A web view without a script engine: scripts answer "null"; the page's calls reach the added interfaces through CallJavascriptInterface.</summary>
     public class WebView(Android.Content.Context? context) : Android.Views.View(context)
     {
+        readonly Dictionary<string, Java.Lang.Object> javascriptInterfaces = new();
+        WebViewClient client = new();
+        bool stopped;
+
         public WebSettings Settings { get; } = new();
+        public string? Url { get; private set; }
+
+        public void SetWebViewClient(WebViewClient client) => this.client = client;
+        public void SetWebChromeClient(WebChromeClient? client) { }
+        public void SetDownloadListener(IDownloadListener? listener) { }
+        public void AddJavascriptInterface(Java.Lang.Object obj, string name) => javascriptInterfaces[name] = obj;
+        public void EvaluateJavascript(string script, IValueCallback? resultCallback) => resultCallback?.OnReceiveValue(new Java.Lang.String("null"));
+        public void StopLoading() => stopped = true;
+        public HitTestResult GetHitTestResult() => new();
+
+        /// <summary>Goes to url as the engine would: the client may take it over, then the page starts and finishes unless stopped.</summary>
+        public void LoadUrl(string url)
+        {
+            stopped = false;
+            if (client.ShouldOverrideUrlLoading(this, new WebResourceRequest(Android.Net.Uri.Parse(url))) || stopped) return;
+            Url = url;
+            client.OnPageStarted(this, url, null);
+            if (!stopped) client.OnPageFinished(this, url);
+        }
+
+        /// <summary>What a page's script does with name.method(argument): calls the [JavascriptInterface] method exported under that name.</summary>
+        public void CallJavascriptInterface(string name, string method, string argument)
+        {
+            var target = javascriptInterfaces[name];
+            target.GetType().GetMethods().Single(m => m.IsDefined(typeof(JavascriptInterfaceAttribute), false)
+                && m.GetCustomAttributes(typeof(Java.Interop.ExportAttribute), false) is [Java.Interop.ExportAttribute { Name: var exported }] && exported == method)
+                .Invoke(target, [argument]);
+        }
+
+        public class HitTestResult : Java.Lang.Object
+        {
+            public string? Extra { get; init; }
+        }
+
+        sealed class WebResourceRequest(Android.Net.Uri url) : Java.Lang.Object, IWebResourceRequest
+        {
+            public Android.Net.Uri Url => url;
+        }
+    }
+
+    public interface IWebResourceRequest { Android.Net.Uri Url { get; } }
+    public interface IValueCallback { void OnReceiveValue(Java.Lang.Object? value); }
+    public interface IDownloadListener { void OnDownloadStart(string url, string userAgent, string contentDisposition, string mimetype, long contentLength); }
+
+    [AttributeUsage(AttributeTargets.Method)]
+    public sealed class JavascriptInterfaceAttribute : Attribute { }
+
+    public class WebViewClient : Java.Lang.Object
+    {
+        public virtual bool ShouldOverrideUrlLoading(WebView view, IWebResourceRequest request) => false;
+        public virtual void OnPageStarted(WebView view, string url, Android.Graphics.Bitmap? favicon) { }
+        public virtual void OnPageFinished(WebView view, string url) { }
+    }
+
+    public class WebChromeClient : Java.Lang.Object
+    {
+        public virtual bool OnCreateWindow(WebView view, bool isDialog, bool isUserGesture, Android.OS.Message? resultMsg) => false;
+        public virtual bool OnJsAlert(WebView view, string url, string message, JsResult result) => false;
+        public virtual bool OnJsConfirm(WebView view, string url, string message, JsResult result) => false;
+        public virtual bool OnJsPrompt(WebView view, string url, string message, string defaultValue, JsPromptResult result) => false;
+    }
+
+    public class JsResult : Java.Lang.Object
+    {
+        public void Confirm() { }
+        public void Cancel() { }
+    }
+
+    public class JsPromptResult : JsResult
+    {
+        public void Confirm(string result) { }
+    }
+
+    public class CookieManager : Java.Lang.Object
+    {
+        public static CookieManager Instance { get; } = new();
+        public void RemoveAllCookies(IValueCallback? callback) => callback?.OnReceiveValue(new Java.Lang.Boolean(true));
+        public void Flush() { }
     }
 
     public class WebSettings : Java.Lang.Object

@@ -46,6 +46,7 @@ public static class AppBuilderExtensions
         builder.ConfigureMauiHandlers(handlers =>
         {
             handlers.AddHandler<WebView, AndroidWebViewHandler>();
+            handlers.AddHandler<Aspire.Plugin.HybridWebView, HybridWebViewHandler>();
             handlers.AddHandler<FaceDetectionCameraView, FaceDetectionCameraViewHandler>();
 
             Microsoft.Maui.Handlers.EntryHandler.Mapper.AppendToMapping("NoUnderline", (handler, view) =>

@@ -17,6 +17,8 @@ namespace Microsoft.Maui.Handlers
 
 		public WebViewHandler() : base(Mapper) { }
 
+		public WebViewHandler(IPropertyMapper mapper, CommandMapper commandMapper) : base(mapper, commandMapper) { }
+
 		protected override Android.Webkit.WebView CreatePlatformView() => new Microsoft.Maui.Platform.MauiWebView(Context);
 	}
 
