@@ -4,7 +4,6 @@
 //   dotnet run --project stubs/Host [-- deep-link-URL]
 using System.Collections;
 using System.Collections.Concurrent;
-using System.Reflection;
 using System.Text.Json;
 using Android.App;
 using Android.Content;
@@ -60,7 +59,7 @@ namespace Aspire.Host
 	public sealed class Phone(TextReader input, TextWriter output)
 	{
 		readonly UiThread _ui = new();
-		readonly Queue<(string question, string[] choices, TaskCompletionSource<string?> answer)> _questions = new();
+		readonly Queue<(string question, string? initial, string[] choices, TaskCompletionSource<string?> answer)> _questions = new();
 		List<Action<string?>> _targets = new();
 		string _shown = "";
 
@@ -82,8 +81,7 @@ namespace Aspire.Host
 		/// <summary>As Android does: the process's Application (MAUI builds the app in OnCreate), then the launcher activity with its intent.</summary>
 		void Start(string? link)
 		{
-			var application = System.Reflection.Assembly.Load("Aspire.Mobile");
-			ActivityThread.StartApplication(application);
+			ActivityThread.StartApplication(typeof(Aspire.MainApplication).Assembly);
 			if (link == null || !Open(link)) ActivityThread.StartActivity(new Intent(Intent.ActionMain));
 		}
 
@@ -152,7 +150,7 @@ namespace Aspire.Host
 			var answer = new TaskCompletionSource<string?>(TaskCreationOptions.RunContinuationsAsynchronously);
 			_ui.Post(_ =>
 			{
-				_questions.Enqueue((question, choices, answer));
+				_questions.Enqueue((question, initial, choices, answer));
 				if (_questions.Count == 1) ShowQuestion();
 			}, null);
 			return answer.Task;
@@ -160,16 +158,16 @@ namespace Aspire.Host
 
 		void ShowQuestion()
 		{
-			var (question, choices, _) = _questions.Peek();
+			var (question, initial, choices, _) = _questions.Peek();
 			Show();
-			output.WriteLine("? " + question);
+			output.WriteLine("? " + question + (string.IsNullOrEmpty(initial) ? "" : $" (now: {initial})"));
 			for (int i = 0; i < choices.Length; i++) output.WriteLine($"  {i + 1}) {choices[i]}");
 			output.WriteLine(choices.Length > 0 ? "(answer with a number; an empty line cancels)" : "(type the answer; an empty line cancels)");
 		}
 
 		void Answer(string line)
 		{
-			var (_, choices, answer) = _questions.Peek();
+			var (_, _, choices, answer) = _questions.Peek();
 			var chosen = int.TryParse(line, out var n) && n >= 1 && n <= choices.Length ? choices[n - 1]
 				: choices.FirstOrDefault(choice => string.Equals(choice, line, StringComparison.OrdinalIgnoreCase));
 			if (choices.Length > 0 && chosen == null && line.Length > 0) { ShowQuestion(); return; }
@@ -232,14 +230,14 @@ namespace Aspire.Host
 				Label label => label.Text ?? string.Concat(label.FormattedText?.Spans.Select(span => span.Text) ?? []),
 				Span span when tap != null => span.Text,
 				Button button => $"({button.Text})",
-				ImageButton button => $"({Source(button.Source)})",
+				ImageButton button => $"({Source(button)})",
 				Entry entry when entry.IsPassword => $"[{(string.IsNullOrEmpty(entry.Text) ? entry.Placeholder + "_" : new string('*', entry.Text.Length))}]",
 				InputView field => $"[{(string.IsNullOrEmpty(field.Text) ? field.Placeholder + "_" : field.Text)}]",
 				Switch toggle => $"switch {(toggle.IsToggled ? "on" : "off")}",
 				CheckBox box => box.IsChecked ? "[x]" : "[ ]",
 				RadioButton radio => $"({(radio.IsChecked ? "o" : " ")}) {radio.Content}",
 				Picker picker => $"{picker.Title}: {Display(picker, picker.SelectedItem) ?? "(choose)"}",
-				Image image => $"<image {Source(image.Source)}>",
+				Image image => $"<image {Source(image)}>",
 				WebView web => $"<web {(web.Source as UrlWebViewSource)?.Url ?? "(page)"}>",
 				ActivityIndicator { IsRunning: true } => "(busy…)",
 				_ => null,
@@ -289,18 +287,20 @@ namespace Aspire.Host
 			return path == null || path == "." ? item.ToString() : item.GetType().GetProperty(path)?.GetValue(item)?.ToString();
 		}
 
-		static string Source(ImageSource? source) => source switch
+		/// <summary>An image by its source; an icon font's glyph, which a terminal cannot draw, by the icon the view names.</summary>
+		static string Source(View view) => view.GetValue(view is Image ? Image.SourceProperty : ImageButton.SourceProperty) switch
 		{
 			FileImageSource file => file.File,
 			UriImageSource uri => uri.Uri?.ToString() ?? "",
-			FontImageSource font => font.Glyph,
+			FontImageSource font => view.GetType().GetProperty("Icon")?.GetValue(view)?.ToString()
+				?? string.Concat(font.Glyph?.Select(c => char.IsControl(c) || c is >= '\uE000' and <= '\uF8FF' ? $"U+{(int)c:X4}" : c.ToString()) ?? []),
 			null => "",
-			_ => source.GetType().Name,
+			var source => source.GetType().Name,
 		};
 
 		static TapGestureRecognizer? Tap(Element element) => ((element as View)?.GestureRecognizers ?? (element as Span)?.GestureRecognizers)?.OfType<TapGestureRecognizer>().FirstOrDefault();
 
-		static IEnumerable<Element> Children(Element element) => element.LogicalChildren.Where(child => child is not Page);
+		static IEnumerable<Element> Children(Element element) => ((IVisualTreeElement)element).GetVisualChildren().OfType<Element>().Where(child => child is not Page);
 
 		static bool HasInput(Element element) => element is VisualElement { IsVisible: false } ? false
 			: element is Button or ImageButton or InputView or Switch or CheckBox or RadioButton or Picker
@@ -311,7 +311,7 @@ namespace Aspire.Host
 			: element switch
 			{
 				Label label => [label.Text ?? string.Concat(label.FormattedText?.Spans.Select(span => span.Text) ?? [])],
-				Image image => [$"<image {Source(image.Source)}>"],
+				Image image => [$"<image {Source(image)}>"],
 				_ => Children(element).SelectMany(Texts),
 			};
 	}
