@@ -10,8 +10,12 @@ using Xunit;
 
 namespace Aspire.Tests;
 
-public class ViewTests
+public sealed class ViewTests : IDisposable
 {
+	readonly Application application = Application.Current;
+
+	public void Dispose() => Application.Current = application;
+
 	/// <summary>Shows page on a new window of a new application, as the phone does when the app starts.</summary>
 	static Window Show(Page page)
 	{
@@ -53,6 +57,18 @@ public class ViewTests
 
 		Assert.True(menu[1].IsSelected);
 		Assert.Same(menu[1], requested);
+	}
+
+	[Fact]
+	public void Text_typed_into_a_profile_entry_reaches_its_model_through_the_binding()
+	{
+		var model = new AnnotatedLabelModel { Placeholder = "First name" };
+		var view = new ProfileContentView(null) { ProfileContent = new ProfileContent { ContentType = ProfileContentType.Entry, ContentModel = model } };
+		Show(new ContentPage { Content = view });
+
+		Find<Entry>(view).Single().Text = "Ada";
+
+		Assert.Equal("Ada", model.Text);
 	}
 
 	[Fact]
