@@ -6,5 +6,4 @@ public static class AppBuilderExtensions
 {
 	public static MauiAppBuilder UseMauiCommunityToolkit(this MauiAppBuilder builder) => builder;
 
-	public static MauiAppBuilder UseMauiCommunityToolkitMediaElement(this MauiAppBuilder builder) => builder;
 }

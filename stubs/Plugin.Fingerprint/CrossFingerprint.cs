@@ -63,9 +63,6 @@ namespace Plugin.Fingerprint.Abstractions
 		public AuthenticationRequestConfiguration(string title, string reason) { Title = title; Reason = reason; }
 		public string Title { get; }
 		public string Reason { get; }
-		public string CancelTitle { get; set; }
-		public string FallbackTitle { get; set; }
-		public bool AllowAlternativeAuthentication { get; set; }
 	}
 
 	public enum FingerprintAuthenticationResultStatus { Unknown, Succeeded, FallbackRequested, Failed, Canceled, TooManyAttempts, UnknownError, NotAvailable, Denied }
@@ -73,7 +70,6 @@ namespace Plugin.Fingerprint.Abstractions
 	public class FingerprintAuthenticationResult
 	{
 		public FingerprintAuthenticationResultStatus Status { get; set; }
-		public bool Authenticated => Status == FingerprintAuthenticationResultStatus.Succeeded;
 		public string ErrorMessage { get; set; }
 	}
 }

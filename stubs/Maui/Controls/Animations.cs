@@ -12,7 +12,4 @@ public static class ViewExtensions
 
 	public static Task<bool> TranslateTo(this VisualElement view, double x, double y, uint length = 250, Easing easing = null)
 	{ view.TranslationX = x; view.TranslationY = y; return Task.FromResult(true); }
-
-	public static Task<bool> RotateTo(this VisualElement view, double rotation, uint length = 250, Easing easing = null)
-	{ view.Rotation = rotation; return Task.FromResult(true); }
 }

@@ -107,9 +107,6 @@ namespace Microsoft.Maui.Controls
 		protected virtual void OnSleep() { }
 		protected virtual void OnResume() { }
 
-		public void SendStart() => OnStart();
-		public void SendSleep() => OnSleep();
-		public void SendResume() => OnResume();
 	}
 
 	public class AppThemeChangedEventArgs : EventArgs

@@ -22,7 +22,6 @@ public sealed class BindableProperty
 	public Type DeclaringType { get; }
 	public object DefaultValue { get; }
 	public BindingMode DefaultBindingMode { get; }
-	public bool IsReadOnly { get; internal set; }
 	internal ValidateValueDelegate ValidateValue;
 	internal BindingPropertyChangedDelegate PropertyChanged;
 	internal BindingPropertyChangingDelegate PropertyChanging;
@@ -57,22 +56,10 @@ public sealed class BindableProperty
 		CoerceValueDelegate coerceValue = null, CreateDefaultValueDelegate defaultValueCreator = null)
 		=> new(propertyName, returnType, declaringType, defaultValue, defaultBindingMode, validateValue, propertyChanged, propertyChanging, coerceValue, defaultValueCreator);
 
-	public static BindablePropertyKey CreateReadOnly(string propertyName, Type returnType, Type declaringType, object defaultValue = null,
-		BindingMode defaultBindingMode = BindingMode.OneWayToSource, ValidateValueDelegate validateValue = null,
-		BindingPropertyChangedDelegate propertyChanged = null, BindingPropertyChangingDelegate propertyChanging = null,
-		CoerceValueDelegate coerceValue = null, CreateDefaultValueDelegate defaultValueCreator = null)
-		=> new(new(propertyName, returnType, declaringType, defaultValue, defaultBindingMode, validateValue, propertyChanged, propertyChanging, coerceValue, defaultValueCreator) { IsReadOnly = true });
-
 	/// <summary>Turns a value into this property's type where it is not one already (numbers, strings, enums).</summary>
 	internal object Convert(object value) => ValueConversion.To(value, ReturnType);
 
 	public override string ToString() => PropertyName;
-}
-
-public sealed class BindablePropertyKey
-{
-	internal BindablePropertyKey(BindableProperty property) => BindableProperty = property;
-	public BindableProperty BindableProperty { get; }
 }
 
 public interface IValueConverter
@@ -115,19 +102,8 @@ public class BindableObject : INotifyPropertyChanged
 		return property.DefaultValue;
 	}
 
-	public bool IsSet(BindableProperty property) => _values.ContainsKey(property);
 
 	public void SetValue(BindableProperty property, object value) => SetValueCore(property, value, fromBinding: false);
-
-	public void SetValue(BindablePropertyKey propertyKey, object value) => SetValueCore(propertyKey.BindableProperty, value, fromBinding: false);
-
-	public void ClearValue(BindableProperty property)
-	{
-		if (!_values.ContainsKey(property)) return;
-		var old = _values[property];
-		_values.Remove(property);
-		Changed(property, old, GetValue(property));
-	}
 
 	internal void SetValueCore(BindableProperty property, object value, bool fromBinding)
 	{

@@ -21,7 +21,6 @@ public sealed class Command : ICommand
 	public event EventHandler CanExecuteChanged;
 	public bool CanExecute(object parameter) => _canExecute?.Invoke(parameter) ?? true;
 	public void Execute(object parameter) => _execute(parameter);
-	public void ChangeCanExecute() => CanExecuteChanged?.Invoke(this, EventArgs.Empty);
 }
 
 public sealed class Command<T> : ICommand
@@ -401,7 +400,6 @@ public class Slider : View
 	public Color MaximumTrackColor { get => (Color)GetValue(MaximumTrackColorProperty); set => SetValue(MaximumTrackColorProperty, value); }
 	public Color ThumbColor { get => (Color)GetValue(ThumbColorProperty); set => SetValue(ThumbColorProperty, value); }
 	public event EventHandler<ValueChangedEventArgs> ValueChanged;
-	public event EventHandler DragStarted;
 	public event EventHandler DragCompleted;
 }
 
@@ -455,8 +453,6 @@ public class FileImageSource : ImageSource
 public class UriImageSource : ImageSource
 {
 	public Uri Uri { get; set; }
-	public bool CachingEnabled { get; set; } = true;
-	public TimeSpan CacheValidity { get; set; }
 	public override string ToString() => Uri?.ToString();
 }
 

@@ -10,7 +10,6 @@ namespace Microsoft.Maui.Controls;
 public interface IElement { }
 public interface IView : IElement { }
 public interface ITextInput { }
-public interface IVisualElementController { }
 
 public abstract partial class Element : BindableObject, IElement
 {
@@ -19,11 +18,9 @@ public abstract partial class Element : BindableObject, IElement
 
 	Element _parent;
 	IElementHandler _handler;
-	internal readonly Dictionary<string, object> Names = new();
 
 	public string AutomationId { get => (string)GetValue(AutomationIdProperty); set => SetValue(AutomationIdProperty, value); }
 	public string ClassId { get => (string)GetValue(ClassIdProperty); set => SetValue(ClassIdProperty, value); }
-	public string StyleId { get; set; }
 	public Guid Id { get; } = Guid.NewGuid();
 
 	public Element Parent
@@ -145,19 +142,7 @@ public abstract partial class Element : BindableObject, IElement
 		foreach (var child in LogicalChildren.ToList()) child?.ResourcesChanged();
 	}
 
-	public object FindByName(string name)
-	{
-		for (Element e = this; e != null; e = e.Parent)
-			if (e.Names.TryGetValue(name, out var found)) return found;
-		return null;
-	}
-
 	internal virtual ResourceDictionary OwnResources => null;
-}
-
-public static class NameScopeExtensions
-{
-	public static T FindByName<T>(this Element element, string name) => (T)element.FindByName(name);
 }
 
 public class ElementEventArgs : EventArgs
@@ -287,7 +272,6 @@ public class VisualElement : NavigableElement, IView
 	public double Height => Math.Max(HeightRequest, 0);
 	public double X { get; }
 	public double Y { get; }
-	public Rect Bounds => new(X, Y, Width, Height);
 	public bool IsLoaded => IsAttached;
 
 	public ResourceDictionary Resources
@@ -349,15 +333,6 @@ public class VisualElement : NavigableElement, IView
 	}
 
 	protected virtual void OnSizeAllocated(double width, double height) => SizeChanged?.Invoke(this, EventArgs.Empty);
-
-	protected virtual void InvalidateMeasure() { }
-
-	protected virtual void OnChildMeasureInvalidated() { }
-
-	protected virtual Size MeasureOverride(double widthConstraint, double heightConstraint) => new(Math.Max(WidthRequest, 0), Math.Max(HeightRequest, 0));
-
-	public virtual SizeRequest Measure(double widthConstraint, double heightConstraint, MeasureFlags flags = MeasureFlags.None)
-		=> new(MeasureOverride(widthConstraint, heightConstraint));
 }
 
 /// <summary>An element that can reach Navigation.</summary>
@@ -371,15 +346,6 @@ public class NavigableElement : Element
 			if (e is Page page) return page;
 		return null;
 	}
-}
-
-public enum MeasureFlags { None, IncludeMargins }
-
-public struct SizeRequest
-{
-	public SizeRequest(Size request) { Request = request; Minimum = request; }
-	public Size Request { get; set; }
-	public Size Minimum { get; set; }
 }
 
 public class FocusEventArgs : EventArgs

@@ -40,16 +40,13 @@ public class TapGestureRecognizer : GestureRecognizer
 
 public class PanUpdatedEventArgs : EventArgs
 {
-	public PanUpdatedEventArgs(GestureStatus type, int gestureId, double totalx = 0, double totaly = 0) { StatusType = type; GestureId = gestureId; TotalX = totalx; TotalY = totaly; }
+	public PanUpdatedEventArgs(GestureStatus type, double totaly = 0) { StatusType = type; TotalY = totaly; }
 	public GestureStatus StatusType { get; }
-	public int GestureId { get; }
-	public double TotalX { get; }
 	public double TotalY { get; }
 }
 
 public class PanGestureRecognizer : GestureRecognizer
 {
-	public int TouchPoints { get; set; } = 1;
 	public event EventHandler<PanUpdatedEventArgs> PanUpdated;
-	public void SendPan(View sender, GestureStatus status, double totalX, double totalY) => PanUpdated?.Invoke(sender, new PanUpdatedEventArgs(status, 1, totalX, totalY));
+	public void SendPan(View sender, GestureStatus status, double totalY) => PanUpdated?.Invoke(sender, new PanUpdatedEventArgs(status, totalY));
 }

@@ -136,9 +136,7 @@ public abstract class ItemsView : View
 	public int RemainingItemsThreshold { get => (int)GetValue(RemainingItemsThresholdProperty); set => SetValue(RemainingItemsThresholdProperty, value); }
 	public ScrollBarVisibility VerticalScrollBarVisibility { get => (ScrollBarVisibility)GetValue(VerticalScrollBarVisibilityProperty); set => SetValue(VerticalScrollBarVisibilityProperty, value); }
 	public ScrollBarVisibility HorizontalScrollBarVisibility { get => (ScrollBarVisibility)GetValue(HorizontalScrollBarVisibilityProperty); set => SetValue(HorizontalScrollBarVisibilityProperty, value); }
-	public ICommand RemainingItemsThresholdReachedCommand { get; set; }
 
-	public event EventHandler RemainingItemsThresholdReached;
 	public event EventHandler<ItemsViewScrolledEventArgs> Scrolled;
 
 	/// <summary>The item views made for the items, in order.</summary>
@@ -152,8 +150,6 @@ public abstract class ItemsView : View
 
 public class ItemsViewScrolledEventArgs : EventArgs
 {
-	public double VerticalOffset { get; init; }
-	public int LastVisibleItemIndex { get; init; }
 }
 
 public class StructuredItemsView : ItemsView
@@ -190,7 +186,6 @@ public class SelectableItemsView : StructuredItemsView
 	public object SelectedItem { get => GetValue(SelectedItemProperty); set => SetValue(SelectedItemProperty, value); }
 	public ICommand SelectionChangedCommand { get => (ICommand)GetValue(SelectionChangedCommandProperty); set => SetValue(SelectionChangedCommandProperty, value); }
 	public object SelectionChangedCommandParameter { get => GetValue(SelectionChangedCommandParameterProperty); set => SetValue(SelectionChangedCommandParameterProperty, value); }
-	public IList<object> SelectedItems { get; set; } = new List<object>();
 
 	public event EventHandler<SelectionChangedEventArgs> SelectionChanged;
 
@@ -206,45 +201,20 @@ public class SelectableItemsView : StructuredItemsView
 
 public class GroupableItemsView : SelectableItemsView
 {
-	public bool IsGrouped { get; set; }
 }
 
 public class CollectionView : GroupableItemsView { }
 
 public class CarouselView : ItemsView
 {
-	public static readonly BindableProperty PositionProperty = BindableProperty.Create(nameof(Position), typeof(int), typeof(CarouselView), 0, BindingMode.TwoWay,
-		propertyChanged: (bindable, oldValue, newValue) => ((CarouselView)bindable).PositionChanged?.Invoke(bindable, new PositionChangedEventArgs((int)oldValue, (int)newValue)));
-	public static readonly BindableProperty CurrentItemProperty = BindableProperty.Create(nameof(CurrentItem), typeof(object), typeof(CarouselView), null, BindingMode.TwoWay);
-	public static readonly BindableProperty IsSwipeEnabledProperty = BindableProperty.Create(nameof(IsSwipeEnabled), typeof(bool), typeof(CarouselView), true);
-	public static readonly BindableProperty LoopProperty = BindableProperty.Create(nameof(Loop), typeof(bool), typeof(CarouselView), true);
-
-	public int Position { get => (int)GetValue(PositionProperty); set => SetValue(PositionProperty, value); }
-	public object CurrentItem { get => GetValue(CurrentItemProperty); set => SetValue(CurrentItemProperty, value); }
-	public bool IsSwipeEnabled { get => (bool)GetValue(IsSwipeEnabledProperty); set => SetValue(IsSwipeEnabledProperty, value); }
-	public bool Loop { get => (bool)GetValue(LoopProperty); set => SetValue(LoopProperty, value); }
 	public IndicatorView IndicatorView { get; set; }
 	public LinearItemsLayout ItemsLayout { get; set; } = LinearItemsLayout.Horizontal;
-	public Thickness PeekAreaInsets { get; set; }
-	public event EventHandler<PositionChangedEventArgs> PositionChanged;
-}
-
-public class PositionChangedEventArgs : EventArgs
-{
-	public PositionChangedEventArgs(int previousPosition, int currentPosition) { PreviousPosition = previousPosition; CurrentPosition = currentPosition; }
-	public int PreviousPosition { get; }
-	public int CurrentPosition { get; }
 }
 
 public class IndicatorView : View
 {
-	public static readonly BindableProperty PositionProperty = BindableProperty.Create(nameof(Position), typeof(int), typeof(IndicatorView), 0, BindingMode.TwoWay);
-	public static readonly BindableProperty CountProperty = BindableProperty.Create(nameof(Count), typeof(int), typeof(IndicatorView));
-	public int Position { get => (int)GetValue(PositionProperty); set => SetValue(PositionProperty, value); }
-	public int Count { get => (int)GetValue(CountProperty); set => SetValue(CountProperty, value); }
 	public Microsoft.Maui.Graphics.Color IndicatorColor { get; set; }
 	public Microsoft.Maui.Graphics.Color SelectedIndicatorColor { get; set; }
-	public double IndicatorSize { get; set; } = 6;
 }
 
 public class ItemTappedEventArgs : EventArgs
@@ -267,9 +237,6 @@ public class ListView : ItemsView
 	public static readonly BindableProperty SelectedItemProperty = BindableProperty.Create(nameof(SelectedItem), typeof(object), typeof(ListView), null, BindingMode.OneWayToSource,
 		propertyChanged: (bindable, oldValue, newValue) => ((ListView)bindable).ItemSelected?.Invoke(bindable, new SelectedItemChangedEventArgs(newValue, -1)));
 	public object SelectedItem { get => GetValue(SelectedItemProperty); set => SetValue(SelectedItemProperty, value); }
-	public bool HasUnevenRows { get; set; }
-	public int RowHeight { get; set; } = -1;
-	public bool IsPullToRefreshEnabled { get; set; }
 	public bool IsRefreshing { get; set; }
 	public event EventHandler<SelectedItemChangedEventArgs> ItemSelected;
 	public event EventHandler<ItemTappedEventArgs> ItemTapped;
@@ -306,9 +273,7 @@ public static class BindableLayout
 	}
 
 	public static void SetItemsSource(BindableObject b, IEnumerable value) => b.SetValue(ItemsSourceProperty, value);
-	public static IEnumerable GetItemsSource(BindableObject b) => (IEnumerable)b.GetValue(ItemsSourceProperty);
 	public static void SetItemTemplate(BindableObject b, DataTemplate value) => b.SetValue(ItemTemplateProperty, value);
 	public static DataTemplate GetItemTemplate(BindableObject b) => (DataTemplate)b.GetValue(ItemTemplateProperty);
-	public static void SetItemTemplateSelector(BindableObject b, DataTemplateSelector value) => b.SetValue(ItemTemplateSelectorProperty, value);
 	public static DataTemplateSelector GetItemTemplateSelector(BindableObject b) => (DataTemplateSelector)b.GetValue(ItemTemplateSelectorProperty);
 }

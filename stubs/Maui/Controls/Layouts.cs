@@ -94,16 +94,12 @@ namespace Microsoft.Maui.Controls
 		public ColumnDefinitionCollection ColumnDefinitions { get => (ColumnDefinitionCollection)GetValue(ColumnDefinitionsProperty); set => SetValue(ColumnDefinitionsProperty, value); }
 
 		public static int GetRow(BindableObject bindable) => (int)bindable.GetValue(RowProperty);
-		public static int GetColumn(BindableObject bindable) => (int)bindable.GetValue(ColumnProperty);
 		public static int GetRowSpan(BindableObject bindable) => (int)bindable.GetValue(RowSpanProperty);
-		public static int GetColumnSpan(BindableObject bindable) => (int)bindable.GetValue(ColumnSpanProperty);
 		public static void SetRow(BindableObject bindable, int value) => bindable.SetValue(RowProperty, value);
 		public static void SetColumn(BindableObject bindable, int value) => bindable.SetValue(ColumnProperty, value);
 		public static void SetRowSpan(BindableObject bindable, int value) => bindable.SetValue(RowSpanProperty, value);
 		public static void SetColumnSpan(BindableObject bindable, int value) => bindable.SetValue(ColumnSpanProperty, value);
 
-		public void AddRowDefinition(RowDefinition definition) => RowDefinitions.Add(definition);
-		public void AddColumnDefinition(ColumnDefinition definition) => ColumnDefinitions.Add(definition);
 	}
 
 	/// <summary>Adding a child at a column and row (an extension, so a plain Add keeps the child's own row and column).</summary>
@@ -132,7 +128,6 @@ namespace Microsoft.Maui.Controls
 		public Microsoft.Maui.Layouts.FlexAlignContent AlignContent { get => (Microsoft.Maui.Layouts.FlexAlignContent)GetValue(AlignContentProperty); set => SetValue(AlignContentProperty, value); }
 
 		public static void SetGrow(BindableObject bindable, float value) => bindable.SetValue(GrowProperty, value);
-		public static float GetGrow(BindableObject bindable) => (float)bindable.GetValue(GrowProperty);
 	}
 
 	/// <summary>A view that shows one other view.</summary>

@@ -137,14 +137,11 @@ public class NavigationPage : Page
 	public Color BarBackgroundColor { get => (Color)GetValue(BarBackgroundColorProperty); set => SetValue(BarBackgroundColorProperty, value); }
 	public Color BarTextColor { get => (Color)GetValue(BarTextColorProperty); set => SetValue(BarTextColorProperty, value); }
 	public Page CurrentPage => Stack.Count > 0 ? Stack[^1] : null;
-	public Page RootPage => Stack.Count > 0 ? Stack[0] : null;
 
 	public event EventHandler<NavigationEventArgs> Pushed;
 	public event EventHandler<NavigationEventArgs> Popped;
 
 	public static void SetHasNavigationBar(BindableObject page, bool value) => page.SetValue(HasNavigationBarProperty, value);
-	public static bool GetHasNavigationBar(BindableObject page) => (bool)page.GetValue(HasNavigationBarProperty);
-	public static void SetHasBackButton(BindableObject page, bool value) => page.SetValue(HasBackButtonProperty, value);
 
 	internal override IEnumerable<Element> LogicalChildren => Stack;
 

@@ -67,7 +67,6 @@ public class Style
 	public IList<Setter> Setters { get; } = new List<Setter>();
 	public Style BasedOn { get; set; }
 	public bool ApplyToDerivedTypes { get; set; }
-	public bool CanCascade { get; set; }
 	public string Class { get; set; }
 	public IList<TriggerBase> Triggers { get; } = new List<TriggerBase>();
 	public IList<Behavior> Behaviors { get; } = new List<Behavior>();

@@ -13,8 +13,6 @@ namespace Microsoft.Maui
 		public double Top { get; set; }
 		public double Right { get; set; }
 		public double Bottom { get; set; }
-		public double HorizontalThickness => Left + Right;
-		public double VerticalThickness => Top + Bottom;
 		public static Thickness Zero => new(0);
 		public static implicit operator Thickness(double uniformSize) => new(uniformSize);
 		public bool Equals(Thickness other) => Left == other.Left && Top == other.Top && Right == other.Right && Bottom == other.Bottom;
@@ -47,9 +45,6 @@ namespace Microsoft.Maui
 		public GridLength(double value, GridUnitType type) { Value = value; GridUnitType = type; }
 		public double Value { get; }
 		public GridUnitType GridUnitType { get; }
-		public bool IsAbsolute => GridUnitType == GridUnitType.Absolute;
-		public bool IsStar => GridUnitType == GridUnitType.Star;
-		public bool IsAuto => GridUnitType == GridUnitType.Auto;
 		public static readonly GridLength Auto = new(1, GridUnitType.Auto);
 		public static readonly GridLength Star = new(1, GridUnitType.Star);
 		public static implicit operator GridLength(double absoluteValue) => new(absoluteValue);
@@ -97,14 +92,6 @@ namespace Microsoft.Maui
 		public static readonly Easing Linear = new(x => x);
 		public static readonly Easing CubicIn = new(x => x * x * x);
 		public static readonly Easing CubicOut = new(x => Math.Pow(x - 1, 3) + 1);
-		public static readonly Easing CubicInOut = new(x => x < 0.5 ? 4 * x * x * x : Math.Pow(2 * x - 2, 3) / 2 + 1);
-		public static readonly Easing SinIn = new(x => 1 - Math.Cos(x * Math.PI / 2));
-		public static readonly Easing SinOut = new(x => Math.Sin(x * Math.PI / 2));
-		public static readonly Easing SinInOut = new(x => -(Math.Cos(Math.PI * x) - 1) / 2);
-		public static readonly Easing SpringIn = new(x => x * x * ((1.70158 + 1) * x - 1.70158));
-		public static readonly Easing SpringOut = new(x => (x - 1) * (x - 1) * ((1.70158 + 1) * (x - 1) + 1.70158) + 1);
-		public static readonly Easing BounceIn = new(x => x);
-		public static readonly Easing BounceOut = new(x => x);
 		public static implicit operator Easing(Func<double, double> func) => new(func);
 	}
 
@@ -134,10 +121,6 @@ namespace Microsoft.Maui.Controls
 		public static readonly LayoutOptions Center = new(LayoutAlignment.Center, false);
 		public static readonly LayoutOptions End = new(LayoutAlignment.End, false);
 		public static readonly LayoutOptions Fill = new(LayoutAlignment.Fill, false);
-		public static readonly LayoutOptions StartAndExpand = new(LayoutAlignment.Start, true);
-		public static readonly LayoutOptions CenterAndExpand = new(LayoutAlignment.Center, true);
-		public static readonly LayoutOptions EndAndExpand = new(LayoutAlignment.End, true);
-		public static readonly LayoutOptions FillAndExpand = new(LayoutAlignment.Fill, true);
 		public bool Equals(LayoutOptions other) => Alignment == other.Alignment && Expands == other.Expands;
 		public override bool Equals(object obj) => obj is LayoutOptions other && Equals(other);
 		public override int GetHashCode() => HashCode.Combine(Alignment, Expands);

@@ -96,7 +96,6 @@ public class WebView : View
 		if (CanGoForward) SendNavigation(_forward.Pop(), WebNavigationEvent.Forward);
 	}
 
-	public void Reload() { if (_history.Count > 0) { var url = _history[^1]; _history.RemoveAt(_history.Count - 1); SendNavigation(url, WebNavigationEvent.Refresh); } }
 
 	public Task<string> EvaluateJavaScriptAsync(string script) => Task.FromResult<string>(null);
 }

@@ -31,8 +31,3 @@ public sealed class Dispatcher : IDispatcher
 		return true;
 	}
 }
-
-public static class DispatcherExtensions
-{
-	public static Task DispatchAsync(this IDispatcher dispatcher, Action action) => MainThread.InvokeOnMainThreadAsync(action);
-}

@@ -93,22 +93,6 @@ namespace Microsoft.Maui
 				if (handler is TViewHandler h && view is TVirtualView v) action(h, v);
 			};
 		}
-
-		public void PrependToMapping(string key, Action<TViewHandler, TVirtualView> action)
-		{
-			var before = Find(key);
-			Mappings[key] = (handler, view) =>
-			{
-				if (handler is TViewHandler h && view is TVirtualView v) action(h, v);
-				before?.Invoke(handler, view);
-			};
-		}
-
-		public void ModifyMapping(string key, Action<TViewHandler, TVirtualView, Action<IElementHandler, IElement>> method)
-		{
-			var before = Find(key);
-			Mappings[key] = (handler, view) => { if (handler is TViewHandler h && view is TVirtualView v) method(h, v, before); };
-		}
 	}
 
 	public static class PropertyMapperExtensions

@@ -252,7 +252,6 @@ public static class XamlLoader
 		void Name(string name, object value)
 		{
 			NameScopes.GetOrCreateValue(_root)[name] = value;
-			if (_root is Element root) root.Names[name] = value;
 		}
 
 		/// <summary>A value written in an attribute: plain text turned into the type, or a markup extension.</summary>
@@ -395,14 +394,4 @@ public static class XamlLoader
 public class XamlParseException : Exception
 {
 	public XamlParseException(string message) : base(message) { }
-}
-
-/// <summary>The extension method MAUI offers to load XAML into an object.</summary>
-public static class Extensions
-{
-	public static TXaml LoadFromXaml<TXaml>(this TXaml view, string xaml)
-	{
-		XamlLoader.Load(view, xaml);
-		return view;
-	}
 }
