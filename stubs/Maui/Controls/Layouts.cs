@@ -8,14 +8,10 @@ namespace Microsoft.Maui.Controls
 	public abstract class Layout : View, IList<IView>
 	{
 		public static readonly BindableProperty PaddingProperty = BindableProperty.Create(nameof(Padding), typeof(Thickness), typeof(Layout));
-		public static readonly BindableProperty IsClippedToBoundsProperty = BindableProperty.Create(nameof(IsClippedToBounds), typeof(bool), typeof(Layout));
-		public static readonly BindableProperty CascadeInputTransparentProperty = BindableProperty.Create(nameof(CascadeInputTransparent), typeof(bool), typeof(Layout), true);
 
 		ElementCollection<IView> _children;
 
 		public Thickness Padding { get => (Thickness)GetValue(PaddingProperty); set => SetValue(PaddingProperty, value); }
-		public bool IsClippedToBounds { get => (bool)GetValue(IsClippedToBoundsProperty); set => SetValue(IsClippedToBoundsProperty, value); }
-		public bool CascadeInputTransparent { get => (bool)GetValue(CascadeInputTransparentProperty); set => SetValue(CascadeInputTransparentProperty, value); }
 		public bool IgnoreSafeArea { get; set; }
 
 		public IList<IView> Children => _children ??= new ElementCollection<IView>(this);
@@ -118,14 +114,12 @@ namespace Microsoft.Maui.Controls
 		public static readonly BindableProperty WrapProperty = BindableProperty.Create(nameof(Wrap), typeof(Microsoft.Maui.Layouts.FlexWrap), typeof(FlexLayout));
 		public static readonly BindableProperty JustifyContentProperty = BindableProperty.Create(nameof(JustifyContent), typeof(Microsoft.Maui.Layouts.FlexJustify), typeof(FlexLayout));
 		public static readonly BindableProperty AlignItemsProperty = BindableProperty.Create(nameof(AlignItems), typeof(Microsoft.Maui.Layouts.FlexAlignItems), typeof(FlexLayout));
-		public static readonly BindableProperty AlignContentProperty = BindableProperty.Create(nameof(AlignContent), typeof(Microsoft.Maui.Layouts.FlexAlignContent), typeof(FlexLayout));
 		public static readonly BindableProperty GrowProperty = BindableProperty.CreateAttached("Grow", typeof(float), typeof(FlexLayout), 0f);
 
 		public Microsoft.Maui.Layouts.FlexDirection Direction { get => (Microsoft.Maui.Layouts.FlexDirection)GetValue(DirectionProperty); set => SetValue(DirectionProperty, value); }
 		public Microsoft.Maui.Layouts.FlexWrap Wrap { get => (Microsoft.Maui.Layouts.FlexWrap)GetValue(WrapProperty); set => SetValue(WrapProperty, value); }
 		public Microsoft.Maui.Layouts.FlexJustify JustifyContent { get => (Microsoft.Maui.Layouts.FlexJustify)GetValue(JustifyContentProperty); set => SetValue(JustifyContentProperty, value); }
 		public Microsoft.Maui.Layouts.FlexAlignItems AlignItems { get => (Microsoft.Maui.Layouts.FlexAlignItems)GetValue(AlignItemsProperty); set => SetValue(AlignItemsProperty, value); }
-		public Microsoft.Maui.Layouts.FlexAlignContent AlignContent { get => (Microsoft.Maui.Layouts.FlexAlignContent)GetValue(AlignContentProperty); set => SetValue(AlignContentProperty, value); }
 
 		public static void SetGrow(BindableObject bindable, float value) => bindable.SetValue(GrowProperty, value);
 	}
