@@ -144,15 +144,11 @@ public class Button : View
 	public TextTransform TextTransform { get => (TextTransform)GetValue(TextTransformProperty); set => SetValue(TextTransformProperty, value); }
 
 	public event EventHandler Clicked;
-	public event EventHandler Pressed;
-	public event EventHandler Released;
 
-	/// <summary>The person taps the button: Pressed, Released, Clicked, then the command if it can run.</summary>
+	/// <summary>The person taps the button: Clicked, then the command if it can run.</summary>
 	public void SendClicked()
 	{
 		if (!IsEnabled) return;
-		Pressed?.Invoke(this, EventArgs.Empty);
-		Released?.Invoke(this, EventArgs.Empty);
 		Clicked?.Invoke(this, EventArgs.Empty);
 		if (Command?.CanExecute(CommandParameter) == true) Command.Execute(CommandParameter);
 	}
@@ -472,11 +468,9 @@ public class RefreshView : ContentView
 	public bool IsRefreshing { get => (bool)GetValue(IsRefreshingProperty); set => SetValue(IsRefreshingProperty, value); }
 	public ICommand Command { get => (ICommand)GetValue(CommandProperty); set => SetValue(CommandProperty, value); }
 	public object CommandParameter { get => GetValue(CommandParameterProperty); set => SetValue(CommandParameterProperty, value); }
-	public event EventHandler Refreshing;
 
 	void Started()
 	{
-		Refreshing?.Invoke(this, EventArgs.Empty);
 		if (Command?.CanExecute(CommandParameter) == true) Command.Execute(CommandParameter);
 	}
 }

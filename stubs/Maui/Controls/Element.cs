@@ -34,10 +34,6 @@ public abstract partial class Element : BindableObject, IElement
 		}
 	}
 
-	public event EventHandler ParentChanged;
-	public event EventHandler HandlerChanged;
-	public event EventHandler<ElementEventArgs> ChildAdded;
-	public event EventHandler<ElementEventArgs> ChildRemoved;
 
 	public IElementHandler Handler
 	{
@@ -50,7 +46,6 @@ public abstract partial class Element : BindableObject, IElement
 			old?.DisconnectHandler();
 			if (value != null && value.VirtualView != this) value.SetVirtualView(this);
 			OnHandlerChanged();
-			HandlerChanged?.Invoke(this, EventArgs.Empty);
 		}
 	}
 
@@ -62,14 +57,13 @@ public abstract partial class Element : BindableObject, IElement
 	protected virtual void OnParentSet()
 	{
 		SetInheritedBindingContext(_parent?.BindingContext);
-		ParentChanged?.Invoke(this, EventArgs.Empty);
 		ResourcesChanged();
 		if (_parent != null && Window is { IsCreated: true }) Attach();
 		else if (IsAttached) Detach();
 	}
 
-	protected virtual void OnChildAdded(Element child) => ChildAdded?.Invoke(this, new ElementEventArgs(child));
-	protected virtual void OnChildRemoved(Element child, int oldLogicalIndex) => ChildRemoved?.Invoke(this, new ElementEventArgs(child));
+	protected virtual void OnChildAdded(Element child) { }
+	protected virtual void OnChildRemoved(Element child, int oldLogicalIndex) { }
 
 	/// <summary>Makes child one of this element's children (or lets it go when old is given).</summary>
 	internal void Adopt(Element child)
@@ -266,7 +260,6 @@ public class VisualElement : NavigableElement, IView
 
 	public event EventHandler<FocusEventArgs> Focused;
 	public event EventHandler<FocusEventArgs> Unfocused;
-	public event EventHandler SizeChanged;
 	public event EventHandler Loaded;
 	public event EventHandler Unloaded;
 
@@ -314,7 +307,7 @@ public class VisualElement : NavigableElement, IView
 		newStyle?.Apply(this);
 	}
 
-	protected virtual void OnSizeAllocated(double width, double height) => SizeChanged?.Invoke(this, EventArgs.Empty);
+	protected virtual void OnSizeAllocated(double width, double height) { }
 }
 
 /// <summary>An element that can reach Navigation.</summary>

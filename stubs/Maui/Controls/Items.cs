@@ -230,17 +230,13 @@ public class SelectedItemChangedEventArgs : EventArgs
 
 public class ListView : ItemsView
 {
-	public static readonly BindableProperty SelectedItemProperty = BindableProperty.Create(nameof(SelectedItem), typeof(object), typeof(ListView), null, BindingMode.OneWayToSource,
-		propertyChanged: (bindable, oldValue, newValue) => ((ListView)bindable).ItemSelected?.Invoke(bindable, new SelectedItemChangedEventArgs(newValue, -1)));
+	public static readonly BindableProperty SelectedItemProperty = BindableProperty.Create(nameof(SelectedItem), typeof(object), typeof(ListView), null, BindingMode.OneWayToSource);
 	public object SelectedItem { get => GetValue(SelectedItemProperty); set => SetValue(SelectedItemProperty, value); }
 	public bool IsRefreshing { get; set; }
-	public event EventHandler<SelectedItemChangedEventArgs> ItemSelected;
-	public event EventHandler<ItemTappedEventArgs> ItemTapped;
 
 	public void SendItemTapped(object item)
 	{
 		SelectedItem = item;
-		ItemTapped?.Invoke(this, new ItemTappedEventArgs(null, item, ItemsSource?.Cast<object>().ToList().IndexOf(item) ?? -1));
 	}
 }
 

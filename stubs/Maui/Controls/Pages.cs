@@ -46,7 +46,6 @@ public partial class Page : VisualElement
 
 	public event EventHandler Appearing;
 	public event EventHandler Disappearing;
-	public event EventHandler<NavigatedToEventArgs> NavigatedTo;
 
 	protected virtual void OnAppearing() { }
 	protected virtual void OnDisappearing() { }
@@ -60,7 +59,6 @@ public partial class Page : VisualElement
 		OnAppearing();
 		Appearing?.Invoke(this, EventArgs.Empty);
 		OnNavigatedTo(new NavigatedToEventArgs());
-		NavigatedTo?.Invoke(this, new NavigatedToEventArgs());
 	}
 
 	public void SendDisappearing()
@@ -131,8 +129,6 @@ public class NavigationPage : Page
 
 	public Page CurrentPage => Stack.Count > 0 ? Stack[^1] : null;
 
-	public event EventHandler<NavigationEventArgs> Pushed;
-	public event EventHandler<NavigationEventArgs> Popped;
 
 	public static void SetHasNavigationBar(BindableObject page, bool value) => page.SetValue(HasNavigationBarProperty, value);
 
@@ -142,7 +138,6 @@ public class NavigationPage : Page
 	{
 		Stack.Add(page);
 		Adopt(page);
-		Pushed?.Invoke(this, new NavigationEventArgs(page));
 	}
 
 	internal Page Pop()
@@ -151,7 +146,6 @@ public class NavigationPage : Page
 		var page = Stack[^1];
 		Stack.RemoveAt(Stack.Count - 1);
 		Release(page);
-		Popped?.Invoke(this, new NavigationEventArgs(page));
 		return page;
 	}
 
