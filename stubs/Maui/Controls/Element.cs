@@ -62,22 +62,18 @@ public abstract partial class Element : BindableObject, IElement
 		else if (IsAttached) Detach();
 	}
 
-	protected virtual void OnChildAdded(Element child) { }
-	protected virtual void OnChildRemoved(Element child, int oldLogicalIndex) { }
 
 	/// <summary>Makes child one of this element's children (or lets it go when old is given).</summary>
 	internal void Adopt(Element child)
 	{
 		if (child == null) return;
 		child.Parent = this;
-		OnChildAdded(child);
 	}
 
 	internal void Release(Element child)
 	{
 		if (child == null || child.Parent != this) return;
 		child.Parent = null;
-		OnChildRemoved(child, -1);
 	}
 
 	protected override void OnBindingContextChanged()
@@ -135,12 +131,6 @@ public abstract partial class Element : BindableObject, IElement
 	}
 
 	internal virtual ResourceDictionary OwnResources => null;
-}
-
-public class ElementEventArgs : EventArgs
-{
-	public ElementEventArgs(Element element) => Element = element;
-	public Element Element { get; }
 }
 
 /// <summary>Resource lookup from an element up to the application.</summary>
@@ -213,7 +203,6 @@ public class VisualElement : NavigableElement, IView
 	public static readonly BindableProperty ZIndexProperty = BindableProperty.Create(nameof(ZIndex), typeof(int), typeof(VisualElement));
 	public static readonly BindableProperty ShadowProperty = BindableProperty.Create(nameof(Shadow), typeof(Shadow), typeof(VisualElement));
 	public static readonly BindableProperty ClipProperty = BindableProperty.Create(nameof(Clip), typeof(Microsoft.Maui.Controls.Shapes.Geometry), typeof(VisualElement));
-	public static readonly BindableProperty FlowDirectionProperty = BindableProperty.Create(nameof(FlowDirection), typeof(FlowDirection), typeof(VisualElement));
 	public static readonly BindableProperty IsFocusedProperty = BindableProperty.Create(nameof(IsFocused), typeof(bool), typeof(VisualElement));
 
 	ResourceDictionary _resources;
@@ -237,7 +226,6 @@ public class VisualElement : NavigableElement, IView
 	public int ZIndex { get => (int)GetValue(ZIndexProperty); set => SetValue(ZIndexProperty, value); }
 	public Shadow Shadow { get => (Shadow)GetValue(ShadowProperty); set => SetValue(ShadowProperty, value); }
 	public Microsoft.Maui.Controls.Shapes.Geometry Clip { get => (Microsoft.Maui.Controls.Shapes.Geometry)GetValue(ClipProperty); set => SetValue(ClipProperty, value); }
-	public FlowDirection FlowDirection { get => (FlowDirection)GetValue(FlowDirectionProperty); set => SetValue(FlowDirectionProperty, value); }
 	public bool IsFocused => (bool)GetValue(IsFocusedProperty);
 	public IList<Behavior> Behaviors => _behaviors ??= new BehaviorCollection(this);
 	public IList<TriggerBase> Triggers { get; } = new List<TriggerBase>();
@@ -307,7 +295,6 @@ public class VisualElement : NavigableElement, IView
 		newStyle?.Apply(this);
 	}
 
-	protected virtual void OnSizeAllocated(double width, double height) { }
 }
 
 /// <summary>An element that can reach Navigation.</summary>

@@ -86,8 +86,6 @@ public class LinearItemsLayout : ItemsLayout, IItemsLayout
 	public static readonly LinearItemsLayout Vertical = new(ItemsLayoutOrientation.Vertical);
 	public static readonly LinearItemsLayout Horizontal = new(ItemsLayoutOrientation.Horizontal);
 	public double ItemSpacing { get; set; }
-	public SnapPointsType SnapPointsType { get; set; }
-	public SnapPointsAlignment SnapPointsAlignment { get; set; }
 }
 
 public class GridItemsLayout : ItemsLayout, IItemsLayout
@@ -99,8 +97,6 @@ public class GridItemsLayout : ItemsLayout, IItemsLayout
 	public double HorizontalItemSpacing { get; set; }
 }
 
-public enum SnapPointsType { None, Mandatory, MandatorySingle }
-public enum SnapPointsAlignment { Start, Center, End }
 
 public class SelectionChangedEventArgs : EventArgs
 {
@@ -211,21 +207,6 @@ public class IndicatorView : View
 {
 	public Microsoft.Maui.Graphics.Color IndicatorColor { get; set; }
 	public Microsoft.Maui.Graphics.Color SelectedIndicatorColor { get; set; }
-}
-
-public class ItemTappedEventArgs : EventArgs
-{
-	public ItemTappedEventArgs(object group, object item, int itemIndex) { Group = group; Item = item; ItemIndex = itemIndex; }
-	public object Group { get; }
-	public object Item { get; }
-	public int ItemIndex { get; }
-}
-
-public class SelectedItemChangedEventArgs : EventArgs
-{
-	public SelectedItemChangedEventArgs(object selectedItem, int selectedItemIndex) { SelectedItem = selectedItem; SelectedItemIndex = selectedItemIndex; }
-	public object SelectedItem { get; }
-	public int SelectedItemIndex { get; }
 }
 
 public class ListView : ItemsView

@@ -229,7 +229,7 @@ namespace Microsoft.Maui.Controls
 
 namespace Microsoft.Maui.Layouts
 {
-	public enum FlexDirection { Row, RowReverse, Column, ColumnReverse }
+	public enum FlexDirection { Row, Column }
 	public enum FlexWrap { NoWrap, Wrap, Reverse }
 	public enum FlexJustify { Start = 1, Center, End, SpaceBetween, SpaceAround, SpaceEvenly }
 	public enum FlexAlignItems { Stretch, Center, Start, End }

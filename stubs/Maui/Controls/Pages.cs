@@ -175,12 +175,6 @@ public class NavigationPage : Page
 	public Task PopToRootAsync() => PageNavigation.PopToRootAsync();
 }
 
-public class NavigationEventArgs : EventArgs
-{
-	public NavigationEventArgs(Page page) => Page = page;
-	public Page Page { get; }
-}
-
 /// <summary>A page's Navigation: the stack of the NavigationPage it is in, and its window's modal stack.</summary>
 internal sealed class PageNavigation : INavigation
 {

@@ -53,18 +53,14 @@ namespace Microsoft.Maui
 		public override int GetHashCode() => HashCode.Combine(Value, GridUnitType);
 	}
 
-	public enum TextAlignment { Start, Center, End, Justify }
-	public enum LineBreakMode { NoWrap, WordWrap, CharacterWrap, HeadTruncation, TailTruncation, MiddleTruncation }
+	public enum TextAlignment { Start, Center, End }
+	public enum LineBreakMode { NoWrap, WordWrap, TailTruncation }
 	public enum TextType { Text, Html }
-	public enum FlowDirection { MatchParent, LeftToRight, RightToLeft }
-	public enum TextTransform { None, Default, Lowercase, Uppercase }
+	public enum TextTransform { None, Default }
 	public enum ReturnType { Default, Done, Go, Next, Search, Send }
-	public enum ClearButtonVisibility { Never, WhileEditing }
-	public enum ScrollBarVisibility { Default, Always, Never }
+	public enum ClearButtonVisibility { Never }
+	public enum ScrollBarVisibility { Default, Never }
 	public enum Aspect { AspectFit, AspectFill, Fill, Center }
-
-	[Flags]
-	public enum KeyboardFlags { None = 0, CapitalizeSentence = 1, Spellcheck = 2, Suggestions = 4, CapitalizeWord = 8, CapitalizeCharacter = 16, CapitalizeNone = 32, All = -1 }
 
 	/// <summary>The kind of keyboard an entry asks for.</summary>
 	public class Keyboard
@@ -75,11 +71,8 @@ namespace Microsoft.Maui
 		public static Keyboard Plain { get; } = new("Plain");
 		public static Keyboard Email { get; } = new("Email");
 		public static Keyboard Numeric { get; } = new("Numeric");
-		public static Keyboard Telephone { get; } = new("Telephone");
 		public static Keyboard Text { get; } = new("Text");
 		public static Keyboard Url { get; } = new("Url");
-		public static Keyboard Chat { get; } = new("Chat");
-		public static Keyboard Create(KeyboardFlags flags) => new($"Custom({flags})");
 		public override string ToString() => _name;
 	}
 
@@ -102,12 +95,11 @@ namespace Microsoft.Maui
 namespace Microsoft.Maui.Controls
 {
 	public enum FontAttributes { None = 0, Bold = 1, Italic = 2 }
-	public enum ScrollOrientation { Vertical, Horizontal, Both, Neither }
+	public enum ScrollOrientation { Vertical, Horizontal }
 	public enum SelectionMode { None, Single, Multiple }
 	public enum ItemsLayoutOrientation { Vertical, Horizontal }
-	public enum ItemSizingStrategy { MeasureAllItems, MeasureFirstItem }
+	public enum ItemSizingStrategy { MeasureAllItems }
 	public enum EditorAutoSizeOption { Disabled, TextChanges }
-	public enum TextDecorations { None = 0, Underline = 1, Strikethrough = 2 }
 	public enum ScrollToPosition { MakeVisible, Start, Center, End }
 	public enum GestureStatus { Started, Running, Completed, Canceled }
 	public enum LayoutAlignment { Start, Center, End, Fill }

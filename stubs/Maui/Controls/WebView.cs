@@ -22,7 +22,7 @@ public class HtmlWebViewSource : WebViewSource
 }
 
 public enum WebNavigationEvent { Back = 1, Forward, NewPage, Refresh }
-public enum WebNavigationResult { Success = 1, Cancel, Timeout, Failure }
+public enum WebNavigationResult { Success = 1, Cancel, Timeout }
 
 public class WebNavigationEventArgs : EventArgs
 {
