@@ -412,9 +412,6 @@ public abstract class ImageSource : Element
 {
 	public static ImageSource FromFile(string file) => new FileImageSource { File = file };
 	public static ImageSource FromUri(Uri uri) => new UriImageSource { Uri = uri };
-	public static ImageSource FromStream(Func<Stream> stream) => new StreamImageSource { Stream = _ => Task.FromResult(stream()) };
-	public static ImageSource FromStream(Func<CancellationToken, Task<Stream>> stream) => new StreamImageSource { Stream = stream };
-	public virtual bool IsEmpty => false;
 	public static implicit operator ImageSource(string source)
 		=> Uri.TryCreate(source, UriKind.Absolute, out var uri) && uri.Scheme != "file" ? FromUri(uri) : FromFile(source);
 }
@@ -422,7 +419,6 @@ public abstract class ImageSource : Element
 public class FileImageSource : ImageSource
 {
 	public string File { get; set; }
-	public override bool IsEmpty => string.IsNullOrEmpty(File);
 	public override string ToString() => File;
 	public static implicit operator FileImageSource(string file) => new() { File = file };
 }
@@ -431,12 +427,6 @@ public class UriImageSource : ImageSource
 {
 	public Uri Uri { get; set; }
 	public override string ToString() => Uri?.ToString();
-}
-
-public class StreamImageSource : ImageSource
-{
-	public Func<CancellationToken, Task<Stream>> Stream { get; set; }
-	public override string ToString() => "(image from a stream)";
 }
 
 public class FontImageSource : ImageSource

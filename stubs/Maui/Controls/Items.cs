@@ -1,7 +1,7 @@
 // Stand-in for Microsoft.Maui.Controls' item views (ItemsView, CollectionView, CarouselView, ListView,
 // IndicatorView) and BindableLayout: one item view per item of ItemsSource, made from ItemTemplate or a
 // DataTemplateSelector with the item as its BindingContext, remade as an INotifyCollectionChanged source changes;
-// selection raises SelectionChanged and runs SelectionChangedCommand.
+// selection runs SelectionChangedCommand.
 using System.Collections;
 using System.Collections.Specialized;
 using System.Windows.Input;
@@ -98,14 +98,6 @@ public class GridItemsLayout : ItemsLayout, IItemsLayout
 }
 
 
-public class SelectionChangedEventArgs : EventArgs
-{
-	public SelectionChangedEventArgs(IReadOnlyList<object> previousSelection, IReadOnlyList<object> currentSelection)
-	{ PreviousSelection = previousSelection; CurrentSelection = currentSelection; }
-	public IReadOnlyList<object> PreviousSelection { get; }
-	public IReadOnlyList<object> CurrentSelection { get; }
-}
-
 public abstract class ItemsView : View
 {
 	public static readonly BindableProperty ItemsSourceProperty = BindableProperty.Create(nameof(ItemsSource), typeof(IEnumerable), typeof(ItemsView),
@@ -135,9 +127,6 @@ public abstract class ItemsView : View
 	public IReadOnlyList<View> ItemViews => Items.Made.Select(m => m.view).ToList();
 
 	internal override IEnumerable<Element> LogicalChildren => base.LogicalChildren.Concat(Items.Made.Select(m => m.view).Where(v => v != null));
-
-	public void ScrollTo(int index, int groupIndex = -1, ScrollToPosition position = ScrollToPosition.MakeVisible, bool animate = true) { }
-	public void ScrollTo(object item, object group = null, ScrollToPosition position = ScrollToPosition.MakeVisible, bool animate = true) { }
 }
 
 public class ItemsViewScrolledEventArgs : EventArgs
@@ -170,7 +159,7 @@ public class SelectableItemsView : StructuredItemsView
 {
 	public static readonly BindableProperty SelectionModeProperty = BindableProperty.Create(nameof(SelectionMode), typeof(SelectionMode), typeof(SelectableItemsView));
 	public static readonly BindableProperty SelectedItemProperty = BindableProperty.Create(nameof(SelectedItem), typeof(object), typeof(SelectableItemsView), null, BindingMode.TwoWay,
-		propertyChanged: (bindable, oldValue, newValue) => ((SelectableItemsView)bindable).SelectionWasChanged(oldValue, newValue));
+		propertyChanged: (bindable, oldValue, newValue) => ((SelectableItemsView)bindable).SelectionWasChanged());
 	public static readonly BindableProperty SelectionChangedCommandProperty = BindableProperty.Create(nameof(SelectionChangedCommand), typeof(ICommand), typeof(SelectableItemsView));
 	public static readonly BindableProperty SelectionChangedCommandParameterProperty = BindableProperty.Create(nameof(SelectionChangedCommandParameter), typeof(object), typeof(SelectableItemsView));
 
@@ -179,13 +168,8 @@ public class SelectableItemsView : StructuredItemsView
 	public ICommand SelectionChangedCommand { get => (ICommand)GetValue(SelectionChangedCommandProperty); set => SetValue(SelectionChangedCommandProperty, value); }
 	public object SelectionChangedCommandParameter { get => GetValue(SelectionChangedCommandParameterProperty); set => SetValue(SelectionChangedCommandParameterProperty, value); }
 
-	public event EventHandler<SelectionChangedEventArgs> SelectionChanged;
-
-	void SelectionWasChanged(object oldValue, object newValue)
+	void SelectionWasChanged()
 	{
-		var previous = oldValue == null ? new List<object>() : new List<object> { oldValue };
-		var current = newValue == null ? new List<object>() : new List<object> { newValue };
-		SelectionChanged?.Invoke(this, new SelectionChangedEventArgs(previous, current));
 		var parameter = SelectionChangedCommandParameter;
 		if (SelectionChangedCommand?.CanExecute(parameter) == true) SelectionChangedCommand.Execute(parameter);
 	}

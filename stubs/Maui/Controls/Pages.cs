@@ -90,10 +90,6 @@ public partial class Page : VisualElement
 		return Screen.Ask(title ?? "", null, choices.ToArray());
 	}
 
-	public Task<string> DisplayPromptAsync(string title, string message, string accept = "OK", string cancel = "Cancel", string placeholder = null,
-		int maxLength = -1, Keyboard keyboard = null, string initialValue = "")
-		=> Screen.Ask(Join(title, message), initialValue, []);
-
 	static string Join(string title, string message) => string.IsNullOrEmpty(title) ? message ?? "" : string.IsNullOrEmpty(message) ? title : $"{title}\n{message}";
 }
 
