@@ -80,7 +80,6 @@ public class BindableObject : INotifyPropertyChanged
 
 	public event PropertyChangedEventHandler PropertyChanged;
 	public event PropertyChangingEventHandler PropertyChanging;
-	public event EventHandler BindingContextChanged;
 
 	public object BindingContext
 	{
@@ -178,7 +177,7 @@ public class BindableObject : INotifyPropertyChanged
 		OnBindingContextChanged();
 	}
 
-	protected virtual void OnBindingContextChanged() => BindingContextChanged?.Invoke(this, EventArgs.Empty);
+	protected virtual void OnBindingContextChanged() { }
 
 	protected virtual void OnPropertyChanged([CallerMemberName] string propertyName = null)
 		=> PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(propertyName));

@@ -184,7 +184,7 @@ public class TextChangedEventArgs : EventArgs
 }
 
 /// <summary>What Entry and Editor share: text typed by the person, TextChanged, keyboard and placeholder.</summary>
-public abstract class InputView : View, ITextInput
+public abstract class InputView : View
 {
 	public static readonly BindableProperty TextProperty = BindableProperty.Create(nameof(Text), typeof(string), typeof(InputView), null, BindingMode.TwoWay,
 		propertyChanged: (bindable, oldValue, newValue) => ((InputView)bindable).TextChanged?.Invoke(bindable, new TextChangedEventArgs((string)oldValue, (string)newValue)));

@@ -9,7 +9,6 @@ namespace Microsoft.Maui.Controls;
 
 public interface IElement { }
 public interface IView : IElement { }
-public interface ITextInput { }
 
 public abstract partial class Element : BindableObject, IElement
 {
@@ -228,7 +227,6 @@ public class VisualElement : NavigableElement, IView
 	public Microsoft.Maui.Controls.Shapes.Geometry Clip { get => (Microsoft.Maui.Controls.Shapes.Geometry)GetValue(ClipProperty); set => SetValue(ClipProperty, value); }
 	public bool IsFocused => (bool)GetValue(IsFocusedProperty);
 	public IList<Behavior> Behaviors => _behaviors ??= new BehaviorCollection(this);
-	public IList<TriggerBase> Triggers { get; } = new List<TriggerBase>();
 	IList<Behavior> _behaviors;
 
 	/// <summary>Nothing is measured: the size is what was asked for, else 0.</summary>

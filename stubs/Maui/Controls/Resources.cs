@@ -68,7 +68,6 @@ public class Style
 	public Style BasedOn { get; set; }
 	public bool ApplyToDerivedTypes { get; set; }
 	public string Class { get; set; }
-	public IList<TriggerBase> Triggers { get; } = new List<TriggerBase>();
 	public IList<Behavior> Behaviors { get; } = new List<Behavior>();
 
 	internal void Apply(BindableObject target)
@@ -131,11 +130,6 @@ internal sealed class BehaviorCollection : System.Collections.ObjectModel.Collec
 		base.ClearItems();
 		foreach (var item in old) item.OnDetachingFrom(_owner);
 	}
-}
-
-public abstract class TriggerBase : BindableObject
-{
-	public Type TargetType { get; protected set; }
 }
 
 public static class DataTemplateExtensions
