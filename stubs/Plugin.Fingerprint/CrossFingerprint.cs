@@ -65,7 +65,7 @@ namespace Plugin.Fingerprint.Abstractions
 		public string Reason { get; }
 	}
 
-	public enum FingerprintAuthenticationResultStatus { Unknown, Succeeded, FallbackRequested, Failed, Canceled, TooManyAttempts, UnknownError, NotAvailable, Denied }
+	public enum FingerprintAuthenticationResultStatus { Unknown, Succeeded, Failed, Canceled }
 
 	public class FingerprintAuthenticationResult
 	{
