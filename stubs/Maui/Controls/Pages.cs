@@ -8,7 +8,6 @@ namespace Microsoft.Maui.Controls;
 
 public interface INavigation
 {
-	IReadOnlyList<Page> NavigationStack { get; }
 	IReadOnlyList<Page> ModalStack { get; }
 	Task PushAsync(Page page);
 	Task PushAsync(Page page, bool animated);
@@ -20,8 +19,6 @@ public interface INavigation
 	Task PushModalAsync(Page page, bool animated);
 	Task<Page> PopModalAsync();
 	Task<Page> PopModalAsync(bool animated);
-	void InsertPageBefore(Page page, Page before);
-	void RemovePage(Page page);
 }
 
 public partial class Page : VisualElement
@@ -145,20 +142,6 @@ public class NavigationPage : Page
 		return page;
 	}
 
-	internal void Insert(Page page, Page before)
-	{
-		int index = Stack.IndexOf(before);
-		if (index < 0) throw new ArgumentException("before must be in the navigation stack", nameof(before));
-		Stack.Insert(index, page);
-		Adopt(page);
-	}
-
-	internal void Remove(Page page)
-	{
-		if (!Stack.Remove(page)) return;
-		Release(page);
-	}
-
 	protected override bool OnBackButtonPressed()
 	{
 		if (CurrentPage?.SendBackButtonPressed() == true) return true;
@@ -197,8 +180,6 @@ internal sealed class PageNavigation : INavigation
 		if (Window is { } window) window.Showing(change);
 		else change();
 	}
-
-	public IReadOnlyList<Page> NavigationStack => (IReadOnlyList<Page>)Navigator?.Stack.AsReadOnly() ?? [_page];
 
 	public IReadOnlyList<Page> ModalStack => (IReadOnlyList<Page>)Window?.Modals.AsReadOnly() ?? [];
 
@@ -248,16 +229,7 @@ internal sealed class PageNavigation : INavigation
 		var page = window.Modals[^1];
 		window.Showing(() => { window.Modals.RemoveAt(window.Modals.Count - 1); window.ReleaseModal(page); });
 		return Task.FromResult(page);
-	}
-
-	public void InsertPageBefore(Page page, Page before) => RequireNavigator.Insert(page, before);
-
-	public void RemovePage(Page page)
-	{
-		var navigator = RequireNavigator;
-		Change(() => navigator.Remove(page));
-	}
-}
+	}}
 
 /// <summary>Stand-in plumbing (not a MAUI type): a modal page that lies over the page below without taking it off the
 /// screen, as the toolkit's popups do; the page below gets no Disappearing while it is shown.</summary>
