@@ -7,7 +7,6 @@ namespace Microsoft.Maui
 	public interface IVisualTreeElement
 	{
 		IReadOnlyList<IVisualTreeElement> GetVisualChildren();
-		IVisualTreeElement GetVisualParent();
 	}
 
 	public static class VisualTreeElementExtensions
@@ -32,6 +31,5 @@ namespace Microsoft.Maui.Controls
 	public abstract partial class Element : IVisualTreeElement
 	{
 		IReadOnlyList<IVisualTreeElement> IVisualTreeElement.GetVisualChildren() => LogicalChildren.Where(c => c != null).ToList();
-		IVisualTreeElement IVisualTreeElement.GetVisualParent() => Parent;
 	}
 }
