@@ -121,16 +121,10 @@ public abstract class ItemsView : View
 	public ScrollBarVisibility VerticalScrollBarVisibility { get => (ScrollBarVisibility)GetValue(VerticalScrollBarVisibilityProperty); set => SetValue(VerticalScrollBarVisibilityProperty, value); }
 	public ScrollBarVisibility HorizontalScrollBarVisibility { get => (ScrollBarVisibility)GetValue(HorizontalScrollBarVisibilityProperty); set => SetValue(HorizontalScrollBarVisibilityProperty, value); }
 
-	public event EventHandler<ItemsViewScrolledEventArgs> Scrolled;
-
 	/// <summary>The item views made for the items, in order.</summary>
 	public IReadOnlyList<View> ItemViews => Items.Made.Select(m => m.view).ToList();
 
 	internal override IEnumerable<Element> LogicalChildren => base.LogicalChildren.Concat(Items.Made.Select(m => m.view).Where(v => v != null));
-}
-
-public class ItemsViewScrolledEventArgs : EventArgs
-{
 }
 
 public class StructuredItemsView : ItemsView
@@ -139,17 +133,14 @@ public class StructuredItemsView : ItemsView
 		defaultValueCreator: _ => LinearItemsLayout.Vertical);
 	public static readonly BindableProperty HeaderProperty = BindableProperty.Create(nameof(Header), typeof(object), typeof(StructuredItemsView),
 		propertyChanged: (bindable, oldValue, newValue) => ((Element)bindable).Swap(oldValue as Element, newValue as Element));
-	public static readonly BindableProperty FooterProperty = BindableProperty.Create(nameof(Footer), typeof(object), typeof(StructuredItemsView),
-		propertyChanged: (bindable, oldValue, newValue) => ((Element)bindable).Swap(oldValue as Element, newValue as Element));
 	public static readonly BindableProperty ItemSizingStrategyProperty = BindableProperty.Create(nameof(ItemSizingStrategy), typeof(ItemSizingStrategy), typeof(StructuredItemsView));
 
 	public IItemsLayout ItemsLayout { get => (IItemsLayout)GetValue(ItemsLayoutProperty); set => SetValue(ItemsLayoutProperty, value); }
 	public object Header { get => GetValue(HeaderProperty); set => SetValue(HeaderProperty, value); }
-	public object Footer { get => GetValue(FooterProperty); set => SetValue(FooterProperty, value); }
 	public ItemSizingStrategy ItemSizingStrategy { get => (ItemSizingStrategy)GetValue(ItemSizingStrategyProperty); set => SetValue(ItemSizingStrategyProperty, value); }
 
 	internal override IEnumerable<Element> LogicalChildren
-		=> new[] { Header as Element }.Concat(base.LogicalChildren).Append(Footer as Element).Where(e => e != null);
+		=> new[] { Header as Element }.Concat(base.LogicalChildren).Where(e => e != null);
 }
 
 public interface IItemsLayout { }

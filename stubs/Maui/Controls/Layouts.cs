@@ -156,26 +156,16 @@ namespace Microsoft.Maui.Controls
 		public double ScrollX { get; private set; }
 		public double ScrollY { get; private set; }
 
-		public event EventHandler<ScrolledEventArgs> Scrolled;
-
 		internal override IEnumerable<Element> LogicalChildren => Content is { } content ? base.LogicalChildren.Append(content) : base.LogicalChildren;
 
 		public Task ScrollToAsync(double x, double y, bool animated)
 		{
 			ScrollX = x;
 			ScrollY = y;
-			Scrolled?.Invoke(this, new ScrolledEventArgs(x, y));
 			return Task.CompletedTask;
 		}
 
 		public Task ScrollToAsync(Element element, ScrollToPosition position, bool animated) => ScrollToAsync(ScrollX, ScrollY, animated);
-	}
-
-	public class ScrolledEventArgs : EventArgs
-	{
-		public ScrolledEventArgs(double x, double y) { ScrollX = x; ScrollY = y; }
-		public double ScrollX { get; }
-		public double ScrollY { get; }
 	}
 
 	public class Border : View
