@@ -223,5 +223,4 @@ namespace Microsoft.Maui.Layouts
 	public enum FlexWrap { NoWrap, Wrap, Reverse }
 	public enum FlexJustify { Start = 1, Center, End, SpaceBetween, SpaceAround, SpaceEvenly }
 	public enum FlexAlignItems { Stretch, Center, Start, End }
-	public enum FlexAlignContent { Stretch, Center, Start, End, SpaceBetween, SpaceAround, SpaceEvenly }
 }

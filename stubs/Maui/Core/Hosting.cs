@@ -98,10 +98,6 @@ namespace Microsoft.Maui.Handlers
 
 namespace Microsoft.Maui.LifecycleEvents
 {
+	/// <summary>The namespace the app's builder file names (using); nothing in it is called.</summary>
 	public interface ILifecycleBuilder { }
-
-	public static class LifecycleEventsExtensions
-	{
-		public static Microsoft.Maui.Hosting.MauiAppBuilder ConfigureLifecycleEvents(this Microsoft.Maui.Hosting.MauiAppBuilder builder, Action<ILifecycleBuilder> configureDelegate) => builder;
-	}
 }
