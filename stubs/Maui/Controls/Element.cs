@@ -234,7 +234,6 @@ public class VisualElement : NavigableElement, IView
 	public double Height => Math.Max(HeightRequest, 0);
 	public double X { get; }
 	public double Y { get; }
-	public bool IsLoaded => IsAttached;
 
 	public ResourceDictionary Resources
 	{
