@@ -9,21 +9,15 @@ namespace Microsoft.Maui.Controls;
 
 public interface IElement { }
 public interface IView : IElement { }
-public interface ITextInput { }
-public interface IVisualElementController { }
 
 public abstract partial class Element : BindableObject, IElement
 {
 	public static readonly BindableProperty AutomationIdProperty = BindableProperty.Create(nameof(AutomationId), typeof(string), typeof(Element));
-	public static readonly BindableProperty ClassIdProperty = BindableProperty.Create(nameof(ClassId), typeof(string), typeof(Element));
 
 	Element _parent;
 	IElementHandler _handler;
-	internal readonly Dictionary<string, object> Names = new();
 
 	public string AutomationId { get => (string)GetValue(AutomationIdProperty); set => SetValue(AutomationIdProperty, value); }
-	public string ClassId { get => (string)GetValue(ClassIdProperty); set => SetValue(ClassIdProperty, value); }
-	public string StyleId { get; set; }
 	public Guid Id { get; } = Guid.NewGuid();
 
 	public Element Parent
@@ -39,10 +33,6 @@ public abstract partial class Element : BindableObject, IElement
 		}
 	}
 
-	public event EventHandler ParentChanged;
-	public event EventHandler HandlerChanged;
-	public event EventHandler<ElementEventArgs> ChildAdded;
-	public event EventHandler<ElementEventArgs> ChildRemoved;
 
 	public IElementHandler Handler
 	{
@@ -55,7 +45,6 @@ public abstract partial class Element : BindableObject, IElement
 			old?.DisconnectHandler();
 			if (value != null && value.VirtualView != this) value.SetVirtualView(this);
 			OnHandlerChanged();
-			HandlerChanged?.Invoke(this, EventArgs.Empty);
 		}
 	}
 
@@ -67,28 +56,23 @@ public abstract partial class Element : BindableObject, IElement
 	protected virtual void OnParentSet()
 	{
 		SetInheritedBindingContext(_parent?.BindingContext);
-		ParentChanged?.Invoke(this, EventArgs.Empty);
 		ResourcesChanged();
 		if (_parent != null && Window is { IsCreated: true }) Attach();
 		else if (IsAttached) Detach();
 	}
 
-	protected virtual void OnChildAdded(Element child) => ChildAdded?.Invoke(this, new ElementEventArgs(child));
-	protected virtual void OnChildRemoved(Element child, int oldLogicalIndex) => ChildRemoved?.Invoke(this, new ElementEventArgs(child));
 
 	/// <summary>Makes child one of this element's children (or lets it go when old is given).</summary>
 	internal void Adopt(Element child)
 	{
 		if (child == null) return;
 		child.Parent = this;
-		OnChildAdded(child);
 	}
 
 	internal void Release(Element child)
 	{
 		if (child == null || child.Parent != this) return;
 		child.Parent = null;
-		OnChildRemoved(child, -1);
 	}
 
 	protected override void OnBindingContextChanged()
@@ -145,25 +129,7 @@ public abstract partial class Element : BindableObject, IElement
 		foreach (var child in LogicalChildren.ToList()) child?.ResourcesChanged();
 	}
 
-	public object FindByName(string name)
-	{
-		for (Element e = this; e != null; e = e.Parent)
-			if (e.Names.TryGetValue(name, out var found)) return found;
-		return null;
-	}
-
 	internal virtual ResourceDictionary OwnResources => null;
-}
-
-public static class NameScopeExtensions
-{
-	public static T FindByName<T>(this Element element, string name) => (T)element.FindByName(name);
-}
-
-public class ElementEventArgs : EventArgs
-{
-	public ElementEventArgs(Element element) => Element = element;
-	public Element Element { get; }
 }
 
 /// <summary>Resource lookup from an element up to the application.</summary>
@@ -229,22 +195,13 @@ public class VisualElement : NavigableElement, IView
 	public static readonly BindableProperty MaximumWidthRequestProperty = BindableProperty.Create(nameof(MaximumWidthRequest), typeof(double), typeof(VisualElement), double.PositiveInfinity);
 	public static readonly BindableProperty MaximumHeightRequestProperty = BindableProperty.Create(nameof(MaximumHeightRequest), typeof(double), typeof(VisualElement), double.PositiveInfinity);
 	public static readonly BindableProperty ScaleProperty = BindableProperty.Create(nameof(Scale), typeof(double), typeof(VisualElement), 1d);
-	public static readonly BindableProperty ScaleXProperty = BindableProperty.Create(nameof(ScaleX), typeof(double), typeof(VisualElement), 1d);
-	public static readonly BindableProperty ScaleYProperty = BindableProperty.Create(nameof(ScaleY), typeof(double), typeof(VisualElement), 1d);
 	public static readonly BindableProperty TranslationXProperty = BindableProperty.Create(nameof(TranslationX), typeof(double), typeof(VisualElement));
 	public static readonly BindableProperty TranslationYProperty = BindableProperty.Create(nameof(TranslationY), typeof(double), typeof(VisualElement));
-	public static readonly BindableProperty RotationProperty = BindableProperty.Create(nameof(Rotation), typeof(double), typeof(VisualElement));
-	public static readonly BindableProperty RotationXProperty = BindableProperty.Create(nameof(RotationX), typeof(double), typeof(VisualElement));
-	public static readonly BindableProperty RotationYProperty = BindableProperty.Create(nameof(RotationY), typeof(double), typeof(VisualElement));
-	public static readonly BindableProperty AnchorXProperty = BindableProperty.Create(nameof(AnchorX), typeof(double), typeof(VisualElement), 0.5d);
-	public static readonly BindableProperty AnchorYProperty = BindableProperty.Create(nameof(AnchorY), typeof(double), typeof(VisualElement), 0.5d);
-	public static readonly BindableProperty InputTransparentProperty = BindableProperty.Create(nameof(InputTransparent), typeof(bool), typeof(VisualElement));
 	public static readonly BindableProperty StyleProperty = BindableProperty.Create(nameof(Style), typeof(Style), typeof(VisualElement),
 		propertyChanged: (bindable, oldValue, newValue) => ((VisualElement)bindable).ApplyStyle((Style)oldValue, (Style)newValue));
 	public static readonly BindableProperty ZIndexProperty = BindableProperty.Create(nameof(ZIndex), typeof(int), typeof(VisualElement));
 	public static readonly BindableProperty ShadowProperty = BindableProperty.Create(nameof(Shadow), typeof(Shadow), typeof(VisualElement));
 	public static readonly BindableProperty ClipProperty = BindableProperty.Create(nameof(Clip), typeof(Microsoft.Maui.Controls.Shapes.Geometry), typeof(VisualElement));
-	public static readonly BindableProperty FlowDirectionProperty = BindableProperty.Create(nameof(FlowDirection), typeof(FlowDirection), typeof(VisualElement));
 	public static readonly BindableProperty IsFocusedProperty = BindableProperty.Create(nameof(IsFocused), typeof(bool), typeof(VisualElement));
 
 	ResourceDictionary _resources;
@@ -262,24 +219,14 @@ public class VisualElement : NavigableElement, IView
 	public double MaximumWidthRequest { get => (double)GetValue(MaximumWidthRequestProperty); set => SetValue(MaximumWidthRequestProperty, value); }
 	public double MaximumHeightRequest { get => (double)GetValue(MaximumHeightRequestProperty); set => SetValue(MaximumHeightRequestProperty, value); }
 	public double Scale { get => (double)GetValue(ScaleProperty); set => SetValue(ScaleProperty, value); }
-	public double ScaleX { get => (double)GetValue(ScaleXProperty); set => SetValue(ScaleXProperty, value); }
-	public double ScaleY { get => (double)GetValue(ScaleYProperty); set => SetValue(ScaleYProperty, value); }
 	public double TranslationX { get => (double)GetValue(TranslationXProperty); set => SetValue(TranslationXProperty, value); }
 	public double TranslationY { get => (double)GetValue(TranslationYProperty); set => SetValue(TranslationYProperty, value); }
-	public double Rotation { get => (double)GetValue(RotationProperty); set => SetValue(RotationProperty, value); }
-	public double RotationX { get => (double)GetValue(RotationXProperty); set => SetValue(RotationXProperty, value); }
-	public double RotationY { get => (double)GetValue(RotationYProperty); set => SetValue(RotationYProperty, value); }
-	public double AnchorX { get => (double)GetValue(AnchorXProperty); set => SetValue(AnchorXProperty, value); }
-	public double AnchorY { get => (double)GetValue(AnchorYProperty); set => SetValue(AnchorYProperty, value); }
-	public bool InputTransparent { get => (bool)GetValue(InputTransparentProperty); set => SetValue(InputTransparentProperty, value); }
 	public Style Style { get => (Style)GetValue(StyleProperty); set => SetValue(StyleProperty, value); }
 	public int ZIndex { get => (int)GetValue(ZIndexProperty); set => SetValue(ZIndexProperty, value); }
 	public Shadow Shadow { get => (Shadow)GetValue(ShadowProperty); set => SetValue(ShadowProperty, value); }
 	public Microsoft.Maui.Controls.Shapes.Geometry Clip { get => (Microsoft.Maui.Controls.Shapes.Geometry)GetValue(ClipProperty); set => SetValue(ClipProperty, value); }
-	public FlowDirection FlowDirection { get => (FlowDirection)GetValue(FlowDirectionProperty); set => SetValue(FlowDirectionProperty, value); }
 	public bool IsFocused => (bool)GetValue(IsFocusedProperty);
 	public IList<Behavior> Behaviors => _behaviors ??= new BehaviorCollection(this);
-	public IList<TriggerBase> Triggers { get; } = new List<TriggerBase>();
 	IList<Behavior> _behaviors;
 
 	/// <summary>Nothing is measured: the size is what was asked for, else 0.</summary>
@@ -287,8 +234,6 @@ public class VisualElement : NavigableElement, IView
 	public double Height => Math.Max(HeightRequest, 0);
 	public double X { get; }
 	public double Y { get; }
-	public Rect Bounds => new(X, Y, Width, Height);
-	public bool IsLoaded => IsAttached;
 
 	public ResourceDictionary Resources
 	{
@@ -300,7 +245,6 @@ public class VisualElement : NavigableElement, IView
 
 	public event EventHandler<FocusEventArgs> Focused;
 	public event EventHandler<FocusEventArgs> Unfocused;
-	public event EventHandler SizeChanged;
 	public event EventHandler Loaded;
 	public event EventHandler Unloaded;
 
@@ -348,16 +292,6 @@ public class VisualElement : NavigableElement, IView
 		newStyle?.Apply(this);
 	}
 
-	protected virtual void OnSizeAllocated(double width, double height) => SizeChanged?.Invoke(this, EventArgs.Empty);
-
-	protected virtual void InvalidateMeasure() { }
-
-	protected virtual void OnChildMeasureInvalidated() { }
-
-	protected virtual Size MeasureOverride(double widthConstraint, double heightConstraint) => new(Math.Max(WidthRequest, 0), Math.Max(HeightRequest, 0));
-
-	public virtual SizeRequest Measure(double widthConstraint, double heightConstraint, MeasureFlags flags = MeasureFlags.None)
-		=> new(MeasureOverride(widthConstraint, heightConstraint));
 }
 
 /// <summary>An element that can reach Navigation.</summary>
@@ -371,15 +305,6 @@ public class NavigableElement : Element
 			if (e is Page page) return page;
 		return null;
 	}
-}
-
-public enum MeasureFlags { None, IncludeMargins }
-
-public struct SizeRequest
-{
-	public SizeRequest(Size request) { Request = request; Minimum = request; }
-	public Size Request { get; set; }
-	public Size Minimum { get; set; }
 }
 
 public class FocusEventArgs : EventArgs

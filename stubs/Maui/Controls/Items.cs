@@ -1,7 +1,7 @@
 // Stand-in for Microsoft.Maui.Controls' item views (ItemsView, CollectionView, CarouselView, ListView,
 // IndicatorView) and BindableLayout: one item view per item of ItemsSource, made from ItemTemplate or a
 // DataTemplateSelector with the item as its BindingContext, remade as an INotifyCollectionChanged source changes;
-// selection raises SelectionChanged and runs SelectionChangedCommand.
+// selection runs SelectionChangedCommand.
 using System.Collections;
 using System.Collections.Specialized;
 using System.Windows.Input;
@@ -86,8 +86,6 @@ public class LinearItemsLayout : ItemsLayout, IItemsLayout
 	public static readonly LinearItemsLayout Vertical = new(ItemsLayoutOrientation.Vertical);
 	public static readonly LinearItemsLayout Horizontal = new(ItemsLayoutOrientation.Horizontal);
 	public double ItemSpacing { get; set; }
-	public SnapPointsType SnapPointsType { get; set; }
-	public SnapPointsAlignment SnapPointsAlignment { get; set; }
 }
 
 public class GridItemsLayout : ItemsLayout, IItemsLayout
@@ -99,16 +97,6 @@ public class GridItemsLayout : ItemsLayout, IItemsLayout
 	public double HorizontalItemSpacing { get; set; }
 }
 
-public enum SnapPointsType { None, Mandatory, MandatorySingle }
-public enum SnapPointsAlignment { Start, Center, End }
-
-public class SelectionChangedEventArgs : EventArgs
-{
-	public SelectionChangedEventArgs(IReadOnlyList<object> previousSelection, IReadOnlyList<object> currentSelection)
-	{ PreviousSelection = previousSelection; CurrentSelection = currentSelection; }
-	public IReadOnlyList<object> PreviousSelection { get; }
-	public IReadOnlyList<object> CurrentSelection { get; }
-}
 
 public abstract class ItemsView : View
 {
@@ -116,8 +104,6 @@ public abstract class ItemsView : View
 		propertyChanged: (bindable, oldValue, newValue) => ((ItemsView)bindable).Items.Source((IEnumerable)newValue));
 	public static readonly BindableProperty ItemTemplateProperty = BindableProperty.Create(nameof(ItemTemplate), typeof(DataTemplate), typeof(ItemsView),
 		propertyChanged: (bindable, oldValue, newValue) => ((ItemsView)bindable).Items.Source(((ItemsView)bindable).ItemsSource));
-	public static readonly BindableProperty EmptyViewProperty = BindableProperty.Create(nameof(EmptyView), typeof(object), typeof(ItemsView));
-	public static readonly BindableProperty RemainingItemsThresholdProperty = BindableProperty.Create(nameof(RemainingItemsThreshold), typeof(int), typeof(ItemsView), -1);
 	public static readonly BindableProperty VerticalScrollBarVisibilityProperty = BindableProperty.Create(nameof(VerticalScrollBarVisibility), typeof(ScrollBarVisibility), typeof(ItemsView));
 	public static readonly BindableProperty HorizontalScrollBarVisibilityProperty = BindableProperty.Create(nameof(HorizontalScrollBarVisibility), typeof(ScrollBarVisibility), typeof(ItemsView));
 
@@ -132,28 +118,13 @@ public abstract class ItemsView : View
 
 	public IEnumerable ItemsSource { get => (IEnumerable)GetValue(ItemsSourceProperty); set => SetValue(ItemsSourceProperty, value); }
 	public DataTemplate ItemTemplate { get => (DataTemplate)GetValue(ItemTemplateProperty); set => SetValue(ItemTemplateProperty, value); }
-	public object EmptyView { get => GetValue(EmptyViewProperty); set => SetValue(EmptyViewProperty, value); }
-	public int RemainingItemsThreshold { get => (int)GetValue(RemainingItemsThresholdProperty); set => SetValue(RemainingItemsThresholdProperty, value); }
 	public ScrollBarVisibility VerticalScrollBarVisibility { get => (ScrollBarVisibility)GetValue(VerticalScrollBarVisibilityProperty); set => SetValue(VerticalScrollBarVisibilityProperty, value); }
 	public ScrollBarVisibility HorizontalScrollBarVisibility { get => (ScrollBarVisibility)GetValue(HorizontalScrollBarVisibilityProperty); set => SetValue(HorizontalScrollBarVisibilityProperty, value); }
-	public ICommand RemainingItemsThresholdReachedCommand { get; set; }
-
-	public event EventHandler RemainingItemsThresholdReached;
-	public event EventHandler<ItemsViewScrolledEventArgs> Scrolled;
 
 	/// <summary>The item views made for the items, in order.</summary>
 	public IReadOnlyList<View> ItemViews => Items.Made.Select(m => m.view).ToList();
 
 	internal override IEnumerable<Element> LogicalChildren => base.LogicalChildren.Concat(Items.Made.Select(m => m.view).Where(v => v != null));
-
-	public void ScrollTo(int index, int groupIndex = -1, ScrollToPosition position = ScrollToPosition.MakeVisible, bool animate = true) { }
-	public void ScrollTo(object item, object group = null, ScrollToPosition position = ScrollToPosition.MakeVisible, bool animate = true) { }
-}
-
-public class ItemsViewScrolledEventArgs : EventArgs
-{
-	public double VerticalOffset { get; init; }
-	public int LastVisibleItemIndex { get; init; }
 }
 
 public class StructuredItemsView : ItemsView
@@ -162,17 +133,14 @@ public class StructuredItemsView : ItemsView
 		defaultValueCreator: _ => LinearItemsLayout.Vertical);
 	public static readonly BindableProperty HeaderProperty = BindableProperty.Create(nameof(Header), typeof(object), typeof(StructuredItemsView),
 		propertyChanged: (bindable, oldValue, newValue) => ((Element)bindable).Swap(oldValue as Element, newValue as Element));
-	public static readonly BindableProperty FooterProperty = BindableProperty.Create(nameof(Footer), typeof(object), typeof(StructuredItemsView),
-		propertyChanged: (bindable, oldValue, newValue) => ((Element)bindable).Swap(oldValue as Element, newValue as Element));
 	public static readonly BindableProperty ItemSizingStrategyProperty = BindableProperty.Create(nameof(ItemSizingStrategy), typeof(ItemSizingStrategy), typeof(StructuredItemsView));
 
 	public IItemsLayout ItemsLayout { get => (IItemsLayout)GetValue(ItemsLayoutProperty); set => SetValue(ItemsLayoutProperty, value); }
 	public object Header { get => GetValue(HeaderProperty); set => SetValue(HeaderProperty, value); }
-	public object Footer { get => GetValue(FooterProperty); set => SetValue(FooterProperty, value); }
 	public ItemSizingStrategy ItemSizingStrategy { get => (ItemSizingStrategy)GetValue(ItemSizingStrategyProperty); set => SetValue(ItemSizingStrategyProperty, value); }
 
 	internal override IEnumerable<Element> LogicalChildren
-		=> new[] { Header as Element }.Concat(base.LogicalChildren).Append(Footer as Element).Where(e => e != null);
+		=> new[] { Header as Element }.Concat(base.LogicalChildren).Where(e => e != null);
 }
 
 public interface IItemsLayout { }
@@ -182,7 +150,7 @@ public class SelectableItemsView : StructuredItemsView
 {
 	public static readonly BindableProperty SelectionModeProperty = BindableProperty.Create(nameof(SelectionMode), typeof(SelectionMode), typeof(SelectableItemsView));
 	public static readonly BindableProperty SelectedItemProperty = BindableProperty.Create(nameof(SelectedItem), typeof(object), typeof(SelectableItemsView), null, BindingMode.TwoWay,
-		propertyChanged: (bindable, oldValue, newValue) => ((SelectableItemsView)bindable).SelectionWasChanged(oldValue, newValue));
+		propertyChanged: (bindable, oldValue, newValue) => ((SelectableItemsView)bindable).SelectionWasChanged());
 	public static readonly BindableProperty SelectionChangedCommandProperty = BindableProperty.Create(nameof(SelectionChangedCommand), typeof(ICommand), typeof(SelectableItemsView));
 	public static readonly BindableProperty SelectionChangedCommandParameterProperty = BindableProperty.Create(nameof(SelectionChangedCommandParameter), typeof(object), typeof(SelectableItemsView));
 
@@ -190,15 +158,9 @@ public class SelectableItemsView : StructuredItemsView
 	public object SelectedItem { get => GetValue(SelectedItemProperty); set => SetValue(SelectedItemProperty, value); }
 	public ICommand SelectionChangedCommand { get => (ICommand)GetValue(SelectionChangedCommandProperty); set => SetValue(SelectionChangedCommandProperty, value); }
 	public object SelectionChangedCommandParameter { get => GetValue(SelectionChangedCommandParameterProperty); set => SetValue(SelectionChangedCommandParameterProperty, value); }
-	public IList<object> SelectedItems { get; set; } = new List<object>();
 
-	public event EventHandler<SelectionChangedEventArgs> SelectionChanged;
-
-	void SelectionWasChanged(object oldValue, object newValue)
+	void SelectionWasChanged()
 	{
-		var previous = oldValue == null ? new List<object>() : new List<object> { oldValue };
-		var current = newValue == null ? new List<object>() : new List<object> { newValue };
-		SelectionChanged?.Invoke(this, new SelectionChangedEventArgs(previous, current));
 		var parameter = SelectionChangedCommandParameter;
 		if (SelectionChangedCommand?.CanExecute(parameter) == true) SelectionChangedCommand.Execute(parameter);
 	}
@@ -206,78 +168,31 @@ public class SelectableItemsView : StructuredItemsView
 
 public class GroupableItemsView : SelectableItemsView
 {
-	public bool IsGrouped { get; set; }
 }
 
 public class CollectionView : GroupableItemsView { }
 
 public class CarouselView : ItemsView
 {
-	public static readonly BindableProperty PositionProperty = BindableProperty.Create(nameof(Position), typeof(int), typeof(CarouselView), 0, BindingMode.TwoWay,
-		propertyChanged: (bindable, oldValue, newValue) => ((CarouselView)bindable).PositionChanged?.Invoke(bindable, new PositionChangedEventArgs((int)oldValue, (int)newValue)));
-	public static readonly BindableProperty CurrentItemProperty = BindableProperty.Create(nameof(CurrentItem), typeof(object), typeof(CarouselView), null, BindingMode.TwoWay);
-	public static readonly BindableProperty IsSwipeEnabledProperty = BindableProperty.Create(nameof(IsSwipeEnabled), typeof(bool), typeof(CarouselView), true);
-	public static readonly BindableProperty LoopProperty = BindableProperty.Create(nameof(Loop), typeof(bool), typeof(CarouselView), true);
-
-	public int Position { get => (int)GetValue(PositionProperty); set => SetValue(PositionProperty, value); }
-	public object CurrentItem { get => GetValue(CurrentItemProperty); set => SetValue(CurrentItemProperty, value); }
-	public bool IsSwipeEnabled { get => (bool)GetValue(IsSwipeEnabledProperty); set => SetValue(IsSwipeEnabledProperty, value); }
-	public bool Loop { get => (bool)GetValue(LoopProperty); set => SetValue(LoopProperty, value); }
 	public IndicatorView IndicatorView { get; set; }
 	public LinearItemsLayout ItemsLayout { get; set; } = LinearItemsLayout.Horizontal;
-	public Thickness PeekAreaInsets { get; set; }
-	public event EventHandler<PositionChangedEventArgs> PositionChanged;
-}
-
-public class PositionChangedEventArgs : EventArgs
-{
-	public PositionChangedEventArgs(int previousPosition, int currentPosition) { PreviousPosition = previousPosition; CurrentPosition = currentPosition; }
-	public int PreviousPosition { get; }
-	public int CurrentPosition { get; }
 }
 
 public class IndicatorView : View
 {
-	public static readonly BindableProperty PositionProperty = BindableProperty.Create(nameof(Position), typeof(int), typeof(IndicatorView), 0, BindingMode.TwoWay);
-	public static readonly BindableProperty CountProperty = BindableProperty.Create(nameof(Count), typeof(int), typeof(IndicatorView));
-	public int Position { get => (int)GetValue(PositionProperty); set => SetValue(PositionProperty, value); }
-	public int Count { get => (int)GetValue(CountProperty); set => SetValue(CountProperty, value); }
 	public Microsoft.Maui.Graphics.Color IndicatorColor { get; set; }
 	public Microsoft.Maui.Graphics.Color SelectedIndicatorColor { get; set; }
-	public double IndicatorSize { get; set; } = 6;
-}
-
-public class ItemTappedEventArgs : EventArgs
-{
-	public ItemTappedEventArgs(object group, object item, int itemIndex) { Group = group; Item = item; ItemIndex = itemIndex; }
-	public object Group { get; }
-	public object Item { get; }
-	public int ItemIndex { get; }
-}
-
-public class SelectedItemChangedEventArgs : EventArgs
-{
-	public SelectedItemChangedEventArgs(object selectedItem, int selectedItemIndex) { SelectedItem = selectedItem; SelectedItemIndex = selectedItemIndex; }
-	public object SelectedItem { get; }
-	public int SelectedItemIndex { get; }
 }
 
 public class ListView : ItemsView
 {
-	public static readonly BindableProperty SelectedItemProperty = BindableProperty.Create(nameof(SelectedItem), typeof(object), typeof(ListView), null, BindingMode.OneWayToSource,
-		propertyChanged: (bindable, oldValue, newValue) => ((ListView)bindable).ItemSelected?.Invoke(bindable, new SelectedItemChangedEventArgs(newValue, -1)));
+	public static readonly BindableProperty SelectedItemProperty = BindableProperty.Create(nameof(SelectedItem), typeof(object), typeof(ListView), null, BindingMode.OneWayToSource);
 	public object SelectedItem { get => GetValue(SelectedItemProperty); set => SetValue(SelectedItemProperty, value); }
-	public bool HasUnevenRows { get; set; }
-	public int RowHeight { get; set; } = -1;
-	public bool IsPullToRefreshEnabled { get; set; }
 	public bool IsRefreshing { get; set; }
-	public event EventHandler<SelectedItemChangedEventArgs> ItemSelected;
-	public event EventHandler<ItemTappedEventArgs> ItemTapped;
 
 	public void SendItemTapped(object item)
 	{
 		SelectedItem = item;
-		ItemTapped?.Invoke(this, new ItemTappedEventArgs(null, item, ItemsSource?.Cast<object>().ToList().IndexOf(item) ?? -1));
 	}
 }
 
@@ -306,9 +221,7 @@ public static class BindableLayout
 	}
 
 	public static void SetItemsSource(BindableObject b, IEnumerable value) => b.SetValue(ItemsSourceProperty, value);
-	public static IEnumerable GetItemsSource(BindableObject b) => (IEnumerable)b.GetValue(ItemsSourceProperty);
 	public static void SetItemTemplate(BindableObject b, DataTemplate value) => b.SetValue(ItemTemplateProperty, value);
 	public static DataTemplate GetItemTemplate(BindableObject b) => (DataTemplate)b.GetValue(ItemTemplateProperty);
-	public static void SetItemTemplateSelector(BindableObject b, DataTemplateSelector value) => b.SetValue(ItemTemplateSelectorProperty, value);
 	public static DataTemplateSelector GetItemTemplateSelector(BindableObject b) => (DataTemplateSelector)b.GetValue(ItemTemplateSelectorProperty);
 }

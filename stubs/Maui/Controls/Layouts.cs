@@ -8,14 +8,10 @@ namespace Microsoft.Maui.Controls
 	public abstract class Layout : View, IList<IView>
 	{
 		public static readonly BindableProperty PaddingProperty = BindableProperty.Create(nameof(Padding), typeof(Thickness), typeof(Layout));
-		public static readonly BindableProperty IsClippedToBoundsProperty = BindableProperty.Create(nameof(IsClippedToBounds), typeof(bool), typeof(Layout));
-		public static readonly BindableProperty CascadeInputTransparentProperty = BindableProperty.Create(nameof(CascadeInputTransparent), typeof(bool), typeof(Layout), true);
 
 		ElementCollection<IView> _children;
 
 		public Thickness Padding { get => (Thickness)GetValue(PaddingProperty); set => SetValue(PaddingProperty, value); }
-		public bool IsClippedToBounds { get => (bool)GetValue(IsClippedToBoundsProperty); set => SetValue(IsClippedToBoundsProperty, value); }
-		public bool CascadeInputTransparent { get => (bool)GetValue(CascadeInputTransparentProperty); set => SetValue(CascadeInputTransparentProperty, value); }
 		public bool IgnoreSafeArea { get; set; }
 
 		public IList<IView> Children => _children ??= new ElementCollection<IView>(this);
@@ -94,16 +90,12 @@ namespace Microsoft.Maui.Controls
 		public ColumnDefinitionCollection ColumnDefinitions { get => (ColumnDefinitionCollection)GetValue(ColumnDefinitionsProperty); set => SetValue(ColumnDefinitionsProperty, value); }
 
 		public static int GetRow(BindableObject bindable) => (int)bindable.GetValue(RowProperty);
-		public static int GetColumn(BindableObject bindable) => (int)bindable.GetValue(ColumnProperty);
 		public static int GetRowSpan(BindableObject bindable) => (int)bindable.GetValue(RowSpanProperty);
-		public static int GetColumnSpan(BindableObject bindable) => (int)bindable.GetValue(ColumnSpanProperty);
 		public static void SetRow(BindableObject bindable, int value) => bindable.SetValue(RowProperty, value);
 		public static void SetColumn(BindableObject bindable, int value) => bindable.SetValue(ColumnProperty, value);
 		public static void SetRowSpan(BindableObject bindable, int value) => bindable.SetValue(RowSpanProperty, value);
 		public static void SetColumnSpan(BindableObject bindable, int value) => bindable.SetValue(ColumnSpanProperty, value);
 
-		public void AddRowDefinition(RowDefinition definition) => RowDefinitions.Add(definition);
-		public void AddColumnDefinition(ColumnDefinition definition) => ColumnDefinitions.Add(definition);
 	}
 
 	/// <summary>Adding a child at a column and row (an extension, so a plain Add keeps the child's own row and column).</summary>
@@ -122,17 +114,14 @@ namespace Microsoft.Maui.Controls
 		public static readonly BindableProperty WrapProperty = BindableProperty.Create(nameof(Wrap), typeof(Microsoft.Maui.Layouts.FlexWrap), typeof(FlexLayout));
 		public static readonly BindableProperty JustifyContentProperty = BindableProperty.Create(nameof(JustifyContent), typeof(Microsoft.Maui.Layouts.FlexJustify), typeof(FlexLayout));
 		public static readonly BindableProperty AlignItemsProperty = BindableProperty.Create(nameof(AlignItems), typeof(Microsoft.Maui.Layouts.FlexAlignItems), typeof(FlexLayout));
-		public static readonly BindableProperty AlignContentProperty = BindableProperty.Create(nameof(AlignContent), typeof(Microsoft.Maui.Layouts.FlexAlignContent), typeof(FlexLayout));
 		public static readonly BindableProperty GrowProperty = BindableProperty.CreateAttached("Grow", typeof(float), typeof(FlexLayout), 0f);
 
 		public Microsoft.Maui.Layouts.FlexDirection Direction { get => (Microsoft.Maui.Layouts.FlexDirection)GetValue(DirectionProperty); set => SetValue(DirectionProperty, value); }
 		public Microsoft.Maui.Layouts.FlexWrap Wrap { get => (Microsoft.Maui.Layouts.FlexWrap)GetValue(WrapProperty); set => SetValue(WrapProperty, value); }
 		public Microsoft.Maui.Layouts.FlexJustify JustifyContent { get => (Microsoft.Maui.Layouts.FlexJustify)GetValue(JustifyContentProperty); set => SetValue(JustifyContentProperty, value); }
 		public Microsoft.Maui.Layouts.FlexAlignItems AlignItems { get => (Microsoft.Maui.Layouts.FlexAlignItems)GetValue(AlignItemsProperty); set => SetValue(AlignItemsProperty, value); }
-		public Microsoft.Maui.Layouts.FlexAlignContent AlignContent { get => (Microsoft.Maui.Layouts.FlexAlignContent)GetValue(AlignContentProperty); set => SetValue(AlignContentProperty, value); }
 
 		public static void SetGrow(BindableObject bindable, float value) => bindable.SetValue(GrowProperty, value);
-		public static float GetGrow(BindableObject bindable) => (float)bindable.GetValue(GrowProperty);
 	}
 
 	/// <summary>A view that shows one other view.</summary>
@@ -167,26 +156,16 @@ namespace Microsoft.Maui.Controls
 		public double ScrollX { get; private set; }
 		public double ScrollY { get; private set; }
 
-		public event EventHandler<ScrolledEventArgs> Scrolled;
-
 		internal override IEnumerable<Element> LogicalChildren => Content is { } content ? base.LogicalChildren.Append(content) : base.LogicalChildren;
 
 		public Task ScrollToAsync(double x, double y, bool animated)
 		{
 			ScrollX = x;
 			ScrollY = y;
-			Scrolled?.Invoke(this, new ScrolledEventArgs(x, y));
 			return Task.CompletedTask;
 		}
 
 		public Task ScrollToAsync(Element element, ScrollToPosition position, bool animated) => ScrollToAsync(ScrollX, ScrollY, animated);
-	}
-
-	public class ScrolledEventArgs : EventArgs
-	{
-		public ScrolledEventArgs(double x, double y) { ScrollX = x; ScrollY = y; }
-		public double ScrollX { get; }
-		public double ScrollY { get; }
 	}
 
 	public class Border : View
@@ -240,9 +219,8 @@ namespace Microsoft.Maui.Controls
 
 namespace Microsoft.Maui.Layouts
 {
-	public enum FlexDirection { Row, RowReverse, Column, ColumnReverse }
+	public enum FlexDirection { Row, Column }
 	public enum FlexWrap { NoWrap, Wrap, Reverse }
 	public enum FlexJustify { Start = 1, Center, End, SpaceBetween, SpaceAround, SpaceEvenly }
 	public enum FlexAlignItems { Stretch, Center, Start, End }
-	public enum FlexAlignContent { Stretch, Center, Start, End, SpaceBetween, SpaceAround, SpaceEvenly }
 }

@@ -8,7 +8,6 @@ namespace Microsoft.Maui.Controls;
 
 public interface INavigation
 {
-	IReadOnlyList<Page> NavigationStack { get; }
 	IReadOnlyList<Page> ModalStack { get; }
 	Task PushAsync(Page page);
 	Task PushAsync(Page page, bool animated);
@@ -20,8 +19,6 @@ public interface INavigation
 	Task PushModalAsync(Page page, bool animated);
 	Task<Page> PopModalAsync();
 	Task<Page> PopModalAsync(bool animated);
-	void InsertPageBefore(Page page, Page before);
-	void RemovePage(Page page);
 }
 
 public partial class Page : VisualElement
@@ -30,7 +27,6 @@ public partial class Page : VisualElement
 	public static readonly BindableProperty PaddingProperty = BindableProperty.Create(nameof(Padding), typeof(Thickness), typeof(Page));
 	public static readonly BindableProperty IsBusyProperty = BindableProperty.Create(nameof(IsBusy), typeof(bool), typeof(Page));
 	public static readonly BindableProperty IconImageSourceProperty = BindableProperty.Create(nameof(IconImageSource), typeof(ImageSource), typeof(Page));
-	public static readonly BindableProperty BackgroundImageSourceProperty = BindableProperty.Create(nameof(BackgroundImageSource), typeof(ImageSource), typeof(Page));
 
 	internal readonly PageNavigation PageNavigation;
 
@@ -40,7 +36,6 @@ public partial class Page : VisualElement
 	public Thickness Padding { get => (Thickness)GetValue(PaddingProperty); set => SetValue(PaddingProperty, value); }
 	public bool IsBusy { get => (bool)GetValue(IsBusyProperty); set => SetValue(IsBusyProperty, value); }
 	public ImageSource IconImageSource { get => (ImageSource)GetValue(IconImageSourceProperty); set => SetValue(IconImageSourceProperty, value); }
-	public ImageSource BackgroundImageSource { get => (ImageSource)GetValue(BackgroundImageSourceProperty); set => SetValue(BackgroundImageSourceProperty, value); }
 	public IList<ToolbarItem> ToolbarItems { get; } = new List<ToolbarItem>();
 
 	/// <summary>True while the page is on the screen (between Appearing and Disappearing).</summary>
@@ -48,7 +43,6 @@ public partial class Page : VisualElement
 
 	public event EventHandler Appearing;
 	public event EventHandler Disappearing;
-	public event EventHandler<NavigatedToEventArgs> NavigatedTo;
 
 	protected virtual void OnAppearing() { }
 	protected virtual void OnDisappearing() { }
@@ -62,7 +56,6 @@ public partial class Page : VisualElement
 		OnAppearing();
 		Appearing?.Invoke(this, EventArgs.Empty);
 		OnNavigatedTo(new NavigatedToEventArgs());
-		NavigatedTo?.Invoke(this, new NavigatedToEventArgs());
 	}
 
 	public void SendDisappearing()
@@ -94,10 +87,6 @@ public partial class Page : VisualElement
 		return Screen.Ask(title ?? "", null, choices.ToArray());
 	}
 
-	public Task<string> DisplayPromptAsync(string title, string message, string accept = "OK", string cancel = "Cancel", string placeholder = null,
-		int maxLength = -1, Keyboard keyboard = null, string initialValue = "")
-		=> Screen.Ask(Join(title, message), initialValue, []);
-
 	static string Join(string title, string message) => string.IsNullOrEmpty(title) ? message ?? "" : string.IsNullOrEmpty(message) ? title : $"{title}\n{message}";
 }
 
@@ -125,26 +114,16 @@ public class ToolbarItem : Element
 public class NavigationPage : Page
 {
 	public static readonly BindableProperty HasNavigationBarProperty = BindableProperty.CreateAttached("HasNavigationBar", typeof(bool), typeof(NavigationPage), true);
-	public static readonly BindableProperty HasBackButtonProperty = BindableProperty.CreateAttached("HasBackButton", typeof(bool), typeof(NavigationPage), true);
-	public static readonly BindableProperty BarBackgroundColorProperty = BindableProperty.Create(nameof(BarBackgroundColor), typeof(Color), typeof(NavigationPage));
-	public static readonly BindableProperty BarTextColorProperty = BindableProperty.Create(nameof(BarTextColor), typeof(Color), typeof(NavigationPage));
 
 	internal readonly List<Page> Stack = new();
 
 	public NavigationPage() { }
 	public NavigationPage(Page root) => Push(root);
 
-	public Color BarBackgroundColor { get => (Color)GetValue(BarBackgroundColorProperty); set => SetValue(BarBackgroundColorProperty, value); }
-	public Color BarTextColor { get => (Color)GetValue(BarTextColorProperty); set => SetValue(BarTextColorProperty, value); }
 	public Page CurrentPage => Stack.Count > 0 ? Stack[^1] : null;
-	public Page RootPage => Stack.Count > 0 ? Stack[0] : null;
 
-	public event EventHandler<NavigationEventArgs> Pushed;
-	public event EventHandler<NavigationEventArgs> Popped;
 
 	public static void SetHasNavigationBar(BindableObject page, bool value) => page.SetValue(HasNavigationBarProperty, value);
-	public static bool GetHasNavigationBar(BindableObject page) => (bool)page.GetValue(HasNavigationBarProperty);
-	public static void SetHasBackButton(BindableObject page, bool value) => page.SetValue(HasBackButtonProperty, value);
 
 	internal override IEnumerable<Element> LogicalChildren => Stack;
 
@@ -152,7 +131,6 @@ public class NavigationPage : Page
 	{
 		Stack.Add(page);
 		Adopt(page);
-		Pushed?.Invoke(this, new NavigationEventArgs(page));
 	}
 
 	internal Page Pop()
@@ -161,22 +139,7 @@ public class NavigationPage : Page
 		var page = Stack[^1];
 		Stack.RemoveAt(Stack.Count - 1);
 		Release(page);
-		Popped?.Invoke(this, new NavigationEventArgs(page));
 		return page;
-	}
-
-	internal void Insert(Page page, Page before)
-	{
-		int index = Stack.IndexOf(before);
-		if (index < 0) throw new ArgumentException("before must be in the navigation stack", nameof(before));
-		Stack.Insert(index, page);
-		Adopt(page);
-	}
-
-	internal void Remove(Page page)
-	{
-		if (!Stack.Remove(page)) return;
-		Release(page);
 	}
 
 	protected override bool OnBackButtonPressed()
@@ -189,12 +152,6 @@ public class NavigationPage : Page
 	public Task PushAsync(Page page) => PageNavigation.PushAsync(page);
 	public Task<Page> PopAsync() => PageNavigation.PopAsync();
 	public Task PopToRootAsync() => PageNavigation.PopToRootAsync();
-}
-
-public class NavigationEventArgs : EventArgs
-{
-	public NavigationEventArgs(Page page) => Page = page;
-	public Page Page { get; }
 }
 
 /// <summary>A page's Navigation: the stack of the NavigationPage it is in, and its window's modal stack.</summary>
@@ -223,8 +180,6 @@ internal sealed class PageNavigation : INavigation
 		if (Window is { } window) window.Showing(change);
 		else change();
 	}
-
-	public IReadOnlyList<Page> NavigationStack => (IReadOnlyList<Page>)Navigator?.Stack.AsReadOnly() ?? [_page];
 
 	public IReadOnlyList<Page> ModalStack => (IReadOnlyList<Page>)Window?.Modals.AsReadOnly() ?? [];
 
@@ -274,16 +229,7 @@ internal sealed class PageNavigation : INavigation
 		var page = window.Modals[^1];
 		window.Showing(() => { window.Modals.RemoveAt(window.Modals.Count - 1); window.ReleaseModal(page); });
 		return Task.FromResult(page);
-	}
-
-	public void InsertPageBefore(Page page, Page before) => RequireNavigator.Insert(page, before);
-
-	public void RemovePage(Page page)
-	{
-		var navigator = RequireNavigator;
-		Change(() => navigator.Remove(page));
-	}
-}
+	}}
 
 /// <summary>Stand-in plumbing (not a MAUI type): a modal page that lies over the page below without taking it off the
 /// screen, as the toolkit's popups do; the page below gets no Disappearing while it is shown.</summary>

@@ -22,7 +22,7 @@ public class HtmlWebViewSource : WebViewSource
 }
 
 public enum WebNavigationEvent { Back = 1, Forward, NewPage, Refresh }
-public enum WebNavigationResult { Success = 1, Cancel, Timeout, Failure }
+public enum WebNavigationResult { Success = 1, Cancel, Timeout }
 
 public class WebNavigationEventArgs : EventArgs
 {
@@ -96,7 +96,6 @@ public class WebView : View
 		if (CanGoForward) SendNavigation(_forward.Pop(), WebNavigationEvent.Forward);
 	}
 
-	public void Reload() { if (_history.Count > 0) { var url = _history[^1]; _history.RemoveAt(_history.Count - 1); SendNavigation(url, WebNavigationEvent.Refresh); } }
 
 	public Task<string> EvaluateJavaScriptAsync(string script) => Task.FromResult<string>(null);
 }
