@@ -4,6 +4,10 @@ namespace Aspire.Platforms.Android.Controls
 {
     public class AndroidWebViewHandler : WebViewHandler
     {
+        public AndroidWebViewHandler() { }
+
+        protected AndroidWebViewHandler(IPropertyMapper mapper, CommandMapper commandMapper) : base(mapper, commandMapper) { }
+
         protected override void ConnectHandler(global::Android.Webkit.WebView platformView)
         {
             platformView.Settings.SetSupportMultipleWindows(false);

@@ -9,7 +9,7 @@ namespace Aspire.Platforms.Android.Controls
     /// The Android side of HybridWebView: the page's script reaches the view through the csharpBridge interface, navigation,
     /// new windows, script dialogs and downloads are reported to it, and its script and navigation delegates act on the WebView.
     /// </summary>
-    public class HybridWebViewHandler : WebViewHandler
+    public class HybridWebViewHandler : AndroidWebViewHandler
     {
         public static CommandMapper<HybridWebView, HybridWebViewHandler> HybridWebViewCommandMapper = new(ViewCommandMapper)
         {
@@ -24,21 +24,10 @@ namespace Aspire.Platforms.Android.Controls
 
         protected override void ConnectHandler(global::Android.Webkit.WebView platformView)
         {
+            base.ConnectHandler(platformView);
+            // AndroidWebViewHandler's settings, with new windows allowed: only then does Android report them (OnCreateWindow).
             platformView.Settings.SetSupportMultipleWindows(true);
             platformView.Settings.JavaScriptCanOpenWindowsAutomatically = true;
-            platformView.Settings.DomStorageEnabled = true;
-            platformView.Settings.AllowContentAccess = true;
-            platformView.Settings.AllowFileAccess = true;
-            platformView.Settings.AllowFileAccessFromFileURLs = false;
-            platformView.Settings.AllowUniversalAccessFromFileURLs = false;
-            platformView.Settings.LoadWithOverviewMode = true;
-            platformView.Settings.UseWideViewPort = true;
-            platformView.Settings.DisplayZoomControls = false;
-            platformView.Settings.BuiltInZoomControls = true;
-            platformView.Settings.SetSupportZoom(true);
-            platformView.Settings.JavaScriptEnabled = true;
-
-            base.ConnectHandler(platformView);
 
             platformView.AddJavascriptInterface(new JSBridge(this), HybridWebView.BridgeName);
             platformView.SetWebViewClient(new HybridWebViewClient(this));
