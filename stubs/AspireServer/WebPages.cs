@@ -1,6 +1,6 @@
 // Stand-in for the Aspire portal server (see README): what the app's web views open — the
-// AngularAuth.ashx redirect (ENDPOINTS.md 49), the company logo, uploaded files, and every other
-// page, which answers with a plain HTML page naming its route.
+// AngularAuth.ashx redirect (ENDPOINTS.md 49), the company logo, uploaded files, the PDF resources,
+// and every other page, which answers with a plain HTML page naming its route.
 using System.Net;
 using static AspireServer.DataStore;
 
@@ -18,7 +18,9 @@ public static class WebPages
             {
                 var type = context.Request.Query["RouteType"].ToString();
                 var id = context.Request.Query["GenID"].ToString();
-                return Portal.Json(new { redirect_url = $"https://{context.Request.Host}/content2/{Uri.EscapeDataString(type)}/{Uri.EscapeDataString(id)}?r={Int(user, "RosterID")}" });
+                // the dashboard is the legacy (.NET) one, from which the legacy admin pages are opened
+                var page = type == "dashboard" ? "Dashboard.aspx" : $"content2/{Uri.EscapeDataString(type)}/{Uri.EscapeDataString(id)}";
+                return Portal.Json(new { redirect_url = $"https://{context.Request.Host}/{page}?r={Int(user, "RosterID")}" });
             }));
 
         app.MapGet("courses/course_{courseId:int}/Masterimages/logo.png", (HttpContext context, int courseId) => portal.ForCompany(context, company =>
@@ -30,7 +32,15 @@ public static class WebPages
             return File.Exists(path) ? Results.File(path, name.EndsWith(".jpeg") ? "image/jpeg" : "application/octet-stream") : Results.NotFound();
         });
 
-        app.MapFallback((HttpContext context) =>
+        // A resource's PDF, fetched by the PDF viewer's Download without a token.
+        app.MapGet("resources/{name}.pdf", (HttpContext context) => portal.ForCompany(context, company =>
+        {
+            var resource = Objects(store.Resources).FirstOrDefault(item => new Uri(Str(item, "ResourceURL")).AbsolutePath == context.Request.Path.Value);
+            return resource is null ? Results.NotFound()
+                : Results.File(Pdf.FromHtml($"<h1>{WebUtility.HtmlEncode(Str(resource, "ResourceTitle"))}</h1><p>{WebUtility.HtmlEncode(Str(company["info"], "strCourseName"))}</p>"), "application/pdf");
+        }));
+
+        app.MapFallback("{*path}", (HttpContext context) =>
         {
             var path = context.Request.Path.Value ?? "/";
             if (path.StartsWith("/api/", StringComparison.OrdinalIgnoreCase) || !HttpMethods.IsGet(context.Request.Method))
