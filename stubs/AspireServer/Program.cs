@@ -1,6 +1,6 @@
 // Stand-in for the Aspire portal server (see README): its start. HTTPS on a loopback port, a CONNECT
 // relay for HTTPS_PROXY, a local CA whose certificates answer every host name, the seed data.
-//   dotnet run --project stubs/AspireServer -- [--port 5443] [--proxy-port 5480] [--state-dir DIR] [--trust]
+//   dotnet run --project stubs/AspireServer -- [--port 5443] [--proxy-port 5480] [--state-dir DIR] [--token-seconds 3600] [--trust]
 using System.Net;
 using System.Text.Json;
 using System.Text.Json.Nodes;
@@ -10,7 +10,7 @@ using Microsoft.AspNetCore.Hosting.Server.Features;
 
 if (args.Contains("--help"))
 {
-    Console.WriteLine("dotnet run --project stubs/AspireServer -- [--port 5443] [--proxy-port 5480] [--state-dir ~/.aspire-server] [--data-dir DIR] [--trust]");
+    Console.WriteLine("dotnet run --project stubs/AspireServer -- [--port 5443] [--proxy-port 5480] [--state-dir ~/.aspire-server] [--data-dir DIR] [--token-seconds 3600] [--trust]");
     return;
 }
 string Setting(string name, string fallback)
@@ -24,6 +24,7 @@ var settings = new PortalSettings
     ProxyPort = int.Parse(Setting("proxy-port", "5480")),
     StateFolder = Setting("state-dir", PortalSettings.DefaultStateFolder),
     DataFolder = Setting("data-dir", PortalSettings.DefaultDataFolder),
+    TokenSeconds = int.Parse(Setting("token-seconds", "3600")),
 };
 var portal = await Portal.StartAsync(settings);
 if (args.Contains("--trust"))
@@ -34,7 +35,8 @@ if (args.Contains("--trust"))
 Console.WriteLine($"Aspire portal server stand-in on https://127.0.0.1:{portal.HttpsPort}/");
 Console.WriteLine($"HTTPS_PROXY={portal.ProxyUrl}");
 Console.WriteLine($"CA to trust: {portal.Authority.CertificatePath}  (or SSL_CERT_FILE={portal.Authority.CertificatePath})");
-Console.WriteLine("Company: demo   Users: jsmith / Welcome1!   bnewman / Temp1234   admin / Admin123!");
+Console.WriteLine("Company: demo   Users: jsmith / Welcome1!   bnewman / Temp1234   admin / Admin123!   cvega / Coach123!");
+Console.WriteLine("Company: harbor   single sign-on as sortiz: the app's callback address is printed here");
 await portal.WaitForShutdownAsync();
 
 namespace AspireServer
@@ -54,6 +56,9 @@ namespace AspireServer
         public string StateFolder { get; set; } = DefaultStateFolder;
 
         public string DataFolder { get; set; } = DefaultDataFolder;
+
+        /// <summary>How long an access token lasts.</summary>
+        public int TokenSeconds { get; set; } = 3600;
     }
 
     /// <summary>The running server: its data, its tokens, and what the endpoints share.</summary>
@@ -73,7 +78,7 @@ namespace AspireServer
             var portal = new Portal();
             Directory.CreateDirectory(settings.StateFolder);
             portal.Authority = new CertificateAuthority(settings.StateFolder);
-            portal.Tokens = new Tokens(settings.StateFolder);
+            portal.Tokens = new Tokens(settings.StateFolder) { AccessLifetime = TimeSpan.FromSeconds(settings.TokenSeconds) };
             portal.Store = new DataStore(settings.DataFolder, Path.Combine(settings.StateFolder, "uploads"));
 
             var builder = WebApplication.CreateSlimBuilder();
