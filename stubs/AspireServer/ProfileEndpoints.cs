@@ -66,7 +66,10 @@ public static class ProfileEndpoints
         app.MapGet("api/roles", (HttpContext context) => portal.ForUser(context, (company, user) =>
             Portal.Json(new JsonArray(Objects(company["angularRoles"]).Where(role => Str(role, "RoleName") == Str(user, "role")).Select(role => (JsonNode)role.DeepClone()).ToArray()))));
 
-        app.MapGet("api/mobile/menus", (HttpContext context) => portal.ForUser(context, (company, user) => Portal.Json(company["menus"])));
+        // A menu item with a "role" is shown to that role only.
+        app.MapGet("api/mobile/menus", (HttpContext context) => portal.ForUser(context, (company, user) =>
+            Portal.Json(new JsonArray(Objects(company["menus"]).Where(menu => Str(menu, "role") is "" || Str(menu, "role") == Str(user, "role"))
+                .Select(menu => (JsonNode)menu.DeepClone()).ToArray()))));
 
         app.MapGet("api/mobile/dashboard", (HttpContext context) => portal.ForUser(context, (company, user) =>
         {

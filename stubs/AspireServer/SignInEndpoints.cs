@@ -63,8 +63,17 @@ public static class SignInEndpoints
             }
         });
 
+        // Single sign-on: the sign-in page stands in for the identity provider, where the company's user is
+        // already signed in, and sends the browser back to the app. The phone stand-in has no browser, so the
+        // page is also opened when the app asks for it, and its callback address is printed (as mails are).
         app.MapGet("api/mobile/GetCaldanexOneURL", (HttpContext context) => portal.ForCompany(context, company =>
-            Portal.Json(new { yardioneurl = $"https://{context.Request.Host}/sso/caldanexone?Domain={Uri.EscapeDataString(context.Request.Query["Domain"].ToString())}" })));
+        {
+            SsoCallback(portal, company);
+            return Portal.Json(new { yardioneurl = $"https://{context.Request.Host}/sso/caldanexone?Domain={Uri.EscapeDataString(context.Request.Query["Domain"].ToString())}" });
+        }));
+
+        app.MapGet("sso/caldanexone", (HttpContext context) => portal.ForCompany(context, company =>
+            SsoCallback(portal, company) is string callback ? Results.Redirect(callback) : Results.NotFound()));
 
         // Sent at start whenever a company is stored, signed in or not: the minimum version is the company's.
         app.MapGet("api/mobile/versionCheck", (HttpContext context) => portal.ForCompany(context, company =>
@@ -226,6 +235,20 @@ public static class SignInEndpoints
             user["hasAcceptedTerms"] = true;
             return Portal.Json(true);
         }));
+    }
+
+    /// <summary>The app's callback address with new tokens for the company's user; null when the company has no single sign-on.</summary>
+    static string? SsoCallback(Portal portal, JsonObject company)
+    {
+        var user = portal.Store.UsersOf(company).FirstOrDefault();
+        if (Int(company["info"], "BitAllowSSO") != 1 || user is null)
+        {
+            return null;
+        }
+        var rosterId = Int(user, "RosterID");
+        var callback = $"aspiresso://callback?access_token={portal.Tokens.Issue(rosterId, CourseIdOf(company), Str(user["details"], "UserName"))}&refreshtoken={portal.Tokens.IssueRefresh(rosterId)}";
+        Console.WriteLine($"[single sign-on for {Str(user["details"], "UserName")} at {Str(company, "name")}] {callback}");
+        return callback;
     }
 
     static IResult SignedIn(Portal portal, JsonObject company, JsonObject user)
