@@ -10,8 +10,10 @@ using Aspire.Common.Pages;
 using Aspire.Common.Services.Device;
 using Aspire.Common.Services;
 using Aspire.Common.Services.Remote;
+using Aspire.Common.Utilities;
 using Aspire.Common.ViewModels;
 using AspireServer;
+using Microsoft.Maui;
 using Microsoft.Maui.ApplicationModel;
 using Xunit;
 
@@ -202,25 +204,64 @@ public class ServerTests
     }
 
     [Fact]
-    public async Task SavedPreferencesComeBackNextTime()
+    public async Task AChosenLanguageIsReadAtOnceAndComesBackNextTime()
     {
         await SignIn("jsmith", "Welcome1!");
         var settings = new SettingsViewModel(new ProfileService());
         await settings.GetPreferences();
-        Assert.Equal(new[] { "English", "Español", "Français" }, settings.Preferences.Cultures);
+        Assert.Equal(new[] { "English", "Español" }, settings.Preferences.Cultures);
 
-        // SettingsPage: a language chosen, dark mode turned on
-        settings.Preferences.CurrentLanguage = "Français";
+        // SettingsPage: a language chosen and applied at once, dark mode turned on
+        settings.Preferences.CurrentLanguage = "Español";
+        SessionService.CurrentCulture = "es-ES";
+        UIUtils.CheckAppLanguage();
         SessionService.IsDarkModeOn = true;
         await settings.SavePreferences();
+        Assert.Equal(("Ajustes", "Vence el 15/03"), (LanguageService.Instance["Settings"], string.Format(LanguageService.Instance["DueBy"], "15/03")));
 
         SessionService.IsDarkModeOn = false;
         var again = new SettingsViewModel(new ProfileService());
         await again.GetPreferences();
-        Assert.Equal(("Français", true), (again.Preferences.CurrentLanguage, SessionService.IsDarkModeOn));
-        Assert.Equal("fr-FR", SessionService.CurrentCulture);
+        Assert.Equal(("Español", true), (again.Preferences.CurrentLanguage, SessionService.IsDarkModeOn));
+        Assert.Equal("es-ES", SessionService.CurrentCulture);
         SessionService.CurrentCulture = "en-US";
+        UIUtils.CheckAppLanguage();
         SessionService.IsDarkModeOn = false;
+        Assert.Equal("Settings", LanguageService.Instance["Settings"]);
+    }
+
+    [Fact]
+    public async Task SingleSignOnGivesASessionForTheCompanysUser()
+    {
+        await SignIn("", "");
+        SessionService.CurrentClientDomain = "harbor.yardiaspire.com";
+        var signInPage = "";
+        Screen.Tell = text => signInPage = text.Replace("Sign in: ", "");
+        // the person opens the sign-in page, which sends the browser back to the app's address
+        Screen.Ask = async (question, initial, choices) =>
+            (await new HttpClient(new HttpClientHandler { AllowAutoRedirect = false }).GetAsync(signInPage)).Headers.Location?.ToString();
+        try
+        {
+            Assert.True(await NavUtils.TriggerCaldanexOneLogin());
+
+            Assert.Equal((25001, "Sam"), (SessionService.RosterID, (await new ProfileService().GetUser()).FirstName));
+        }
+        finally
+        {
+            Screen.Ask = (question, initial, choices) => Task.FromResult<string?>(null);
+            Screen.Tell = text => { };
+        }
+    }
+
+    [Fact]
+    public async Task TheMenuHoldsTheItemsOfTheUsersRole()
+    {
+        var inPlacePages = new[] { MenuItemNavType.InPlaceAngular, MenuItemNavType.InPlaceNETPage };
+        await SignIn("jsmith", "Welcome1!");
+        Assert.DoesNotContain(await new DashboardService().GetMenuItems(), item => inPlacePages.Contains(item.NavigationType));
+
+        await SignIn("admin", "Admin123!");
+        Assert.Equal(inPlacePages, (await new DashboardService().GetMenuItems()).Select(item => item.NavigationType).Where(inPlacePages.Contains));
     }
 
     [Fact]
