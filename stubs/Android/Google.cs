@@ -80,6 +80,7 @@ namespace Xamarin.Google.MLKit.Vision.Common
         internal readonly SKBitmap Pixels;
         InputImage(SKBitmap pixels) => Pixels = pixels;
         public static InputImage FromMediaImage(Android.Media.Image image, int rotationDegrees) => new(image.Pixels);
+        public static InputImage FromBitmap(Android.Graphics.Bitmap bitmap, int rotationDegrees) => new(bitmap.Pixels);
     }
 }
 

@@ -63,6 +63,18 @@ namespace Android.Graphics
             public static CompressFormat Png { get; } = new(SKEncodedImageFormat.Png);
         }
     }
+
+    public static class BitmapFactory
+    {
+        public static Bitmap? DecodeByteArray(byte[] data, int offset, int length) =>
+            SKBitmap.Decode(new ReadOnlySpan<byte>(data, offset, length)) is { } pixels ? new Bitmap(pixels) : null;
+    }
+
+    public class Rect(int left, int top, int right, int bottom) : Java.Lang.Object
+    {
+        public float ExactCenterX() => (left + right) / 2f;
+        public float ExactCenterY() => (top + bottom) / 2f;
+    }
 }
 
 namespace Android.Content.Res

@@ -1,3 +1,8 @@
+using Android.Graphics;
+using Aspire.Common.PlatformViews.Views;
+using Xamarin.Google.MLKit.Vision.Common;
+using Xamarin.Google.MLKit.Vision.Face;
+
 namespace Aspire.Common.PlatformViews
 {
     /// <summary>
@@ -39,14 +44,28 @@ namespace Aspire.Common.PlatformViews
             return args.CurrentMax;
         }
 
+        static readonly IFaceDetector FaceDetector = FaceDetection.GetClient();
+
         /// <summary>
-        /// The face's centre in the latest frame as fractions (x, y) of its width and height. The face-landmark model
-        /// is not part of the app, so no detection is made: the result is empty with the reason in ErrorMessage.
+        /// The face's centre in the latest frame as fractions (x, y) of its width and height, found by ML Kit's face
+        /// detection; empty, with the reason in ErrorMessage, before the first frame or with no face in it.
         /// </summary>
         public Task<DetectResult<float[]>> CurrentDetectionAsync()
         {
-            var error = CurrentImageSample.Length == 0 ? "No camera frame yet." : "No face detection model is available.";
-            return Task.FromResult(new DetectResult<float[]> { Data = Array.Empty<float>(), ErrorMessage = error });
+            var sample = CurrentImageSample;
+            var frame = sample.Length == 0 ? null : BitmapFactory.DecodeByteArray(sample, 0, sample.Length);
+            if (frame == null)
+                return Task.FromResult(new DetectResult<float[]> { Data = Array.Empty<float>(), ErrorMessage = "No camera frame yet." });
+
+            var detection = new TaskCompletionSource<DetectResult<float[]>>();
+            FaceDetector.Process(InputImage.FromBitmap(frame, 0)).AddOnSuccessListener(new ScanSuccess(faces =>
+            {
+                var box = (faces.Count > 0 ? faces[0] as Face : null)?.BoundingBox;
+                detection.TrySetResult(box == null
+                    ? new DetectResult<float[]> { Data = Array.Empty<float>(), ErrorMessage = "No face in the frame." }
+                    : new DetectResult<float[]> { Data = [box.ExactCenterX() / frame.Width, box.ExactCenterY() / frame.Height] });
+            }));
+            return detection.Task;
         }
     }
 
