@@ -1,7 +1,9 @@
-// Stand-in for Mono.Android's media and speech (Android.Media, Android.Speech): recorders write a file of
-// silence in the format asked for (WAV data from AudioRecord, AAC-in-MP4 container from MediaRecorder) as time
-// passes; MediaPlayer plays a file for its length (read from its WAV or MP4 header) as time passes; the speech
-// recogniser hears what SpeechRecognizer.Speech (stand-in plumbing, connected to the person) returns.
+// Stand-in for Mono.Android's media and speech (Android.Media, Android.Speech): the microphone hears the 16-bit PCM
+// WAV file that the setting ASPIRE_MICROPHONE_WAV names, once from the start of each recording, then silence (unset:
+// silence); AudioRecord delivers that sound as PCM as time passes, MediaRecorder gives its level and writes an MP4
+// container of the recording's length with no media; MediaPlayer plays a file for its length (read from its WAV or
+// MP4 header) as time passes; the speech recogniser hears what SpeechRecognizer.Speech (stand-in plumbing, connected
+// to the person) returns.
 using System.Diagnostics;
 using Android.Content;
 using Android.OS;
@@ -23,13 +25,44 @@ namespace Android.Media
         internal Image(SkiaSharp.SKBitmap pixels) => Pixels = pixels;
     }
 
-    /// <summary>The microphone as PCM: silence, delivered in real time.</summary>
+    /// <summary>The microphone's sound: the setting's WAV file as mono samples at the rate asked for; none when unset.</summary>
+    internal static class Microphone
+    {
+        public static short[] Sound(int sampleRate)
+        {
+            var path = Environment.GetEnvironmentVariable("ASPIRE_MICROPHONE_WAV");
+            if (string.IsNullOrEmpty(path) || !File.Exists(path)) return [];
+            var wav = File.ReadAllBytes(path);
+            int channels = 1, rate = sampleRate;
+            for (int at = 12, size; at + 8 <= wav.Length; at += 8 + size + (size & 1))
+            {
+                size = (int)Math.Min(BitConverter.ToUInt32(wav, at + 4), (uint)(wav.Length - at - 8));
+                var chunk = System.Text.Encoding.ASCII.GetString(wav, at, 4);
+                if (chunk == "fmt ") { channels = BitConverter.ToInt16(wav, at + 10); rate = BitConverter.ToInt32(wav, at + 12); }
+                if (chunk != "data") continue;
+                var sound = new short[(long)size / (2 * channels) * sampleRate / rate];
+                for (var i = 0; i < sound.Length; i++)
+                {
+                    var frame = at + 8 + (int)((long)i * rate / sampleRate) * 2 * channels;
+                    var sum = 0;
+                    for (var channel = 0; channel < channels; channel++) sum += BitConverter.ToInt16(wav, frame + 2 * channel);
+                    sound[i] = (short)(sum / channels);
+                }
+                return sound;
+            }
+            return [];
+        }
+    }
+
+    /// <summary>The microphone as PCM, delivered in real time.</summary>
     public class AudioRecord : Java.Lang.Object
     {
         readonly int sampleRate;
+        short[] sound = [];
+        int heard;
         bool recording;
         public AudioRecord(AudioSource audioSource, int sampleRateInHz, ChannelIn channelConfig, Encoding audioFormat, int bufferSizeInBytes) => sampleRate = sampleRateInHz;
-        public void StartRecording() => recording = true;
+        public void StartRecording() { sound = Microphone.Sound(sampleRate); heard = 0; recording = true; }
         public void Stop() => recording = false;
         public void Release() => recording = false;
 
@@ -38,29 +71,44 @@ namespace Android.Media
             if (!recording) return -3;
             Thread.Sleep(sizeInShorts * 1000 / sampleRate);
             Array.Clear(audioData, offsetInShorts, sizeInShorts);
+            Array.Copy(sound, Math.Min(heard, sound.Length), audioData, offsetInShorts, Math.Clamp(sound.Length - heard, 0, sizeInShorts));
+            heard += sizeInShorts;
             return sizeInShorts;
         }
     }
 
-    /// <summary>Records the microphone (silence) into an MPEG-4 file whose header gives the recording's length.</summary>
+    /// <summary>Records the microphone into an MPEG-4 file whose header gives the recording's length (no media in it).</summary>
     public class MediaRecorder : Java.Lang.Object
     {
         string? outputFile;
         OutputFormat format;
         Stopwatch? clock;
+        int samplingRate = 8000;
+        short[] sound = [];
+        int heard;
         public MediaRecorder() { }
         public MediaRecorder(Context? context) { }
         public void Reset() { outputFile = null; clock = null; }
         public void SetAudioSource(AudioSource audioSource) { }
         public void SetOutputFormat(OutputFormat outputFormat) => format = outputFormat;
         public void SetAudioEncoder(AudioEncoder audioEncoder) { }
-        public void SetAudioSamplingRate(int samplingRate) { }
+        public void SetAudioSamplingRate(int samplingRate) => this.samplingRate = samplingRate;
         public void SetAudioEncodingBitRate(int bitRate) { }
         public void SetOutputFile(string? path) => outputFile = path;
         public void Prepare() { if (outputFile == null || format != OutputFormat.Mpeg4) throw new Java.Lang.Exception("prepare failed"); }
-        public void Start() => clock = Stopwatch.StartNew();
-        /// <summary>The largest sample since the last call: silence.</summary>
-        public int MaxAmplitude => 0;
+        public void Start() { sound = Microphone.Sound(samplingRate); heard = 0; clock = Stopwatch.StartNew(); }
+
+        /// <summary>The largest sample heard since the last call.</summary>
+        public int MaxAmplitude
+        {
+            get
+            {
+                var now = clock == null ? heard : Math.Min(sound.Length, (int)(clock.Elapsed.TotalSeconds * samplingRate));
+                var max = 0;
+                for (; heard < now; heard++) max = Math.Max(max, Math.Abs((int)sound[heard]));
+                return max;
+            }
+        }
 
         public void Stop()
         {

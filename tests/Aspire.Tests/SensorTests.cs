@@ -1,10 +1,13 @@
 // The phone's sensors as the app's own classes use them, on the Android stand-in: the video-coaching camera's
-// face detection from the camera's image.
+// face detection from the camera's image, and the microphone's sound from a WAV file.
 using Android.App;
 using Android.Content;
 using Aspire.Common.PlatformViews;
 using Aspire.Common.PlatformViews.Handlers;
 using Aspire.Common.Services;
+using Aspire.Common.Services.Remote;
+using Aspire.Common.ViewModels;
+using Aspire.Platforms.Android.Controls;
 using Microsoft.Extensions.DependencyInjection;
 using Microsoft.Maui;
 using Microsoft.Maui.ApplicationModel;
@@ -28,6 +31,7 @@ public sealed class SensorTests : IDisposable
     {
         foreach (var activity in ActivityThread.Activities.ToList()) ActivityThread.Destroy(activity);
         Environment.SetEnvironmentVariable("ASPIRE_CAMERA_IMAGE", null);
+        Environment.SetEnvironmentVariable("ASPIRE_MICROPHONE_WAV", null);
         Environment.SetEnvironmentVariable("ASPIRE_DATA_DIR", dataFolder);
         Directory.Delete(folder, true);
     }
@@ -61,5 +65,31 @@ public sealed class SensorTests : IDisposable
         Assert.Equal("", detection.ErrorMessage);
         Assert.InRange(detection.Data[0], 0.75f, 0.88f);
         Assert.InRange(detection.Data[1], 0.45f, 0.55f);
+    }
+
+    [Fact]
+    public async Task MicrophoneLevelComesFromTheWavFile()
+    {
+        // half a second of a loud 440 Hz tone, 22.05 kHz stereo; the recorder asks for 16 kHz mono
+        var wav = Path.Combine(folder, "voice.wav");
+        using (var writer = new BinaryWriter(File.Create(wav)))
+        {
+            writer.Write("RIFF"u8); writer.Write(36 + 44100); writer.Write("WAVEfmt "u8); writer.Write(16); writer.Write((short)1); writer.Write((short)2);
+            writer.Write(22050); writer.Write(88200); writer.Write((short)4); writer.Write((short)16); writer.Write("data"u8); writer.Write(44100);
+            for (var sample = 0; sample < 11025; sample++)
+            {
+                var value = (short)(16000 * Math.Sin(2 * Math.PI * 440 * sample / 22050));
+                writer.Write(value); writer.Write(value);
+            }
+        }
+        Environment.SetEnvironmentVariable("ASPIRE_MICROPHONE_WAV", wav);
+        var recording = new AudioRecordingViewModel(new WavRecorder(), new AudioPlayer(), new FileServices(), new VideoCoachingService());
+
+        recording.StartRecording();
+        await Task.Delay(300);
+        var level = recording.CurrentVoiceLevel();
+        recording.StopRecording(_ => { });
+
+        Assert.InRange(level, -7, -5);
     }
 }
