@@ -220,6 +220,8 @@ namespace Android.App
 
         protected internal virtual void OnCreate(Bundle? savedInstanceState) { }
         protected internal virtual void OnNewIntent(Intent? intent) { }
+        protected internal virtual void OnRestart() { }
+        protected internal virtual void OnStart() { }
         protected internal virtual void OnResume() { }
         protected internal virtual void OnPostResume() { }
         protected internal virtual void OnPause() { }
@@ -235,9 +237,13 @@ namespace Android.App
     public static class ActivityThread
     {
         static readonly List<Activity> activities = new();
+        static readonly HashSet<Activity> stopped = new();
 
         /// <summary>The running activities, the newest last.</summary>
         public static IReadOnlyList<Activity> Activities => activities;
+
+        /// <summary>The activity on the screen: the newest unless the app is in the background (null then).</summary>
+        public static Activity? Front => activities.LastOrDefault() is { } top && !stopped.Contains(top) ? top : null;
 
         /// <summary>Creates the app's [Application] class and calls OnCreate, as Android does when the process starts.</summary>
         public static Application StartApplication(Assembly app)
@@ -249,7 +255,7 @@ namespace Android.App
         }
 
         /// <summary>Starts the activity the intent names or whose filters match it (the launcher for MAIN); a single-top or
-        /// single-instance activity already running gets the intent through OnNewIntent instead.</summary>
+        /// single-instance activity already running gets the intent through OnNewIntent instead (and, stopped, comes back through restart).</summary>
         public static Activity StartActivity(Intent intent)
         {
             var type = intent.ComponentType ?? Components().FirstOrDefault(t => typeof(Activity).IsAssignableFrom(t)
@@ -260,6 +266,12 @@ namespace Android.App
             var running = activities.LastOrDefault(a => a.GetType() == type);
             if (running != null && (launchMode != LaunchMode.Multiple || intent.Flags.HasFlag(ActivityFlags.SingleTop)))
             {
+                if (stopped.Contains(running))
+                {
+                    running.OnNewIntent(intent);
+                    Restart(running);
+                    return running;
+                }
                 running.OnPause();
                 running.OnNewIntent(intent);
                 running.OnResume();
@@ -270,22 +282,56 @@ namespace Android.App
             activity.Intent = intent;
             activities.Add(activity);
             activity.OnCreate(null);
+            activity.OnStart();
             activity.OnResume();
             activity.OnPostResume();
             activity.OnWindowFocusChanged(true);
             return activity;
         }
 
-        /// <summary>The phone's back button, for the activity on top.</summary>
-        public static void Back() => activities.LastOrDefault()?.OnBackPressed();
+        /// <summary>The phone's back button, for the activity on the screen.</summary>
+        public static void Back() => Front?.OnBackPressed();
+
+        /// <summary>The home button: the activities on the screen go to the background (pause, stop).</summary>
+        public static void Background()
+        {
+            foreach (var activity in activities.Where(a => !stopped.Contains(a)).Reverse().ToList())
+            {
+                activity.OnWindowFocusChanged(false);
+                activity.OnPause();
+                activity.OnStop();
+                stopped.Add(activity);
+            }
+        }
+
+        /// <summary>The app comes back from the background: its newest activity restarts, starts and resumes.</summary>
+        public static void Foreground()
+        {
+            if (activities.LastOrDefault() is { } activity && stopped.Contains(activity)) Restart(activity);
+        }
+
+        static void Restart(Activity activity)
+        {
+            stopped.Remove(activity);
+            activities.Remove(activity);
+            activities.Add(activity);
+            activity.OnRestart();
+            activity.OnStart();
+            activity.OnResume();
+            activity.OnPostResume();
+            activity.OnWindowFocusChanged(true);
+        }
 
         /// <summary>Ends an activity (back out of it, or Finish).</summary>
         public static void Destroy(Activity activity)
         {
             if (!activities.Remove(activity)) return;
-            activity.OnWindowFocusChanged(false);
-            activity.OnPause();
-            activity.OnStop();
+            if (!stopped.Remove(activity))
+            {
+                activity.OnWindowFocusChanged(false);
+                activity.OnPause();
+                activity.OnStop();
+            }
             activity.OnDestroy();
         }
 

@@ -81,7 +81,12 @@ namespace Microsoft.Maui
 			var application = IPlatformApplication.Current?.Application as Application
 				?? throw new InvalidOperationException("The MAUI application has not been created.");
 			window = application.OpenWindow(new ActivationState());
-			window.Created();
+		}
+
+		protected override void OnRestart()
+		{
+			base.OnRestart();
+			window?.Resumed();
 		}
 
 		protected override void OnResume()
@@ -89,6 +94,13 @@ namespace Microsoft.Maui
 			ApplicationModel.Platform.CurrentActivity = this;
 			base.OnResume();
 			window?.Activated();
+		}
+
+		// As on Android, the window's page comes on the screen (Appearing) once the activity's view is laid out, after OnCreate and OnResume.
+		protected override void OnPostResume()
+		{
+			base.OnPostResume();
+			if (window is Window { IsCreated: false }) window.Created();
 		}
 
 		protected override void OnPause()
