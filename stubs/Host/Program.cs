@@ -7,6 +7,7 @@ using System.Collections.Concurrent;
 using System.Text.Json;
 using Android.App;
 using Android.Content;
+using Aspire.Plugin;
 using Firebase.Messaging;
 using Microsoft.Maui;
 using Microsoft.Maui.ApplicationModel;
@@ -81,6 +82,7 @@ namespace Aspire.Host
 		/// <summary>As Android does: the process's Application (MAUI builds the app in OnCreate), then the launcher activity with its intent.</summary>
 		void Start(string? link)
 		{
+			if (File.Exists(ClipboardFile)) new ClipboardManager().Text = File.ReadAllText(ClipboardFile);
 			ActivityThread.StartApplication(typeof(Aspire.MainApplication).Assembly);
 			if (link == null || !Open(link)) ActivityThread.StartActivity(new Intent(Intent.ActionMain));
 		}
@@ -124,14 +126,33 @@ namespace Aspire.Host
 						.ToDictionary(pair => pair.Key, pair => pair.Value.ValueKind == JsonValueKind.String ? pair.Value.GetString()! : pair.Value.GetRawText());
 					Task.Run(() => FirebaseMessaging.Instance.Deliver(data)).ContinueWith(task => _ui.Post(_ => Failed(task.Exception!), null), TaskContinuationOptions.OnlyOnFaulted);
 					break;
-				case "link":
+				case "link": // from another app: the app goes to the background and gets the link there
+					ActivityThread.Background();
 					Open(argument);
+					break;
+				case "home":
+					ActivityThread.Background();
+					break;
+				case "open":
+					ActivityThread.Foreground();
+					break;
+				case "prefs": // the system settings' entry for the app's preferences
+					ActivityThread.Background();
+					ActivityThread.StartActivity(new Intent(Intent.ActionApplicationPreferences));
+					break;
+				case "copy":
+					new ClipboardManager().Text = argument;
+					KeepClipboard();
+					break;
+				case "page":
+					if (Bridge() is { } web) web.CallJavascriptInterface(HybridWebView.BridgeName, "invokeAction", argument);
+					else output.WriteLine("» the screen shows no page whose script reaches the app");
 					break;
 				case "quit":
 					Stop();
 					break;
 				default:
-					output.WriteLine("? tap N | type N text | back | push JSON | link URL | quit");
+					output.WriteLine("? tap N | type N text | back | push JSON | link URL | home | open | prefs | copy TEXT | page TEXT | quit");
 					break;
 			}
 		}
@@ -139,9 +160,21 @@ namespace Aspire.Host
 		/// <summary>The app goes away as Android ends it: its activities pause, stop and are destroyed.</summary>
 		void Stop()
 		{
+			KeepClipboard();
 			while (ActivityThread.Activities.Count > 0) ActivityThread.Destroy(ActivityThread.Activities[^1]);
 			_ui.Stop();
 		}
+
+		/// <summary>The phone's clipboard outlives the app: it is kept with the phone's data for the next start.</summary>
+		static string ClipboardFile => Path.Combine(Microsoft.Maui.Storage.FileSystem.AppDataDirectory, "clipboard.txt");
+
+		static void KeepClipboard() => File.WriteAllText(ClipboardFile, new ClipboardManager().Text ?? "");
+
+		/// <summary>The platform web view of the shown page that carries the bridge HybridWebViewHandler put there for the page's script.</summary>
+		static Android.Webkit.WebView? Bridge() => ShownPage() is not { } page ? null : Descendants(page).OfType<HybridWebView>().Select(web => web.Handler?.PlatformView).OfType<Android.Webkit.WebView>().LastOrDefault();
+
+		static IEnumerable<Element> Descendants(Element element) => element is VisualElement { IsVisible: false } ? []
+			: Children(element).SelectMany(child => Descendants(child).Prepend(child));
 
 		// ---- questions (alerts, action sheets, prompts, fingerprint, speech) ----
 
@@ -190,8 +223,15 @@ namespace Aspire.Host
 			var targets = new List<Action<string?>>();
 			var window = Application.Current?.Windows.FirstOrDefault();
 			var modals = window?.Page?.Navigation.ModalStack ?? [];
-			if (modals.Count > 0) lines.Add($"({Innermost(window!.Page)?.Title} below)");
-			if (Innermost(modals.Count > 0 ? modals[^1] : window?.Page) is { } page)
+			var front = ActivityThread.Front;
+			if (front == null) lines.Add("(the home screen: `open` brings the app back)");
+			else if (front is not MauiAppCompatActivity)
+			{
+				lines.Add($"== {front.Title} ==");
+				foreach (var view in front.ContentViews) Draw(view, lines, targets);
+			}
+			else if (modals.Count > 0) lines.Add($"({Innermost(window!.Page)?.Title} below)");
+			if (front is MauiAppCompatActivity && ShownPage() is { } page)
 			{
 				lines.Add($"== {(string.IsNullOrEmpty(page.Title) ? page.GetType().Name : page.Title)} ==");
 				foreach (var item in page.ToolbarItems) Number(lines, targets, $"({item.Text})", _ => item.Activate());
@@ -208,6 +248,29 @@ namespace Aspire.Host
 			output.WriteLine(text);
 			output.WriteLine("> ");
 			output.Flush();
+		}
+
+		/// <summary>An activity's own Android views (not MAUI's): texts as far as the screen shows them, buttons numbered.</summary>
+		static void Draw(Android.Views.View view, List<string> lines, List<Action<string?>> targets)
+		{
+			if (view is Android.Widget.Button button) Number(lines, targets, $"({button.Text})", _ => button.ClickListener?.OnClick(button));
+			else if (view is Android.Widget.TextView { Text: { Length: > 0 } text })
+			{
+				var shown = text.TrimEnd().Split('\n');
+				lines.AddRange(shown.Take(ScreenLines));
+				if (shown.Length > ScreenLines) lines.Add($"(… {shown.Length - ScreenLines} more lines below the screen)");
+			}
+			foreach (var child in (view as Android.Views.ViewGroup)?.Children ?? []) Draw(child, lines, targets);
+		}
+
+		const int ScreenLines = 20;
+
+		/// <summary>The app's page on the screen: the top modal page (else the window's page), and the current page inside it.</summary>
+		static Page? ShownPage()
+		{
+			var window = Application.Current?.Windows.FirstOrDefault();
+			var modals = window?.Page?.Navigation.ModalStack ?? [];
+			return Innermost(modals.Count > 0 ? modals[^1] : window?.Page);
 		}
 
 		static Page? Innermost(Page? page) => page is NavigationPage navigation ? Innermost(navigation.CurrentPage) : page;
