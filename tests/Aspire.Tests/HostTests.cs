@@ -24,29 +24,107 @@ public class HostTests
         var name = $"{DataStore.Str(details, "FirstName")} {DataStore.Str(details, "LastName")}";
         await using var phone = Phone.Start(portal.ProxyUrl);
 
-        await phone.Type("Company address", ServerFixture.Company);
-        await phone.Tap("Submit");
-        await phone.Type("Username", "jsmith");
-        await phone.Type("Password", "Welcome1!");
-        await phone.Tap("Log In");
-        await phone.Answer("Fingerprint reader", "no");
+        await SignIn(phone);
 
         // the landing page: its tabs, and the user's dashboard
         var screen = await phone.Shows([.. tabs, name]);
         Assert.StartsWith("== LandingPage ==", screen);
     }
 
+    static async Task SignIn(Phone phone)
+    {
+        await phone.Type("Company address", ServerFixture.Company);
+        await phone.Tap("Submit");
+        await phone.Type("Username", "jsmith");
+        await phone.Type("Password", "Welcome1!");
+        await phone.Tap("Log In");
+        await phone.Answer("Fingerprint reader", "no");
+    }
+
+    // ---- links: a magic link that starts the app, a company link while it runs, a link copied before it starts ----
+
+    [Fact]
+    public async Task A_magic_link_that_starts_the_app_validates_its_code_and_asks_for_a_new_password()
+    {
+        var portal = await ServerFixture.Start();
+        await using var phone = Phone.Start(portal.ProxyUrl, "https://demo.learnportal.example/login?ocl=NEWHIRE-7Q2X");
+
+        await phone.Shows("Validating Magic Link...");
+        await phone.Shows("== PasswordResetPage ==");
+    }
+
+    [Fact]
+    public async Task A_company_link_from_another_app_signs_out_to_the_handshake_and_the_login()
+    {
+        var portal = await ServerFixture.Start();
+        await using var phone = Phone.Start(portal.ProxyUrl);
+        await SignIn(phone);
+        await phone.Shows("== LandingPage ==");
+
+        phone.Send("link https://demo.learnportal.example/app");
+
+        await phone.Shows("== HandshakePage ==");
+        await phone.Shows("== LoginPage ==", "Log In");
+    }
+
+    [Fact]
+    public async Task A_company_link_copied_before_the_app_starts_is_offered_on_the_handshake_page()
+    {
+        var portal = await ServerFixture.Start();
+        await using var phone = Phone.Start(portal.ProxyUrl);
+        await phone.Shows("== HandshakePage ==");
+        phone.Send("copy https://demo.learnportal.example/app");
+        await using var again = await phone.Restart();
+
+        await again.Tap("Use copied link");
+
+        await again.Shows("== LoginPage ==", "Log In");
+    }
+
+    // ---- what a page's script and the system settings start ----
+
+    [Fact]
+    public async Task A_page_script_shows_the_angular_page_and_opens_a_course()
+    {
+        var portal = await ServerFixture.Start();
+        await using var phone = Phone.Start(portal.ProxyUrl);
+        await SignIn(phone);
+        var url = Regex.Match(await phone.Shows("== AnnouncementPage ==", "Loading...", "<web https"), @"<web (\S+)>").Groups[1].Value;
+
+        phone.Send($"page readyForOtherActions-{url}");
+        phone.Send("page modal-ready");
+        Assert.DoesNotContain("Loading", await phone.Shows("== AnnouncementPage =="));
+
+        phone.Send("page course-101");
+        await phone.Shows("== CoursePage ==");
+    }
+
+    [Fact]
+    public async Task The_app_preferences_entry_shows_the_logs_and_shares_them()
+    {
+        var portal = await ServerFixture.Start();
+        await using var phone = Phone.Start(portal.ProxyUrl);
+        await phone.Shows("== HandshakePage ==");
+
+        phone.Send("prefs");
+        await phone.Tap("Share Logs");
+
+        await phone.Tells("Shared Aspire Logs: ", "aspire.log");
+    }
+
     /// <summary>The Host in its own process, as a person starts it; its screen read from what it prints.</summary>
     sealed class Phone : IAsyncDisposable
     {
         readonly Process _process;
+        readonly ProcessStartInfo _start;
         readonly string _data;
         readonly List<string> _lines = new();
         readonly List<string> _screens = new();
 
-        Phone(Process process, string data)
+        Phone(ProcessStartInfo start, string data)
         {
-            _process = process;
+            _process = Process.Start(start)!;
+            _start = start;
             _data = data;
             _process.OutputDataReceived += (_, e) =>
             {
@@ -61,10 +139,11 @@ public class HostTests
             _process.BeginOutputReadLine();
         }
 
-        public static Phone Start(string proxyUrl)
+        /// <summary>A new phone, the app started on it (with a deep link, as a link tapped elsewhere starts it).</summary>
+        public static Phone Start(string proxyUrl, string? link = null)
         {
             var dotnet = Path.GetFileNameWithoutExtension(Environment.ProcessPath) == "dotnet" ? Environment.ProcessPath! : "dotnet";
-            var start = new ProcessStartInfo(dotnet, [Path.Combine(AppContext.BaseDirectory, "Host.dll")])
+            var start = new ProcessStartInfo(dotnet, [Path.Combine(AppContext.BaseDirectory, "Host.dll"), .. link == null ? Array.Empty<string>() : [link]])
             {
                 RedirectStandardInput = true,
                 RedirectStandardOutput = true,
@@ -73,12 +152,23 @@ public class HostTests
             start.Environment["HTTPS_PROXY"] = proxyUrl;
             var data = Path.Combine(Path.GetTempPath(), "aspire-host-test-" + Guid.NewGuid().ToString("N"));
             start.Environment["ASPIRE_DATA_DIR"] = data;
-            return new Phone(Process.Start(start)!, data);
+            return new Phone(start, data);
+        }
+
+        /// <summary>The app ended and started again on the same phone.</summary>
+        public async Task<Phone> Restart()
+        {
+            Send("quit");
+            await _process.WaitForExitAsync();
+            return new Phone(_start, _data);
         }
 
         /// <summary>Waits until a screen drawn since the last input shows every text, and gives that screen.</summary>
         public Task<string> Shows(params string[] texts) => Until(() => _screens.LastOrDefault(screen => texts.All(text => screen.Contains(text, StringComparison.OrdinalIgnoreCase))),
             $"a screen with {string.Join(", ", texts)}");
+
+        /// <summary>Waits until the phone hands out (») what holds every text.</summary>
+        public Task<string> Tells(params string[] texts) => Until(() => _lines.LastOrDefault(line => line.StartsWith("» ") && texts.All(line.Contains)), $"» {string.Join(", ", texts)}");
 
         /// <summary>Waits for a question holding the text, and answers it.</summary>
         public async Task Answer(string question, string answer)
@@ -123,7 +213,7 @@ public class HostTests
 
         public async Task Tap(string element) => Send($"tap {await Number(element)}");
 
-        void Send(string line)
+        public void Send(string line)
         {
             lock (_lines) _screens.Clear();
             _process.StandardInput.WriteLine(line);
