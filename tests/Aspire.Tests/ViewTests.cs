@@ -2,6 +2,8 @@
 // handlers, two-way bindings and typed text reaching what the view hands it to.
 using Aspire.Common.Components;
 using Aspire.Common.Models;
+using Aspire.Common.Pages;
+using Aspire.Common.Utilities;
 using Aspire.Common.Views;
 using CommunityToolkit.Maui.Views;
 using Microsoft.Maui;
@@ -89,6 +91,21 @@ public sealed class ViewTests : IDisposable
 
 		Assert.Equal("Quarterly review", handed);
 		Assert.Empty(window.Navigation.ModalStack);
+	}
+
+	[Fact]
+	public async Task The_announcement_list_shows_one_row_per_announcement_and_a_tapped_row_opens_its_announcement()
+	{
+		var root = new NavigationPage(new ContentPage());
+		var window = Show(root);
+		var list = PageFactory.Announcements([new() { Type = "3", TypeID = "1", JSONStringExtraData = "Welcome" }, new() { Type = "3", TypeID = "2", JSONStringExtraData = "Holiday schedule" }]);
+		await root.Navigation.PushModalAsync(list);
+
+		var rows = Find<Border>(list).Where(row => row.BindingContext is RemoteNotification).ToList();
+		Assert.Equal(["Welcome", "Holiday schedule"], rows.Select(row => Find<Label>(row).Single().Text));
+		Tap(rows[1]);
+
+		Assert.IsType<AnnouncementPage>(window.Navigation.ModalStack[^1]);
 	}
 
 	[Fact]

@@ -1,7 +1,7 @@
 // Stand-in for Microsoft.Maui.Controls' item views (ItemsView, CollectionView, CarouselView, ListView,
 // IndicatorView) and BindableLayout: one item view per item of ItemsSource, made from ItemTemplate or a
-// DataTemplateSelector with the item as its BindingContext, remade as an INotifyCollectionChanged source changes;
-// selection runs SelectionChangedCommand.
+// DataTemplateSelector with the item as its BindingContext, remade as an INotifyCollectionChanged source changes
+// and made anew when the template changes; selection runs SelectionChangedCommand.
 using System.Collections;
 using System.Collections.Specialized;
 using System.Windows.Input;
@@ -40,7 +40,13 @@ internal sealed class ItemViews
 	void SourceChanged(object sender, NotifyCollectionChangedEventArgs e)
 		=> Microsoft.Maui.ApplicationModel.MainThread.BeginInvokeOnMainThread(() => Remake(_source));
 
-	internal void Remake() => Remake(_source);
+	/// <summary>The template changed: every item's view is made anew from it.</summary>
+	internal void Retemplate()
+	{
+		foreach (var (_, view) in Made) if (view != null) Removed(view);
+		Made.Clear();
+		Remake(_source);
+	}
 
 	void Remake(IEnumerable source)
 	{
@@ -103,7 +109,7 @@ public abstract class ItemsView : View
 	public static readonly BindableProperty ItemsSourceProperty = BindableProperty.Create(nameof(ItemsSource), typeof(IEnumerable), typeof(ItemsView),
 		propertyChanged: (bindable, oldValue, newValue) => ((ItemsView)bindable).Items.Source((IEnumerable)newValue));
 	public static readonly BindableProperty ItemTemplateProperty = BindableProperty.Create(nameof(ItemTemplate), typeof(DataTemplate), typeof(ItemsView),
-		propertyChanged: (bindable, oldValue, newValue) => ((ItemsView)bindable).Items.Source(((ItemsView)bindable).ItemsSource));
+		propertyChanged: (bindable, oldValue, newValue) => ((ItemsView)bindable).Items.Retemplate());
 	public static readonly BindableProperty VerticalScrollBarVisibilityProperty = BindableProperty.Create(nameof(VerticalScrollBarVisibility), typeof(ScrollBarVisibility), typeof(ItemsView));
 	public static readonly BindableProperty HorizontalScrollBarVisibilityProperty = BindableProperty.Create(nameof(HorizontalScrollBarVisibility), typeof(ScrollBarVisibility), typeof(ItemsView));
 
@@ -202,9 +208,9 @@ public static class BindableLayout
 	public static readonly BindableProperty ItemsSourceProperty = BindableProperty.CreateAttached("ItemsSource", typeof(IEnumerable), typeof(BindableLayout),
 		propertyChanged: (bindable, oldValue, newValue) => For(bindable).Source((IEnumerable)newValue));
 	public static readonly BindableProperty ItemTemplateProperty = BindableProperty.CreateAttached("ItemTemplate", typeof(DataTemplate), typeof(BindableLayout),
-		propertyChanged: (bindable, oldValue, newValue) => For(bindable).Remake());
+		propertyChanged: (bindable, oldValue, newValue) => For(bindable).Retemplate());
 	public static readonly BindableProperty ItemTemplateSelectorProperty = BindableProperty.CreateAttached("ItemTemplateSelector", typeof(DataTemplateSelector), typeof(BindableLayout),
-		propertyChanged: (bindable, oldValue, newValue) => For(bindable).Remake());
+		propertyChanged: (bindable, oldValue, newValue) => For(bindable).Retemplate());
 	static readonly BindableProperty ItemViewsProperty = BindableProperty.CreateAttached("ItemViews", typeof(ItemViews), typeof(BindableLayout));
 
 	static ItemViews For(BindableObject bindable)
