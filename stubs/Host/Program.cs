@@ -4,13 +4,18 @@
 //   dotnet run --project stubs/Host [-- deep-link-URL]
 using System.Collections;
 using System.Collections.Concurrent;
+using System.Globalization;
 using System.Text.Json;
 using Android.App;
 using Android.Content;
+using CommunityToolkit.Maui.Core.Primitives;
+using CommunityToolkit.Maui.Views;
 using Firebase.Messaging;
 using Microsoft.Maui;
 using Microsoft.Maui.ApplicationModel;
 using Microsoft.Maui.Controls;
+using SkiaSharp.Extended.UI.Controls;
+using static System.FormattableString;
 using Application = Microsoft.Maui.Controls.Application;
 
 return new Aspire.Host.Phone(Console.In, Console.Out).Run(args.FirstOrDefault());
@@ -220,15 +225,15 @@ namespace Aspire.Host
 
 		void Draw(Element element, List<string> lines, List<Action<string?>> targets, string indent)
 		{
-			if (element is VisualElement { IsVisible: false }) return;
-			var tap = Tap(element);
-			Action<string?>? tapped = tap == null ? null : _ => tap.SendTapped(element as View ?? element.Parent?.Parent as View);
+			if (Hidden(element)) return;
+			var taps = Taps(element);
+			Action<string?>? tapped = taps.Count == 0 ? null : _ => taps.ForEach(tap => tap.SendTapped(element as View ?? element.Parent?.Parent as View));
 			if (element.Parent is ListView list) tapped = _ => list.SendItemTapped(element.BindingContext);
 			else if (element.Parent is SelectableItemsView { SelectionMode: not SelectionMode.None } items) tapped = _ => items.SelectedItem = element.BindingContext;
 			string? line = element switch
 			{
 				Label label => label.Text ?? string.Concat(label.FormattedText?.Spans.Select(span => span.Text) ?? []),
-				Span span when tap != null => span.Text,
+				Span span when taps.Count > 0 => span.Text,
 				Button button => $"({button.Text})",
 				ImageButton button => $"({Source(button)})",
 				Entry entry when entry.IsPassword => $"[{(string.IsNullOrEmpty(entry.Text) ? entry.Placeholder + "_" : new string('*', entry.Text.Length))}]",
@@ -239,6 +244,9 @@ namespace Aspire.Host
 				Picker picker => $"{picker.Title}: {Display(picker, picker.SelectedItem) ?? "(choose)"}",
 				Image image => $"<image {Source(image)}>",
 				WebView web => $"<web {(web.Source as UrlWebViewSource)?.Url ?? "(page)"}>",
+				SKLottieView { Source: { } animation } => $"<animation {animation}>",
+				Slider slider => Invariant($"slider {slider.Value:0.##} ({slider.Minimum:0.##} to {slider.Maximum:0.##})"),
+				MediaElement media => $"<media {media.Source} {(media.CurrentState == MediaElementState.Playing ? "playing" : "paused")}>",
 				ActivityIndicator { IsRunning: true } => "(busy…)",
 				_ => null,
 			};
@@ -251,6 +259,7 @@ namespace Aspire.Host
 				CheckBox box => _ => box.IsChecked = !box.IsChecked,
 				RadioButton radio => _ => radio.IsChecked = true,
 				Picker picker => _ => Pick(picker),
+				Slider slider => text => { if (double.TryParse(text, NumberStyles.Float, CultureInfo.InvariantCulture, out var value)) slider.SendDragged(value); },
 				_ => null,
 			} ?? tapped;
 			var children = Children(element).ToList();
@@ -298,16 +307,20 @@ namespace Aspire.Host
 			var source => source.GetType().Name,
 		};
 
-		static TapGestureRecognizer? Tap(Element element) => ((element as View)?.GestureRecognizers ?? (element as Span)?.GestureRecognizers)?.OfType<TapGestureRecognizer>().FirstOrDefault();
+		/// <summary>A finger's tap raises every tap recognizer of the view.</summary>
+		static List<TapGestureRecognizer> Taps(Element element) => ((element as View)?.GestureRecognizers ?? (element as Span)?.GestureRecognizers)?.OfType<TapGestureRecognizer>().ToList() ?? [];
+
+		/// <summary>What a phone shows nothing of: a view that is not visible, or fully transparent.</summary>
+		static bool Hidden(Element element) => element is VisualElement { IsVisible: false } or VisualElement { Opacity: <= 0 };
 
 		static IEnumerable<Element> Children(Element element) => ((IVisualTreeElement)element).GetVisualChildren().OfType<Element>().Where(child => child is not Page);
 
-		static bool HasInput(Element element) => element is VisualElement { IsVisible: false } ? false
-			: element is Button or ImageButton or InputView or Switch or CheckBox or RadioButton or Picker
-			|| Tap(element) != null
+		static bool HasInput(Element element) => Hidden(element) ? false
+			: element is Button or ImageButton or InputView or Switch or CheckBox or RadioButton or Picker or Slider
+			|| Taps(element).Count > 0
 			|| Children(element).Any(HasInput);
 
-		static IEnumerable<string> Texts(Element element) => element is VisualElement { IsVisible: false } ? []
+		static IEnumerable<string> Texts(Element element) => Hidden(element) ? []
 			: element switch
 			{
 				Label label => [label.Text ?? string.Concat(label.FormattedText?.Spans.Select(span => span.Text) ?? [])],

@@ -2,6 +2,7 @@
 // length (read from a WAV header or an MP4 movie header) as time passes: Position moves while playing, stops at
 // Duration, or starts again when looping.
 using System.Diagnostics;
+using CommunityToolkit.Maui.Core.Primitives;
 using CommunityToolkit.Maui.Media;
 
 namespace CommunityToolkit.Maui.Views;
@@ -44,6 +45,10 @@ public class MediaElement : View
 			return duration;
 		}
 	}
+
+	/// <summary>Playing from Play until Pause or the end (a source still being read plays once read); reading it moves nothing.</summary>
+	public MediaElementState CurrentState =>
+		_clock.IsRunning && (ShouldLoopPlayback || Duration == TimeSpan.Zero || _from + _clock.Elapsed < Duration) ? MediaElementState.Playing : MediaElementState.Paused;
 
 	public void Play()
 	{

@@ -380,6 +380,13 @@ public class Slider : View
 	public Color ThumbColor { get => (Color)GetValue(ThumbColorProperty); set => SetValue(ThumbColorProperty, value); }
 	public event EventHandler<ValueChangedEventArgs> ValueChanged;
 	public event EventHandler DragCompleted;
+
+	/// <summary>The person drags the thumb to value and lets go.</summary>
+	public void SendDragged(double value)
+	{
+		Value = value;
+		DragCompleted?.Invoke(this, EventArgs.Empty);
+	}
 }
 
 public class ActivityIndicator : View
