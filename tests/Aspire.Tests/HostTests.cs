@@ -36,6 +36,68 @@ public class HostTests
         Assert.StartsWith("== LandingPage ==", screen);
     }
 
+    [Fact]
+    public async Task A_company_that_is_not_found_is_answered_with_the_cross_mark()
+    {
+        var portal = await ServerFixture.Start();
+        await using var phone = Phone.Start(portal.ProxyUrl);
+
+        await phone.Type("Company address", "nosuchcompany");
+        await phone.Tap("Submit");
+
+        await phone.Shows("<animation x_mark_animated.json>");
+    }
+
+    [Fact]
+    public async Task The_superadmins_flyout_shows_its_hidden_parts_once_opened_and_its_Admin_header_opens()
+    {
+        var portal = await ServerFixture.Start();
+        await using var phone = await SignedIn(portal, "admin", "Admin123!");
+        Assert.DoesNotContain("Sign Out", await phone.Shows("fas_Bars"));
+
+        await phone.Tap("fas_Bars");
+        await phone.Shows("fas_Gear", "Sign Out");
+        await phone.Tap("Admin");
+
+        await phone.Shows("fas_Chevron_Up", "Users");
+    }
+
+    [Fact]
+    public async Task An_event_page_shows_its_description_with_no_modal_and_a_course_page_clears_its_loading()
+    {
+        var portal = await ServerFixture.Start();
+        await using var phone = await SignedIn(portal, "jsmith", "Welcome1!");
+
+        await phone.Tap("Leasing Workshop");
+        // the page's parts fade in once its description has loaded
+        Assert.StartsWith("== EventPage ==", await phone.Shows("Instructors"));
+        phone.Back();
+        await phone.Tap("Fair Housing Basics");
+
+        await phone.ShowsWithout("content2/course/", "Loading");
+    }
+
+    /// <summary>A new phone signed in as the user, on the landing page; an announcement it pops up (one the user has not read) is put away with back, which leaves it unread.</summary>
+    static async Task<Phone> SignedIn(Portal portal, string user, string password)
+    {
+        var read = DataStore.Array(portal.Store.UserByName(portal.Store.CompanyForHost(ServerFixture.Host)!, user)!, "readAnnouncements").Select(id => (int)id!).ToList();
+        var popsUp = DataStore.Objects(portal.Store.Announcements).Any(item => DataStore.Bool(item, "bitPopUp") && !read.Contains(DataStore.Int(item, "pkAnnounceID")));
+        var phone = Phone.Start(portal.ProxyUrl);
+        await phone.Type("Company address", ServerFixture.Company);
+        await phone.Tap("Submit");
+        await phone.Type("Username", user);
+        await phone.Type("Password", password);
+        await phone.Tap("Log In");
+        await phone.Answer("Fingerprint reader", "no");
+        await phone.Shows("fas_Bars");
+        if (popsUp)
+        {
+            await phone.Shows("== AnnouncementPage ==");
+            phone.Back();
+        }
+        return phone;
+    }
+
     /// <summary>The Host in its own process, as a person starts it; its screen read from what it prints.</summary>
     sealed class Phone : IAsyncDisposable
     {
@@ -80,6 +142,10 @@ public class HostTests
         public Task<string> Shows(params string[] texts) => Until(() => _screens.LastOrDefault(screen => texts.All(text => screen.Contains(text, StringComparison.OrdinalIgnoreCase))),
             $"a screen with {string.Join(", ", texts)}");
 
+        /// <summary>Waits until a screen drawn since the last input shows the text and not the other.</summary>
+        public Task<string> ShowsWithout(string text, string absent) => Until(() => _screens.LastOrDefault(screen => screen.Contains(text, StringComparison.OrdinalIgnoreCase)
+            && !screen.Contains(absent, StringComparison.OrdinalIgnoreCase)), $"a screen with {text} and without {absent}");
+
         /// <summary>Waits for a question holding the text, and answers it.</summary>
         public async Task Answer(string question, string answer)
         {
@@ -122,6 +188,8 @@ public class HostTests
         }
 
         public async Task Tap(string element) => Send($"tap {await Number(element)}");
+
+        public void Back() => Send("back");
 
         void Send(string line)
         {

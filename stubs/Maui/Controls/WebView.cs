@@ -1,5 +1,6 @@
-// Stand-in for Microsoft.Maui.Controls.WebView and its sources: setting Source "loads" it (Navigating, then
-// Navigated with success unless a Navigating handler cancelled); nothing is fetched or drawn.
+// Stand-in for Microsoft.Maui.Controls.WebView and its sources: setting Source "loads" it on the UI thread after the
+// setter returns (Navigating, none for HTML, then Navigated with success unless a Navigating handler cancelled);
+// nothing is fetched or drawn.
 namespace Microsoft.Maui.Controls;
 
 public abstract class WebViewSource : BindableObject
@@ -58,10 +59,18 @@ public class WebView : View
 	public event EventHandler<WebNavigatingEventArgs> Navigating;
 	public event EventHandler<WebNavigatedEventArgs> Navigated;
 
+	/// <summary>The page starts and finishes loading after the setter returns; a page given as HTML raises no Navigating.</summary>
 	void Load(WebViewSource source)
 	{
 		if (source == null) return;
-		SendNavigation(source.ToString(), WebNavigationEvent.NewPage);
+		Microsoft.Maui.Dispatching.Dispatcher.GetForCurrentThread().Dispatch(() =>
+		{
+			if (source != Source) return;
+			if (source is not HtmlWebViewSource) { SendNavigation(source.ToString(), WebNavigationEvent.NewPage); return; }
+			_history.Add(source.ToString());
+			_forward.Clear();
+			Navigated?.Invoke(this, new WebNavigatedEventArgs(WebNavigationEvent.NewPage, source, source.ToString(), WebNavigationResult.Success));
+		});
 	}
 
 	/// <summary>The page goes to url (the person followed a link, or Source was set).</summary>
