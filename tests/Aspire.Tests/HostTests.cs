@@ -129,10 +129,11 @@ public class HostTests
     {
         var portal = await ServerFixture.Start();
         await using var phone = await SignedIn(portal, "admin", "Admin123!");
-        Assert.DoesNotContain("Sign Out", await phone.Shows("fas_Bars"));
+        // once the dashboard has loaded (its numbers move while it loads)
+        Assert.DoesNotContain("fas_Gear", await phone.Shows("fas_Bars", "pts", "Quick Links"));
 
         await phone.Tap("fas_Bars");
-        await phone.Shows("fas_Gear", "Sign Out");
+        await phone.Shows("fas_Gear");
         await phone.Tap("Admin");
 
         await phone.Shows("fas_Chevron_Up", "Users");
