@@ -834,7 +834,7 @@ public class HandshakePage : ContentPage, IStatusReadyPage
         {
             if (!someoneIsLoggedIn && SessionService.IsBiometricsEnabled)
             {
-                var isValidLogin = await NavUtils.RefreshAccess();
+                var isValidLogin = await NavUtils.RefreshAccess(false);
                 if (isValidLogin)
                 {
                     var biometricsResult = await UIUtils.InitializeBiometricAuthentication(LanguageService.Instance["Use biometrics to log in."]);

@@ -331,7 +331,7 @@ public class LoginPage : BasePage
 
     private async Task<bool> RefreshAccess()
     {
-        return await NavUtils.RefreshAccess();
+        return await NavUtils.RefreshAccess(false);
     }
 
     private void SetupLoginButton(bool refreshedAccess)
