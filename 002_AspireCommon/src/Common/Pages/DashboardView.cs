@@ -263,7 +263,7 @@ public class DashboardView : RefreshView, IStatusReadyPage
             
             case "PickEvent":
                 var pickEventIdValue = StringUtils.GetIntFrom(model.QueryParams, "Id");
-                Navigation.PushAsync(PageFactory.PickEvent(pickEventIdValue));
+                Navigation.PushModalAsync(PageFactory.PickEvent(pickEventIdValue));
                 break;
             
             case "CourseDetail":
