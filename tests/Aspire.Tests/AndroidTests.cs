@@ -87,7 +87,7 @@ public sealed class AndroidTests : IDisposable
 
     [Theory]
     [InlineData("https://demo.learnportal.example/l-42", "https://demo.learnportal.example/l-42")]
-    [InlineData("aspire://demo.yardiaspire.com/Course/17", "demo.yardiaspire.com/Course/17")]
+    [InlineData("aspire://demo.yardiaspire.com/Course/17", "https://demo.yardiaspire.com/Course/17")]
     public void DeepLinkOpensMainActivityAndReachesTheApp(string url, string received)
     {
         var recipient = new object();

@@ -158,7 +158,7 @@ namespace Aspire.Common.Platforms.Android
             var deeplink = intent.DataString;
 
             if (deeplink.StartsWith("aspire://"))
-                deeplink = deeplink.Replace("aspire://", "");
+                deeplink = deeplink.Replace("aspire://", "https://");
 
             AppMessagingService.Send("deep-link-received", deeplink);
         }
