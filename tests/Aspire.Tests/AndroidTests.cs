@@ -130,6 +130,15 @@ public sealed class AndroidTests : IDisposable
         var result = await scanned.Task.WaitAsync(TimeSpan.FromSeconds(20));
         Assert.True(view.HaveCameraPermissions);
         Assert.Equal("https://demo.yardiaspire.com/app", result.ScannedContent);
+
+        // closed, the scanner reads no more; opened again, it reads again
+        view.StopScanning();
+        var again = new TaskCompletionSource<QRScanEventArgs>();
+        view.CodeScanned += (_, args) => again.TrySetResult(args);
+        await Task.Delay(1000);
+        Assert.False(again.Task.IsCompleted);
+        view.StartScanning();
+        await again.Task.WaitAsync(TimeSpan.FromSeconds(20));
     }
 
     [Fact]

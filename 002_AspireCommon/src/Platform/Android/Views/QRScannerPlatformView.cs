@@ -33,6 +33,7 @@ public class QRScannerPlatformView : RelativeLayout
 
 	private IExecutorService? _CameraExecutor;
 	private PreviewView? _PreviewView;
+	private bool _Stopped;
 
 	#region Methods
 
@@ -84,7 +85,7 @@ public class QRScannerPlatformView : RelativeLayout
 	    cameraProviderFuture.AddListener(
 		    new ScanRunnable(this._Context, this._PreviewView, this._CameraExecutor, cameraProviderFuture, (scanned) =>
 		    {
-                if (string.IsNullOrEmpty(scanned) == false)
+                if (string.IsNullOrEmpty(scanned) == false && !this._Stopped)
                     this._ScannerView.CodeScanned?.Invoke(null, new QRScanEventArgs { ScannedContent = scanned });
             }),
 		    ContextCompat.GetMainExecutor(this._Context)
@@ -93,11 +94,17 @@ public class QRScannerPlatformView : RelativeLayout
 	
     private void StartScanning()
     {
-        
+        if (!this._Stopped)
+            return;
+
+        this._Stopped = false;
+        this.StartCamera();
     }
     
     private void StopScanning()
     {
+        this._Stopped = true;
+        (ProcessCameraProvider.GetInstance(this._Context).Get() as ProcessCameraProvider)?.UnbindAll();
     }
 	#endregion
 	
