@@ -103,6 +103,7 @@ public class LandingPage : SimpleTabBarPage
         switch (navType)
         {
             case MenuItemNavType.PushAngular:
+            case MenuItemNavType.AngularAdminItem:
                 Navigation.PushAsync(PageFactory.AdminPage(e.NavTo?.Name ?? "", e.NavTo?.Route ?? ""));
                 return;
             case MenuItemNavType.InPlaceAngular:
