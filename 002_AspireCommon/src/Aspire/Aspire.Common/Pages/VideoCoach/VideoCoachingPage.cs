@@ -230,6 +230,7 @@ public class VideoCoachingPage : BasePage
             {
                 await DisplayAlert(LanguageService.Instance["Required"], LanguageService.Instance["The requested permission was needed in order to use this feature. You may enable it at a later time in the Settings app, and return to this screen."], LanguageService.Instance["OK"]);
 
+                _MaybeLater = true;
                 await _Instructions.Navigation.PopModalAsync();
 
                 CloseThis();
