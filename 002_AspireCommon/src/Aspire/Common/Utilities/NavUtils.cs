@@ -130,7 +130,7 @@ namespace Aspire.Common.Utilities
 
             if (Application.Current.MainPage.GetType() == typeof(NavigationPage))
             {
-                ((NavigationPage)Application.Current.MainPage).Navigation.PushModalAsync(PageFactory.MediaCapture(query));
+                ((NavigationPage)Application.Current.MainPage).Navigation.PushModalAsync(PageFactory.MediaCapture(query, isDeeplinkQuery: true));
             }
         }
 
