@@ -42,6 +42,7 @@ namespace Java.Lang
         readonly System.Threading.Thread thread;
         public Thread(Action run) => thread = new System.Threading.Thread(() => run()) { IsBackground = true };
         public void Start() => thread.Start();
+        public void Join() => thread.Join();
     }
 }
 

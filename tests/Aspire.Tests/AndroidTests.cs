@@ -148,8 +148,6 @@ public sealed class AndroidTests : IDisposable
         recorder.StartRecord("answer");
         await Task.Delay(600);
         var path = recorder.StopRecord();
-        // StopRecord returns before the recording thread has written the file.
-        for (var waited = 0; waited < 100 && (!File.Exists(path) || new FileInfo(path).Length <= 44); waited++) await Task.Delay(50);
         var wav = await File.ReadAllBytesAsync(path);
         Assert.Equal("RIFF", System.Text.Encoding.ASCII.GetString(wav, 0, 4));
         Assert.Equal(16000, BitConverter.ToInt32(wav, 24));

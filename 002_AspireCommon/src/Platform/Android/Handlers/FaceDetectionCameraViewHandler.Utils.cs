@@ -100,6 +100,7 @@ public class WavRecorder : Aspire.Common.Services.Device.IRecordAudio
 		if (recorder != null)
 		{
 			isRecording = false;
+			recordingThread?.Join();
 
 			recorder.Stop();
 			recorder.Release();
