@@ -107,6 +107,12 @@ public class DraggableSheetPage : ContentPage, IStatusReadyPage
         });
     }
 
+    protected override bool OnBackButtonPressed()
+    {
+        Dismiss();
+        return true;
+    }
+
     private void SheetPanned(object? sender, PanUpdatedEventArgs e)
     {
         switch (e.StatusType)
