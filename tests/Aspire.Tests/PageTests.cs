@@ -91,7 +91,7 @@ public class PageTests
         foreach (var tap in view.GestureRecognizers.OfType<TapGestureRecognizer>()) tap.SendTapped(view);
     }
 
-    static async Task Until(Func<bool> condition)
+    internal static async Task Until(Func<bool> condition)
     {
         for (int i = 0; i < 200 && !condition(); i++) await Task.Delay(50);
         Assert.True(condition());

@@ -26,7 +26,7 @@ public class ServerTests
     }
 
     /// <summary>The company as the handshake page sets it, then the sign-in as the login page does it.</summary>
-    static async Task<Portal> SignIn(string userName, string password)
+    internal static async Task<Portal> SignIn(string userName, string password)
     {
         var portal = await ServerFixture.Start();
         SessionService.CurrentClientDomain = ServerFixture.Host;
@@ -272,9 +272,9 @@ public class ServerTests
         Assert.True(await dismissed.Task.WaitAsync(TimeSpan.FromSeconds(30)));
     }
 
-    static Task Send(ClientWebSocket socket, string text) => socket.SendAsync(Encoding.UTF8.GetBytes(text), WebSocketMessageType.Text, true, default);
+    internal static Task Send(ClientWebSocket socket, string text) => socket.SendAsync(Encoding.UTF8.GetBytes(text), WebSocketMessageType.Text, true, default);
 
-    static async Task<string> Receive(ClientWebSocket socket)
+    internal static async Task<string> Receive(ClientWebSocket socket)
     {
         var buffer = new byte[4096];
         var result = await socket.ReceiveAsync(buffer, new CancellationTokenSource(TimeSpan.FromSeconds(30)).Token);

@@ -27,10 +27,10 @@ public sealed class ViewTests : IDisposable
 		return window;
 	}
 
-	static List<T> Find<T>(Element root) => ((IVisualTreeElement)root).GetVisualTreeDescendants().OfType<T>().ToList();
+	internal static List<T> Find<T>(Element root) => ((IVisualTreeElement)root).GetVisualTreeDescendants().OfType<T>().ToList();
 
 	/// <summary>The person taps the view.</summary>
-	static void Tap(View view)
+	internal static void Tap(View view)
 	{
 		foreach (var tap in view.GestureRecognizers.OfType<TapGestureRecognizer>()) tap.SendTapped(view);
 	}

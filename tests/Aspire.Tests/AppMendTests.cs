@@ -1,0 +1,145 @@
+// Jobs whose faults were mended in the app's own code (issue 11), run through its pages against the server stand-in:
+// fingerprint sign-in, the dashboard's pick-event link, a superadmin's admin menu, and the desktop's media sheets.
+using System.Net.WebSockets;
+using Android.Content;
+using ActivityThread = Android.App.ActivityThread;
+using Aspire;
+using Aspire.Common;
+using Aspire.Common.Components;
+using Aspire.Common.Models;
+using Aspire.Common.Pages;
+using Aspire.Common.Services;
+using Aspire.Common.Services.Remote;
+using Aspire.Common.Utilities;
+using Aspire.Common.Views;
+using Microsoft.Maui;
+using Microsoft.Maui.ApplicationModel;
+using Microsoft.Maui.Controls;
+using Xunit;
+using static Aspire.Tests.ViewTests;
+
+namespace Aspire.Tests;
+
+public sealed class AppMendTests : IDisposable
+{
+    readonly Application application = Application.Current;
+    // the app with its colours before any page, as the pages look them up from the moment they are made
+    readonly Application app = new();
+
+    public AppMendTests()
+    {
+        app.Resources.MergedDictionaries.Add(new Aspire.Resources.Styles.Colors());
+        MainThread.UiContext = null;
+        // the person allows, accepts the finger, and answers yes
+        Screen.Ask = (question, initial, choices) => Task.FromResult(choices.FirstOrDefault());
+    }
+
+    Window Show(Page page)
+    {
+        app.MainPage = page;
+        var window = app.OpenWindow(null);
+        ((IWindow)window).Created();
+        return window;
+    }
+
+    public void Dispose()
+    {
+        foreach (var activity in ActivityThread.Activities.ToList()) ActivityThread.Destroy(activity);
+        Application.Current = application;
+        SessionService.IsBiometricsEnabled = false;
+    }
+
+    [Fact]
+    public async Task WithFingerprintSignInTheLoginPageWaitsForTheFinger()
+    {
+        await ServerTests.SignIn("jsmith", "Welcome1!");
+        SessionService.IsBiometricsEnabled = true;
+        var signIns = 0;
+        var listener = new object();
+        AppMessagingService.Register(listener, (_, message) => { if (message.Value.MessageType == "login-success") signIns++; });
+        var page = PageFactory.Login();
+        Show(new NavigationPage(page));
+
+        CommonButton Fingerprint() => Find<CommonButton>(page).SingleOrDefault(button => button.Icon == IconSet.far_Fingerprint);
+        await PageTests.Until(() => Fingerprint() != null);
+        Assert.Equal(0, signIns);
+
+        Tap(Fingerprint());
+        await PageTests.Until(() => signIns == 1);
+        AppMessagingService.Unregister(listener);
+    }
+
+    [Fact]
+    public async Task ThePickEventQuickLinkOpensItsPopupOverTheDashboardAndItsCloseButtonClosesIt()
+    {
+        await ServerTests.SignIn("jsmith", "Welcome1!");
+        var dashboard = PageFactory.DashboardView(() => { });
+        var window = Show(new NavigationPage(new ContentPage { Content = dashboard }));
+        dashboard.InitialSetup();
+
+        DashboardTileView PickEvent() => Find<DashboardTileView>(dashboard).FirstOrDefault(tile => tile.Model?.TileType == "PickEvent");
+        await PageTests.Until(() => PickEvent() != null);
+        Tap(Find<View>(PickEvent()).First(view => view.GestureRecognizers.Count > 0));
+
+        var popup = Assert.IsType<PickEventPopupPage>(Assert.Single(window.Navigation.ModalStack));
+        Tap(Find<IconImage>(popup).First(icon => icon.Icon == IconSet.fas_Xmark));
+        await PageTests.Until(() => window.Navigation.ModalStack.Count == 0);
+    }
+
+    [Fact]
+    public async Task ASuperadminsAdminMenuItemOpensItsAngularPage()
+    {
+        // signed in as the app does it: the session with the user's Angular role, MainActivity running, the landing page shown
+        await ServerTests.SignIn("admin", "Admin123!");
+        SessionService.AngularRoles = (await new ProfileService().GetAngularRoles())[0];
+        _ = MainActivity.NOTIFICATION_EXTRAKEY;
+        ActivityThread.StartActivity(new Intent(Intent.ActionMain));
+        var landing = PageFactory.Landing();
+        var navigation = new NavigationPage(landing);
+        Show(navigation);
+
+        SimpleFlyoutItemView Item(string name) => Find<SimpleFlyoutItemView>(landing).FirstOrDefault(item => item.FlyoutItem?.Name == name);
+        await PageTests.Until(() => Item("Admin") != null);
+        Tap(Item("Admin"));
+        Tap(Item("Users"));
+        Tap(Item("Manage users"));
+
+        await PageTests.Until(() => navigation.CurrentPage is AngularAdminViewingPage);
+    }
+
+    static async Task<ClientWebSocket> Desktop(string token)
+    {
+        await ServerTests.SignIn("", "");
+        SessionService.IsLoggedIn = false;
+        var desktop = new ClientWebSocket();
+        await desktop.ConnectAsync(new Uri($"wss://{ServerFixture.Host}/WebServices/wssGenericMediaRecordMessenger.ashx?token={token}"), default);
+        await ServerTests.Send(desktop, """{"sender":"init","type":"desktop"}""");
+        return desktop;
+    }
+
+    [Fact]
+    public async Task APhotoLinkOpensTheCaptureSheetPairedWithTheDesktop()
+    {
+        using var desktop = await Desktop("profilepicture-1");
+        var window = Show(new NavigationPage(new ContentPage()));
+
+        NavUtils.NavigateToPhotoVideo("/mr/profilepicture-1");
+
+        Assert.IsType<VideoPhotoCapturePage>(Assert.Single(window.Navigation.ModalStack));
+        Assert.Equal("10", await ServerTests.Receive(desktop));
+    }
+
+    [Fact]
+    public async Task TheBackKeyOnTheAudioSheetTellsTheDesktopAndClosesTheSheet()
+    {
+        using var desktop = await Desktop("courseaudio-1");
+        var window = Show(new NavigationPage(new ContentPage()));
+        NavUtils.NavigateToAudioRecording("/mr/courseaudio-1");
+        Assert.Equal("10", await ServerTests.Receive(desktop));
+
+        ((IWindow)window).BackButtonClicked();
+
+        Assert.Equal("""{"sender":"mobile","type":"CloseWss"}""", await ServerTests.Receive(desktop));
+        await PageTests.Until(() => window.Navigation.ModalStack.Count == 0);
+    }
+}
