@@ -3,10 +3,8 @@
 using System.Net.WebSockets;
 using Android.Content;
 using ActivityThread = Android.App.ActivityThread;
-using Aspire;
 using Aspire.Common;
 using Aspire.Common.Components;
-using Aspire.Common.Models;
 using Aspire.Common.Pages;
 using Aspire.Common.Services;
 using Aspire.Common.Services.Remote;
@@ -22,8 +20,8 @@ namespace Aspire.Tests;
 
 public sealed class AppMendTests : IDisposable
 {
-    readonly Application application = Application.Current;
-    // the app with its colours before any page, as the pages look them up from the moment they are made
+    // the app with its colours before any page, as the pages look them up from the moment they are made (and after the
+    // test, as their loads may end later)
     readonly Application app = new();
 
     public AppMendTests()
@@ -45,7 +43,6 @@ public sealed class AppMendTests : IDisposable
     public void Dispose()
     {
         foreach (var activity in ActivityThread.Activities.ToList()) ActivityThread.Destroy(activity);
-        Application.Current = application;
         SessionService.IsBiometricsEnabled = false;
     }
 
@@ -75,13 +72,13 @@ public sealed class AppMendTests : IDisposable
         await ServerTests.SignIn("jsmith", "Welcome1!");
         var dashboard = PageFactory.DashboardView(() => { });
         var window = Show(new NavigationPage(new ContentPage { Content = dashboard }));
-        dashboard.InitialSetup();
 
         DashboardTileView PickEvent() => Find<DashboardTileView>(dashboard).FirstOrDefault(tile => tile.Model?.TileType == "PickEvent");
         await PageTests.Until(() => PickEvent() != null);
         Tap(Find<View>(PickEvent()).First(view => view.GestureRecognizers.Count > 0));
 
         var popup = Assert.IsType<PickEventPopupPage>(Assert.Single(window.Navigation.ModalStack));
+        await PageTests.Until(() => Find<PickEventCardView>(popup).Count > 0);
         Tap(Find<IconImage>(popup).First(icon => icon.Icon == IconSet.fas_Xmark));
         await PageTests.Until(() => window.Navigation.ModalStack.Count == 0);
     }
@@ -99,7 +96,8 @@ public sealed class AppMendTests : IDisposable
         Show(navigation);
 
         SimpleFlyoutItemView Item(string name) => Find<SimpleFlyoutItemView>(landing).FirstOrDefault(item => item.FlyoutItem?.Name == name);
-        await PageTests.Until(() => Item("Admin") != null);
+        // the menus and the dashboard (its last section holds the pick-event link) have loaded
+        await PageTests.Until(() => Item("Admin") != null && Find<DashboardTileView>(landing).Any(tile => tile.Model?.TileType == "PickEvent"));
         Tap(Item("Admin"));
         Tap(Item("Users"));
         Tap(Item("Manage users"));
@@ -136,6 +134,7 @@ public sealed class AppMendTests : IDisposable
         var window = Show(new NavigationPage(new ContentPage()));
         NavUtils.NavigateToAudioRecording("/mr/courseaudio-1");
         Assert.Equal("10", await ServerTests.Receive(desktop));
+        await PageTests.Until(() => Find<Label>(window.Navigation.ModalStack.Single()).Any(label => label.Text == LanguageService.Instance["Connected"]));
 
         ((IWindow)window).BackButtonClicked();
 
