@@ -87,7 +87,7 @@ public sealed class AndroidTests : IDisposable
 
     [Theory]
     [InlineData("https://demo.learnportal.example/l-42", "https://demo.learnportal.example/l-42")]
-    [InlineData("aspire://demo.yardiaspire.com/Course/17", "demo.yardiaspire.com/Course/17")]
+    [InlineData("aspire://demo.yardiaspire.com/Course/17", "https://demo.yardiaspire.com/Course/17")]
     public void DeepLinkOpensMainActivityAndReachesTheApp(string url, string received)
     {
         var recipient = new object();
@@ -130,6 +130,15 @@ public sealed class AndroidTests : IDisposable
         var result = await scanned.Task.WaitAsync(TimeSpan.FromSeconds(20));
         Assert.True(view.HaveCameraPermissions);
         Assert.Equal("https://demo.yardiaspire.com/app", result.ScannedContent);
+
+        // closed, the scanner reads no more; opened again, it reads again
+        view.StopScanning();
+        var again = new TaskCompletionSource<QRScanEventArgs>();
+        view.CodeScanned += (_, args) => again.TrySetResult(args);
+        await Task.Delay(1000);
+        Assert.False(again.Task.IsCompleted);
+        view.StartScanning();
+        await again.Task.WaitAsync(TimeSpan.FromSeconds(20));
     }
 
     [Fact]
@@ -139,8 +148,6 @@ public sealed class AndroidTests : IDisposable
         recorder.StartRecord("answer");
         await Task.Delay(600);
         var path = recorder.StopRecord();
-        // StopRecord returns before the recording thread has written the file.
-        for (var waited = 0; waited < 100 && (!File.Exists(path) || new FileInfo(path).Length <= 44); waited++) await Task.Delay(50);
         var wav = await File.ReadAllBytesAsync(path);
         Assert.Equal("RIFF", System.Text.Encoding.ASCII.GetString(wav, 0, 4));
         Assert.Equal(16000, BitConverter.ToInt32(wav, 24));
