@@ -235,10 +235,10 @@ namespace Aspire.Host
 				lines.Add($"== {front.Title} ==");
 				foreach (var view in front.ContentViews) Draw(view, lines, targets);
 			}
-			else if (modals.Count > 0) lines.Add($"({Innermost(window!.Page)?.Title} below)");
+			else if (modals.Count > 0 && Innermost(window!.Page) is { } below) lines.Add($"({Name(below)} below)");
 			if (front is MauiAppCompatActivity && ShownPage() is { } page)
 			{
-				lines.Add($"== {(string.IsNullOrEmpty(page.Title) ? page.GetType().Name : page.Title)} ==");
+				lines.Add($"== {Name(page)} ==");
 				foreach (var item in page.ToolbarItems) Number(lines, targets, $"({item.Text})", _ => item.Activate());
 				Draw(page, lines, targets, "");
 				// a page whose web view is out of sight (Opacity 0 until its script says it is ready) still runs that script: its address, for `page`
@@ -280,6 +280,8 @@ namespace Aspire.Host
 			var modals = window?.Page?.Navigation.ModalStack ?? [];
 			return Innermost(modals.Count > 0 ? modals[^1] : window?.Page);
 		}
+
+		static string Name(Page page) => string.IsNullOrEmpty(page.Title) ? page.GetType().Name : page.Title;
 
 		static Page? Innermost(Page? page) => page is NavigationPage navigation ? Innermost(navigation.CurrentPage) : page;
 

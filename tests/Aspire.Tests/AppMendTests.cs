@@ -115,25 +115,19 @@ public sealed class AppMendTests : IDisposable
         return desktop;
     }
 
-    [Fact]
-    public async Task APhotoLinkOpensTheCaptureSheetPairedWithTheDesktop()
+    [Theory]
+    [InlineData("profilepicture-1", typeof(VideoPhotoCapturePage))]
+    [InlineData("courseaudio-1", typeof(AudioRecordingPage))]
+    public async Task AMediaLinkOpensItsSheetPairedWithTheDesktopAndTheBackKeyTellsTheDesktopAndClosesIt(string token, Type sheet)
     {
-        using var desktop = await Desktop("profilepicture-1");
+        using var desktop = await Desktop(token);
         var window = Show(new NavigationPage(new ContentPage()));
 
-        NavUtils.NavigateToPhotoVideo("/mr/profilepicture-1");
+        if (sheet == typeof(AudioRecordingPage)) NavUtils.NavigateToAudioRecording("/mr/" + token);
+        else NavUtils.NavigateToPhotoVideo("/mr/" + token);
 
-        Assert.IsType<VideoPhotoCapturePage>(Assert.Single(window.Navigation.ModalStack));
         Assert.Equal("10", await ServerTests.Receive(desktop));
-    }
-
-    [Fact]
-    public async Task TheBackKeyOnTheAudioSheetTellsTheDesktopAndClosesTheSheet()
-    {
-        using var desktop = await Desktop("courseaudio-1");
-        var window = Show(new NavigationPage(new ContentPage()));
-        NavUtils.NavigateToAudioRecording("/mr/courseaudio-1");
-        Assert.Equal("10", await ServerTests.Receive(desktop));
+        Assert.IsType(sheet, Assert.Single(window.Navigation.ModalStack));
         await PageTests.Until(() => Find<Label>(window.Navigation.ModalStack.Single()).Any(label => label.Text == LanguageService.Instance["Connected"]));
 
         ((IWindow)window).BackButtonClicked();

@@ -68,6 +68,24 @@ public class HostTests
     }
 
     [Fact]
+    public async Task An_expired_token_is_renewed_when_the_app_comes_back_from_the_background()
+    {
+        await ServerFixture.Start();
+        await using var portal = await Portal.StartAsync(new PortalSettings { Port = 0, ProxyPort = 0, StateFolder = ServerFixture.StateFolder, TokenSeconds = 20 });
+        var signedIn = DateTime.UtcNow;
+        await using var phone = await SignedIn(portal, "jsmith", "Welcome1!");
+        await phone.Shows("pts", "Quick Links");
+
+        phone.Send("home");
+        await Task.Delay(TimeSpan.FromTicks(Math.Max(0, (signedIn.AddSeconds(22) - DateTime.UtcNow).Ticks)));
+        phone.Send("open");
+        await phone.Tap("Events");
+
+        // with the token left expired, the events call would be refused and the app would sign out to the login page
+        await phone.Shows("== TrainingSearchPage ==", "Leasing Workshop");
+    }
+
+    [Fact]
     public async Task A_company_link_copied_before_the_app_starts_is_offered_on_the_handshake_page()
     {
         var portal = await ServerFixture.Start();

@@ -14,6 +14,9 @@ public static class ServerFixture
     public const string Company = "demo";
     public const string Host = "demo.yardiaspire.com";
 
+    /// <summary>The CA, the token key and the uploads; a second server started here shares the trusted CA.</summary>
+    public static readonly string StateFolder = Path.Combine(Path.GetTempPath(), "aspire-tests-server");
+
     static Task<Portal>? _started;
     static Portal? _portal;
 
@@ -39,7 +42,7 @@ public static class ServerFixture
         {
             Port = 0,
             ProxyPort = 0,
-            StateFolder = Path.Combine(Path.GetTempPath(), "aspire-tests-server"),
+            StateFolder = StateFolder,
         });
         portal.Authority.TrustForCurrentUser();
         _portal = portal;

@@ -131,6 +131,12 @@ namespace Aspire.Common.Pages
       _theCaptureView.TookVideo = TookVideo;
     }
 
+    public override void Dismiss()
+    {
+      ViewModel.CloseWebSocket();
+      base.Dismiss();
+    }
+
     protected override void OnAppearing()
     {
       base.OnAppearing();
