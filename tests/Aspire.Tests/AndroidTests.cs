@@ -1,5 +1,6 @@
 // Platform jobs of the Android app through its own classes, on the Android stand-in: pushes and their
-// notifications, deep links into MainActivity, the QR scanner's camera view, recording and playing audio.
+// notifications, deep links into MainActivity, the QR scanner's camera view, recording and playing audio, the
+// video-coaching camera's face detection from the camera's image, and the microphone's sound from a WAV file.
 using Android.App;
 using Android.Content;
 using Aspire;
@@ -7,11 +8,14 @@ using Aspire.Common.Models;
 using Aspire.Common.PlatformViews;
 using Aspire.Common.PlatformViews.Handlers;
 using Aspire.Common.Services;
+using Aspire.Common.Services.Remote;
+using Aspire.Common.ViewModels;
 using Aspire.Platforms.Android.Controls;
 using CommunityToolkit.Mvvm.Messaging;
 using Firebase.Messaging;
 using Microsoft.Extensions.DependencyInjection;
 using Microsoft.Maui;
+using Microsoft.Maui.ApplicationModel;
 using Xunit;
 using SkiaSharp;
 
@@ -32,6 +36,7 @@ public sealed class AndroidTests : IDisposable
     {
         foreach (var activity in ActivityThread.Activities.ToList()) ActivityThread.Destroy(activity);
         Environment.SetEnvironmentVariable("ASPIRE_CAMERA_IMAGE", null);
+        Environment.SetEnvironmentVariable("ASPIRE_MICROPHONE_WAV", null);
         Environment.SetEnvironmentVariable("ASPIRE_DATA_DIR", dataFolder);
         Directory.Delete(folder, true);
     }
@@ -166,5 +171,62 @@ public sealed class AndroidTests : IDisposable
         for (var waited = 0; waited < 100 && !player.IsFinished(); waited++) await Task.Delay(50);
         Assert.True(player.IsFinished());
         Assert.Equal(length, player.CurrentPlaytimeInMilliSeconds());
+    }
+
+    [Fact]
+    public async Task CoachingCameraFindsAFaceFarOffCentre()
+    {
+        // a face at the left edge of the camera's image: the app mirrors the front camera's frame
+        var image = Path.Combine(folder, "face.png");
+        using (var bitmap = new SKBitmap(320, 240))
+        using (var canvas = new SKCanvas(bitmap))
+        {
+            canvas.Clear(new SKColor(40, 60, 90));
+            canvas.DrawCircle(60, 120, 40, new SKPaint { Color = new SKColor(224, 172, 140) });
+            using var png = File.Create(image);
+            bitmap.Encode(png, SKEncodedImageFormat.Png, 100);
+        }
+        Environment.SetEnvironmentVariable("ASPIRE_CAMERA_IMAGE", image);
+        await Permissions.RequestAsync<Permissions.Camera>();
+        _ = MainActivity.NOTIFICATION_EXTRAKEY;
+        ActivityThread.StartActivity(new Intent(Intent.ActionMain));
+
+        var view = new FaceDetectionCameraView();
+        var handler = new FaceDetectionCameraViewHandler();
+        handler.SetMauiContext(new MauiContext(new ServiceCollection().BuildServiceProvider()));
+        handler.SetVirtualView(view);
+        view.Position = FDCameraPosition.Front;
+        for (var waited = 0; waited < 100 && view.CurrentImageSample.Length == 0; waited++) await Task.Delay(100);
+
+        var detection = await view.CurrentDetectionAsync().WaitAsync(TimeSpan.FromSeconds(10));
+        Assert.Equal("", detection.ErrorMessage);
+        Assert.InRange(detection.Data[0], 0.75f, 0.88f);
+        Assert.InRange(detection.Data[1], 0.45f, 0.55f);
+    }
+
+    [Fact]
+    public async Task MicrophoneLevelComesFromTheWavFile()
+    {
+        // half a second of a loud 440 Hz tone, 22.05 kHz stereo; the recorder asks for 16 kHz mono
+        var wav = Path.Combine(folder, "voice.wav");
+        using (var writer = new BinaryWriter(File.Create(wav)))
+        {
+            writer.Write("RIFF"u8); writer.Write(36 + 44100); writer.Write("WAVEfmt "u8); writer.Write(16); writer.Write((short)1); writer.Write((short)2);
+            writer.Write(22050); writer.Write(88200); writer.Write((short)4); writer.Write((short)16); writer.Write("data"u8); writer.Write(44100);
+            for (var sample = 0; sample < 11025; sample++)
+            {
+                var value = (short)(16000 * Math.Sin(2 * Math.PI * 440 * sample / 22050));
+                writer.Write(value); writer.Write(value);
+            }
+        }
+        Environment.SetEnvironmentVariable("ASPIRE_MICROPHONE_WAV", wav);
+        var recording = new AudioRecordingViewModel(new WavRecorder(), new AudioPlayer(), new FileServices(), new VideoCoachingService());
+
+        recording.StartRecording();
+        await Task.Delay(300);
+        var level = recording.CurrentVoiceLevel();
+        recording.StopRecording(_ => { });
+
+        Assert.InRange(level, -7, -5);
     }
 }

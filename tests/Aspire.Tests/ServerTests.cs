@@ -206,7 +206,8 @@ public class ServerTests
     [Fact]
     public async Task AChosenLanguageIsReadAtOnceAndComesBackNextTime()
     {
-        await SignIn("jsmith", "Welcome1!");
+        // a user the phone tests do not sign in as, since the choice is saved on the server they share
+        await SignIn("cvega", "Coach123!");
         var settings = new SettingsViewModel(new ProfileService());
         await settings.GetPreferences();
         Assert.Equal(new[] { "English", "Español" }, settings.Preferences.Cultures);
