@@ -65,24 +65,25 @@ public class WebView : View
 		if (source == null) return;
 		Microsoft.Maui.Dispatching.Dispatcher.GetForCurrentThread().Dispatch(() =>
 		{
-			if (source != Source) return;
-			if (source is not HtmlWebViewSource) { SendNavigation(source.ToString(), WebNavigationEvent.NewPage); return; }
-			_history.Add(source.ToString());
-			_forward.Clear();
-			Navigated?.Invoke(this, new WebNavigatedEventArgs(WebNavigationEvent.NewPage, source, source.ToString(), WebNavigationResult.Success));
+			if (source == Source) Navigate(source.ToString(), WebNavigationEvent.NewPage, source is not HtmlWebViewSource);
 		});
 	}
 
 	/// <summary>The page goes to url (the person followed a link, or Source was set).</summary>
-	public bool SendNavigation(string url, WebNavigationEvent navigationEvent = WebNavigationEvent.NewPage)
+	public bool SendNavigation(string url, WebNavigationEvent navigationEvent = WebNavigationEvent.NewPage) => Navigate(url, navigationEvent, true);
+
+	bool Navigate(string url, WebNavigationEvent navigationEvent, bool raiseNavigating)
 	{
 		var source = Source;
-		var navigating = new WebNavigatingEventArgs(navigationEvent, source, url);
-		Navigating?.Invoke(this, navigating);
-		if (navigating.Cancel)
+		if (raiseNavigating)
 		{
-			Navigated?.Invoke(this, new WebNavigatedEventArgs(navigationEvent, source, url, WebNavigationResult.Cancel));
-			return false;
+			var navigating = new WebNavigatingEventArgs(navigationEvent, source, url);
+			Navigating?.Invoke(this, navigating);
+			if (navigating.Cancel)
+			{
+				Navigated?.Invoke(this, new WebNavigatedEventArgs(navigationEvent, source, url, WebNavigationResult.Cancel));
+				return false;
+			}
 		}
 		_history.Add(url);
 		if (navigationEvent == WebNavigationEvent.NewPage) _forward.Clear();
