@@ -170,21 +170,25 @@ namespace Android.Widget
 
 namespace Android.Webkit
 {
-    /// <summary>A web view without a script engine: scripts answer "null"; the page's calls reach the added interfaces through CallJavascriptInterface.</summary>
+    /// <summary>A web view without a script engine: scripts answer ScriptAnswer ("null" until the person says what the page's
+    /// script answers); the page's calls reach the added interfaces through CallJavascriptInterface, its downloads the listener through Download.</summary>
     public class WebView(Android.Content.Context? context) : Android.Views.View(context)
     {
         readonly Dictionary<string, Java.Lang.Object> javascriptInterfaces = new();
         WebViewClient client = new();
+        IDownloadListener? downloadListener;
         bool stopped;
 
         public WebSettings Settings { get; } = new();
         public string? Url { get; private set; }
+        /// <summary>Stand-in plumbing: what every script run in the page answers (JSON text).</summary>
+        public string ScriptAnswer { get; set; } = "null";
 
         public void SetWebViewClient(WebViewClient client) => this.client = client;
         public void SetWebChromeClient(WebChromeClient? client) { }
-        public void SetDownloadListener(IDownloadListener? listener) { }
+        public void SetDownloadListener(IDownloadListener? listener) => downloadListener = listener;
         public void AddJavascriptInterface(Java.Lang.Object obj, string name) => javascriptInterfaces[name] = obj;
-        public void EvaluateJavascript(string script, IValueCallback? resultCallback) => resultCallback?.OnReceiveValue(new Java.Lang.String("null"));
+        public void EvaluateJavascript(string script, IValueCallback? resultCallback) => resultCallback?.OnReceiveValue(new Java.Lang.String(ScriptAnswer));
         public void StopLoading() => stopped = true;
         public HitTestResult GetHitTestResult() => new();
 
@@ -206,6 +210,10 @@ namespace Android.Webkit
                 && m.GetCustomAttributes(typeof(Java.Interop.ExportAttribute), false) is [Java.Interop.ExportAttribute { Name: var exported }] && exported == method)
                 .Invoke(target, [argument]);
         }
+
+        /// <summary>What a page does when a link of it downloads url: the download listener gets it, with a data: URL's type.</summary>
+        public void Download(string url) => downloadListener?.OnDownloadStart(url, "", "",
+            url.StartsWith("data:", StringComparison.OrdinalIgnoreCase) ? url[5..].Split(';', ',')[0] : "", -1);
 
         public class HitTestResult : Java.Lang.Object
         {

@@ -122,9 +122,8 @@ namespace Aspire.Host
 				case "tap" or "type" when parts.Length > 1 && int.TryParse(parts[1], out var number) && number >= 1 && number <= _targets.Count:
 					_targets[number - 1](command == "type" ? (parts.Length > 2 ? parts[2] : "") : null);
 					break;
-				case "back":
+				case "back": // back out of the last activity: the phone's home screen, its notifications still there
 					ActivityThread.Back();
-					if (ActivityThread.Activities.Count == 0) { output.WriteLine("(the app closed)"); Stop(); }
 					break;
 				case "push":
 					var data = JsonSerializer.Deserialize<Dictionary<string, JsonElement>>(argument)!
@@ -138,8 +137,9 @@ namespace Aspire.Host
 				case "home":
 					ActivityThread.Background();
 					break;
-				case "open":
-					ActivityThread.Foreground();
+				case "open": // the app's icon: back from the background, or started anew when its last activity has ended
+					if (ActivityThread.Activities.Count > 0) ActivityThread.Foreground();
+					else ActivityThread.StartActivity(new Intent(Intent.ActionMain));
 					break;
 				case "prefs": // the system settings' entry for the app's preferences
 					ActivityThread.Background();
@@ -149,15 +149,17 @@ namespace Aspire.Host
 					new ClipboardManager().Text = argument;
 					KeepClipboard();
 					break;
-				case "page":
-					if (Bridge() is { } web) web.CallJavascriptInterface(HybridWebView.BridgeName, "invokeAction", argument);
-					else output.WriteLine("» the screen shows no page whose script reaches the app");
+				case "page" or "script" or "download": // the shown page's script: a message to the app, what it answers the app from now on, a download its link starts
+					if (Bridge() is not { } web) output.WriteLine("» the screen shows no page whose script reaches the app");
+					else if (command == "page") web.CallJavascriptInterface(HybridWebView.BridgeName, "invokeAction", argument);
+					else if (command == "script") web.ScriptAnswer = argument;
+					else web.Download(argument);
 					break;
 				case "quit":
 					Stop();
 					break;
 				default:
-					output.WriteLine("? tap N | type N text | back | push JSON | link URL | home | open | prefs | copy TEXT | page TEXT | quit");
+					output.WriteLine("? tap N | type N text | back | push JSON | link URL | home | open | prefs | copy TEXT | page TEXT | script JSON | download URL | quit");
 					break;
 			}
 		}

@@ -118,6 +118,100 @@ public class HostTests
     }
 
     [Fact]
+    public async Task The_e_sign_page_shows_the_document_once_its_script_answers_that_the_signing_panel_is_there()
+    {
+        var portal = await ServerFixture.Start();
+        await using var phone = await SignedIn(portal, "jsmith", "Welcome1!");
+        await phone.Tap("Sign your offer letter");
+        await phone.Shows("== SigningPage ==", "Loading...");
+
+        phone.Send("script true");
+
+        await phone.ShowsWithout("== SigningPage ==", "Loading");
+    }
+
+    [Fact]
+    public async Task A_course_uploads_a_picked_video_with_the_media_token_its_page_holds()
+    {
+        var portal = await ServerFixture.Start();
+        var video = Path.Combine(Path.GetTempPath(), $"aspire-clip-{Guid.NewGuid():N}.mp4");
+        await File.WriteAllBytesAsync(video, new byte[2048]);
+        await using var phone = await SignedIn(portal, "jsmith", "Welcome1!");
+        await phone.Tap("Fair Housing Basics");
+        await phone.Shows("== CoursePage ==", "<web https");
+
+        // with no answer from the page's script the token is null, which the server refuses
+        phone.Send("""script "coursevideoresponse101" """);
+        phone.Send("page uploadfile");
+        await phone.Answer("Pick a file", video);
+
+        await phone.Shows("File uploaded successfully.");
+        File.Delete(video);
+    }
+
+    [Fact]
+    public async Task The_mentor_hub_saves_a_file_its_page_downloads_under_the_name_it_gave_and_refuses_a_web_address()
+    {
+        var portal = await ServerFixture.Start();
+        var saved = Path.Combine(Path.GetTempPath(), $"aspire-report-{Guid.NewGuid():N}.pdf");
+        var pdf = "%PDF-1.1\n%%EOF\n"u8.ToArray();
+        await using var phone = await SignedIn(portal, "jsmith", "Welcome1!");
+        await phone.Tap("Mentor Hub");
+        await phone.Shows("== MentorHubPage ==", "mentorhub");
+
+        phone.Send("page saving-file-report.pdf");
+        phone.Send("download data:application/pdf;base64," + Convert.ToBase64String(pdf));
+        await phone.Answer("Save report.pdf as", saved);
+        await PageTests.Until(() => File.Exists(saved) && File.ReadAllBytes(saved).SequenceEqual(pdf));
+        File.Delete(saved);
+
+        phone.Send("download https://demo.yardiaspire.com/resources/safety-manual.pdf");
+        await phone.Tells("File Download Failed");
+    }
+
+    [Fact]
+    public async Task A_notification_tapped_after_the_app_closed_starts_it_on_that_announcement()
+    {
+        var portal = await ServerFixture.Start();
+        await using var phone = await SignedIn(portal, "jsmith", "Welcome1!");
+        phone.Send("""push {"Type":"3","JSONStringExtraData":"[{\"Type\":\"3\",\"TypeID\":\"41\",\"JSONStringExtraData\":\"{\\\"title\\\":\\\"Safety week\\\"}\"}]"}""");
+        await phone.Shows("(notification) Announcement: Safety week");
+
+        phone.Back();
+        await phone.Tap("Safety week");
+
+        // the announcement is pushed onto the landing page, not the once-a-session check's modal over it
+        Assert.DoesNotContain("below)", await phone.Shows("== AnnouncementPage =="));
+    }
+
+    [Fact]
+    public async Task Closing_video_coaching_during_a_session_saves_it_and_closes_the_page()
+    {
+        await ServerFixture.Start();
+        // a server of its own: the language test leaves cvega reading Español on the shared one
+        await using var portal = await Portal.StartAsync(new PortalSettings { Port = 0, ProxyPort = 0, StateFolder = ServerFixture.StateFolder });
+        await using var phone = await SignedIn(portal, "cvega", "Coach123!");
+        await phone.Tap("Video Coaching");
+        await phone.Tap("Begin Coaching");
+        await phone.Answer("camera", "1");
+        await phone.Answer("microphone", "1");
+        await phone.Tap("fas_Gear");
+        await phone.Tap("New");
+        await phone.Type("Name", "Pitch");
+        await phone.Type("Speech Content", string.Join(' ', Enumerable.Repeat("word", 120)));
+        await phone.Tap("Save");
+        phone.Back();
+        await phone.Tap("Start Session");
+        await phone.Tap("Pitch");
+        await phone.Shows("End Session");
+
+        await phone.Tap("fas_Xmark");
+
+        await phone.Shows("Recording Saved!");
+        await phone.Shows("== LandingPage ==");
+    }
+
+    [Fact]
     public async Task The_app_preferences_entry_shows_the_logs_and_shares_them()
     {
         var portal = await ServerFixture.Start();

@@ -91,7 +91,7 @@ namespace Microsoft.Maui.Controls
 			return window;
 		}
 
-		/// <summary>Makes the app's window (the platform calls this once, when the activity is created).</summary>
+		/// <summary>Makes the app's window (the platform calls this when an activity is created).</summary>
 		public Window OpenWindow(IActivationState activationState)
 		{
 			var window = CreateWindow(activationState);
@@ -99,6 +99,12 @@ namespace Microsoft.Maui.Controls
 			Adopt(window);
 			if (window.Page == null && _mainPage != null) window.Page = _mainPage;
 			return window;
+		}
+
+		internal void RemoveWindow(Window window)
+		{
+			_windows.Remove(window);
+			Release(window);
 		}
 
 		internal override IEnumerable<Element> LogicalChildren => _windows;

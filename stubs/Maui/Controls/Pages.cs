@@ -333,7 +333,14 @@ public class Window : NavigableElement, IWindow
 	}
 
 	void IWindow.Resumed() => Resumed?.Invoke(this, EventArgs.Empty);
-	void IWindow.Destroying() => Destroying?.Invoke(this, EventArgs.Empty);
+	/// <summary>The activity ended: its pages leave the screen and the app lets the window go (a new activity opens a new one on MainPage).</summary>
+	void IWindow.Destroying()
+	{
+		foreach (var page in _shown.AsEnumerable().Reverse()) page.SendDisappearing();
+		_shown.Clear();
+		Destroying?.Invoke(this, EventArgs.Empty);
+		(Parent as Application)?.RemoveWindow(this);
+	}
 
 	/// <summary>The phone's back button: the shown page takes it, else the top modal closes.</summary>
 	bool IWindow.BackButtonClicked()

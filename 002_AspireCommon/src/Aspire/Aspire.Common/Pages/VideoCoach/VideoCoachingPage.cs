@@ -311,7 +311,7 @@ public class VideoCoachingPage : BasePage
                         Navigation.PopAsync();
                 });
             });
-            _FDCameraView.Stop();
+            _FDCameraView.StopRecording();
         }
     }
 
