@@ -162,7 +162,7 @@ public class HostTests
         phone.Send("page saving-file-report.pdf");
         phone.Send("download data:application/pdf;base64," + Convert.ToBase64String(pdf));
         await phone.Answer("Save report.pdf as", saved);
-        await PageTests.Until(() => File.Exists(saved) && File.ReadAllBytes(saved).SequenceEqual(pdf));
+        await PageTests.Until(() => { try { return File.ReadAllBytes(saved).SequenceEqual(pdf); } catch (IOException) { return false; } });
         File.Delete(saved);
 
         phone.Send("download https://demo.yardiaspire.com/resources/safety-manual.pdf");
@@ -366,10 +366,18 @@ public class HostTests
             }
         });
 
-        /// <summary>The number the screen gives the element whose line holds the text.</summary>
+        /// <summary>The number the screen gives the element whose line holds the text, once the screen has stopped changing (a page that loads in parts moves its numbers).</summary>
         async Task<int> Number(string text)
         {
-            var lines = (await Shows(text)).Split('\n');
+            string screen, settled = await Shows(text);
+            do
+            {
+                screen = settled;
+                await Task.Delay(300);
+                settled = await Shows(text);
+            }
+            while (settled != screen);
+            var lines = settled.Split('\n');
             return NumberOf(lines.First(line => line.StartsWith('[') && line.Contains(text, StringComparison.OrdinalIgnoreCase)));
         }
 
