@@ -41,7 +41,7 @@ public sealed class AndroidTests : IDisposable
         Directory.Delete(folder, true);
     }
 
-    static Dictionary<string, string> AnnouncementPush(string announcementId, string title, string immediate = "0") => new()
+    internal static Dictionary<string, string> AnnouncementPush(string announcementId, string title, string immediate = "0") => new()
     {
         ["Type"] = "3",
         ["JSONStringExtraData"] = System.Text.Json.JsonSerializer.Serialize(new[]

@@ -174,7 +174,7 @@ public class HostTests
     {
         var portal = await ServerFixture.Start();
         await using var phone = await SignedIn(portal, "jsmith", "Welcome1!");
-        phone.Send("""push {"Type":"3","JSONStringExtraData":"[{\"Type\":\"3\",\"TypeID\":\"41\",\"JSONStringExtraData\":\"{\\\"title\\\":\\\"Safety week\\\"}\"}]"}""");
+        phone.Send("push " + System.Text.Json.JsonSerializer.Serialize(AndroidTests.AnnouncementPush("41", "Safety week")));
         await phone.Shows("(notification) Announcement: Safety week");
 
         phone.Back();
