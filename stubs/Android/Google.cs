@@ -10,6 +10,7 @@ using SkiaSharp;
 namespace Android.Gms.Tasks
 {
     public interface IOnSuccessListener { void OnSuccess(Java.Lang.Object? result); }
+    public interface IOnCompleteListener { void OnComplete(Task task); }
 
     public class Task : Java.Lang.Object
     {
@@ -22,6 +23,12 @@ namespace Android.Gms.Tasks
             {
                 if (done.IsCompletedSuccessfully) Looper.PostToMain(() => listener.OnSuccess(done.Result));
             });
+            return this;
+        }
+
+        public Task AddOnCompleteListener(IOnCompleteListener listener)
+        {
+            work.ContinueWith(_ => Looper.PostToMain(() => listener.OnComplete(this)));
             return this;
         }
     }
@@ -112,7 +119,7 @@ namespace Xamarin.Google.MLKit.Vision.BarCode
         }
     }
 
-    public interface IBarcodeScanner { Android.Gms.Tasks.Task Process(InputImage image); }
+    public interface IBarcodeScanner { Android.Gms.Tasks.Task Process(InputImage image); void Close(); }
 
     public static class BarcodeScanning
     {
@@ -131,6 +138,8 @@ namespace Xamarin.Google.MLKit.Vision.BarCode
                 var result = reader.Decode(source);
                 return result == null ? barcodes : new Android.Runtime.JavaList(new[] { new Barcode { DisplayValue = result.Text } });
             }));
+
+            public void Close() { }
         }
     }
 }

@@ -116,6 +116,8 @@ namespace Android.Media
             Mp4.Write(outputFile!, clock.Elapsed, "M4A ");
             clock = null;
         }
+
+        public void Release() => Reset();
     }
 
     /// <summary>The plainest MPEG-4 file: ftyp, moov with the movie header (duration in ms), and the media data.</summary>

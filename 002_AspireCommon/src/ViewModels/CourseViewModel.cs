@@ -77,9 +77,11 @@ public partial class CourseViewModel : BaseViewModel
         {
             var msg = JsonSerializer.Serialize(new { sender = "mobile", results = response });
             wss.SendMessage(msg);
+            wss.Close();
             return true;
         }
 
+        wss.Close();
         return false;
     }
 }

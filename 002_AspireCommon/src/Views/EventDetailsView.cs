@@ -367,7 +367,9 @@ namespace Aspire.Common.Views
                 instructorView.SetDynamicResource(InstructorView.BGColorProperty, "CardColor");
                 instructorView.SetDynamicResource(InstructorView.ContentColorProperty, "TextColor");
 
-                grid.Children.Add(instructorView.Column(i));
+                if (i % 2 == 0)
+                    grid.RowDefinitions.Add(new RowDefinition(GridLength.Auto));
+                grid.Children.Add(instructorView.Column(i % 2).Row(i / 2));
             }
 
             var emptyLabel = new Label

@@ -189,6 +189,7 @@ public class InstructorView : ContentView
         }
         else
         {
+            _instructorImage.SetBinding(Image.SourceProperty, "Image");
             _instructorImage.Aspect = Aspect.AspectFill;
         }
     }

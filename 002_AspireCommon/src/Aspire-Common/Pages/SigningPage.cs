@@ -18,6 +18,8 @@ public class SigningPage : BasePage
 
     private bool _IsPanelShowing = false;
 
+    private CancellationTokenSource _PanelCheck = new();
+
     private bool _injectedUserScript;
 
     public SigningPage(IStatusIndicatorManager statusIndicatorManager,
@@ -67,6 +69,10 @@ public class SigningPage : BasePage
 
         _webView.ClearCookies();
 
+        _webView.SetBinding(HybridWebView.SourceProperty, "RedirectUrl");
+
+        _IsPanelShowing = false;
+
         StartCheckingForSurveyPanel();
     }
 
@@ -88,14 +94,17 @@ public class SigningPage : BasePage
 
         _webView.Source = "";
 
+        _PanelCheck.Cancel();
+
         base.OnDisappearing();
     }
 
     void StartCheckingForSurveyPanel()
     {
+        var panelCheck = _PanelCheck = new CancellationTokenSource();
         Task.Run(async () =>
         {
-            while (!_IsPanelShowing)
+            while (!_IsPanelShowing && !panelCheck.IsCancellationRequested)
             {
                 MainThread.BeginInvokeOnMainThread(() =>
                 {

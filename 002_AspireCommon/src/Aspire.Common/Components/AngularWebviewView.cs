@@ -365,7 +365,7 @@ public class AngularWebviewView : ContentView, IStatusReadyPage
                                            DeviceDisplay.Current.MainDisplayInfo.Density) * .65;
         
         _Parent.PageLayout.Children.Add(_lpTakeVideoAlert.Center().ZIndex(10).Row(0)
-            .RowSpan(_Parent.PageLayout.RowDefinitions.Count));
+            .RowSpan(Math.Max(1, _Parent.PageLayout.RowDefinitions.Count)));
     }
 
     private async void Navigated(object sender, HybridWebNavigationEventArgs e)
@@ -422,7 +422,7 @@ public class AngularWebviewView : ContentView, IStatusReadyPage
         {
             TriggerLogin();
         }
-        else if (isDashboard || isActivityDashboard || isParameterizedRedirect || isRedirect)
+        else if (isDashboard || isActivityDashboard || isParameterizedRedirect)
         {
             if (isParameterizedRedirect || isRedirect)
             {

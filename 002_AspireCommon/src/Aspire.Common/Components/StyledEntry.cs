@@ -370,6 +370,9 @@ public class StyledEntry : ContentView
 
 	void OnTextChanged(object? sender, TextChangedEventArgs e)
 	{
+		if (sender != (IsMultiLine ? (View)editor : entryText))
+			return;
+
 		MovePlaceholder();
 		inputHolder.Remove(clearText);
 
@@ -596,8 +599,7 @@ public class StyledEntry : ContentView
 		{
 			borderContainer.BackgroundColor = Colors.Transparent;
 
-			TextColor = null;
-			_TextColorCached = null;
+			TextColor = _TextColorCached;
 		}
 
 		AdjustPlaceholderStyle();

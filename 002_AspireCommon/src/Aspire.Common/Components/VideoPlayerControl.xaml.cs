@@ -28,7 +28,7 @@ public class VideoPlayerControl : Grid
 
 	private readonly FlexLayout _PlaybackControlsContainer = new()
 	{
-		Direction = FlexDirection.Column,
+		Direction = FlexDirection.Row,
 		JustifyContent = FlexJustify.Center,
 		AlignItems = FlexAlignItems.Center
 	};

@@ -87,7 +87,8 @@ namespace Aspire.Common.Pages
             _AngView = new AngularWebviewView(statusIndicator, trainingService, parent, canAutoPlayVideo, isFromModal, isOnDashboardInPlace, endpoint);
             _AngView.WebView.Navigated += Navigated;
             _AngView.WebView.JSInvokedCSharp += RunCSharpFromJS;
-            DeviceDisplay.Current.MainDisplayInfoChanged += DisplayChanged;
+            Loaded += (_, _) => DeviceDisplay.Current.MainDisplayInfoChanged += DisplayChanged;
+            Unloaded += (_, _) => DeviceDisplay.Current.MainDisplayInfoChanged -= DisplayChanged;
 
             PageLayout = new Grid
             {

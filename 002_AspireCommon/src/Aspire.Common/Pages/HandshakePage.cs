@@ -589,7 +589,7 @@ public class HandshakePage : ContentPage, IStatusReadyPage
                             .Row(0)
                             .RowSpan(PageLayout.RowDefinitions.Count)
                             .Column(0)
-                            .ColumnSpan(PageLayout.ColumnDefinitions.Count)
+                            .ColumnSpan(Math.Max(1, PageLayout.ColumnDefinitions.Count))
                             .ZIndex(9999)
                             .Center()
                             .Margin(new Thickness(12, 0, 12, 0))

@@ -40,7 +40,6 @@ public class ViewVideoPage : BasePage
 
         //Attach Events
         _BackButton.Clicked += Back;
-        DeviceDisplay.Current.MainDisplayInfoChanged += DisplayInfoChange;
     }
 
     ~ViewVideoPage()
@@ -52,7 +51,14 @@ public class ViewVideoPage : BasePage
     protected override void OnAppearing()
     {
         base.OnAppearing();
+        DeviceDisplay.Current.MainDisplayInfoChanged += DisplayInfoChange;
         CheckBackButton();
+    }
+
+    protected override void OnDisappearing()
+    {
+        DeviceDisplay.Current.MainDisplayInfoChanged -= DisplayInfoChange;
+        base.OnDisappearing();
     }
 
     //EVENT: Back button pressed

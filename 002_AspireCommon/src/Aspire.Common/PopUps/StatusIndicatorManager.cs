@@ -75,7 +75,7 @@ namespace Aspire.Common.Components
                     {
                         page.PageLayout.Children.Add(_currentPopup
                             .Row(0)
-                            .RowSpan(page.PageLayout.RowDefinitions.Count)
+                            .RowSpan(Math.Max(1, page.PageLayout.RowDefinitions.Count))
                             .ZIndex(100));
                     }
                 }

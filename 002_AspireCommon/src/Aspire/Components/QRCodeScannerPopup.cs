@@ -45,7 +45,6 @@ namespace Aspire.Common.Pages
             _ScannerView.CameraPermissionResult += CameraPermissionResults;
             _Close.Clicked += Close;
             _Help.Clicked += Help;
-            DeviceDisplay.Current.MainDisplayInfoChanged += DisplayInforChanged;
         }
 
         ~QRCodeScannerPopupPage()
@@ -60,12 +59,14 @@ namespace Aspire.Common.Pages
         protected override void OnAppearing()
         {
             base.OnAppearing();
+            DeviceDisplay.Current.MainDisplayInfoChanged += DisplayInforChanged;
             _ScannerView.StartScanning?.Invoke();
         }
 
         protected override void OnDisappearing()
         {
             _ScannerView.StopScanning?.Invoke();
+            DeviceDisplay.Current.MainDisplayInfoChanged -= DisplayInforChanged;
             base.OnDisappearing();
         }
 

@@ -34,7 +34,8 @@ public class PopupPage : ContentPage, IStatusReadyPage
         ContentContainer.SetDynamicResource(VisualElement.BackgroundColorProperty, "PopupColor");
         PageLayout.Children.Add(ContentContainer);
         ApplyStyle();
-        DeviceDisplay.Current.MainDisplayInfoChanged += DisplayInfoChange;
+        Loaded += (_, _) => DeviceDisplay.Current.MainDisplayInfoChanged += DisplayInfoChange;
+        Unloaded += (_, _) => DeviceDisplay.Current.MainDisplayInfoChanged -= DisplayInfoChange;
         Content = PageLayout;
     }
 

@@ -426,6 +426,10 @@ public class AudioRecordingPage : DraggableSheetPage
         {
             return;
         }
+        if (_playPauseButton.Icon == IconSet.fas_Pause)
+        {
+            PlayPauseButton_Clicked(_playPauseButton, EventArgs.Empty);
+        }
         _seekSlider.Value = 0;
         ViewModel.DeletePreviousRecording();
 

@@ -354,7 +354,7 @@ public class DashboardView : RefreshView, IStatusReadyPage
         _lpTakeVideoAlert.HeightRequest =
             DeviceDisplay.Current.MainDisplayInfo.Height / DeviceDisplay.Current.MainDisplayInfo.Density * 0.65;
         
-        PageLayout.Children.Add(_lpTakeVideoAlert.Center().Row(0).RowSpan(PageLayout.RowDefinitions.Count).ZIndex(10));
+        PageLayout.Children.Add(_lpTakeVideoAlert.Center().Row(0).RowSpan(Math.Max(1, PageLayout.RowDefinitions.Count)).ZIndex(10));
     }
 
     private void OnRefresh()

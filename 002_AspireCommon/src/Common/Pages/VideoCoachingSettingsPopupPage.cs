@@ -454,7 +454,7 @@ public class VideoCoachingSettingsPopupPage: PopupPage
     {
         _TextDebounce.Debounce(() =>
         {
-            if (!String.IsNullOrEmpty(e.NewTextValue))
+            if (e.NewTextValue != null)
             {
                 _SettingsVM.Settings.ExclusionWords = e.NewTextValue.Replace(" ", "");
                 _SettingsVM.UpdateSettings();
@@ -465,7 +465,7 @@ public class VideoCoachingSettingsPopupPage: PopupPage
     {
         _TextDebounce.Debounce(() =>
         {
-            if (!String.IsNullOrEmpty(e.NewTextValue))
+            if (e.NewTextValue != null)
             {
                 _SettingsVM.Settings.InclusionWords = e.NewTextValue.Replace(" ", "");
                 _SettingsVM.UpdateSettings();

@@ -89,7 +89,8 @@ public class SlideOut : ContentView
         SetSlideOutWidth();
         Hide();
 
-        DeviceDisplay.Current.MainDisplayInfoChanged += DisplayInfoChanged;
+        Loaded += (_, _) => DeviceDisplay.Current.MainDisplayInfoChanged += DisplayInfoChanged;
+        Unloaded += (_, _) => DeviceDisplay.Current.MainDisplayInfoChanged -= DisplayInfoChanged;
         _close.Clicked += Close;
     }
 

@@ -27,7 +27,6 @@ namespace Aspire.Common.Services.Remote
                 AppLogger.LogInformation("NotificationsService", "UpdateDeviceToken", "perms were not changed");
                 return true;
             }
-            SessionService.CurrentNotifTokenPerms = jBody;
 
             // now to the actual work
             var json = await MobileRequest.PostRequest<List<object>>("api/mobile/setUserToken", body); //`/api/mobile/setUserToken` (used by registered users to save noticication tokens to Firebase)
@@ -35,6 +34,7 @@ namespace Aspire.Common.Services.Remote
             if (json != null)
             {
                 success = true;
+                SessionService.CurrentNotifTokenPerms = jBody;
             }
 
             return success;

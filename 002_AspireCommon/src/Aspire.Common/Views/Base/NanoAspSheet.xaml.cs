@@ -45,7 +45,7 @@ public partial class NanoAspSheet : Popup
 	{
         var result = await this.ShowPopupAsync<NanoAspSheetClosedArgs>();
 
-        return result.Result.Result;
+        return result.Result?.Result;
     }
 
     private void OnButtonClicked(object? sender, EventArgs e)

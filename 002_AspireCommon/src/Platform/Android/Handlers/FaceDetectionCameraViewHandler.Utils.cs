@@ -86,7 +86,7 @@ public class WavRecorder : Aspire.Common.Services.Device.IRecordAudio
 		}
 
 		recorder = new AudioRecord(Android.Media.AudioSource.Mic, RECORDER_SAMPLE_RATE,
-			RECORDER_CHANNELS, RECORDER_AUDIO_ENCODING, 512);
+			RECORDER_CHANNELS, RECORDER_AUDIO_ENCODING, BufferElements2Rec * 2);
 
 		recorder.StartRecording();
 		isRecording = true;

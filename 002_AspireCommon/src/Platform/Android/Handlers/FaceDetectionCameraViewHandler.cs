@@ -149,6 +149,7 @@ public class FaceDetectionCameraViewHandler : ViewHandler<FaceDetectionCameraVie
     {
         if (handler.Recording != null)
         {
+            handler.AudioRecord.StopRecord();
             handler.Recording.Stop();
             handler.Recording = null;
             return;
@@ -260,6 +261,9 @@ public class ImgAnalyzerDelegate(Action<byte[]> gotSample) : Java.Lang.Object, I
 			var stream = new MemoryStream();
 			resisedBitmap.Compress(Bitmap.CompressFormat.Png, 100 /*ignored for PNG*/, stream);
 			var bitmapData = stream.ToArray();
+			bm.Recycle();
+			mirroredBitmap.Recycle();
+			resisedBitmap.Recycle();
             gotSample?.Invoke(bitmapData);
         }
         catch

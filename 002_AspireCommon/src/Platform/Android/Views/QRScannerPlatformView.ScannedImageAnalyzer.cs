@@ -45,9 +45,16 @@ public class ScannedImageAnalyzer(Action<string?> Success) : Java.Lang.Object, I
 							this.Success?.Invoke(needsCall.DisplayValue);
 						}
 					}
-				})));
+				})))
+				.AddOnCompleteListener(new ScanComplete(() =>
+				{
+					scanner.Close();
+					p0.Close();
+				}));
 		}
-
-		p0.Close();
+		else
+		{
+			p0.Close();
+		}
     }
 }

@@ -38,7 +38,7 @@ namespace Aspire.Common.Utilities
                 var uri = new Uri(_connectionUrl);
                 await _clientWebSocket.ConnectAsync(uri, new System.Threading.CancellationToken());
 
-                _ = Task.WhenAll(EstablishKeepAlive(), EstablishMessageReceiver());
+                await Task.WhenAll(EstablishKeepAlive(), EstablishMessageReceiver());
             }
             catch (Exception e)
             {
@@ -71,7 +71,10 @@ namespace Aspire.Common.Utilities
 
         public void Close()
         {
-            _clientWebSocket.CloseAsync(WebSocketCloseStatus.NormalClosure, null, new System.Threading.CancellationToken());
+            if(_clientWebSocket.State == WebSocketState.Open)
+            {
+                _clientWebSocket.CloseAsync(WebSocketCloseStatus.NormalClosure, null, new System.Threading.CancellationToken());
+            }
         }
         public async void SendMessage(string message)
         {

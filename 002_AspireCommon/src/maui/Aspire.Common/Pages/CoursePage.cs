@@ -86,7 +86,6 @@ public class CoursePage : BasePage
         _courseWebView.PopupWebViewWasShown += CourseWebView_HasShownPopupWebView;
         _courseWebView.PopupWebViewWasDismissed += CourseWebView_HasDismissedPopupWebView;
         _courseWebView.TryingToOpenNewWindow += CourseWebView_TryingToOpenNewWindow;
-        DeviceDisplay.Current.MainDisplayInfoChanged += DisplayInfoChanged;
         _courseWebView.DownloadedFile = async (base64) =>
         {
             try
@@ -276,7 +275,7 @@ public class CoursePage : BasePage
                 _hasShownRotate = true;
 
                 StatusIndicatorManager.Dismiss();
-                PageLayout.Children.Add(_CourseBrowserPopup.ZIndex(100).Row(0).Column(0).RowSpan(PageLayout.RowDefinitions.Count).ColumnSpan(PageLayout.ColumnDefinitions.Count));
+                PageLayout.Children.Add(_CourseBrowserPopup.ZIndex(100).Row(0).Column(0).RowSpan(PageLayout.RowDefinitions.Count).ColumnSpan(Math.Max(1, PageLayout.ColumnDefinitions.Count)));
             });
         }
     }
@@ -393,6 +392,7 @@ public class CoursePage : BasePage
 
     protected override void OnDisappearing()
     {
+        DeviceDisplay.Current.MainDisplayInfoChanged -= DisplayInfoChanged;
         if (!_isRecordingVideo)
         {
             StatusIndicatorManager.Dismiss();
@@ -405,6 +405,7 @@ public class CoursePage : BasePage
     protected override void OnAppearing()
     {
         base.OnAppearing();
+        DeviceDisplay.Current.MainDisplayInfoChanged += DisplayInfoChanged;
 
         HideNavBar(pageContentFills: true);
         _isRecordingVideo = false;

@@ -46,6 +46,7 @@ namespace Aspire.Platforms.Android.Controls
             else
             {
                 recorder.Stop();
+                recorder.Release();
                 recorder = null;
                 return savePath;
             }

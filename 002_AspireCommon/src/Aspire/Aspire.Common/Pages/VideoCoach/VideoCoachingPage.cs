@@ -305,6 +305,7 @@ public class VideoCoachingPage : BasePage
             {
                 SaveRecording(args, LanguageService.Instance["Quit Session"], () =>
                 {
+                    _FDCameraView.Stop();
                     if (_IsPushedModally)
                         Navigation.PopModalAsync();
                     else
@@ -312,6 +313,9 @@ public class VideoCoachingPage : BasePage
                 });
             });
             _FDCameraView.StopRecording();
+            _GazeTimer?.Stop();
+            _VolumeTimer?.Stop();
+            _SpeedTimer?.Stop();
         }
     }
 
@@ -685,9 +689,9 @@ public class VideoCoachingPage : BasePage
         string[] exclusions = _SettingsVM.Settings.ExclusionWords.Split(",", StringSplitOptions.RemoveEmptyEntries | StringSplitOptions.TrimEntries);
 
         bool wpmPenalty = false;
-        int wpm = _SettingsVM.Settings.ExpectedWMP / 60;
+        double wpm = _SettingsVM.Settings.ExpectedWMP / 60.0;
         int wordsTotal = words.Length;
-        int diff = (_SecondsTranscribed * wpm) - wordsTotal;
+        double diff = (_SecondsTranscribed * wpm) - wordsTotal;
 
         if(diff is >= 5 || diff <= -5)
         {

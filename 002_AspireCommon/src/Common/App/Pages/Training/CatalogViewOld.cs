@@ -121,14 +121,17 @@ public class CatalogViewOld : ContentView, Components.IStatusReadyPage
 
     ~CatalogViewOld()
     {
-        _webView.Navigating -= Navigating;
-        _webView.Navigated -= Navigated;
-        _webView.JSInvokedCSharp -= RunCSharpFromJS;
-        _webView.TryingToOpenNewWindow -= TryingToOpenNewWindow;
-        _webView.PopupWebViewWasShown -= PopupShown;
-        _webView.PopupWebViewWasDismissed -= PopupDismissed;
-        _webView.CancelNavigation.Invoke();
-        _webView.Source = "";
+        MainThread.BeginInvokeOnMainThread(() =>
+        {
+            _webView.Navigating -= Navigating;
+            _webView.Navigated -= Navigated;
+            _webView.JSInvokedCSharp -= RunCSharpFromJS;
+            _webView.TryingToOpenNewWindow -= TryingToOpenNewWindow;
+            _webView.PopupWebViewWasShown -= PopupShown;
+            _webView.PopupWebViewWasDismissed -= PopupDismissed;
+            _webView.CancelNavigation.Invoke();
+            _webView.Source = "";
+        });
     }
 
     private void HasLoaded(object? sender, EventArgs e)
