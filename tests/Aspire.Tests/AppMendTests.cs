@@ -1,5 +1,6 @@
-// Jobs whose faults were mended in the app's own code (issue 11), run through its pages against the server stand-in:
-// fingerprint sign-in, the dashboard's pick-event link, a superadmin's admin menu, and the desktop's media sheets.
+// Jobs whose faults were mended in the app's own code (issues 11, 20 and 21), run through its pages against the server stand-in:
+// fingerprint sign-in, the dashboard's pick-event and video-response links, the coaching settings' word lists, the video
+// page turning with the screen, a superadmin's admin menu, the audio sheet's retake, and the desktop's media sheets.
 using System.Net.WebSockets;
 using Android.Content;
 using ActivityThread = Android.App.ActivityThread;
@@ -13,6 +14,7 @@ using Aspire.Common.Views;
 using Microsoft.Maui;
 using Microsoft.Maui.ApplicationModel;
 using Microsoft.Maui.Controls;
+using Microsoft.Maui.Devices;
 using Xunit;
 using static Aspire.Tests.ViewTests;
 
@@ -84,6 +86,61 @@ public sealed class AppMendTests : IDisposable
     }
 
     [Fact]
+    public async Task TheVideoResponseQuickLinkShowsItsRecordAlertOverTheDashboard()
+    {
+        await ServerTests.SignIn("jsmith", "Welcome1!");
+        var dashboard = PageFactory.DashboardView(() => { });
+        Show(new NavigationPage(new ContentPage { Content = dashboard }));
+
+        DashboardTileView VideoResponse() => Find<DashboardTileView>(dashboard).FirstOrDefault(tile => tile.Model?.TileType == "VideoResponse");
+        await PageTests.Until(() => VideoResponse() != null);
+        Tap(Find<View>(VideoResponse()).First(view => view.GestureRecognizers.Count > 0));
+
+        Assert.Contains(Find<Label>(dashboard.PageLayout), label => label.Text == LanguageService.Instance["Record Response"]);
+    }
+
+    [Fact]
+    public async Task AnInclusionWordListClearedInTheCoachingSettingsIsSavedEmpty()
+    {
+        SessionService.RosterID = 16;
+        var page = PageFactory.VideoCoachingSettings();
+        Show(page);
+        StyledEntry Field(string placeholder) => Find<StyledEntry>(page).Single(entry => entry.Placeholder == LanguageService.Instance[placeholder]);
+        string Saved() => DatabaseService.Current.Get<Aspire.Common.Models.VideoCoachingSettings>().Result.Single().InclusionWords;
+        // the saved settings are shown
+        await PageTests.Until(() => Field("Expected WPM").Text == "150");
+        var words = Find<Editor>(Field("Inclusion Words (Comma Seperated)")).Single();
+
+        words.Text = "deal,close";
+        await PageTests.Until(() => Saved() == "deal,close");
+        words.Text = "";
+        await PageTests.Until(() => Saved() == "");
+    }
+
+    [Fact]
+    public async Task TheVideoPageHidesItsBackButtonWhenTheScreenIsTurnedUntilItIsClosed()
+    {
+        var root = new NavigationPage(new ContentPage());
+        Show(root);
+        var page = PageFactory.ViewVideo("https://demo.yardiaspire.com/video.mp4");
+        var back = Find<CommonButton>(page).Single(button => button.Icon == IconSet.fas_Chevron_Left);
+        var upright = DeviceDisplay.Current.MainDisplayInfo;
+        var turned = upright with { Width = upright.Height, Height = upright.Width, Orientation = DisplayOrientation.Landscape };
+        try
+        {
+            await root.PushAsync(page);
+            DeviceDisplay.Current.MainDisplayInfo = turned;
+            Assert.Equal(0, back.Opacity);
+            DeviceDisplay.Current.MainDisplayInfo = upright;
+
+            await root.PopAsync();
+            DeviceDisplay.Current.MainDisplayInfo = turned;
+            Assert.Equal(1, back.Opacity);
+        }
+        finally { DeviceDisplay.Current.MainDisplayInfo = upright; }
+    }
+
+    [Fact]
     public async Task ASuperadminsAdminMenuItemOpensItsAngularPage()
     {
         // signed in as the app does it: the session with the user's Angular role, MainActivity running, the landing page shown
@@ -103,6 +160,26 @@ public sealed class AppMendTests : IDisposable
         Tap(Item("Manage users"));
 
         await PageTests.Until(() => navigation.CurrentPage is AngularAdminViewingPage);
+    }
+
+    [Fact]
+    public async Task ARetakeDuringPlaybackStopsThePlaybackSoTheNextRecordingKeepsItsTime()
+    {
+        var page = PageFactory.AudioRecording("");
+        Show(page);
+        FAB Button(IconSet icon) => Find<FAB>(page).Single(button => button.Icon == icon);
+
+        Tap(Button(IconSet.fas_Microphone));
+        await Task.Delay(1200);
+        var record = Button(IconSet.fas_Stop);
+        Tap(record);
+        await PageTests.Until(() => record.Icon == IconSet.fas_Microphone);
+        Tap(Button(IconSet.fas_Play));
+        Find<Button>(page).Single(button => button.Text == LanguageService.Instance["Retake"]).SendClicked();
+        Tap(record);
+
+        // the new recording's time goes on past the length of the one that was playing
+        await PageTests.Until(() => Find<Label>(page).Any(label => label.Text == StringUtils.MillisToString(3000)));
     }
 
     static async Task<ClientWebSocket> Desktop(string token)

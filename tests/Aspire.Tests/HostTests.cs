@@ -128,6 +128,13 @@ public class HostTests
         phone.Send("script true");
 
         await phone.ShowsWithout("== SigningPage ==", "Loading");
+
+        // covered by an announcement and shown again, it looks for the panel anew
+        phone.Send("push " + System.Text.Json.JsonSerializer.Serialize(AndroidTests.AnnouncementPush("41", "Safety week")));
+        await phone.Tap("Safety week");
+        await phone.Tap("fas_Xmark");
+        await phone.Shows("== SigningPage ==", "Loading...");
+        await phone.ShowsWithout("== SigningPage ==", "Loading");
     }
 
     [Fact]

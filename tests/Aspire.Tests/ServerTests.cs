@@ -377,6 +377,22 @@ public class ServerTests
         Assert.Equal(("Goleta", "jsmith"), (Entry(shownAgain, "City").Text, Entry(shownAgain, "Username").Text));
     }
 
+    [Fact]
+    public async Task TheDeviceTokenRefusedWithNoSessionIsSentOnceSignedIn()
+    {
+        var portal = await SignIn("", "");
+        var token = Guid.NewGuid().ToString("N");
+        SessionService.UserHasGivenNotificationPermission = true;
+        SessionService.CurrentNotificationToken = token;
+        Assert.False(await new NotificationsService().UpdateDeviceToken());
+
+        await SignIn("jsmith", "Welcome1!");
+        Assert.True(await new NotificationsService().UpdateDeviceToken());
+
+        var user = portal.Store.UserByName(portal.Store.CompanyForHost(ServerFixture.Host)!, "jsmith")!;
+        Assert.Contains(DataStore.Objects(user["deviceTokens"]), device => DataStore.Str(device, "NotificationToken") == token);
+    }
+
     static async Task<ProfileViewModel> ProfileShown()
     {
         var profile = new ProfileViewModel(new ProfileService(), new PendingTasksService());

@@ -8,6 +8,7 @@ using Aspire.Common.Views;
 using CommunityToolkit.Maui.Views;
 using Microsoft.Maui;
 using Microsoft.Maui.Controls;
+using Microsoft.Maui.Graphics;
 using Xunit;
 
 namespace Aspire.Tests;
@@ -64,13 +65,28 @@ public sealed class ViewTests : IDisposable
 	[Fact]
 	public void Text_typed_into_a_profile_entry_reaches_its_model_through_the_binding()
 	{
-		var model = new AnnotatedLabelModel { Placeholder = "First name" };
+		var model = new AnnotatedLabelModel { Placeholder = "First name", TextColor = Colors.Blue };
+		var typed = new List<string>();
+		model.TextHasChanged = (_, text) => typed.Add(text);
 		var view = new ProfileContentView(null) { ProfileContent = new ProfileContent { ContentType = ProfileContentType.Entry, ContentModel = model } };
 		Show(new ContentPage { Content = view });
 
 		Find<Entry>(view).Single().Text = "Ada";
 
 		Assert.Equal("Ada", model.Text);
+		// the model is told once, and the entry kept the colour the model gave it
+		Assert.Equal(["Ada"], typed);
+		Assert.Equal(Colors.Blue, model.TextColor);
+	}
+
+	[Fact]
+	public void An_events_instructors_are_shown_two_to_a_row()
+	{
+		var view = new EventDetailsView { EventDetails = new EventDetails { Title = "Leasing Workshop", Instructors = [new() { name = "Maria" }, new() { name = "Sam" }, new() { name = "Alex" }] } };
+		Show(new ContentPage { Content = view });
+
+		var cells = Find<InstructorView>(view).Select(instructor => (Grid.GetRow(instructor), (int)instructor.GetValue(Grid.ColumnProperty)));
+		Assert.Equal([(0, 0), (0, 1), (1, 0)], cells);
 	}
 
 	[Fact]
