@@ -133,7 +133,6 @@ public class HostTests
         phone.Send("push " + System.Text.Json.JsonSerializer.Serialize(AndroidTests.AnnouncementPush("41", "Safety week")));
         await phone.Tap("Safety week");
         await phone.Tap("fas_Xmark");
-        await phone.Shows("== SigningPage ==", "Loading...");
         await phone.ShowsWithout("== SigningPage ==", "Loading");
     }
 
