@@ -1,8 +1,0 @@
-using Microsoft.Maui.Controls;
-
-namespace Aspire.Resources.Styles
-{
-    public partial class Styles : ResourceDictionary
-    {
-    }
-}
