@@ -7,13 +7,11 @@ using Android.Runtime;
 using Aspire.Common;
 using Microsoft.Maui.Authentication;
 
-// App class
 public class App : AspireApp
 {
 	public App() : base() {}	
 }
 
-// MauiProgram class
 public static class MauiProgram
 {
 	public static MauiApp CreateMauiApp()

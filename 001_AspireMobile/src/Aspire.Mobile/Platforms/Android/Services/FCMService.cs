@@ -12,8 +12,7 @@ public class FCMService : FirebaseMessagingService
 	{
 		base.OnMessageReceived (message);
 
-		RemoteMessage.Notification notification = message.GetNotification ();
-		ShowNotification (notification, message.Data);
+		ShowNotification (message.GetNotification (), message.Data);
 	}
 
 
