@@ -136,7 +136,7 @@ public class DashboardView : RefreshView, IStatusReadyPage
         foreach (var item in items)
         {
             var tileStyle =
-                (DashboardTileStyle)(componentType == "Vertical_List" ? 0 : 1);
+                componentType == "Vertical_List" ? DashboardTileStyle.Horizontal : DashboardTileStyle.Vertical;
 
             if (item.TileType == "Greeting")
             {

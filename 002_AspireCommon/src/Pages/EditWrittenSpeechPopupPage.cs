@@ -170,20 +170,20 @@ public class EditWrittenSpeechPopupPage : PopupPage
 
     private async void Save()
     {
-        var title = !string.IsNullOrEmpty(_SpeechTitle.Text);
-        var content = !string.IsNullOrEmpty(_SpeechContent.Text);
+        var hasTitle = !string.IsNullOrEmpty(_SpeechTitle.Text);
+        var hasContent = !string.IsNullOrEmpty(_SpeechContent.Text);
         
-        if (!title)
+        if (!hasTitle)
         {
             _SpeechTitle.SetStatus(IconSet.fas_Circle_Info, LanguageService.Instance["Required"], Colors.Red);
         }
         
-        if (!content)
+        if (!hasContent)
         {
             _SpeechContent.SetStatus(IconSet.fas_Circle_Info, LanguageService.Instance["Required"], Colors.Red);
         }
 
-        if (!title || !content) return;
+        if (!hasTitle || !hasContent) return;
         
         var cacheColor = Color.FromArgb(_Save.BackgroundColor.ToArgbHex(false));
         await _Save.BackgroundColorTo(ColorUtils.AppColor("CaldanexBlueSelected"));

@@ -415,11 +415,10 @@ public class HandshakePage : ContentPage, IStatusReadyPage
             _ClientUrlEntry.Text = SessionService.CurrentClientDomain;
             _ClientUrlEntry.UnfocusEntry();
 
-            var logoBGColor = Color.FromArgb(_ViewModel.ValidDomainInfo?.strBannerColor);
-            var _logoBGColor = logoBGColor ?? Colors.Black;
-            UIUtils.SaveCompanyColor(_logoBGColor.ToArgbHex());
+            var logoBGColor = Color.FromArgb(_ViewModel.ValidDomainInfo?.strBannerColor) ?? Colors.Black;
+            UIUtils.SaveCompanyColor(logoBGColor.ToArgbHex());
 
-            _CompanyLogo = UIUtils.CompanyLogoImage(url, backgroundColor: _logoBGColor, logoColor: Colors.White);
+            _CompanyLogo = UIUtils.CompanyLogoImage(url, backgroundColor: logoBGColor, logoColor: Colors.White);
         }
         else
         {
@@ -512,16 +511,13 @@ public class HandshakePage : ContentPage, IStatusReadyPage
 
         try
         {
-            var _url = new Uri(uri);
-
-            domain = _url.Host;
+            domain = new Uri(uri).Host;
 
             hasValidDomainQuery = true;
             
             if (string.IsNullOrEmpty(domain))
             {
-                var _domain = StringUtils.GetStringFrom(SessionService.CurrentDeepLinkQuery, "domain");
-                domain = _domain;
+                domain = StringUtils.GetStringFrom(SessionService.CurrentDeepLinkQuery, "domain");
             }
         }
         catch (Exception ex)
@@ -746,8 +742,8 @@ public class HandshakePage : ContentPage, IStatusReadyPage
         {
             try
             {
-                var x = MobileLogService.RetrieveLog();
-                if (x != null) await MobileLogService.SaveToCloud(x);
+                var log = MobileLogService.RetrieveLog();
+                if (log != null) await MobileLogService.SaveToCloud(log);
             }
             catch (Exception ex)
             {

@@ -107,13 +107,11 @@ public class LandingPage : SimpleTabBarPage
                 Navigation.PushAsync(PageFactory.AdminPage(e.NavTo?.Name ?? "", e.NavTo?.Route ?? ""));
                 return;
             case MenuItemNavType.InPlaceAngular:
-                var destView = PageFactory.AdminView(this, e.NavTo?.Name ?? "", e.NavTo?.Route ?? "", ShowFlyout);
-                Page.Content = destView;
+                Page.Content = PageFactory.AdminView(this, e.NavTo?.Name ?? "", e.NavTo?.Route ?? "", ShowFlyout);
                 HideTabBar();
                 return;
             case MenuItemNavType.InPlaceNETPage:
-                var netDestView = PageFactory.NetAdminView(e.NavTo?.Name ?? "", e.NavTo?.Route ?? "", ShowFlyout);
-                Page.Content = netDestView;
+                Page.Content = PageFactory.NetAdminView(e.NavTo?.Name ?? "", e.NavTo?.Route ?? "", ShowFlyout);
                 HideTabBar();
                 break;
         }

@@ -73,14 +73,14 @@ public class LearningPlanPage: BasePage
     {
 	    if (step == null)
 		    return;
-        if (step.GenID == 0 && step.intType != 15)
+        if (step.GenID == 0 && step.intType != (int)LearningPlanStepType.VideoResponse)
         {
             Toast.Make(LangService["Unauthorized"].ToString()!).Show();
             return;
         }
         switch (step.intType)
 		{
-            case 0:
+            case (int)LearningPlanStepType.Header:
             case 2:
             case 6:
             case 9:
@@ -89,16 +89,16 @@ public class LearningPlanPage: BasePage
             case 13:
             case 14:
                 break;
-            case 1:
+            case (int)LearningPlanStepType.Course:
                 NavUtils.NavigateToCourseWithID(step.GenID, this);
                 break;
-            case 8:
+            case (int)LearningPlanStepType.LearningPlan:
 	            NavUtils.NavigateToLearningPlanWithID(step.GenID, this);
                 break;
-            case 4:
+            case (int)LearningPlanStepType.Test:
                 NavUtils.NavigateToTestWithId(step.GenID, this);
                 break;
-            case 5:
+            case (int)LearningPlanStepType.Sign:
                 if (string.IsNullOrEmpty(step.strAction))
                     break;
                 var ids = step.strAction.Split(',');
@@ -112,13 +112,13 @@ public class LearningPlanPage: BasePage
                     strSignerGroupType = ids[5].Replace(")", "");
                 NavUtils.NavigateToESignWithId(pkID, strSignerGroupType, this);
                 break;
-            case 7:
+            case (int)LearningPlanStepType.Survey:
                 NavUtils.NavigateToSurveyWithId(step.GenID, this);
                 break;
-            case 10:
+            case (int)LearningPlanStepType.Reference:
                 NavUtils.NavigateToReferenceWithId(step.GenID, this);
                 break;
-            case 15:
+            case (int)LearningPlanStepType.VideoResponse:
                 if (!string.IsNullOrEmpty(step.currentProgress) && step.currentProgress.Contains("Complete"))
                 {
 	                Navigation.PushAsync(PageFactory.VideoPreview(step));
@@ -128,7 +128,7 @@ public class LearningPlanPage: BasePage
 	                GoTakeVideo(step);
                 }
                 break;
-            case 3:
+            case (int)LearningPlanStepType.Event:
                 if (!string.IsNullOrEmpty(step.currentProgress) && step.currentProgress.StartsWith("Completed-"))
                 {
                     var eventIdCompleteStr = step.currentProgress;

@@ -324,8 +324,8 @@ public class LoginPage : BasePage
 
     private void SetupCompanyLogo()
     {
-        var BackgroundColor = Color.FromArgb(SessionService.BannerColorHex);
-        var logo = UIUtils.CompanyLogoImage(ViewModel.GetCompanyLogoURL(), BackgroundColor);
+        var bannerColor = Color.FromArgb(SessionService.BannerColorHex);
+        var logo = UIUtils.CompanyLogoImage(ViewModel.GetCompanyLogoURL(), bannerColor);
         _contentGrid.Children.Insert(0, logo.CenterVertical());
     }
 

@@ -20,8 +20,7 @@ namespace Aspire.Common.Pages
         {
             HideNavBar(true, true);
 
-            var viewingView = new NETAdminViewingView(statusIndicator, domainService, trainingService, title, pageURL, openFlyout, isModal, false);
-            Page.Content = viewingView;
+            Page.Content = new NETAdminViewingView(statusIndicator, domainService, trainingService, title, pageURL, openFlyout, isModal, false);
         } 
     }
 
@@ -150,8 +149,7 @@ namespace Aspire.Common.Pages
             WebView.Opacity = 0;
             _StatusIndicator.ShowLoadingWithStatus(new WeakReference<IStatusReadyPage>(this), LangService["Loading"]);
 
-            var dashboardURL = await _DomainService.GetWebViewRedirect("dashboard", "0");
-            WebView.Source = dashboardURL;
+            WebView.Source = await _DomainService.GetWebViewRedirect("dashboard", "0");
         }
 
         private void Navigating(object sender, Plugin.HybridWebNavigationEventArgs e)
@@ -285,7 +283,7 @@ namespace Aspire.Common.Pages
             {
                 if (e.Data!.StartsWith("print-") && int.TryParse(e.Data.Replace("print-", ""), out var tID))
                 {
-                    UIUtils.PrintAttendeeList(_StatusIndicator, this, _TrainingService, tID!);
+                    UIUtils.PrintAttendeeList(_StatusIndicator, this, _TrainingService, tID);
                 }
                 else if (e.Data.StartsWith("data:image/png"))
                 {

@@ -102,10 +102,10 @@ public class PendingTasksView : Grid
 		_PendingTasks.SetBinding(ItemsView.ItemsSourceProperty, "PendingTasks");
 		_PendingTasks.ItemTemplate = new DataTemplate(() =>
 		{
-			var CovidView = new PendingTaskView();
-			CovidView.SetBinding(PendingTaskView.PendingTaskProperty, ".");
-			CovidView.Tapped = TaskTapped;
-			return CovidView;
+			var taskView = new PendingTaskView();
+			taskView.SetBinding(PendingTaskView.PendingTaskProperty, ".");
+			taskView.Tapped = TaskTapped;
+			return taskView;
 		});
 		_pendingTaskRefresh.SetBinding(RefreshView.IsRefreshingProperty, "IsRefreshing");
 		_pendingTaskRefresh.Command = new Command(async () =>

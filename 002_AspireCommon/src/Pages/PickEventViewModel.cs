@@ -39,9 +39,7 @@ public partial class PickEventViewModel : BaseViewModel
 
     public async Task<EventDetails> GetEventDetailsForEventID(int id)
     {
-        var foundEvent = await _trainingService.GetEventWithID(id);
-
-        return foundEvent;
+        return await _trainingService.GetEventWithID(id);
     }
 
     public async Task<bool> RegisterForEvent(EventDetails evnt)

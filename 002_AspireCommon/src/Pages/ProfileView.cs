@@ -110,8 +110,7 @@ namespace Aspire.Common.Pages
                 (message.ControlId == nameof(LanguageService) && message.MessageType == "language-changed")
                 )
             {
-                var bell = UIUtils.FontAwesomeSolidIcon(IconSet.fas_Bell_On, ColorUtils.AppColor("TextColor"), 20);
-                _NotificationBadgeImage.Source = bell;
+                _NotificationBadgeImage.Source = UIUtils.FontAwesomeSolidIcon(IconSet.fas_Bell_On, ColorUtils.AppColor("TextColor"), 20);
                 _ProfileVM.UpdateColors();
             }
         }

@@ -288,13 +288,13 @@ public class RegisterPage : BasePage
                 case 6: //radio buttons
                     var lblRadControl = new Microsoft.Maui.Controls.Label() { FontSize = 16, FontAttributes = FontAttributes.Bold, Text = item.strName, VerticalOptions = LayoutOptions.Center, MaxLines = 12 };
                     var radField = new FlexLayout() { Direction = FlexDirection.Column, Wrap = FlexWrap.Wrap, AlignItems = FlexAlignItems.Start };
-                    foreach (var checkBox in item.strSource.Split("@#@#@#"))
+                    foreach (var option in item.strSource.Split("@#@#@#"))
                     {
                         var radioButton = new RadioButton()
                         {
                             VerticalOptions = LayoutOptions.Center,
-                            Content = checkBox,
-                            Value = checkBox,
+                            Content = option,
+                            Value = option,
                             ControlTemplate = Microsoft.Maui.Controls.Application.Current.Resources["RadioButtonTemplate"] as ControlTemplate,
                         };
                         radField.Children.Add(radioButton);

@@ -268,7 +268,7 @@ FAQModal = function(location, resourceId, onPageTarget, isMobile) {
     faqModalOriginal(location, resourceId, onPageTarget, true);
 }";
 
-        var angScript = $@"
+        return $@"
 (function loadModal(){{
     try {{ 
         FAQModal({resource.ResourceLocationID}, {_targetID}, '', true);
@@ -316,7 +316,5 @@ FAQModal = function(location, resourceId, onPageTarget, isMobile) {
         return `failure-${{e}}`
     }}
 }})()";
-
-        return angScript;
     }
 }

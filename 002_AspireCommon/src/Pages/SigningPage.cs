@@ -73,7 +73,7 @@ public class SigningPage : BasePage
 
         _IsPanelShowing = false;
 
-        StartCheckingForSurveyPanel();
+        StartCheckingForSignPanel();
     }
 
     protected override void OnDisappearing()
@@ -99,7 +99,7 @@ public class SigningPage : BasePage
         base.OnDisappearing();
     }
 
-    void StartCheckingForSurveyPanel()
+    void StartCheckingForSignPanel()
     {
         var panelCheck = _PanelCheck = new CancellationTokenSource();
         Task.Run(async () =>

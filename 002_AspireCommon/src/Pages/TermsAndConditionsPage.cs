@@ -68,8 +68,6 @@ public class TermsAndConditionsPage : BasePage
 
     async Task<bool> AcceptTermsAndConditions()
     {
-        var result = await MobileRequest.PostRequest<bool>("api/signup/acceptTerms", new { }, true);
-
-        return result;
+        return await MobileRequest.PostRequest<bool>("api/signup/acceptTerms", new { }, true);
     }
 }

@@ -180,7 +180,7 @@ public class TrainingSearchView : ContentView
         TextColor = ColorUtils.AppColor("TextColor")
     };
 
-    private readonly HorizontalStackLayout _LottieData = new() { Spacing = 8, VerticalOptions = LayoutOptions.Center, IsVisible = false};
+    private readonly HorizontalStackLayout _PastDueLayout = new() { Spacing = 8, VerticalOptions = LayoutOptions.Center, IsVisible = false};
 
     private readonly Grid _NoTrainingUI = new()
     {
@@ -243,7 +243,7 @@ public class TrainingSearchView : ContentView
         }
 
         _SimpleNavLayout.Children.Add(_Title.Column(1).Row(0));
-        _SimpleNavLayout.Children.Add(_LottieData.Column(1).Row(1).CenterVertical());
+        _SimpleNavLayout.Children.Add(_PastDueLayout.Column(1).Row(1).CenterVertical());
 
         // Setup Search UI
         _AdditionalFilter.SetBinding(Picker.ItemsSourceProperty,"Filters");
@@ -307,8 +307,8 @@ public class TrainingSearchView : ContentView
         _ContentLayout.Children.Add(_Training.Row(1));
         _ContentLayout.Children.Add(_SearchControls.Row(2));
         
-        _LottieData.Children.Add(_pastDueLabel);
-        _LottieData.Children.Add(_pastDueTextLabel);
+        _PastDueLayout.Children.Add(_pastDueLabel);
+        _PastDueLayout.Children.Add(_pastDueTextLabel);
 
         Content = _ContentLayout;
         _KBService.Prepare();
@@ -430,11 +430,11 @@ public class TrainingSearchView : ContentView
         {
             _pastDueTextLabel.Text = string.Format(LangService["PastDueAmount"].ToString(),
                 _TrainingSearchVM.PastDueCount);
-            _LottieData.IsVisible = true;
+            _PastDueLayout.IsVisible = true;
         }
         else
         {
-            _LottieData.IsVisible = false;
+            _PastDueLayout.IsVisible = false;
         }
     }
 

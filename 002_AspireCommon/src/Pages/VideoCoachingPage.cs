@@ -506,7 +506,7 @@ public class VideoCoachingPage : BasePage
                 if (thresholdExceeded && gracePeriod >= trigger)
                 {
                     gracePeriod = 0;
-                    penalty += 15;
+                    penalty += VideoCoachingConsts.GAZE_PENALTY;
                     _TimesGazedMovedAway++;
                     MainThread.BeginInvokeOnMainThread(async () =>
                     {
@@ -583,7 +583,7 @@ public class VideoCoachingPage : BasePage
             if (isTooLow && gracePeriod >= trigger)
             {
                 gracePeriod = 0;
-                penalty += 8;
+                penalty += VideoCoachingConsts.LOW_PENALTY;
                 _TimesSpokeTooLow++;
                 MainThread.BeginInvokeOnMainThread(async () =>
                 {
@@ -606,7 +606,7 @@ public class VideoCoachingPage : BasePage
             if(isTooHigh && gracePeriodLoud > triggerLoud)
             {
                 gracePeriodLoud = 0;
-                penalty += 18;
+                penalty += VideoCoachingConsts.LOUD_PENALTY;
                 _TimesSpokeTooLoud++;
                 MainThread.BeginInvokeOnMainThread(async () =>
                 {
@@ -689,15 +689,15 @@ public class VideoCoachingPage : BasePage
         string[] exclusions = _SettingsVM.Settings.ExclusionWords.Split(",", StringSplitOptions.RemoveEmptyEntries | StringSplitOptions.TrimEntries);
 
         bool wpmPenalty = false;
-        double wpm = _SettingsVM.Settings.ExpectedWMP / 60.0;
+        double wordsPerSecond = _SettingsVM.Settings.ExpectedWMP / 60.0;
         int wordsTotal = words.Length;
-        double diff = (_SecondsTranscribed * wpm) - wordsTotal;
+        double diff = (_SecondsTranscribed * wordsPerSecond) - wordsTotal;
 
         if(diff is >= 5 || diff <= -5)
         {
             if (_SettingsVM.Settings.WpmEnabled)
             {
-                _PointsInt -= 150;
+                _PointsInt -= VideoCoachingConsts.WPM_PENALTY;
                 wpmPenalty = true;
             }
         }
@@ -733,8 +733,8 @@ public class VideoCoachingPage : BasePage
             }
         }
 
-        if (_SettingsVM.Settings.InclusionEnabled) { _PointsInt += (includedWords * 13); }
-        if (_SettingsVM.Settings.ExclusionEnabled) { _PointsInt -= (excludedWords * 12); }
+        if (_SettingsVM.Settings.InclusionEnabled) { _PointsInt += (includedWords * VideoCoachingConsts.INCLUSION_PTS); }
+        if (_SettingsVM.Settings.ExclusionEnabled) { _PointsInt -= (excludedWords * VideoCoachingConsts.EXCLUSION_PTS); }
 
         this.ShowLoadingWithStatus(LanguageService.Instance["Saving Recording"]);
         if (await _ViewModel.InsertRecording(new VideoCoachingResult()
