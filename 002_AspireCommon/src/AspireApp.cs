@@ -116,7 +116,7 @@ public class AspireApp : Microsoft.Maui.Controls.Application
     {
         AppMessagingService.Register(this, (_, message) =>
         {
-            var m = message.Value as TalrarelMessage;
+            var m = message.Value;
             if (m != null)
                 RouteToCorrectPage(m);
         });

@@ -216,8 +216,8 @@ public class AngularWebviewView : ContentView, IStatusReadyPage
         }
         else
         {
-            var isSource = WebView.Source as UrlWebViewSource;
-            if (isSource is not null && isSource.Url.Contains("dashboard/mobile") && _HasNavigatedToMobileDash)
+            var urlSource = WebView.Source as UrlWebViewSource;
+            if (urlSource is not null && urlSource.Url.Contains("dashboard/mobile") && _HasNavigatedToMobileDash)
             {
                 WebView.CancelNavigation.Invoke();
                 AppLogger.LogInformation("LogToCloud", "Navigating", $"INFORMATION, tried navigating to when it is a modal page on /dashboard/mobile >>> {e.Url}");

@@ -94,7 +94,7 @@ namespace Aspire.Common.Components
             {
                 var v = new RadioButtonWithIcon();
 
-                v.Clicked += TadioButtonToggled;
+                v.Clicked += RadioButtonToggled;
                 v.SetBinding(BindingContextProperty, ".");
                 v.SetBinding(RadioButtonWithIcon.IconProperty, "Icon", BindingMode.OneWay);
                 v.SetBinding(RadioButtonWithIcon.TextProperty, "Text", BindingMode.OneWay);
@@ -104,7 +104,7 @@ namespace Aspire.Common.Components
             });
         }
 
-        void TadioButtonToggled(object sender, EventArgs e)
+        void RadioButtonToggled(object sender, EventArgs e)
         {
             if (sender is RadioButtonWithIcon ele)
             {

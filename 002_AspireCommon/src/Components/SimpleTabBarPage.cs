@@ -135,8 +135,7 @@ public class SimpleTabBarPage : ContentPage, IStatusReadyPage {
         StatusBarStyle();
         _Logout.Clicked += Logout;
         _BrandImageBG.BackgroundColor = ColorUtils.AppColor("Primary");
-        var source = GetCompanyLogoURL();
-        _BrandImage.Source = source;
+        _BrandImage.Source = GetCompanyLogoURL();
 
         if (SessionService.NeedsToUpdateApp) {
             UIUtils.UpdateAppAlert();

@@ -46,8 +46,8 @@ public class AmplitudeVisualizer : IDrawable
     {
         canvas.FillColor = ColorUtils.AppColor("BerryRed");
 
-        var half = dirtyRect.Width / (float)(DEFAULT_WIDTH + DEFAULT_PADDING);
-        for (var i = SAMPLE_NUMBERS - 1; i >= half; i--)
+        var barsThatFit = dirtyRect.Width / (float)(DEFAULT_WIDTH + DEFAULT_PADDING);
+        for (var i = SAMPLE_NUMBERS - 1; i >= barsThatFit; i--)
         {
             var y = Math.Abs(_amplitudes[i]);
             if (y > 0)

@@ -219,7 +219,7 @@ public class DashboardTileView : ContentView
 
         if (model.PastDueCount > 0)
         {
-            SKLottieView lValue = new SKLottieView()
+            SKLottieView warningAnimation = new SKLottieView()
             {
                 Source = new SKFileLottieImageSource { File = "warning_animated.json" },
                 RepeatCount = -1,
@@ -230,7 +230,7 @@ public class DashboardTileView : ContentView
             }
             .TapGesture(() => ShowInfoPopup(model.PastDueCount, LanguageService.Instance["PastDue"]));
 
-            _PastDueLayout.Children.Add(lValue);
+            _PastDueLayout.Children.Add(warningAnimation);
 
             Microsoft.Maui.Controls.Label count = new Microsoft.Maui.Controls.Label()
             {

@@ -311,18 +311,18 @@ namespace Aspire.Common.Views
                     break;
 
                 case EventDetailsType.Viewing:
-                    var pickerPassed = false;
+                    var eventHasEnded = false;
                     try
                     {
                         var endDate = DateTimeUtils.ConvertDateToLocalTimeZone(EventDetails.EndDate, EventDetails.TimeZone);
-                        pickerPassed = DateTime.Compare(DateTime.Now, endDate) > 0;
+                        eventHasEnded = DateTime.Compare(DateTime.Now, endDate) > 0;
                     }
                     catch(Exception ex)
                     {
                         AppLogger.LogError(this, "Viewing Event", ex);
                     }
 
-                    if (!string.IsNullOrEmpty(EventDetails.JoinURL) &&  pickerPassed == false)
+                    if (!string.IsNullOrEmpty(EventDetails.JoinURL) &&  eventHasEnded == false)
                     {
                         _ActionsLayout.Children.Add(MainActionButton);
                     }

@@ -153,7 +153,7 @@ public class LearningPlanStepView : ContentView
                 });
         };
 
-        var vsl = new VerticalStackLayout()
+        return new VerticalStackLayout()
         {
             Margin = new Thickness(8,0,8,0),
             Spacing = 8,
@@ -167,8 +167,6 @@ public class LearningPlanStepView : ContentView
                 webView
             }
         };
-
-        return vsl;
     }
 
     private View Header()

@@ -238,7 +238,7 @@ public class ParticipantView : ContentView
         _ContentLayout.Remove(_ImagePlaceholderLayout);
         _ContentLayout.Remove(_ProfileImageHolder);
 		ImageSource src;
-		if (ProfileImage is not null && (src = (ImageSource)ProfileImage) != null)
+		if (ProfileImage is not null && (src = ProfileImage) != null)
 		{
 
 			_ProfileImage.Source = src;

@@ -119,7 +119,7 @@ public class ProfileContentView : ContentView
 
     private void AddSkills(List<string> skills)
     {
-        CollectionView collection = new CollectionView()
+        this.Content = new CollectionView()
         {
             Opacity = 1,
             IsVisible = true,
@@ -159,7 +159,6 @@ public class ProfileContentView : ContentView
                 return frame;
             })
         };
-        this.Content = collection;
     }
 
     private void AddActions(List<FABModel> actions)
@@ -190,7 +189,7 @@ public class ProfileContentView : ContentView
             };
             layout.Add(button);
         }
-        ScrollView scrollView = new ScrollView()
+        this.Content = new ScrollView()
         {
             Orientation = ScrollOrientation.Horizontal,
             Content = layout,
@@ -198,7 +197,6 @@ public class ProfileContentView : ContentView
             Padding = 0,
             HorizontalScrollBarVisibility = ScrollBarVisibility.Never
         };
-        this.Content = scrollView;
     }
 
     private void AddEntry(AnnotatedLabelModel model)
@@ -306,7 +304,7 @@ public class ProfileContentView : ContentView
                         }
         };
 
-        Grid settingsContent = new Grid()
+        this.Content = new Grid()
         {
             ColumnDefinitions = CommunityToolkit.Maui.Markup.GridRowsColumns.Columns.Define(
                         CommunityToolkit.Maui.Markup.GridRowsColumns.Star,
@@ -327,7 +325,5 @@ public class ProfileContentView : ContentView
                             languageSelector.Column(2)
                         }
         };
-
-        this.Content = settingsContent;
     }
 }

@@ -162,25 +162,25 @@ public class VideoRecordingRecordView : ContentView
 
 		if (propertyName == BindingContextProperty.PropertyName && BindingContext is VideoCoachingResult coach)
 		{
-			var timesSpokeTooLoudPts = $"-{coach.TimesSpokeTooLoud * 18}";
-			var timesSpokeTooLowPts = $"-{coach.TimesSpokeTooLow * 8}";
-			var gazeAwayPts = $"-{coach.TimesGazeMovedAway * 15}";
-			var includedWordsReward = $"+{coach.IncludedWordCount * 13}";
-			var excludedWordsPenalty = $"-{coach.ExcludedWordCount * 12}";
-			var wordPerMinutePts = coach.WpmPenaltyApplied ? 150 : 0;
+			var timesSpokeTooLoudPts = $"-{coach.TimesSpokeTooLoud * VideoCoachingConsts.LOUD_PENALTY}";
+			var timesSpokeTooLowPts = $"-{coach.TimesSpokeTooLow * VideoCoachingConsts.LOW_PENALTY}";
+			var gazeAwayPts = $"-{coach.TimesGazeMovedAway * VideoCoachingConsts.GAZE_PENALTY}";
+			var includedWordsReward = $"+{coach.IncludedWordCount * VideoCoachingConsts.INCLUSION_PTS}";
+			var excludedWordsPenalty = $"-{coach.ExcludedWordCount * VideoCoachingConsts.EXCLUSION_PTS}";
+			var wordPerMinutePts = coach.WpmPenaltyApplied ? VideoCoachingConsts.WPM_PENALTY : 0;
 			_ScoreBreakdown.Text = "";
 
 			if (coach.VolumeEnabled)
 			{
 				_ScoreBreakdown.Text += Lang["Volume Penalties"] + "\n";
-				_ScoreBreakdown.Text += $"\t\t{timesSpokeTooLoudPts} ({coach.TimesSpokeTooLoud} * -{18} {Lang["Too Loud"]})\n";
-				_ScoreBreakdown.Text += $"\t\t{timesSpokeTooLowPts} ({coach.TimesSpokeTooLow} * -{8} {Lang["Too Soft"]})\n";
+				_ScoreBreakdown.Text += $"\t\t{timesSpokeTooLoudPts} ({coach.TimesSpokeTooLoud} * -{VideoCoachingConsts.LOUD_PENALTY} {Lang["Too Loud"]})\n";
+				_ScoreBreakdown.Text += $"\t\t{timesSpokeTooLowPts} ({coach.TimesSpokeTooLow} * -{VideoCoachingConsts.LOW_PENALTY} {Lang["Too Soft"]})\n";
 			}
 
 			if (coach.GazeEnabled)
 			{
 				_ScoreBreakdown.Text += Lang["Gaze Away Penalty"] + "\n";
-				_ScoreBreakdown.Text += $"\t\t{gazeAwayPts} ({coach.TimesGazeMovedAway} * -{15})\n";
+				_ScoreBreakdown.Text += $"\t\t{gazeAwayPts} ({coach.TimesGazeMovedAway} * -{VideoCoachingConsts.GAZE_PENALTY})\n";
 			}
 
 			if (coach.WpmEnabled)
@@ -194,13 +194,13 @@ public class VideoRecordingRecordView : ContentView
 			if (coach.InclusionEnabled)
 			{
 				_ScoreBreakdown.Text += Lang["Inclusion Words Reward"] + "\n";
-				_ScoreBreakdown.Text += $"\t\t{includedWordsReward} ({coach.IncludedWordCount} * {13})\n";
+				_ScoreBreakdown.Text += $"\t\t{includedWordsReward} ({coach.IncludedWordCount} * {VideoCoachingConsts.INCLUSION_PTS})\n";
 			}
 
 			if (coach.ExclusionEnabled)
 			{
 				_ScoreBreakdown.Text += Lang["Exclusion Words Penalty"] + "\n";
-				_ScoreBreakdown.Text += $"\t\t{excludedWordsPenalty} ({coach.ExcludedWordCount} * -{12})";
+				_ScoreBreakdown.Text += $"\t\t{excludedWordsPenalty} ({coach.ExcludedWordCount} * -{VideoCoachingConsts.EXCLUSION_PTS})";
 			}
 		}
 	}
