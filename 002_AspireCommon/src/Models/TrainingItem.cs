@@ -105,12 +105,12 @@ namespace Aspire.Common.Models
             this.IsPastDue = false;
             this.CompletionStatusColor = Colors.Green;
             this.CompletionProgress = trainingIsCompleted && !this.IsPastDue ? 1 : 0;
-            if(trainingEvent.intGradingOptions == 1 || trainingEvent.intGradingOptions == 2)
+            if(trainingEvent.intGradingOptions == (int)EventGradingType.ManualGrading || trainingEvent.intGradingOptions == (int)EventGradingType.AutoGrading)
             {
                 this.IsPastDueText = LanguageService.Instance["Awaiting grade for event or have not taken test."];
                 this.IsPastDueTextShort = LanguageService.Instance["Awaiting grade for event or have not taken test."];
             }
-            else if(trainingEvent.intGradingOptions == 0 && !hasAttended)
+            else if(trainingEvent.intGradingOptions == (int)EventGradingType.NoGrading && !hasAttended)
             {
                 this.IsPastDueText = LanguageService.Instance["Did not attend event."];
                 this.IsPastDueTextShort = LanguageService.Instance["Did not attend event."];

@@ -18,8 +18,7 @@ namespace Aspire.Common.Services
             {
                 try
                 {
-                    string ret = AppResources.ResourceManager.GetString(resourceKey, AppResources.Culture);
-                    string result = ret ?? "";
+                    string result = AppResources.ResourceManager.GetString(resourceKey, AppResources.Culture) ?? "";
                     return string.IsNullOrEmpty(result) ? resourceKey : result;
                 }
                 catch

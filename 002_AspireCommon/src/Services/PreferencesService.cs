@@ -109,8 +109,7 @@ namespace Aspire.Common.Services
         {
             get
             {
-                var lastUser = string.IsNullOrEmpty(_lastLoggedInUser) ? _appStateManager._storageService.GetPreferenceValue(_appStateManager.LAST_AUTHENTICATED_USER, string.Empty) : _lastLoggedInUser;
-                return lastUser;
+                return string.IsNullOrEmpty(_lastLoggedInUser) ? _appStateManager._storageService.GetPreferenceValue(_appStateManager.LAST_AUTHENTICATED_USER, string.Empty) : _lastLoggedInUser;
             }
             set
             {

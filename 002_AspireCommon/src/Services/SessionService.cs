@@ -353,7 +353,7 @@ namespace Aspire.Common.Services
             string pathLiteral = JsonSerializer.Serialize(path);
             string tokenLiteral = JsonSerializer.Serialize(token);
             string contentPathLiteral = JsonSerializer.Serialize("content2" + path);
-            string toStringFormat =
+            string script =
                 $@"
 (function triggerLogin() {{
     try {{
@@ -365,10 +365,10 @@ namespace Aspire.Common.Services
         return `failure-${{e}}`;
     }}
 }})();";
-            return toStringFormat;
+            return script;
         }
 
-        public static async Task<string> GetAngularKeysSetFunction(string otherStuff="")
+        public static async Task<string> GetAngularKeysSetFunction(string extraScript="")
         {
             string token = await GetCurrentAccessToken();
             string authorizationData = JsonSerializer.Serialize(new
@@ -386,16 +386,16 @@ namespace Aspire.Common.Services
             string authorizationLiteral = JsonSerializer.Serialize(authorizationData);
             string databaseLiteral = JsonSerializer.Serialize(AngularDatabase);
             string roleLiteral = JsonSerializer.Serialize(AngularRole);
-            string toStringFormat =
+            string script =
                 $@"
 (function triggerKeysSet() {{    
     localStorage.setItem('ls.authorizationData', {authorizationLiteral});
     localStorage.setItem('{"ls.database"}', {databaseLiteral});
     localStorage.setItem('{"ls.role"}', {roleLiteral});
     localStorage.setItem('ls.ismobile', '1');
-    {otherStuff}
+    {extraScript}
 }})();";
-            return toStringFormat;
+            return script;
         }
 
         public static string CurrentClientDomain

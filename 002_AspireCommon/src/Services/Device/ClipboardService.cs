@@ -7,12 +7,12 @@ namespace Aspire.Common.Services.Device
         public static bool HasUrl()
         {
             bool hasUrl = false;
-            string s = GetText();
-            if (!string.IsNullOrEmpty(s))
+            string text = GetText();
+            if (!string.IsNullOrEmpty(text))
             {
                 try
                 {
-                    _ = new Uri(s);
+                    _ = new Uri(text);
                     hasUrl = true;
                 }
                 catch

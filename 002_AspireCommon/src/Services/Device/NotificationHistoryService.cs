@@ -54,12 +54,12 @@ namespace Aspire.Common.Services.Device
             var notification = JsonSerializer.Deserialize<RemoteNotification>(dataJson);
             if(notification is not null)
             {               
-                if (notification.Type == 3.ToString()) // ANNOUNCEMENT
+                if (notification.Type == ((int)RemoteNotificationType.Announcement).ToString()) // ANNOUNCEMENT
                 {
                     var announcements = new List<RemoteNotification>();
                     foreach (var n in History)
                     {
-                        if (n.Type == 3.ToString() && n.SavedOn >= DateTime.Now.AddDays(-3))
+                        if (n.Type == ((int)RemoteNotificationType.Announcement).ToString() && n.SavedOn >= DateTime.Now.AddDays(-3))
                         {
                             var ann = JsonSerializer.Deserialize<List<RemoteNotification>>(n.JSONStringExtraData) ?? new List<RemoteNotification>();
                             announcements.AddRange(ann);

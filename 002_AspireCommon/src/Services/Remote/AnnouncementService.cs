@@ -22,9 +22,7 @@ namespace Aspire.Common.Services.Remote
         public async Task<bool> MarkAnnouncementAsRead(int pkAnnouceID, int type=0)
         {
             var additionalParams = new Dictionary<string, string>() { { "type", $"{type}" }, { "lastID", $"{pkAnnouceID}" } };
-            var data = await MobileRequest.GetRequest<bool>(endpoint: "api/Announce/MarkAnnouncementAsRead", parameters: additionalParams);
-
-            return data;
+            return await MobileRequest.GetRequest<bool>(endpoint: "api/Announce/MarkAnnouncementAsRead", parameters: additionalParams);
         }
     }
 }

@@ -91,8 +91,8 @@ public class DashboardService : IDashboardService
                 ConstructMenuChildrenTree(parent, mnu);
 
                 var isValid = parent.Children.Count > 0 || !string.IsNullOrEmpty(parent.Route);
-                var globalAdmin = mnu.Text.ToLower() != @"globaladmin";
-                if (isValid && globalAdmin)
+                var isNotGlobalAdmin = mnu.Text.ToLower() != @"globaladmin";
+                if (isValid && isNotGlobalAdmin)
                 {
                     adminMenus.Add(parent);
                 }
@@ -147,8 +147,8 @@ public class DashboardService : IDashboardService
                 ConstructMenuChildrenTree(menuItem, item);
 
                 var isValid = menuItem.Children.Count > 0 || !string.IsNullOrEmpty(menuItem.Route);
-                var globalAdmin = item.Text.ToLower() != @"globaladmin";
-                if (isValid && globalAdmin)
+                var isNotGlobalAdmin = item.Text.ToLower() != @"globaladmin";
+                if (isValid && isNotGlobalAdmin)
                 {
                     children.Add(menuItem);
                 }

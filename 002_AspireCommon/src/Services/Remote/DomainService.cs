@@ -16,8 +16,7 @@ public class DomainService : IDomainService
 
     public async Task<string?> GetCourseContentRedirect(int courseID)
     {
-        var res = await GetWebViewRedirect("course", courseID.ToString());
-        return res;
+        return await GetWebViewRedirect("course", courseID.ToString());
     }
 
     public async Task<string?> GetWebViewRedirect(string type, string id)

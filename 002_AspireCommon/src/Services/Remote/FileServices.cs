@@ -57,9 +57,7 @@ public class FileServices : IFileServices
 
                 var json = await resp.Content.ReadAsStringAsync();
 
-                var obj = JsonSerializer.Deserialize<MediaRecordResponse>(json);
-
-                return obj ?? new MediaRecordResponse();
+                return JsonSerializer.Deserialize<MediaRecordResponse>(json) ?? new MediaRecordResponse();
             }
             else
             {
@@ -80,9 +78,9 @@ public class FileServices : IFileServices
 
                 var resp = await _client.SendAsync(request);
 
-                var str = await resp.Content.ReadAsStringAsync();
+                var json = await resp.Content.ReadAsStringAsync();
 
-                if (str.ToLower().Contains("413 request entity too large"))
+                if (json.ToLower().Contains("413 request entity too large"))
                 {
                     return new MediaRecordResponse()
                     {
@@ -91,9 +89,7 @@ public class FileServices : IFileServices
                     };
                 }
 
-                var obj = JsonSerializer.Deserialize<MediaRecordResponse>(str);
-
-                return obj ?? new MediaRecordResponse();
+                return JsonSerializer.Deserialize<MediaRecordResponse>(json) ?? new MediaRecordResponse();
             }
         }
         catch (Exception ex)
@@ -122,10 +118,10 @@ public class FileServices : IFileServices
     /// </summary>
     public async Task<string> GetRedisToken(string type, int genID = -1)
     {
-        var str = $"{{\"type\":\"{type}\",\"genericId\":{genID}}}";
+        var mediaRequestData = $"{{\"type\":\"{type}\",\"genericId\":{genID}}}";
         var values = new Dictionary<string, string>
         {
-            { "mediaRequestData", str }
+            { "mediaRequestData", mediaRequestData }
         };
         var response = await MobileRequest.GetRequest<string>(APIEndpoint.GenerateRedisToken, values, true);
 

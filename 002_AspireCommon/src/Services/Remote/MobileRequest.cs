@@ -47,8 +47,7 @@ namespace Aspire.Common.Services.Remote
                     httpRequestMessage.Headers.Add("Authorization", $"Bearer {accessToken}");
                 }
                 var httpResponseMessage = await _HttpClient.SendAsync(httpRequestMessage);
-                var result = await HandleResult<T>(httpResponseMessage);
-                return result;
+                return await HandleResult<T>(httpResponseMessage);
             }
             catch (Exception ex)
             {
@@ -294,38 +293,38 @@ namespace Aspire.Common.Services.Remote
                     refreshToken = refreshToken ?? ""
                 };
 
-                var b = JsonSerializer.Serialize(body);
-                var requestContent = new StringContent(b, Encoding.UTF8, "application/json");
+                var requestJson = JsonSerializer.Serialize(body);
+                var requestContent = new StringContent(requestJson, Encoding.UTF8, "application/json");
                 var url = $"https://{SessionService.CurrentClientDomain}/";
 
                 var response = await _HttpClient.PostAsync($"{url}api/token/refresh", requestContent);
-                var c = await response.Content.ReadAsStringAsync();
+                var responseBody = await response.Content.ReadAsStringAsync();
 
-                if (c.Contains("refresh token cannot be generated", StringComparison.CurrentCultureIgnoreCase) ||
-                    c.Contains("unable to generate refresh token", StringComparison.CurrentCultureIgnoreCase) ||
-                    c.Contains("access denied", StringComparison.CurrentCultureIgnoreCase))
+                if (responseBody.Contains("refresh token cannot be generated", StringComparison.CurrentCultureIgnoreCase) ||
+                    responseBody.Contains("unable to generate refresh token", StringComparison.CurrentCultureIgnoreCase) ||
+                    responseBody.Contains("access denied", StringComparison.CurrentCultureIgnoreCase))
                 {
-                    AppLogger.LogInformation("LogToCloud", "GetNewAccessToken", $"AUTH REFRESH FAIL >>> {c} <<<");
+                    AppLogger.LogInformation("LogToCloud", "GetNewAccessToken", $"AUTH REFRESH FAIL >>> {responseBody} <<<");
                     await SessionService.SaveAuth("", "");
                 }
                 else
                 {
-                    var n = JsonSerializer.Deserialize<Dictionary<string, string>>(c);
-                    if (n != null)
+                    var tokens = JsonSerializer.Deserialize<Dictionary<string, string>>(responseBody);
+                    if (tokens != null)
                     {
-                        var a = string.Empty;
-                        var r = refreshToken ?? "";
+                        var newAccessToken = string.Empty;
+                        var newRefreshToken = refreshToken ?? "";
 
-                        if (n.TryGetValue("accessToken", out string? value) && !string.IsNullOrEmpty(value))
+                        if (tokens.TryGetValue("accessToken", out string? value) && !string.IsNullOrEmpty(value))
                         {
-                            a = value;
+                            newAccessToken = value;
                         }
 
-                        if (n.TryGetValue("refreshToken", out string? val) && !string.IsNullOrEmpty(val))
+                        if (tokens.TryGetValue("refreshToken", out string? val) && !string.IsNullOrEmpty(val))
                         {
-                            r = val;
+                            newRefreshToken = val;
                         }
-                        await SessionService.SaveAuth(a, r);
+                        await SessionService.SaveAuth(newAccessToken, newRefreshToken);
                     }
                 }
             }

@@ -54,8 +54,7 @@ namespace Aspire.Common.Services.Remote
         public async Task<bool> SaveUserPreferences(double languageId, int isDarkModeOn)
         {
             var body = new { isDarkModeOn, languageId };
-            var json = await MobileRequest.PostRequest<bool>("api/mytraining/user/savepreferences", body);
-            return json;
+            return await MobileRequest.PostRequest<bool>("api/mytraining/user/savepreferences", body);
         }
 
         public async Task<AngularProfile> GetAngularProfile()

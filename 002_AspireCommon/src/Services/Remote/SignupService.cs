@@ -36,8 +36,7 @@ namespace Aspire.Common.Services.Remote
             };
 
             var result = await MobileRequest.PostRequest<SignupResult>("api/signup/addNewRoster", body);
-            var addResult = result ?? new SignupResult();
-            return addResult;
+            return result ?? new SignupResult();
         }
 
 
@@ -53,8 +52,7 @@ namespace Aspire.Common.Services.Remote
             };
 
             var result = await MobileRequest.GetRequest<UniquenessCheck>("api/signup/checkUniqueness", parms);
-            var uResult = result ?? new UniquenessCheck();
-            return uResult;
+            return result ?? new UniquenessCheck();
         }
 
         public async Task<ForgotPasswordResponse> ForgotPassword(int courseID, string email)
@@ -65,8 +63,7 @@ namespace Aspire.Common.Services.Remote
             parms.Add("email", email);
 
             var response = await MobileRequest.GetRequest<ForgotPasswordResponse>(endpoint, parms);
-            var result = response ?? new ForgotPasswordResponse();
-            return result;
+            return response ?? new ForgotPasswordResponse();
         }
 
         public async Task<List<CustomUserFieldFull>> GetCustomUserFields(int courseID, int accessType, int customFieldID)
@@ -79,8 +76,7 @@ namespace Aspire.Common.Services.Remote
             };
 
             var result = await MobileRequest.GetRequest<List<CustomUserFieldFull>>("api/signup/customFields", parms);
-            var custList = result ?? [];
-            return custList;
+            return result ?? [];
         }
 
         public async Task<bool> SendWelcomeLetter(int newRosterID, string nonHashPassword)
@@ -92,15 +88,13 @@ namespace Aspire.Common.Services.Remote
                 plainPassword = nonHashPassword
             };
 
-            var result = await MobileRequest.PostRequest<bool>("api/signup/sendWelcome", body);
-            return result;
+            return await MobileRequest.PostRequest<bool>("api/signup/sendWelcome", body);
         }
 
         public async Task<List<string>> UpdateCustomFields(UpdateCustFieldsRequest request)
         {
             var result = await MobileRequest.PostRequest<List<string>>("api/signup/updateCustomFields", request);
-            var data = result ?? [];
-            return data;
+            return result ?? [];
         }
 
         public async Task<bool> UpdatePassword(string username, string newPassword)
@@ -112,8 +106,7 @@ namespace Aspire.Common.Services.Remote
                 newPwd = newPassword
             };
 
-            var result = await MobileRequest.PostRequest<bool>("api/signup/updatePassword", body);
-            return result;
+            return await MobileRequest.PostRequest<bool>("api/signup/updatePassword", body);
         }
     }
 }

@@ -225,9 +225,7 @@ namespace Aspire.Common.Services.Remote
                 stepDatas = new List<LPStepData>();
             }
 
-            var stepData = stepDatas.Count == 0 ? new LPStepData() : stepDatas.First();
-
-            return stepData;
+            return stepDatas.Count == 0 ? new LPStepData() : stepDatas.First();
         }
 
         public async Task<AspireResource> GetResourceByID(int id)
@@ -285,9 +283,7 @@ namespace Aspire.Common.Services.Remote
         {
             var parameters = new { html = html, filename = filename };
 
-            byte[] resultPdfData = await MobileRequest.FileViaPost("api/Common/GeneratePDF", parameters, true);
-
-            return resultPdfData;
+            return await MobileRequest.FileViaPost("api/Common/GeneratePDF", parameters, true);
         }
 
 
