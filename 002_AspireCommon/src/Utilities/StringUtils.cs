@@ -53,15 +53,15 @@ namespace Aspire.Common.Utilities
         {
             var timeSpan = TimeSpan.FromMilliseconds(millis);
             var formatString = "mm\\:ss";
-            var format = "s";
+            var unit = "s";
 
             if (timeSpan.Hours > 99)
             {
                 formatString = "hh\\:mm";
-                format = "min";
+                unit = "min";
             }
 
-            return timeSpan.ToString(formatString) + format;
+            return timeSpan.ToString(formatString) + unit;
         }
 
         public static string GetFinalElementFromPath(string path)
@@ -153,8 +153,7 @@ namespace Aspire.Common.Utilities
         {
             string bearerJWT = await SessionService.GetCurrentAccessToken();
             var handler = new JwtSecurityTokenHandler();
-            var jsonToken = handler.ReadToken(bearerJWT);
-            var token = jsonToken as JwtSecurityToken;
+            var token = handler.ReadToken(bearerJWT) as JwtSecurityToken;
 
             int userID = 0;
             foreach (KeyValuePair<string, object> keyvalueitem in token.Payload)

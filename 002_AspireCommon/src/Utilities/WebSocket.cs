@@ -60,8 +60,7 @@ namespace Aspire.Common.Utilities
 
                 if(!_firstMobilePingSent)
                 {
-                    string returnObj = JsonSerializer.Serialize(new { sender = "init", type = "mobile" });
-                    SendMessage(returnObj);
+                    SendMessage(JsonSerializer.Serialize(new { sender = "init", type = "mobile" }));
                     _firstMobilePingSent = true;
                 }                
 

@@ -122,7 +122,7 @@ public class AudioRecordingViewModel : BaseViewModel, IQueryAttributable
     {
         var success = int.TryParse(message, out var id);
 
-        if (!_isWebSocketConnected && success && id == 10)
+        if (!_isWebSocketConnected && success && id == (int)MessageType.MOBILE_CONNECT)
         {
             _isWebSocketConnected = true;
             MainThread.BeginInvokeOnMainThread(() => { this.WebSocketConnected?.Invoke(); });

@@ -42,10 +42,8 @@ public partial class CourseViewModel : BaseViewModel
 
     private async Task FetchCourse()
     {
-        var url = await _domainService.GetCourseContentRedirect(CourseID);
-        var redirectUrl = url;
-        var training = await TrainingService.GetCourseWithID(CourseID);
-        var course = training;
+        var redirectUrl = await _domainService.GetCourseContentRedirect(CourseID);
+        var course = await TrainingService.GetCourseWithID(CourseID);
         MainThread.BeginInvokeOnMainThread(() =>
         {
             RedirectUrl = redirectUrl;

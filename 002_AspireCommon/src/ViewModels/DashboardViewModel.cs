@@ -28,13 +28,11 @@ public class DashboardViewModel : BaseViewModel
 
     public async Task<List<DashboardComponentModel>> FetchDashboard()
     {
-        var dash = await DashboardService.GetDashboard();
-        return dash;
+        return await DashboardService.GetDashboard();
     }
 
     public async Task<LPStepData> GetStepData(int stepID, int stepType)
     {
-        var stepData = await TrainingService.GetLPStepData(stepID, stepType);
-        return stepData;
+        return await TrainingService.GetLPStepData(stepID, stepType);
     }
 }

@@ -80,9 +80,9 @@ public class HandshakeViewModel : BaseViewModel
         try
         {
             _CToken.ThrowIfCancellationRequested();
-            var temp = $"https://{url}/";
+            var baseUrl = $"https://{url}/";
             SessionService.CurrentClientDomain = url;
-            var uri = new Uri(temp);
+            var uri = new Uri(baseUrl);
             var info = await _domainService.GetDomainInfo();
             _CToken.ThrowIfCancellationRequested();
             return info;

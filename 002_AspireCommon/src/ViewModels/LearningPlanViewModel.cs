@@ -62,7 +62,6 @@ public partial class LearningPlanViewModel : BaseViewModel
 
     public async Task<LPStepData> GetStepData(int stepID, int stepType)
     {
-        var stepData = await TrainingService.GetLPStepData(stepID, stepType);
-        return stepData;
+        return await TrainingService.GetLPStepData(stepID, stepType);
     }
 }

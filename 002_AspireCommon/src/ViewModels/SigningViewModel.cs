@@ -43,7 +43,6 @@ public partial class SigningViewModel : BaseViewModel
     {
         if (Id <= 0) return;
         var kTrainingItemId = String.IsNullOrEmpty(EsignRosId) ? $"{Id}" : $"{Id}_{EsignRosId}";
-        String redirect = await _domainService.GetWebViewRedirect("esign", kTrainingItemId);
-        RedirectUrl = redirect;
+        RedirectUrl = await _domainService.GetWebViewRedirect("esign", kTrainingItemId);
     }
 }

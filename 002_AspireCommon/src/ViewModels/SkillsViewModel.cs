@@ -27,11 +27,11 @@ public partial class SkillsViewModel : BaseViewModel, IQueryAttributable
     {
         if (query.ContainsKey("AspireUser"))
         {
-            var temp = (AspireUser)query["AspireUser"];
-            if (temp != null)
+            var user = (AspireUser)query["AspireUser"];
+            if (user != null)
             {
-                CurrentUser = temp;
-                var skills = temp.Skills.Split(",");
+                CurrentUser = user;
+                var skills = user.Skills.Split(",");
                 foreach (var skill in skills)
                     SelectedSkills.Add(skill);
             }

@@ -38,7 +38,6 @@ public partial class SurveyViewModel : BaseViewModel
     private async void FetchTestRedirect()
     {
         if (Id <= 0) return;
-        String redirect = await _domainService.GetWebViewRedirect("survey", Id.ToString());
-        RedirectUrl = redirect;
+        RedirectUrl = await _domainService.GetWebViewRedirect("survey", Id.ToString());
     }
 }

@@ -31,8 +31,7 @@ public partial class TrainingSearchViewModel : BaseViewModel
     {
         if (query.TryGetValue("kTrainingType", out var type) && type is TrainingType item)
         {
-            var t = (TrainingType)item;
-            TType = t;
+            TType = item;
         }
     }
 

@@ -66,8 +66,7 @@ public partial class VideoCoachingPastRecordingsViewModel : ObservableObject
 
     public async Task GetPastSessions()
     {
-        var getSessions = await DatabaseService.Current.Get<VideoCoachingResult>();
-        PastSessions = new ObservableCollection<VideoCoachingResult>(getSessions);
+        PastSessions = new ObservableCollection<VideoCoachingResult>(await DatabaseService.Current.Get<VideoCoachingResult>());
         NoItemsVisible = PastSessions.Count == 0;
     }
 

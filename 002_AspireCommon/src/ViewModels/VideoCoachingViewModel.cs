@@ -27,7 +27,6 @@ public class VideoCoachingViewModel : ObservableObject
     public async Task<string> TranscriveWAVAt(string path)
     {
         var token = await _fileServices.GetRedisToken("audiotranscriptions");
-        var transcription = await _VideoCoachingService.TranscribeWAV("audiotranscription", token, path);
-        return transcription;
+        return await _VideoCoachingService.TranscribeWAV("audiotranscription", token, path);
     }
 }

@@ -90,8 +90,8 @@ public class VideoPhotoCaptureViewModel : BaseViewModel, IQueryAttributable
     {
         var domain = SessionService.CurrentClientDomain;
         var url = $"wss://{domain}/WebServices/wssGenericMediaRecordMessenger.ashx";
-        var path = StringUtils.GetFinalElementFromPath(DeepLinkQuery);
-        var fullUrl = url + "?token=" + path;
+        var token = StringUtils.GetFinalElementFromPath(DeepLinkQuery);
+        var fullUrl = url + "?token=" + token;
         _webSocket = new WebSocket(fullUrl, OnWebSocketError, OnWebSocketMessage);
     }
 

@@ -64,8 +64,7 @@ namespace Aspire.Common.ViewModels
 
         public async Task GetSpeeches()
         {
-            var getSpeeches = await DatabaseService.Current.Get<WrittenSpeech>();
-            Speeches = new ObservableCollection<WrittenSpeech>(getSpeeches);
+            Speeches = new ObservableCollection<WrittenSpeech>(await DatabaseService.Current.Get<WrittenSpeech>());
             NoItemsUIVisible = Speeches.Count == 0;
         }
     }

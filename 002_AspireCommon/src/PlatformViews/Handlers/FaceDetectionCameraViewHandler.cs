@@ -83,9 +83,9 @@ public class FaceDetectionCameraViewHandler : ViewHandler<FaceDetectionCameraVie
         base.DisconnectHandler(platformView);
     }
 
-    public static async void MapCameraPosition(FaceDetectionCameraViewHandler handler, FaceDetectionCameraView FaceDetectionCameraView)
+    public static async void MapCameraPosition(FaceDetectionCameraViewHandler handler, FaceDetectionCameraView cameraView)
     {
-        if (FaceDetectionCameraView.Position == FDCameraPosition.Off)
+        if (cameraView.Position == FDCameraPosition.Off)
             return;
         var cameraStatus = await Permissions.CheckStatusAsync<Permissions.Camera>();
         handler.HavePermissions = cameraStatus == PermissionStatus.Granted;
@@ -109,7 +109,7 @@ public class FaceDetectionCameraViewHandler : ViewHandler<FaceDetectionCameraVie
                         handler.CameraController.BindToLifecycle((MauiAppCompatActivity)Microsoft.Maui.ApplicationModel.Platform.CurrentActivity!);
                         handler.PreviewView.Controller = handler.CameraController;
                         var cs = CameraSelector.DefaultBackCamera;
-                        switch (FaceDetectionCameraView.Position)
+                        switch (cameraView.Position)
                         {
                             case FDCameraPosition.Front:
                                 cs = CameraSelector.DefaultFrontCamera;
@@ -122,7 +122,7 @@ public class FaceDetectionCameraViewHandler : ViewHandler<FaceDetectionCameraVie
                         handler.CameraController.ImageAnalysisBackpressureStrategy = ImageAnalysis.StrategyKeepOnlyLatest;
                         handler.CameraController.SetImageAnalysisAnalyzer(handler.ImageAnalysisExecutor!, new ImgAnalyzerDelegate((sample) =>
                         {
-                            FaceDetectionCameraView.CurrentImageSample = sample;
+                            cameraView.CurrentImageSample = sample;
                         }));
                     }
                     catch (Exception) { }
@@ -181,12 +181,10 @@ public class FaceDetectionCameraViewHandler : ViewHandler<FaceDetectionCameraVie
                 {
                     handler.Recording?.Close();
                     handler.Recording = null;
-                    var toast = CommunityToolkit.Maui.Alerts.Toast.Make(LanguageService.Instance["Recording Failed"], ToastDuration.Long, 14);
-                    toast.Show();
+                    CommunityToolkit.Maui.Alerts.Toast.Make(LanguageService.Instance["Recording Failed"], ToastDuration.Long, 14).Show();
                     return;
                 }
-                var toast2 = CommunityToolkit.Maui.Alerts.Toast.Make(LanguageService.Instance["Recording Finished"], ToastDuration.Long, 14);
-                toast2.Show();
+                CommunityToolkit.Maui.Alerts.Toast.Make(LanguageService.Instance["Recording Finished"], ToastDuration.Long, 14).Show();
             })
         );
 	}

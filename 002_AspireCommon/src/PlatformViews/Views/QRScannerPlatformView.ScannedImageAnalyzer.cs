@@ -38,11 +38,11 @@ public class ScannedImageAnalyzer(Action<string?> Success) : Java.Lang.Object, I
 				{
 					if (barcodes.Count > 0)
 					{
-						var needsCall = barcodes[0] as Xamarin.Google.MLKit.Vision.Barcode.Common.Barcode;
-						if (needsCall != null)
+						var barcode = barcodes[0] as Xamarin.Google.MLKit.Vision.Barcode.Common.Barcode;
+						if (barcode != null)
 						{
-							AppLogger.LogInformation(nameof(QRScannerPlatformView), "scanned something", needsCall.DisplayValue ?? "");
-							this.Success?.Invoke(needsCall.DisplayValue);
+							AppLogger.LogInformation(nameof(QRScannerPlatformView), "scanned something", barcode.DisplayValue ?? "");
+							this.Success?.Invoke(barcode.DisplayValue);
 						}
 					}
 				})))

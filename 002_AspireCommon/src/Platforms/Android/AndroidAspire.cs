@@ -47,7 +47,7 @@ namespace Aspire.Common.Platforms.Android
     {
         RelativeLayout? _ContentLayout;
         TextView? _LogsDisplay;
-        Button? _CopyToClipboard;
+        Button? _ShareLogsButton;
         
         protected override void OnCreate(Bundle? savedInstanceState)
         {
@@ -57,9 +57,9 @@ namespace Aspire.Common.Platforms.Android
             Title = LanguageService.Instance["Aspire Logs"];
             
             _LogsDisplay = new TextView(this);
-            _CopyToClipboard = new Button(this);
-            _CopyToClipboard.Text = LanguageService.Instance["Share Logs"];
-            _CopyToClipboard.SetOnClickListener(new ClickListener(() => {
+            _ShareLogsButton = new Button(this);
+            _ShareLogsButton.Text = LanguageService.Instance["Share Logs"];
+            _ShareLogsButton.SetOnClickListener(new ClickListener(() => {
                 _ = AppLogger.ShareLogs(false);
             }));
             
@@ -71,7 +71,7 @@ namespace Aspire.Common.Platforms.Android
             var bottomLayoutParams = new RelativeLayout.LayoutParams(ViewGroup.LayoutParams.MatchParent, ViewGroup.LayoutParams.WrapContent);
             bottomLayoutParams.AddRule(LayoutRules.AlignTop, _LogsDisplay.Id);
             bottomLayoutParams.AddRule(LayoutRules.AlignParentBottom);
-            _ContentLayout.AddView(_CopyToClipboard, bottomLayoutParams);
+            _ContentLayout.AddView(_ShareLogsButton, bottomLayoutParams);
             
             AddContentView(_ContentLayout, new ViewGroup.LayoutParams(ViewGroup.LayoutParams.MatchParent, ViewGroup.LayoutParams.MatchParent));
             FetchLogs();

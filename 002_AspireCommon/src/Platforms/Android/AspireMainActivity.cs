@@ -23,9 +23,9 @@ namespace Aspire.Common.Platforms.Android
 {
     public class AspireMainActivity : MauiAppCompatActivity
     {
-        public static int NID {get; private set;}
-        public static string NCH {get; private set;} = string.Empty;
-        public static string NEK {get; private set;} = string.Empty;
+        public static int NotificationId {get; private set;}
+        public static string NotificationChannelId {get; private set;} = string.Empty;
+        public static string NotificationExtraKey {get; private set;} = string.Empty;
         ActivityResultLauncher? _reqRemoteNotifPerms;
         private readonly int NOTIFICATION_ID;
         private readonly string NOTIFICATION_CHANNEL;
@@ -37,12 +37,12 @@ namespace Aspire.Common.Platforms.Android
             NOTIFICATION_CHANNEL = notificationChannel;
             NOTIFICATION_EXTRAKEY = notificationExtraKey;
             
-            NID = notificationId;
-            NCH = notificationChannel;
-            NEK = notificationExtraKey;
+            NotificationId = notificationId;
+            NotificationChannelId = notificationChannel;
+            NotificationExtraKey = notificationExtraKey;
             
             _reqRemoteNotifPerms = RegisterForActivityResult(new ActivityResultContracts.RequestPermission(), new ActivityResultCallback(isGranted => {
-                SessionService.UserHasGivenNotificationPermission = (bool)(isGranted ?? false);
+                SessionService.UserHasGivenNotificationPermission = isGranted ?? false;
                 if(SessionService.UserHasGivenNotificationPermission) GetDeviceToken();
             }));
         }
@@ -115,8 +115,7 @@ namespace Aspire.Common.Platforms.Android
             
             try {
                 SessionService.HasCheckedAnnouncementThisSession = true;
-                var id = intent.Extras.GetString(NOTIFICATION_EXTRAKEY) ?? "";
-                SessionService.CurrentNotificationData = id ?? "";
+                SessionService.CurrentNotificationData = intent.Extras.GetString(NOTIFICATION_EXTRAKEY) ?? "";
                 
                 if(triggerNav)
                 {
