@@ -1,5 +1,4 @@
 // What a MAUI app project makes implicit, and the app's own namespaces its files use without a using.
-// What MAUI's SDK makes implicit in an app project (see ../shared/DESIGN.md, "Layout").
 global using System;
 global using System.Collections.Generic;
 global using System.IO;
