@@ -31,6 +31,27 @@ public class HostTests
         Assert.StartsWith("== LandingPage ==", screen);
     }
 
+    [Fact]
+    public async Task A_phone_started_again_with_its_company_saved_and_no_one_signed_in_signs_in_from_its_login()
+    {
+        var portal = await ServerFixture.Start();
+        await using var phone = Phone.Start(portal.ProxyUrl);
+        await phone.Type("Company address", ServerFixture.Company);
+        await phone.Tap("Submit");
+        await phone.Shows("== LoginPage ==", "Log In");
+        await using var again = await phone.Restart();
+        await again.Shows("== LoginPage ==", "Log In");
+        await Task.Delay(3000); // the sign-out that starting with no one signed in sends has ended
+
+        await again.Type("Username", "jsmith");
+        await Task.Delay(3000); // and the name typed stays
+        await again.Type("Password", "Welcome1!");
+        await again.Tap("Log In");
+        await again.Answer("Fingerprint reader", "no");
+
+        await again.Shows("== LandingPage ==");
+    }
+
     static async Task SignIn(Phone phone, string user = "jsmith", string password = "Welcome1!")
     {
         await phone.Type("Company address", ServerFixture.Company);

@@ -27,6 +27,8 @@ namespace Aspire.Common.Services.Remote
                 AppLogger.LogInformation("NotificationsService", "UpdateDeviceToken", "perms were not changed");
                 return true;
             }
+            if (clear)
+                SessionService.CurrentNotifTokenPerms = jBody;
 
             // now to the actual work
             var json = await MobileRequest.PostRequest<List<object>>("api/mobile/setUserToken", body); //`/api/mobile/setUserToken` (used by registered users to save noticication tokens to Firebase)
