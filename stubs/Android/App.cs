@@ -183,6 +183,8 @@ namespace Android.App
         internal bool Matches(Intent intent)
         {
             if (!Actions.Contains(intent.Action)) return false;
+            // As Android: an activity started by an implicit intent is asked for with the DEFAULT category, which its filter must hold.
+            if (!(Categories ?? []).Contains(Intent.CategoryDefault)) return false;
             var schemes = (DataSchemes ?? []).Concat(DataScheme is null ? [] : [DataScheme]).ToArray();
             if (intent.Data == null) return schemes.Length == 0;
             if (!schemes.Contains(intent.Data.Scheme, StringComparer.OrdinalIgnoreCase)) return false;

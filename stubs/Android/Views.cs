@@ -95,6 +95,8 @@ namespace Android.Views
         public View(Android.Content.Context? context) => Context = context;
         public Android.Content.Context? Context { get; }
         public int Id { get; set; } = -1;
+        static int lastGeneratedId;
+        public static int GenerateViewId() => Interlocked.Increment(ref lastGeneratedId);
         public ViewGroup.LayoutParams? LayoutParameters { get; set; }
         public Android.OS.IBinder? WindowToken => null;
         public Android.Content.Res.ColorStateList? BackgroundTintList { get; set; }
@@ -144,7 +146,7 @@ namespace Android.Widget
 {
     using Android.Views;
 
-    public enum LayoutRules { AlignTop = 6, AlignParentTop = 10, AlignParentBottom = 12 }
+    public enum LayoutRules { Above = 2, AlignParentTop = 10, AlignParentBottom = 12 }
 
     public class TextView(Android.Content.Context? context) : View(context)
     {

@@ -25,11 +25,11 @@ public static class MauiProgram
 
 [Activity(Theme = "@style/Maui.SplashTheme", HardwareAccelerated = true, MainLauncher = true, LaunchMode = LaunchMode.SingleInstance, ConfigurationChanges = ConfigChanges.ScreenSize | ConfigChanges.Orientation | ConfigChanges.UiMode | ConfigChanges.ScreenLayout | ConfigChanges.SmallestScreenSize | ConfigChanges.Density)]
 [IntentFilter(new[] { Android.Content.Intent.ActionView },
-		Categories = [Android.Content.Intent.ActionView, Android.Content.Intent.CategoryDefault, Android.Content.Intent.CategoryBrowsable],
+		Categories = [Android.Content.Intent.CategoryDefault, Android.Content.Intent.CategoryBrowsable],
 		DataScheme = "aspire", DataPathPatterns = new[] { "/content2/course/aspirecatalog/.*", "/login", "/Course/.*", "/.*/signup", "/.*/signupview", "/.*/Signup", "/mr/.*", "/appdownload.html", "/app", "/resource/.*", "/.*/.*/resource", "/.*/eSign", "/survey/.*", "/.*/survey/.*", "/.*/survey", "/.*/signup/.*", "/.*/signupview/.*", "/.*/Signup/.*", "/Survey/.*" }, DataPathPrefixes = new[] { "/l-", "/e-" }
 		)]
 [IntentFilter(new[] { Android.Content.Intent.ActionView },
-		Categories = [Android.Content.Intent.ActionView, Android.Content.Intent.CategoryDefault, Android.Content.Intent.CategoryBrowsable],
+		Categories = [Android.Content.Intent.CategoryDefault, Android.Content.Intent.CategoryBrowsable],
 		DataScheme = "https", DataHosts = ["*.learnportal.example"], AutoVerify = true, DataPathPatterns = new[] { "/content2/course/aspirecatalog/.*", "/login", "/Course/.*", "/.*/signup", "/.*/signupview", "/.*/Signup", "/mr/.*", "/appdownload.html", "/app", "/resource/.*", "/.*/.*/resource", "/.*/eSign", "/survey/.*", "/.*/survey/.*", "/.*/survey", "/.*/signup/.*", "/.*/signupview/.*", "/.*/Signup/.*", "/Survey/.*" }, DataPathPrefixes = new[] { "/l-", "/e-" }
 		)]
 [IntentFilter(new[] { Android.Content.Intent.ActionView },

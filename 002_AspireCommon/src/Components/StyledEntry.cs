@@ -618,7 +618,7 @@ public class StyledEntry : ContentView
 			return;
 		}
 
-		labelPlaceholder.TextColor = ColorUtils.AppColor("TextColor");
+		labelPlaceholder.TextColor = PlaceholderColor ?? ColorUtils.AppColor("TextColor");
 	}
 
 	private async void MovePlaceholder()

@@ -147,6 +147,7 @@ public class AudioRecordingPage : DraggableSheetPage
 
         ViewModel.DismissPage = async (uploadedFile) =>
         {
+            StopTimer();
             if (uploadedFile) {
                 await DisplayAlert(LangService["Success"].ToString(), LangService["FileUploadedSuccessfully"].ToString(), LangService["Dismiss"].ToString());
                 base.Dismiss();
@@ -463,6 +464,7 @@ public class AudioRecordingPage : DraggableSheetPage
 
     public override void Dismiss()
     {
+        StopTimer();
         ViewModel.CloseWebSocket();
         base.Dismiss();
     }

@@ -88,18 +88,19 @@ namespace Aspire.Common.Pages
             }
         }
 
-        void ActionButtonClicked(object sender, EventArgs e)
+        async void ActionButtonClicked(object sender, EventArgs e)
         {
             if (ViewModel.EventDetails != null && string.IsNullOrEmpty(ViewModel.EventDetails.JoinURL) == false)
             {
                 try 
                 {
                     var url = new Uri(ViewModel.EventDetails.JoinURL);
-                    Launcher.Default.OpenAsync(url);
+                    await Launcher.Default.OpenAsync(url);
                 }
                 catch (Exception ex)
                 {
                     AppLogger.LogInformation("LogToCloud", "ActionButtonClicked", $"CAUGHT EXCEPTION BAD EVENT URL >>> {ViewModel.EventDetails.JoinURL}, Exception >>> {ex}");
+                    await DisplayAlert(LangService["Error"], LangService["Could not open link"] + " " + ViewModel.EventDetails.JoinURL, LangService["OK"]);
                 }
             }
         }

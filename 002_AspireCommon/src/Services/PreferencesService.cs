@@ -1,4 +1,5 @@
 using Aspire.Common.Managers;
+using Aspire.Common.Utilities;
 using Plugin.Fingerprint;
 using System;
 
@@ -53,7 +54,10 @@ namespace Aspire.Common.Services
             {
                 if (task.IsFaulted)
                 {
-                    throw task.Exception;
+                    // no credentials stored: biometrics stay off
+                    AppLogger.LogError(nameof(PreferencesService), nameof(EnableBiometrics), task.Exception);
+                    _isBiometricsEnabled = false;
+                    _appStateManager._storageService.SavePreferenceValue(_appStateManager.IS_BIOMETRICS_ENABLED, false);
                 }
             });
         }
@@ -72,7 +76,10 @@ namespace Aspire.Common.Services
             {
                 if (task.IsFaulted)
                 {
-                    throw task.Exception;
+                    // the credentials are still stored: biometrics stay on
+                    AppLogger.LogError(nameof(PreferencesService), nameof(DisableBiometrics), task.Exception);
+                    _isBiometricsEnabled = true;
+                    _appStateManager._storageService.SavePreferenceValue(_appStateManager.IS_BIOMETRICS_ENABLED, true);
                 }
             });
         }

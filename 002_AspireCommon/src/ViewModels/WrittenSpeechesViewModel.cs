@@ -1,3 +1,4 @@
+using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.Threading.Tasks;
@@ -5,6 +6,8 @@ using Aspire.Common.Models;
 using Aspire.Common.Services;
 using Aspire.Common.Utilities;
 using Aspire.Common.Views;
+using CommunityToolkit.Maui.Alerts;
+using CommunityToolkit.Maui.Core;
 using CommunityToolkit.Mvvm.ComponentModel;
 using CommunityToolkit.Mvvm.Input;
 
@@ -35,10 +38,20 @@ namespace Aspire.Common.ViewModels
             {
                 Name = LanguageService.Instance["Delete"],
                 Icon = IconSet.fas_Trash,
-                Action = (item) =>
+                Action = async (item) =>
                 {
                     if (item is WrittenSpeech speech)
-                        DeleteSpeech(speech);
+                    {
+                        try
+                        {
+                            await DeleteSpeech(speech);
+                        }
+                        catch (Exception ex)
+                        {
+                            AppLogger.LogError(nameof(WrittenSpeechesViewModel), nameof(DeleteSpeech), ex);
+                            await Toast.Make(LanguageService.Instance["Error"], ToastDuration.Short, 14).Show();
+                        }
+                    }
                 }
             });
         }

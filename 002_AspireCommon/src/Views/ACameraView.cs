@@ -20,7 +20,7 @@ public class ACameraView : Grid
 		set	{ SetValue(CaptureTypeProperty, value); }
 	}
 
-	public static readonly BindableProperty CaptureTypeProperty = BindableProperty.Create("CaptureTypeProperty", typeof(MRCaptureType), typeof(ACameraView), MRCaptureType.Unknown, BindingMode.OneWay, null, (BindableObject bindable, object oldval, object newval) =>
+	public static readonly BindableProperty CaptureTypeProperty = BindableProperty.Create(nameof(CaptureType), typeof(MRCaptureType), typeof(ACameraView), MRCaptureType.Unknown, BindingMode.OneWay, null, (BindableObject bindable, object oldval, object newval) =>
 	{
 		ACameraView cameraView = (ACameraView)bindable;
 		MRCaptureType captureType = (MRCaptureType)newval;

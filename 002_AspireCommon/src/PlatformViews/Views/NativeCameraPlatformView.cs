@@ -68,7 +68,7 @@ public class NativeCameraPlatformView : RelativeLayout
 		if (this._CameraController == null)
 			return;
 
-		var photo = new Java.IO.File(FileSystem.AppDataDirectory, $"photo_{DateTime.Now:yyyyMMdd_HHmmss}.jpg");
+		var photo = new Java.IO.File(FileSystem.AppDataDirectory, $"photo_{DateTime.Now:yyyyMMdd_HHmmssfff}.jpg");
 		this._CameraController.TakePicture(
 			new ImageCapture.OutputFileOptions.Builder(photo).Build(),
 			ContextCompat.GetMainExecutor(this._Context),
@@ -80,7 +80,7 @@ public class NativeCameraPlatformView : RelativeLayout
 		if (this._CameraController == null || this._Recording != null)
 			return;
 
-		var video = new Java.IO.File(FileSystem.AppDataDirectory, $"video_{DateTime.Now:yyyyMMdd_HHmmss}.mp4");
+		var video = new Java.IO.File(FileSystem.AppDataDirectory, $"video_{DateTime.Now:yyyyMMdd_HHmmssfff}.mp4");
 		this._Recording = this._CameraController.StartRecording(
 			new FileOutputOptions.Builder(video).Build(),
 			AndroidX.Camera.View.Video.AudioConfig.Create(true),
@@ -89,6 +89,13 @@ public class NativeCameraPlatformView : RelativeLayout
 			{
 				if (videoRecordEvent is VideoRecordEvent.Finalize { HasError: false })
 					this._RecordingSaved?.Invoke(video.AbsolutePath);
+				else if (videoRecordEvent is VideoRecordEvent.Finalize)
+				{
+					// ended with an error before it was stopped: the next start records anew
+					if (this._RecordingSaved == null)
+						this._Recording = null;
+					AppLogger.LogError(nameof(NativeCameraPlatformView), nameof(StartVideoRecording), $"The recording of {video.AbsolutePath} ended with an error.");
+				}
 				this._RecordingSaved = null;
 			}));
 	}

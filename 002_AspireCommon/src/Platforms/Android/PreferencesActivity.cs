@@ -40,7 +40,7 @@ using View = Android.Views.View;
 namespace Aspire.Common.Platforms.Android
 {
     [Activity(Theme = "@style/Theme.AppCompat", NoHistory = true, Exported = true, HardwareAccelerated = true, ScreenOrientation = ScreenOrientation.Portrait, ConfigurationChanges = ConfigChanges.Orientation | ConfigChanges.ScreenLayout | ConfigChanges.UiMode | ConfigChanges.ScreenSize | ConfigChanges.SmallestScreenSize | ConfigChanges.Density, LaunchMode = LaunchMode.SingleInstance)]
-    [IntentFilter([Intent.ActionApplicationPreferences], Categories = [Intent.ActionView])]
+    [IntentFilter([Intent.ActionApplicationPreferences], Categories = [Intent.CategoryDefault])]
     
    
     public class PreferencesActivity : AppCompatActivity
@@ -57,7 +57,7 @@ namespace Aspire.Common.Platforms.Android
             Title = LanguageService.Instance["Aspire Logs"];
             
             _LogsDisplay = new TextView(this);
-            _ShareLogsButton = new Button(this);
+            _ShareLogsButton = new Button(this) { Id = View.GenerateViewId() };
             _ShareLogsButton.Text = LanguageService.Instance["Share Logs"];
             _ShareLogsButton.SetOnClickListener(new ClickListener(() => {
                 _ = AppLogger.ShareLogs(false);
@@ -69,7 +69,7 @@ namespace Aspire.Common.Platforms.Android
             _ContentLayout.AddView(_LogsDisplay, topLayoutParams);
             
             var bottomLayoutParams = new RelativeLayout.LayoutParams(ViewGroup.LayoutParams.MatchParent, ViewGroup.LayoutParams.WrapContent);
-            bottomLayoutParams.AddRule(LayoutRules.AlignTop, _LogsDisplay.Id);
+            topLayoutParams.AddRule(LayoutRules.Above, _ShareLogsButton.Id); // the logs end where the button starts
             bottomLayoutParams.AddRule(LayoutRules.AlignParentBottom);
             _ContentLayout.AddView(_ShareLogsButton, bottomLayoutParams);
             

@@ -44,15 +44,15 @@ public class DomainService : IDomainService
 
         try
         {
-            var client = new HttpClient();
+            using var client = new HttpClient();
 
-            var request = new HttpRequestMessage();
+            using var request = new HttpRequestMessage();
             request.RequestUri = new Uri(givenUrl);
             request.Method = HttpMethod.Get;
 
             request.Headers.Add("JWT", await SessionService.GetCurrentAccessToken());
 
-            var response = await client.SendAsync(request);
+            using var response = await client.SendAsync(request);
 
             var body = await response.Content.ReadAsStringAsync();
 

@@ -94,7 +94,7 @@ namespace Aspire.Common.Services.Remote
                     AppLogger.LogInformation("MobileRequest", "PostMultiPartForm", fileSize);
 
                     var fileContent = new StreamContent(fileToUpload);
-                    fileContent.Headers.Add("Content-Type", "multipart/form-data");
+                    fileContent.Headers.Add("Content-Type", "application/octet-stream");
                     fileContent.Headers.Add("Content-Disposition", $"form-data; name=\"file\"; filename=\"{filename}\"");
 
                     content.Add(fileContent, "file", filename);
