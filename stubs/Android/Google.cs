@@ -17,6 +17,8 @@ namespace Android.Gms.Tasks
         readonly System.Threading.Tasks.Task<Java.Lang.Object?> work;
         internal Task(System.Threading.Tasks.Task<Java.Lang.Object?> work) => this.work = work;
 
+        public bool IsSuccessful => work.IsCompletedSuccessfully;
+
         public Task AddOnSuccessListener(IOnSuccessListener listener)
         {
             work.ContinueWith(done =>

@@ -245,6 +245,7 @@ public class StyledSearchBar : ContentView
         else
         {
             await entrySearch.HideKeyboardAsync(CancellationToken.None);
+            if (IsExpanded) return; // expanded again while the keyboard hid: that expansion placed the children
             
             entrySearch.Text = "";
             borderSearch.BackgroundColor = Colors.Transparent;

@@ -129,7 +129,7 @@ public class AngularWebviewView : ContentView, IStatusReadyPage
 
     }
 
-    private void TryingToOpenNewWindow(object sender, HybridWebNavigationEventArgs e)
+    private async void TryingToOpenNewWindow(object sender, HybridWebNavigationEventArgs e)
     {
         var url = e.Url;
         if (string.IsNullOrEmpty(url))
@@ -157,11 +157,11 @@ public class AngularWebviewView : ContentView, IStatusReadyPage
                 var uri = new Uri(url);
                 if (uri.PathAndQuery.Contains("Catalog", StringComparison.OrdinalIgnoreCase))
                 {
-                    Application.Current.MainPage.Navigation.PushAsync(PageFactory.Catalog(uri.Fragment));
+                    await Application.Current.MainPage.Navigation.PushAsync(PageFactory.Catalog(uri.Fragment));
                 }
                 else
                 {
-                    Microsoft.Maui.ApplicationModel.Browser.Default.OpenAsync(uri);
+                    await Microsoft.Maui.ApplicationModel.Browser.Default.OpenAsync(uri);
                 }
                 _OpeningWindow = true;
             }
@@ -185,7 +185,7 @@ public class AngularWebviewView : ContentView, IStatusReadyPage
       
         if (e.Url.StartsWith("mailto:"))
         {
-            var parts = e.Url.Replace("mailto:", "").Split('?', StringSplitOptions.RemoveEmptyEntries);
+            var parts = e.Url.Replace("mailto:", "").Split('?');
             var queryParams = HttpUtility.ParseQueryString(parts.Length > 1 ? parts[1] : string.Empty);
             var toEmail = parts.Length > 0 ? parts[0] : string.Empty;
             var subject = queryParams["subject"];

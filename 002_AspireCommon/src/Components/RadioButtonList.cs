@@ -52,7 +52,7 @@ namespace Aspire.Common.Components
             set => SetValue(SubTitleProperty, value);
         }
 
-        public static readonly BindableProperty ItemsProperty = BindableProperty.Create(nameof(Items), typeof(List<RadioButtonModel>), typeof(RadioButtonList), new List<RadioButtonModel>());
+        public static readonly BindableProperty ItemsProperty = BindableProperty.Create(nameof(Items), typeof(List<RadioButtonModel>), typeof(RadioButtonList), defaultValueCreator: _ => new List<RadioButtonModel>());
         public List<RadioButtonModel> Items
         {
             get => (List<RadioButtonModel>)GetValue(ItemsProperty);
@@ -102,6 +102,7 @@ namespace Aspire.Common.Components
 
                 return v;
             });
+            _RBItems.ItemsSource = Items;
         }
 
         void RadioButtonToggled(object sender, EventArgs e)

@@ -126,7 +126,7 @@ namespace Aspire.Common.Components
                 _ExpandImage.IsVisible = FlyoutItem.Children.Count > 0;
                 if (FlyoutItem.Children.Count > 0)
                 {
-                    GestureRecognizers.Add(_ExpandTap);
+                    if (!GestureRecognizers.Contains(_ExpandTap)) GestureRecognizers.Add(_ExpandTap);
                 }
                 else
                 {

@@ -136,6 +136,7 @@ public class VideoPlayerControl : Grid
 	public void Pause()
 	{
 		_VideoPreview.Pause();
+		_PlayPause.Icon = IconSet.fas_Play;
 	}
 
 	protected override void OnPropertyChanged([CallerMemberName] string propertyName = "")

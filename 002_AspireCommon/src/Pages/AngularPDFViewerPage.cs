@@ -52,7 +52,7 @@ namespace Aspire.Common.Pages
             if (!string.IsNullOrEmpty(PDFURL))
             {
                 var url = $"https://{SessionService.CurrentClientDomain}/";
-                _WebView.Source = url + "content2/access/pdfviewer?hfs=1&url=" + PDFURL;
+                _WebView.Source = url + "content2/access/pdfviewer?hfs=1&url=" + Uri.EscapeDataString(PDFURL);
             }
             else
             {

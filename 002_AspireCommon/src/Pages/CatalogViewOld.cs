@@ -363,7 +363,7 @@ public class CatalogViewOld : ContentView, Components.IStatusReadyPage
 
         if (e.Url.StartsWith("mailto:"))
         {
-            var addr = e.Url.Replace("mailto:", "").Split('?', StringSplitOptions.RemoveEmptyEntries);
+            var addr = e.Url.Replace("mailto:", "").Split('?');
             var queries = HttpUtility.ParseQueryString(addr.Length > 1 ? addr[1] : "");
             var emailAddr = addr[0];
 

@@ -114,9 +114,7 @@ public class EditWrittenSpeechPopupPage : PopupPage
         
         _Save.TapGesture(Save);
         
-        _SpeechContent.SetStatus(IconSet.fas_Circle_Info,
-            $"{LanguageService.Instance["Minimum"]} 0/120 {LanguageService.Instance["words needed"]}.",
-            ColorUtils.AppColor("TextColor"));
+        ContentChanged(this, new TextChangedEventArgs("", speech.Content ?? ""));
     }
 
     protected override void OnAppearing()
@@ -158,7 +156,7 @@ public class EditWrittenSpeechPopupPage : PopupPage
     private void ContentChanged(object sender, TextChangedEventArgs e)
     {
         var status = LanguageService.Instance["Minimum word count met!"];
-        var words = e.NewTextValue.Split(' ', StringSplitOptions.RemoveEmptyEntries).Length;
+        var words = e.NewTextValue.Split((char[]?)null, StringSplitOptions.RemoveEmptyEntries).Length;
 
         if (words < 120)
         {
@@ -190,7 +188,7 @@ public class EditWrittenSpeechPopupPage : PopupPage
         await _Save.BackgroundColorTo(cacheColor);
         
         // Check word count
-        var wordCount = _SpeechContent.Text.Split(' ', StringSplitOptions.RemoveEmptyEntries).Length;
+        var wordCount = _SpeechContent.Text.Split((char[]?)null, StringSplitOptions.RemoveEmptyEntries).Length;
         
         if (wordCount < 120)
         {

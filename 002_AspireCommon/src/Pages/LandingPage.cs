@@ -59,8 +59,9 @@ public class LandingPage : SimpleTabBarPage
                 _statusIndicator.ShowLoadingWithStatus(new WeakReference<IStatusReadyPage>(this),
                     LanguageService.Instance["Loading"]);
             });
-            MenuItems.Clear();
             var menu = await _dashService.GetMenuItems();
+            // on the main thread with the adds, so a second load that started while this one ran replaces its items
+            MainThread.BeginInvokeOnMainThread(MenuItems.Clear);
             menu.ForEach(item =>
             {
                 MainThread.BeginInvokeOnMainThread(() => MenuItems.Add(item));

@@ -134,6 +134,7 @@ public class LoginPage : BasePage
 
     private bool _isUsernameFocused = false;
     private bool _isPasswordFocused = false;
+    private Border? _companyLogo;
 
     private readonly Border _BioLoginErrorAlert;
     private readonly ScrollView _ContentScroll;
@@ -326,6 +327,8 @@ public class LoginPage : BasePage
     {
         var bannerColor = Color.FromArgb(SessionService.BannerColorHex);
         var logo = UIUtils.CompanyLogoImage(ViewModel.GetCompanyLogoURL(), bannerColor);
+        _contentGrid.Children.Remove(_companyLogo);
+        _companyLogo = logo;
         _contentGrid.Children.Insert(0, logo.CenterVertical());
     }
 
@@ -336,7 +339,10 @@ public class LoginPage : BasePage
 
     private void SetupLoginButton(bool refreshedAccess)
     {
+        // a refresh that ends after the page has come and gone and appeared again subscribes once
+        _loginButtonSmall.Clicked -= LoginButton_Clicked;
         _loginButtonSmall.Clicked += LoginButton_Clicked;
+        _loginButton.Clicked -= LoginButton_Clicked;
         _loginButton.Clicked += LoginButton_Clicked;
         _loginButton.Text = LangService["LogIn"].ToString();
         _loginButton.BackgroundColor = Application.Current?.Resources["BerryRed"] as Color;
@@ -346,6 +352,7 @@ public class LoginPage : BasePage
         {
             _loginActions.Children.Add(_loginButton.Column(0));
             _loginActions.Children.Add(_biometricLoginButton.Column(1));
+            _biometricLoginButton.Clicked -= BiometricLogin;
             _biometricLoginButton.Clicked += BiometricLogin;
         }
         else
@@ -373,6 +380,7 @@ public class LoginPage : BasePage
 
     private void SetupY1Button(bool refreshedAccess)
     {
+        _y1LoginButton.Clicked -= CaldanexOneLogin;
         _y1LoginButton.Clicked += CaldanexOneLogin;
         _y1LoginButton.Text = LangService["Login with CaldanexOne"].ToString();
         _y1LoginActions.Clear();
@@ -381,6 +389,7 @@ public class LoginPage : BasePage
         {
             _y1LoginButton.ColumnSpan(1);
             _y1LoginActions.Add(_biometricLoginButton.Column(1));
+            _biometricLoginButton.Clicked -= BiometricLogin;
             _biometricLoginButton.Clicked += BiometricLogin;
         }
         if (SessionService.BitAllowSSO == 0)

@@ -218,7 +218,7 @@ namespace Aspire.Common.Pages
                 {
                     if (_PageURL.Contains("?"))
                     {
-                        _PageURL += "&isMobile=1";
+                        if (!_PageURL.Contains("isMobile=1")) _PageURL += "&isMobile=1";
                     }
                     else
                     {

@@ -217,6 +217,7 @@ public class RegisterPage : BasePage
 
     async void FetchCustomUserFields()
     {
+        if (_RegisterViewModel.CustomUserFields.Count > 0) return; // shown already, tied to their fields
         await _RegisterViewModel.GetCustomFields();
 
         foreach (var item in _RegisterViewModel.CustomUserFields)

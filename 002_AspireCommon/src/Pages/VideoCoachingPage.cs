@@ -665,6 +665,10 @@ public class VideoCoachingPage : BasePage
                 File.Delete(args.AudioPath);
             }
             _PointsInt = 1000;
+            _TimesGazedMovedAway = 0;
+            _TimesSpokeTooLow = 0;
+            _TimesSpokeTooLoud = 0;
+            _SecondsTranscribed = 0;
             _Points.Text = LanguageService.Instance["Points"];
             this.ShowCompletedWithStatus(LanguageService.Instance["Discarded"]);
             await Task.Delay(1000);

@@ -46,6 +46,7 @@ public class VideoCoachingSettingsPopupPage: PopupPage
     readonly StyledEntry _ExclusionWords;
 
     readonly Debouncer _TextDebounce;
+    readonly Debouncer _ExclusionDebounce;
     readonly Debouncer _PacingDebounce;
 
     readonly WrittenSpeechesViewModel _WrittenSpeechesVM;
@@ -195,6 +196,7 @@ public class VideoCoachingSettingsPopupPage: PopupPage
         };
 
         _TextDebounce = new Debouncer(0.5);
+        _ExclusionDebounce = new Debouncer(0.5);
         _PacingDebounce = new Debouncer(0.5);
 
         // ViewModel
@@ -452,7 +454,7 @@ public class VideoCoachingSettingsPopupPage: PopupPage
     }
     void ExclusionsChanged(object sender, TextChangedEventArgs e)
     {
-        _TextDebounce.Debounce(() =>
+        _ExclusionDebounce.Debounce(() =>
         {
             if (e.NewTextValue != null)
             {

@@ -95,7 +95,7 @@ namespace Aspire.Common.Pages
 
       ViewModel.ShowErrorWithKey = (string localizationKey) =>
       {
-        _statusIndicator.ShowErrorWithStatus(new WeakReference<IStatusReadyPage>(this), _LangService["FileTooLarge"].ToString());
+        _statusIndicator.ShowErrorWithStatus(new WeakReference<IStatusReadyPage>(this), _LangService[localizationKey].ToString());
         Task.Run(async () =>
         {
           await Task.Delay(2000);

@@ -48,7 +48,7 @@ namespace Aspire.Common.PlatformViews
 
         /// <summary>
         /// The face's centre in the latest frame as fractions (x, y) of its width and height, found by ML Kit's face
-        /// detection; empty, with the reason in ErrorMessage, before the first frame or with no face in it.
+        /// detection; empty, with the reason in ErrorMessage, before the first frame, with no face in it or when detection fails.
         /// </summary>
         public Task<DetectResult<float[]>> CurrentDetectionAsync()
         {
@@ -58,12 +58,17 @@ namespace Aspire.Common.PlatformViews
                 return Task.FromResult(new DetectResult<float[]> { Data = Array.Empty<float>(), ErrorMessage = "No camera frame yet." });
 
             var detection = new TaskCompletionSource<DetectResult<float[]>>();
-            FaceDetector.Process(InputImage.FromBitmap(frame, 0)).AddOnSuccessListener(new ScanSuccess(faces =>
+            var processing = FaceDetector.Process(InputImage.FromBitmap(frame, 0));
+            processing.AddOnSuccessListener(new ScanSuccess(faces =>
             {
                 var box = (faces.Count > 0 ? faces[0] as Face : null)?.BoundingBox;
                 detection.TrySetResult(box == null
                     ? new DetectResult<float[]> { Data = Array.Empty<float>(), ErrorMessage = "No face in the frame." }
                     : new DetectResult<float[]> { Data = [box.ExactCenterX() / frame.Width, box.ExactCenterY() / frame.Height] });
+            })).AddOnCompleteListener(new ScanComplete(() =>
+            {
+                if (!processing.IsSuccessful)
+                    detection.TrySetResult(new DetectResult<float[]> { Data = Array.Empty<float>(), ErrorMessage = "Face detection failed." });
             }));
             return detection.Task;
         }

@@ -55,7 +55,7 @@ namespace Aspire.Common.Utilities
             var formatString = "mm\\:ss";
             var unit = "s";
 
-            if (timeSpan.Hours > 99)
+            if (timeSpan.TotalHours >= 1)
             {
                 formatString = "hh\\:mm";
                 unit = "min";

@@ -5,6 +5,7 @@ using System.Net.WebSockets;
 using System.Text;
 using System.Text.Json;
 using System.Text.Json.Serialization;
+using System.Threading;
 using System.Threading.Tasks;
 
 namespace Aspire.Common.Utilities
@@ -20,6 +21,8 @@ namespace Aspire.Common.Utilities
         readonly string _connectionUrl;
         readonly Action<Exception> _onError;
         readonly Action<string> _onMessage;
+        // the socket takes one send at a time: the keep-alive and the app's messages wait their turn
+        readonly SemaphoreSlim _sendLock = new(1, 1);
 
         public WebSocket(string connectionUrl, Action<Exception> onError, Action<string> onMessage)
         {
@@ -53,10 +56,15 @@ namespace Aspire.Common.Utilities
             {
                 string KeepAliveMessage = $"{((int)KeepAliveFrames.Ping)}";
                 byte[] KeepAliveMessageBytes = Encoding.UTF8.GetBytes(KeepAliveMessage);
-                await _clientWebSocket.SendAsync(
-                    new ArraySegment<byte>(KeepAliveMessageBytes),
-                    WebSocketMessageType.Text, true,
-                    new System.Threading.CancellationToken());
+                await _sendLock.WaitAsync();
+                try
+                {
+                    await _clientWebSocket.SendAsync(
+                        new ArraySegment<byte>(KeepAliveMessageBytes),
+                        WebSocketMessageType.Text, true,
+                        new System.Threading.CancellationToken());
+                }
+                finally { _sendLock.Release(); }
 
                 if(!_firstMobilePingSent)
                 {
@@ -77,14 +85,19 @@ namespace Aspire.Common.Utilities
         }
         public async void SendMessage(string message)
         {
-            if(_clientWebSocket.State == WebSocketState.Open)
+            await _sendLock.WaitAsync();
+            try
             {
-                byte[] MessageBytes = Encoding.UTF8.GetBytes(message);
-                await _clientWebSocket.SendAsync(
-                    new ArraySegment<byte>(MessageBytes),
-                    WebSocketMessageType.Text, true,
-                    new System.Threading.CancellationToken());
-            }            
+                if(_clientWebSocket.State == WebSocketState.Open)
+                {
+                    byte[] MessageBytes = Encoding.UTF8.GetBytes(message);
+                    await _clientWebSocket.SendAsync(
+                        new ArraySegment<byte>(MessageBytes),
+                        WebSocketMessageType.Text, true,
+                        new System.Threading.CancellationToken());
+                }
+            }
+            finally { _sendLock.Release(); }
         }
 
         async Task EstablishMessageReceiver()

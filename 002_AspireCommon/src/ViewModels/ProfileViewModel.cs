@@ -107,7 +107,14 @@ namespace Aspire.Common.ViewModels
                 model.Icon = IconSet.fas_Pen;
                 model.BackgroundColor = AppColor("CaldanexBlue");
                 //Save Here
-                await ProfileService.SaveUser(_user ?? new AspireUser());
+                if (!await ProfileService.SaveUser(_user ?? new AspireUser()))
+                {
+                    // not saved: the edits stay in the fields, still open to edit
+                    model.Icon = IconSet.fas_Check;
+                    model.BackgroundColor = Colors.Green;
+                    await Application.Current.MainPage.DisplayAlert(LangService["Error"], LangService["ErrorSavingProfile"], LangService["OK"]);
+                    return;
+                }
                 DisableAllEntries();
                 MainThread.BeginInvokeOnMainThread(() =>
                 {

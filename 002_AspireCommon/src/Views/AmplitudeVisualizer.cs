@@ -47,7 +47,7 @@ public class AmplitudeVisualizer : IDrawable
         canvas.FillColor = ColorUtils.AppColor("BerryRed");
 
         var barsThatFit = dirtyRect.Width / (float)(DEFAULT_WIDTH + DEFAULT_PADDING);
-        for (var i = SAMPLE_NUMBERS - 1; i >= barsThatFit; i--)
+        for (var i = SAMPLE_NUMBERS - 1; i >= SAMPLE_NUMBERS - barsThatFit; i--)
         {
             var y = Math.Abs(_amplitudes[i]);
             if (y > 0)

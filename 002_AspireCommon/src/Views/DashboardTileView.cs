@@ -183,6 +183,12 @@ public class DashboardTileView : ContentView
             _ContentLayout.ColumnSpacing = 8;
             _RightChevron.IconSize = 16;
         }
+        else
+        {
+            _Title.FontSize = 21;
+            _ContentLayout.ColumnSpacing = 4;
+            _RightChevron.IconSize = 25;
+        }
 
         _ContentLayout.Add(_Title);
         _ContentLayout.Add(_PastDueLayout);
@@ -306,6 +312,10 @@ public class DashboardTileView : ContentView
         if (Model.TileType == "Resource")
         {
             _Title.FontSize = 16;
+        }
+        else
+        {
+            _Title.FontSize = 21;
         }
 
         _TitleLayout.Clear();

@@ -114,7 +114,7 @@ namespace Aspire.Common.Views
 
                 try
                 {
-                    if (!EventDetails.TookSurvey && EventDetails.SurveyId > 0 && DateTime.Parse(EventDetails.EndDate) < DateTime.Now)
+                    if (!EventDetails.TookSurvey && EventDetails.SurveyId > 0 && DateTimeUtils.ConvertDateToLocalTimeZone(EventDetails.EndDate, EventDetails.TimeZone) < DateTime.Now)
                     {
                         options.Add(takeSurvey);
                     }
