@@ -57,6 +57,13 @@ public class CoreTests : IDisposable
     }
 
     [Fact]
+    public void ARecordingOfAnHourOrMoreShowsItsHours()
+    {
+        Assert.Equal("01:05min", StringUtils.MillisToString(65 * 60 * 1000));
+        Assert.Equal("59:59s", StringUtils.MillisToString((59 * 60 + 59) * 1000));
+    }
+
+    [Fact]
     public async Task DatabaseStoresAWrittenSpeechForTheSignedInRosterOnly()
     {
         SessionService.RosterID = 12;

@@ -1,10 +1,16 @@
 // The app's own views on the MAUI stand-in: item views made from the app's data, taps reaching the views'
 // handlers, two-way bindings and typed text reaching what the view hands it to.
+using System.Reflection;
+using System.Web;
+using Aspire.Common;
 using Aspire.Common.Components;
 using Aspire.Common.Models;
 using Aspire.Common.Pages;
+using Aspire.Common.Services;
 using Aspire.Common.Utilities;
 using Aspire.Common.Views;
+using Aspire.Plugin;
+using CommunityToolkit.Maui.Core.Primitives;
 using CommunityToolkit.Maui.Views;
 using Microsoft.Maui;
 using Microsoft.Maui.Controls;
@@ -141,5 +147,115 @@ public sealed class ViewTests : IDisposable
 		Tap(Rows()[1]);
 
 		Assert.Same(popup.ActionsList[1], await shown);
+	}
+
+	[Fact]
+	public void An_entrys_own_placeholder_colour_stays_while_text_is_typed()
+	{
+		var entry = new StyledEntry(-1) { Placeholder = "City", PlaceholderColor = Colors.Orange };
+		Show(new ContentPage { Content = entry });
+
+		Find<Entry>(entry).Single().Text = "Goleta";
+
+		Assert.Equal(Colors.Orange, Find<Label>(entry).Single(label => label.Text == "City").TextColor);
+	}
+
+	[Fact]
+	public void A_flyout_item_given_another_menu_opens_its_submenu_with_one_tap()
+	{
+		MenuItemModel Menu(string name) => new() { Name = name, Children = [new() { Name = name + " list" }] };
+		var item = new SimpleFlyoutItemView { FlyoutItem = Menu("Reports") };
+		Show(new ContentPage { Content = item });
+		item.FlyoutItem = Menu("Users");
+
+		Tap(item);
+
+		Assert.Contains(Find<IconImage>(item), icon => icon.Icon == IconSet.fas_Chevron_Up);
+	}
+
+	[Fact]
+	public void A_player_paused_by_its_page_plays_again_with_one_tap()
+	{
+		var player = new VideoPlayerControl { Source = "https://demo.yardiaspire.com/video.mp4" };
+		Show(new ContentPage { Content = player });
+		var playPause = Find<FAB>(player).Single(button => button.Icon == IconSet.fas_Play);
+		Tap(playPause);
+
+		player.Pause();
+		Tap(playPause);
+
+		Assert.Equal(MediaElementState.Playing, Find<MediaElement>(player).Single().CurrentState);
+	}
+
+	[Fact]
+	public void A_dashboard_tile_given_another_tile_after_a_resource_takes_its_own_sizes()
+	{
+		foreach (var style in new[] { DashboardTileStyle.Horizontal, DashboardTileStyle.Vertical })
+		{
+			var tile = new DashboardTileView(style) { Model = new DashboardItemModel { Name = "Handbook", TileType = "Resource" } };
+			Show(new ContentPage { Content = tile });
+			tile.Model = new DashboardItemModel { Name = "Fair Housing Basics", TileType = "Course" };
+
+			Assert.Equal(21, Find<Label>(tile).Single(label => label.Text == "Fair Housing Basics").FontSize);
+			if (style == DashboardTileStyle.Horizontal)
+				Assert.Equal(25, Find<IconImage>(tile).Single(icon => icon.Icon == IconSet.fas_Chevron_Right).IconSize);
+		}
+	}
+
+	[Fact]
+	public void The_level_meter_draws_the_bars_that_fit_its_width()
+	{
+		Show(new ContentPage());
+		var bars = new List<float>();
+		var canvas = DispatchProxy.Create<ICanvas, Canvas>();
+		((Canvas)(object)canvas).FilledRectangleAt = bars.Add;
+
+		new AmplitudeVisualizer().Draw(canvas, new RectF(0, 0, 390, 80));
+
+		// 390 points hold 30 bars of 5 with 8 between
+		Assert.Equal(30, bars.Count);
+		Assert.All(bars, x => Assert.InRange(x, 0, 390));
+	}
+
+	/// <summary>A canvas that notes where each rectangle is filled.</summary>
+	public class Canvas : DispatchProxy
+	{
+		public Action<float> FilledRectangleAt = _ => { };
+
+		protected override object Invoke(MethodInfo method, object[] args)
+		{
+			if (method.Name == nameof(ICanvas.FillRectangle) && args.Length == 4) FilledRectangleAt((float)args[0]);
+			return null;
+		}
+	}
+
+	[Fact]
+	public async Task An_events_survey_is_offered_once_the_event_has_ended_in_its_own_time_zone()
+	{
+		const string zone = "Pacific/Kiritimati";
+		var ended = TimeZoneInfo.ConvertTime(DateTime.UtcNow, TimeZoneInfo.FindSystemTimeZoneById(zone)).AddMinutes(-30);
+		var view = new EventDetailsView { EventDetails = new EventDetails { Title = "Kickoff", SurveyId = 9, AttendanceRequired = true, EndDate = ended.ToString("yyyy-MM-ddTHH:mm:ss"), TimeZone = zone } };
+		Show(new ContentPage { Content = view });
+		var offered = new TaskCompletionSource<string[]>();
+		var ask = Screen.Ask;
+		Screen.Ask = (question, initial, choices) => { offered.TrySetResult(choices); return Task.FromResult<string>(null); };
+		try
+		{
+			Tap(view.KebabMenuContainer);
+
+			Assert.Contains(LanguageService.Instance["Take Survey"], await offered.Task.WaitAsync(TimeSpan.FromSeconds(10)));
+		}
+		finally { Screen.Ask = ask; }
+	}
+
+	[Fact]
+	public void The_pdf_viewer_hands_its_viewer_the_whole_address_of_the_document()
+	{
+		const string pdf = "https://demo.yardiaspire.com/files/report.pdf?version=2&lang=en";
+		var page = PageFactory.PDFViewerPage(pdf);
+		Show(page);
+
+		var source = Find<HybridWebView>(page).Single().Source.ToString();
+		Assert.Equal(pdf, HttpUtility.ParseQueryString(source.Split('?', 2)[1])["url"]);
 	}
 }
