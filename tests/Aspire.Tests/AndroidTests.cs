@@ -1,6 +1,7 @@
 // Platform jobs of the Android app through its own classes, on the Android stand-in: pushes and their
 // notifications, deep links into MainActivity, the QR scanner's camera view, recording and playing audio, the
-// video-coaching camera's face detection from the camera's image, and the microphone's sound from a WAV file.
+// video-coaching camera's face detection from the camera's image, the capture view's photos, and the microphone's
+// sound from a WAV file.
 using Android.App;
 using Android.Content;
 using Aspire;
@@ -10,6 +11,7 @@ using Aspire.Common.PlatformViews.Handlers;
 using Aspire.Common.Services;
 using Aspire.Common.Services.Remote;
 using Aspire.Common.ViewModels;
+using Aspire.Common.Views;
 using Aspire.Platforms.Android.Controls;
 using CommunityToolkit.Mvvm.Messaging;
 using Firebase.Messaging;
@@ -202,6 +204,36 @@ public sealed class AndroidTests : IDisposable
         Assert.Equal("", detection.ErrorMessage);
         Assert.InRange(detection.Data[0], 0.75f, 0.88f);
         Assert.InRange(detection.Data[1], 0.45f, 0.55f);
+    }
+
+    [Fact]
+    public async Task TwoPhotosTakenAtOnceOnTheCaptureViewAreSavedApart()
+    {
+        var image = Path.Combine(folder, "room.png");
+        using (var bitmap = new SKBitmap(640, 480))
+        using (var png = File.Create(image))
+        {
+            bitmap.Erase(new SKColor(40, 60, 90));
+            bitmap.Encode(png, SKEncodedImageFormat.Png, 100);
+        }
+        Environment.SetEnvironmentVariable("ASPIRE_CAMERA_IMAGE", image);
+        _ = MainActivity.NOTIFICATION_EXTRAKEY;
+        ActivityThread.StartActivity(new Intent(Intent.ActionMain));
+        var capture = new ACameraView { CaptureType = MRCaptureType.Photo };
+        var saved = new List<string>();
+        capture.TookPhoto = saved.Add;
+        var camera = ViewTests.Find<NativeCameraView>(capture).Single();
+        var handler = new NativeCameraHandler();
+        handler.SetMauiContext(new MauiContext(new ServiceCollection().BuildServiceProvider()));
+        handler.SetVirtualView(camera);
+        await PageTests.Until(() => camera.HaveCameraPermissions);
+
+        var shutter = ViewTests.Find<Aspire.Common.Components.FAB>(capture).Single(button => button.Icon == Aspire.Common.IconSet.fas_Camera);
+        ViewTests.Tap(shutter);
+        ViewTests.Tap(shutter);
+
+        await PageTests.Until(() => saved.Count == 2);
+        Assert.NotEqual(saved[0], saved[1]);
     }
 
     [Fact]

@@ -4,6 +4,7 @@
 using System.Diagnostics;
 using System.Text.RegularExpressions;
 using Aspire.Common;
+using Aspire.Common.Models;
 using AspireServer;
 using Xunit;
 
@@ -217,17 +218,7 @@ public class HostTests
         await ServerFixture.Start();
         // a server of its own: the language test leaves cvega reading Español on the shared one
         await using var portal = await Portal.StartAsync(new PortalSettings { Port = 0, ProxyPort = 0, StateFolder = ServerFixture.StateFolder });
-        await using var phone = await SignedIn(portal, "cvega", "Coach123!");
-        await phone.Tap("Video Coaching");
-        await phone.Tap("Begin Coaching");
-        await phone.Answer("camera", "1");
-        await phone.Answer("microphone", "1");
-        await phone.Tap("fas_Gear");
-        await phone.Tap("New");
-        await phone.Type("Name", "Pitch");
-        await phone.Type("Speech Content", string.Join(' ', Enumerable.Repeat("word", 120)));
-        await phone.Tap("Save");
-        phone.Back();
+        await using var phone = await CoachingWithASpeech(portal);
         await phone.Tap("Start Session");
         await phone.Tap("Pitch");
         await phone.Shows("End Session");
@@ -236,6 +227,41 @@ public class HostTests
 
         await phone.Shows("Recording Saved!");
         await phone.Shows("== LandingPage ==");
+    }
+
+    [Fact]
+    public async Task A_discarded_coaching_session_leaves_none_of_its_counts_to_the_next_saved_one()
+    {
+        await ServerFixture.Start();
+        await using var portal = await Portal.StartAsync(new PortalSettings { Port = 0, ProxyPort = 0, StateFolder = ServerFixture.StateFolder });
+        // a low hum, which a running session counts as spoken too low every 1.6 seconds
+        var hum = Path.Combine(Path.GetTempPath(), $"aspire-hum-{Guid.NewGuid():N}.wav");
+        using (var writer = new BinaryWriter(File.Create(hum)))
+        {
+            writer.Write("RIFF"u8); writer.Write(36 + 120000); writer.Write("WAVEfmt "u8); writer.Write(16); writer.Write((short)1); writer.Write((short)1);
+            writer.Write(1000); writer.Write(2000); writer.Write((short)2); writer.Write((short)16); writer.Write("data"u8); writer.Write(120000);
+            for (var sample = 0; sample < 60000; sample++) writer.Write((short)100);
+        }
+        await using var phone = await CoachingWithASpeech(portal, hum);
+        await phone.Tap("Start Session");
+        await phone.Tap("Pitch");
+        await phone.Shows($"{1000 - 3 * VideoCoachingConsts.LOW_PENALTY} pts.");
+        await phone.Tap("End Session");
+        await phone.Tap("Discard");
+        await phone.Shows("Discarded");
+
+        await phone.Tap("Start Session");
+        await phone.Tap("Pitch");
+        await phone.Tap("End Session");
+        await phone.Type("Speech Practice", "Second");
+        await phone.Tap("Save");
+        await phone.Shows("Recording Saved!");
+        await phone.Tap("fas_List");
+
+        // the second session, ended at once, counts none of the first one's three
+        var tooLow = Regex.Match(await phone.Shows("Second", "Too Soft"), @"\((\d+) \* -\d+ Too Soft\)");
+        Assert.InRange(int.Parse(tooLow.Groups[1].Value), 0, 2);
+        File.Delete(hum);
     }
 
     [Fact]
@@ -294,11 +320,11 @@ public class HostTests
     }
 
     /// <summary>A new phone signed in as the user, on the landing page; an announcement it pops up (one the user has not read) is put away with back, which leaves it unread.</summary>
-    static async Task<Phone> SignedIn(Portal portal, string user, string password)
+    static async Task<Phone> SignedIn(Portal portal, string user, string password, string? microphone = null)
     {
         var read = DataStore.Array(portal.Store.UserByName(portal.Store.CompanyForHost(ServerFixture.Host)!, user)!, "readAnnouncements").Select(id => (int)id!).ToList();
         var popsUp = DataStore.Objects(portal.Store.Announcements).Any(item => DataStore.Bool(item, "bitPopUp") && !read.Contains(DataStore.Int(item, "pkAnnounceID")));
-        var phone = Phone.Start(portal.ProxyUrl);
+        var phone = Phone.Start(portal.ProxyUrl, microphone: microphone);
         await SignIn(phone, user, password);
         await phone.Shows("fas_Bars");
         if (popsUp)
@@ -306,6 +332,23 @@ public class HostTests
             await phone.Shows("== AnnouncementPage ==");
             phone.Back();
         }
+        return phone;
+    }
+
+    /// <summary>cvega's phone (its microphone hearing the WAV file) on the video-coaching page, with the written speech Pitch.</summary>
+    static async Task<Phone> CoachingWithASpeech(Portal portal, string? microphone = null)
+    {
+        var phone = await SignedIn(portal, "cvega", "Coach123!", microphone);
+        await phone.Tap("Video Coaching");
+        await phone.Tap("Begin Coaching");
+        await phone.Answer("camera", "1");
+        await phone.Answer("microphone", "1");
+        await phone.Tap("fas_Gear");
+        await phone.Tap("New");
+        await phone.Type("Name", "Pitch");
+        await phone.Type("Speech Content", string.Join(' ', Enumerable.Repeat("word", 120)));
+        await phone.Tap("Save");
+        phone.Back();
         return phone;
     }
 
@@ -336,8 +379,8 @@ public class HostTests
             _process.BeginOutputReadLine();
         }
 
-        /// <summary>A new phone, the app started on it (with a deep link, as a link tapped elsewhere starts it).</summary>
-        public static Phone Start(string proxyUrl, string? link = null)
+        /// <summary>A new phone, the app started on it (with a deep link, as a link tapped elsewhere starts it; its microphone hearing a WAV file).</summary>
+        public static Phone Start(string proxyUrl, string? link = null, string? microphone = null)
         {
             var dotnet = Path.GetFileNameWithoutExtension(Environment.ProcessPath) == "dotnet" ? Environment.ProcessPath! : "dotnet";
             var start = new ProcessStartInfo(dotnet, [Path.Combine(AppContext.BaseDirectory, "Host.dll"), .. link == null ? Array.Empty<string>() : [link]])
@@ -349,6 +392,7 @@ public class HostTests
             start.Environment["HTTPS_PROXY"] = proxyUrl;
             var data = Path.Combine(Path.GetTempPath(), "aspire-host-test-" + Guid.NewGuid().ToString("N"));
             start.Environment["ASPIRE_DATA_DIR"] = data;
+            if (microphone != null) start.Environment["ASPIRE_MICROPHONE_WAV"] = microphone;
             return new Phone(start, data);
         }
 
