@@ -1,15 +1,18 @@
-// Jobs whose faults were mended in the app's own code (issues 11, 20 and 21), run through its pages against the server stand-in:
-// fingerprint sign-in, the dashboard's pick-event and video-response links, the coaching settings' word lists, the video
-// page turning with the screen, a superadmin's admin menu, the audio sheet's retake, and the desktop's media sheets.
+// Jobs whose faults were mended in the app's own code (issues 11, 20, 21, 32 and 33), run through its pages against the server
+// stand-in: fingerprint sign-in, the dashboard's pick-event and video-response links, the coaching settings' word lists, the video
+// page turning with the screen, a superadmin's admin menu, the audio sheet's retake and dismissal, the desktop's media sheets,
+// the landing, login and register pages shown again, a refused profile save, and a written speech's word count.
 using System.Net.WebSockets;
 using Android.Content;
 using ActivityThread = Android.App.ActivityThread;
 using Aspire.Common;
 using Aspire.Common.Components;
+using Aspire.Common.Models;
 using Aspire.Common.Pages;
 using Aspire.Common.Services;
 using Aspire.Common.Services.Remote;
 using Aspire.Common.Utilities;
+using Aspire.Common.ViewModels;
 using Aspire.Common.Views;
 using Microsoft.Maui;
 using Microsoft.Maui.ApplicationModel;
@@ -69,6 +72,36 @@ public sealed class AppMendTests : IDisposable
     }
 
     [Fact]
+    public async Task TheLoginPageShownAgainHasOneLogoAndOneFingerprintTapSignsInOnce()
+    {
+        await ServerTests.SignIn("jsmith", "Welcome1!");
+        SessionService.IsBiometricsEnabled = true;
+        var signIns = 0;
+        var listener = new object();
+        AppMessagingService.Register(listener, (_, message) => { if (message.Value.MessageType == "login-success") signIns++; });
+        var page = PageFactory.Login();
+        var navigation = new NavigationPage(page);
+        Show(navigation);
+        CommonButton Fingerprint() => Find<CommonButton>(page).SingleOrDefault(button => button.Icon == IconSet.far_Fingerprint);
+
+        // its first refresh ends while another page hides it, a second when it is shown again (the CaldanexOne button set up last)
+        await navigation.PushAsync(new ContentPage());
+        await PageTests.Until(() => Fingerprint() != null);
+        var y1 = Find<CommonButton>(page).Single(button => button.Text == LanguageService.Instance["Login with CaldanexOne"]);
+        var setUpAgain = false;
+        y1.PropertyChanged += (_, e) => setUpAgain |= e.PropertyName == nameof(Element.Parent) && y1.Parent != null;
+        await navigation.PopAsync();
+        await PageTests.Until(() => setUpAgain);
+        var logo = ((ImageSource)StringUtils.GetCompanyImageSource()).ToString();
+        Assert.Single(Find<Border>(page), border => border.Content is Image image && image.Source?.ToString() == logo);
+
+        Tap(Fingerprint());
+        await PageTests.Until(() => signIns > 0);
+        Assert.Equal(1, signIns);
+        AppMessagingService.Unregister(listener);
+    }
+
+    [Fact]
     public async Task ThePickEventQuickLinkOpensItsPopupOverTheDashboardAndItsCloseButtonClosesIt()
     {
         await ServerTests.SignIn("jsmith", "Welcome1!");
@@ -115,6 +148,12 @@ public sealed class AppMendTests : IDisposable
         await PageTests.Until(() => Saved() == "deal,close");
         words.Text = "";
         await PageTests.Until(() => Saved() == "");
+
+        // exclusion words typed at once after inclusion words: both lists are saved
+        words.Text = "deal";
+        Find<Editor>(Field("Exclusion Words (Comma Seperated)")).Single().Text = "um,uh";
+        string Excluded() => DatabaseService.Current.Get<Aspire.Common.Models.VideoCoachingSettings>().Result.Single().ExclusionWords;
+        await PageTests.Until(() => Saved() == "deal" && Excluded() == "um,uh");
     }
 
     [Fact]
@@ -163,6 +202,24 @@ public sealed class AppMendTests : IDisposable
     }
 
     [Fact]
+    public async Task TheLandingPageShownAgainBeforeItsMenusLoadHoldsEachMenuItemOnce()
+    {
+        await ServerTests.SignIn("jsmith", "Welcome1!");
+        _ = MainActivity.NOTIFICATION_EXTRAKEY;
+        ActivityThread.StartActivity(new Intent(Intent.ActionMain));
+        var landing = PageFactory.Landing();
+        var navigation = new NavigationPage(landing);
+        Show(navigation);
+        // gone and back before the first load's items are added
+        await navigation.PushAsync(new ContentPage());
+        await navigation.PopAsync();
+
+        await PageTests.Until(() => Find<SimpleFlyoutItemView>(landing).Count > 0 && Find<DashboardTileView>(landing).Any(tile => tile.Model?.TileType == "PickEvent"));
+        var routes = landing.MenuItems.Select(item => item.Route).ToList();
+        Assert.Equal(routes.Distinct(), routes);
+    }
+
+    [Fact]
     public async Task ARetakeDuringPlaybackStopsThePlaybackSoTheNextRecordingKeepsItsTime()
     {
         var page = PageFactory.AudioRecording("");
@@ -180,6 +237,76 @@ public sealed class AppMendTests : IDisposable
 
         // the new recording's time goes on past the length of the one that was playing
         await PageTests.Until(() => Find<Label>(page).Any(label => label.Text == StringUtils.MillisToString(3000)));
+    }
+
+    [Fact]
+    public async Task TheAudioSheetDismissedWhileRecordingStopsItsClock()
+    {
+        var page = PageFactory.AudioRecording("");
+        Show(page);
+        Tap(Find<FAB>(page).Single(button => button.Icon == IconSet.fas_Microphone));
+        var second = StringUtils.MillisToString(1000);
+        await PageTests.Until(() => Find<Label>(page).Any(label => label.Text == second));
+        var time = Find<Label>(page).Single(label => label.Text == second);
+
+        page.Dismiss();
+        await Task.Delay(1500);
+        Assert.Equal(second, time.Text);
+    }
+
+    [Fact]
+    public async Task AProfileSaveRefusedByTheServerIsToldAndKeepsTheEditsOpen()
+    {
+        await ServerTests.SignIn("jsmith", "Welcome1!");
+        var profile = PageFactory.ProfileView();
+        Show(new ContentPage { Content = profile });
+        string asked = null;
+        Screen.Ask = (question, initial, choices) => { asked = question; return Task.FromResult(choices.FirstOrDefault()); };
+        StyledEntry City() => Find<StyledEntry>(profile).SingleOrDefault(entry => entry.Placeholder == LanguageService.Instance["City"]);
+        await PageTests.Until(() => !string.IsNullOrEmpty(City()?.Text));
+        var edit = Find<FAB>(profile).Single(button => button.Icon == IconSet.fas_Pen);
+
+        Tap(edit);
+        await PageTests.Until(() => edit.Icon == IconSet.fas_Check);
+        City().Text = "Goleta";
+        // the session ends before the save
+        await SessionService.SaveAuth("", "");
+        Tap(edit);
+
+        await PageTests.Until(() => asked != null);
+        Assert.Contains(LanguageService.Instance["ErrorSavingProfile"], asked);
+        Assert.Equal((IconSet.fas_Check, "Goleta"), (edit.Icon, City().Text));
+    }
+
+    [Fact]
+    public async Task TheRegisterPageShownAgainShowsItsCustomFieldsOnce()
+    {
+        await ServerTests.SignIn("", "");
+        // the app's styles hold the radio fields' template
+        app.Resources.MergedDictionaries.Add(new Aspire.Resources.Styles.Styles());
+        var page = PageFactory.Register();
+        var navigation = new NavigationPage(page);
+        Show(navigation);
+        int EmployeeNumbers() => Find<StyledEntry>(page).Count(entry => entry.Placeholder == "Employee number");
+        await PageTests.Until(() => EmployeeNumbers() > 0);
+
+        await navigation.PushAsync(new ContentPage());
+        await navigation.PopAsync();
+        // time for a second fetch of the fields
+        await Task.Delay(500);
+        Assert.Equal(1, EmployeeNumbers());
+    }
+
+    [Fact]
+    public async Task ASpeechOpenedForEditingCountsItsWordsAcrossLinesFromTheStart()
+    {
+        var window = Show(new NavigationPage(new ContentPage()));
+        var speech = new WrittenSpeech { Name = "Pitch", Content = string.Join("\n", Enumerable.Repeat("word", 120)) };
+
+        Presenter.EditWrittenSpeech(new WrittenSpeechesViewModel(), speech);
+
+        await PageTests.Until(() => window.Navigation.ModalStack.Count == 1);
+        Assert.Contains(LanguageService.Instance["Minimum word count met!"], Find<Label>(window.Navigation.ModalStack.Single()).Select(label => label.Text));
     }
 
     static async Task<ClientWebSocket> Desktop(string token)
