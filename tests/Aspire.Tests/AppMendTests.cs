@@ -207,15 +207,31 @@ public sealed class AppMendTests : IDisposable
         await ServerTests.SignIn("jsmith", "Welcome1!");
         _ = MainActivity.NOTIFICATION_EXTRAKEY;
         ActivityThread.StartActivity(new Intent(Intent.ActionMain));
-        var landing = PageFactory.Landing();
-        var navigation = new NavigationPage(landing);
-        Show(navigation);
-        // gone and back before the first load's items are added
-        await navigation.PushAsync(new ContentPage());
-        await navigation.PopAsync();
+        // the app's one UI thread, as the phone runs it, so the loads' main-thread work runs in turn
+        var ui = new Aspire.Host.UiThread();
+        new Thread(() => ui.Loop(_ => { }, () => { })) { IsBackground = true }.Start();
+        MainThread.UiContext = ui;
+        var shown = new TaskCompletionSource<List<string>>();
+        ui.Post(async _ =>
+        {
+            try
+            {
+                var landing = PageFactory.Landing();
+                var navigation = new NavigationPage(landing);
+                Show(navigation);
+                // gone and back before the first load's items are added
+                await navigation.PushAsync(new ContentPage());
+                await navigation.PopAsync();
+                await PageTests.Until(() => Find<SimpleFlyoutItemView>(landing).Count > 0 && Find<DashboardTileView>(landing).Any(tile => tile.Model?.TileType == "PickEvent"));
+                await Task.Delay(500);
+                shown.SetResult(landing.MenuItems.Select(item => item.Route).ToList());
+            }
+            catch (Exception e) { shown.SetException(e); }
+        }, null);
 
-        await PageTests.Until(() => Find<SimpleFlyoutItemView>(landing).Count > 0 && Find<DashboardTileView>(landing).Any(tile => tile.Model?.TileType == "PickEvent"));
-        var routes = landing.MenuItems.Select(item => item.Route).ToList();
+        var routes = await shown.Task;
+        ui.Stop();
+        MainThread.UiContext = null;
         Assert.Equal(routes.Distinct(), routes);
     }
 
@@ -275,6 +291,13 @@ public sealed class AppMendTests : IDisposable
 
         await PageTests.Until(() => asked != null);
         Assert.Contains(LanguageService.Instance["ErrorSavingProfile"], asked);
+        Assert.Equal((IconSet.fas_Check, "Goleta"), (edit.Icon, City().Text));
+
+        // nothing answers at all
+        asked = null;
+        SessionService.CurrentClientDomain = "127.0.0.1:1";
+        Tap(edit);
+        await PageTests.Until(() => asked != null);
         Assert.Equal((IconSet.fas_Check, "Goleta"), (edit.Icon, City().Text));
     }
 

@@ -60,11 +60,11 @@ public class LandingPage : SimpleTabBarPage
                     LanguageService.Instance["Loading"]);
             });
             var menu = await _dashService.GetMenuItems();
-            // on the main thread with the adds, so a second load that started while this one ran replaces its items
-            MainThread.BeginInvokeOnMainThread(MenuItems.Clear);
-            menu.ForEach(item =>
+            MainThread.BeginInvokeOnMainThread(() =>
             {
-                MainThread.BeginInvokeOnMainThread(() => MenuItems.Add(item));
+                // cleared and filled in one go on the main thread: a load that ran beside this one is replaced, not added to
+                MenuItems.Clear();
+                menu.ForEach(item => MenuItems.Add(item));
             });
             MainThread.BeginInvokeOnMainThread(() =>
             {

@@ -142,7 +142,7 @@ namespace Aspire.Common.Services.Remote
             catch (Exception ex)
             {
                 AppLogger.LogError("MobileRequest", "POST", $"{url}{endpoint}, ERROR MSG: {ex.Message}");
-                return new T();// the referring class can deal with default (T)
+                return default!;// the referring class can deal with default (T)
             }
         }
 
