@@ -16,6 +16,7 @@ namespace Aspire.Tests;
 public class OwnUiTests : IDisposable
 {
     readonly string _dataFolder = Directory.CreateTempSubdirectory("aspire-ownui-").FullName;
+    readonly string? _formerDataFolder = Environment.GetEnvironmentVariable("ASPIRE_DATA_DIR");
 
     public OwnUiTests()
     {
@@ -23,7 +24,8 @@ public class OwnUiTests : IDisposable
         MainThread.UiContext = null;
     }
 
-    public void Dispose() => Environment.SetEnvironmentVariable("ASPIRE_DATA_DIR", null);
+    // the test run's own folder again, not the person's (~/.aspire), for the tests that follow
+    public void Dispose() => Environment.SetEnvironmentVariable("ASPIRE_DATA_DIR", _formerDataFolder);
 
     [Fact]
     public void IconsTakeTheFontOfTheirStylePrefix()
