@@ -51,42 +51,49 @@ public sealed class AppMendTests : IDisposable
         SessionService.IsBiometricsEnabled = false;
     }
 
-    [Fact]
-    public async Task WithFingerprintSignInTheLoginPageWaitsForTheFinger()
+    /// <summary>The sign-ins the app announces ("login-success"), counted while it is registered.</summary>
+    sealed class SignIns
+    {
+        public int Count;
+        public SignIns() => AppMessagingService.Register(this, (_, message) => { if (message.Value.MessageType == "login-success") Count++; });
+    }
+
+    /// <summary>jsmith signed in before with fingerprint sign-in turned on, and the login page made.</summary>
+    static async Task<LoginPage> FingerprintLogin()
     {
         await ServerTests.SignIn("jsmith", "Welcome1!");
         SessionService.IsBiometricsEnabled = true;
-        var signIns = 0;
-        var listener = new object();
-        AppMessagingService.Register(listener, (_, message) => { if (message.Value.MessageType == "login-success") signIns++; });
-        var page = PageFactory.Login();
+        return PageFactory.Login();
+    }
+
+    static CommonButton Fingerprint(Page page) => Find<CommonButton>(page).SingleOrDefault(button => button.Icon == IconSet.far_Fingerprint);
+
+    [Fact]
+    public async Task WithFingerprintSignInTheLoginPageWaitsForTheFinger()
+    {
+        var page = await FingerprintLogin();
+        var signIns = new SignIns();
         Show(new NavigationPage(page));
 
-        CommonButton Fingerprint() => Find<CommonButton>(page).SingleOrDefault(button => button.Icon == IconSet.far_Fingerprint);
-        await PageTests.Until(() => Fingerprint() != null);
-        Assert.Equal(0, signIns);
+        await PageTests.Until(() => Fingerprint(page) != null);
+        Assert.Equal(0, signIns.Count);
 
-        Tap(Fingerprint());
-        await PageTests.Until(() => signIns == 1);
-        AppMessagingService.Unregister(listener);
+        Tap(Fingerprint(page));
+        await PageTests.Until(() => signIns.Count == 1);
+        AppMessagingService.Unregister(signIns);
     }
 
     [Fact]
     public async Task TheLoginPageShownAgainHasOneLogoAndOneFingerprintTapSignsInOnce()
     {
-        await ServerTests.SignIn("jsmith", "Welcome1!");
-        SessionService.IsBiometricsEnabled = true;
-        var signIns = 0;
-        var listener = new object();
-        AppMessagingService.Register(listener, (_, message) => { if (message.Value.MessageType == "login-success") signIns++; });
-        var page = PageFactory.Login();
+        var page = await FingerprintLogin();
+        var signIns = new SignIns();
         var navigation = new NavigationPage(page);
         Show(navigation);
-        CommonButton Fingerprint() => Find<CommonButton>(page).SingleOrDefault(button => button.Icon == IconSet.far_Fingerprint);
 
         // its first refresh ends while another page hides it, a second when it is shown again (the CaldanexOne button set up last)
         await navigation.PushAsync(new ContentPage());
-        await PageTests.Until(() => Fingerprint() != null);
+        await PageTests.Until(() => Fingerprint(page) != null);
         var y1 = Find<CommonButton>(page).Single(button => button.Text == LanguageService.Instance["Login with CaldanexOne"]);
         var setUpAgain = false;
         y1.PropertyChanged += (_, e) => setUpAgain |= e.PropertyName == nameof(Element.Parent) && y1.Parent != null;
@@ -95,10 +102,10 @@ public sealed class AppMendTests : IDisposable
         var logo = ((ImageSource)StringUtils.GetCompanyImageSource()).ToString();
         Assert.Single(Find<Border>(page), border => border.Content is Image image && image.Source?.ToString() == logo);
 
-        Tap(Fingerprint());
-        await PageTests.Until(() => signIns > 0);
-        Assert.Equal(1, signIns);
-        AppMessagingService.Unregister(listener);
+        Tap(Fingerprint(page));
+        await PageTests.Until(() => signIns.Count > 0);
+        Assert.Equal(1, signIns.Count);
+        AppMessagingService.Unregister(signIns);
     }
 
     [Fact]
